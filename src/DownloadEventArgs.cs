@@ -1,0 +1,11 @@
+using System;
+
+internal class DownloadEventArgs : EventArgs
+{
+	public byte[] data;
+	
+	public DownloadEventArgs (byte[] data)
+	{
+		this.data = data;
+	}
+}

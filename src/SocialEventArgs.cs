@@ -1,0 +1,7 @@
+using System;
+
+internal class SocialEventArgs : EventArgs
+{
+    public string LoginId;
+    public SocialNetworkType Type;
+}

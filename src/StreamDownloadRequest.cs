@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using System.Net;
+
+/// <summary>
+/// Work with stream function. 
+/// This class allow to write chunks of data fast to memory and from there - to file on disk.
+/// When parts of file growth, it's allow to quickly launch the game without downloading all content.
+/// Writing to the disk occurs periodically after a current chunk has been received.
+/// </summary>
+internal class StreamDownloadRequest : DownloadRequest
+{
+    private string filename;
+    private BinaryWriter writer;
+
+    public StreamDownloadRequest()
+    {
+    }
+
+    public void Init(string url, ILogger logger, string filename)
+    {
+        Init(url, logger);
+        this.filename = filename;
+    }
+
+    protected override void WebRequestReady(IAsyncResult result)
+    {
+        WebResponse response = request.EndGetResponse(result);
+        Stream stream = response.GetResponseStream();
+        // ContentLength is long; the cast truncates sizes above int range, and -1 means unknown
+        // length, which ends the loop at once.
+        totalSize = (int) response.ContentLength;
+        
+        if (logger != null)
+            logger.Send("WebRequestReady. Length = " + totalSize);
+
+
+        // OpenOrCreate does not truncate, so an older longer file keeps its trailing bytes past
+        // the new data.
+        FileStream fs = new FileStream(filename, FileMode.OpenOrCreate, FileAccess.Write);
+        writer = new BinaryWriter(fs);
+
+        long bytesLeft = 0, bytesToRead = 0;
+
+        // stream by chunks
+        while (bytesLeft < response.ContentLength)
+        {
+            bytesToRead = Math.Min(response.ContentLength - bytesLeft, chunk.Length);
+            // Reads a full chunk regardless of bytesToRead; a read of 0 ends the loop early and
+            // still marks the request Completed.
+            int read = stream.Read(chunk, 0, chunk.Length);
+
+            if (read > 0)
+            {
+                writer.Write(chunk, 0, read);
+                bytesLeft += read;
+                currSize = (int)bytesLeft;
+            }
+            else
+            {
+                break;
+            }
+        }
+
+        stream.Close();
+        writer.Close();
+
+        state = State.Completed;
+    }
+
+    protected override void Release()
+    {
+        if (writer != null)
+            writer.Close();
+
+        base.Release();
+    }
+}

@@ -1,0 +1,40 @@
+using Jalvivio.Utils.Sockets;
+
+class UdpReceiveBufferParser
+{
+    public static Connection connection;
+
+    #region Properties
+
+    public static byte[] _buffer = null;
+
+    #endregion
+
+    #region Private methods
+
+    public static void parseBuffer(ref int fullLength, ILogger logger, ISocketService service)
+    {
+        for (var i = 0; i < fullLength; i++)
+        {
+            if (!isCommandEnd(_buffer, i))
+                continue;
+
+            var commandLine = System.Text.Encoding.UTF8.GetString(_buffer, 0, i);
+
+            if (!string.IsNullOrEmpty(commandLine))
+            {
+                var command = ServerCommandPool.Instance.GetUdpCommandRaw(commandLine, logger);
+                command.Socket = connection;
+                if (service != null)
+                    service.ReceiveQueue.Enqueue(command);
+            }
+        }
+    }
+
+    private static bool isCommandEnd(byte[] data, int i)
+    {
+        return (data[i] == 1);
+    }
+
+    #endregion
+}

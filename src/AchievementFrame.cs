@@ -1,3 +1,4 @@
+using Jboy;
 /// <summary>
 /// Lobby card for one achievement showing title, description, icon, progress bar and up to two
 /// reward panels.

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Assets.Scripts.Zone;
 
 #if USE_OPEN_IAB
 using OnePF;
@@ -100,7 +99,7 @@ internal class AndroidInAppPurchaseManager : IInAppPurchaseManager
 
 #endif
 
-    private void OnProductListResponse(Gun.Objects.Shop.ShopItems items)
+    private void OnProductListResponse(ShopItems items)
     {
         ILogger.Instance.Send("InApp ~ OnProductListResponse");
         if (skuData.Count == 0)

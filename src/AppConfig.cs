@@ -1151,6 +1151,25 @@ class AppConfig : IAppConfig
     public string LoginExternId { get; set; }
     public string LngCode { get; set; }
 
+    /// <summary>
+    /// Build version, set at start from the build version resource.
+    /// </summary>
+    public string Version { get; set; }
+
+    /// <summary>
+    /// GUI layouts are in 1920x1080 units: ScreenCoef scales them to the screen by its height, and
+    /// ScreenAspectCoef says how much wider than 16:9 the screen is.
+    /// </summary>
+    public float ScreenCoef
+    {
+        get { return Screen.height / 1080f; }
+    }
+
+    public float ScreenAspectCoef
+    {
+        get { return Screen.height > 0 ? ((float)Screen.width / Screen.height) / (1920f / 1080f) : 1f; }
+    }
+
     public void OverridePaymentUrl(string url)
     {
     }

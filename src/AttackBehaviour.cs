@@ -11,7 +11,8 @@ class AttackBehaviour : IBehaviour
     {
         Shoot,
         ShootAngry,
-        ShootSlow
+        ShootSlow,
+        Shoot2
     }
 
     const float TAIL_SOUND_DURATION = 0.85f;

@@ -205,7 +205,7 @@ class BaseFxBehaviour
                 bool hasPrefab = false;				
                 // hasPrefab is set by the pool; when it is true the object came back from the
                 // pool, and that is also sent to peers as "existing".
-                realObject = fxPool.Pop(realPrefab, out hasPrefab, cfg);
+                realObject = fxPool.Pop(realPrefab, ref hasPrefab, cfg);
 
                 AudioSource[] sounds = realObject.GetComponents<AudioSource>();
                 for (int i = 0; i < sounds.Length; i++)

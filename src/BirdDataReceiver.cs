@@ -170,7 +170,7 @@ internal class BirdDataReceiver : INetworkDataReceiver
                         var parentTransform = Utils3D.FindTransformByName(networkView.transform, parent);
                         // Only Static birds parent to a bone; any other placement, or a missing
                         // bone, falls back to the base attach.
-                        if (parentTransform != null && placement == BirdPlacement.Static)
+                        if (parentTransform != null && placement == PlacementType.Local)
                         {
                             transform.parent = parentTransform.transform;
 

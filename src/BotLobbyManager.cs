@@ -84,7 +84,7 @@ internal partial class BotLobbyManager : IGameManager
 
     private void networkManager_OnError(object sender, EventArgs e)
     {
-        this.Logger.Send((object)"networkManager_OnError");
+        this.Logger.Send("networkManager_OnError");
     }
 
     /// <summary>
@@ -94,7 +94,7 @@ internal partial class BotLobbyManager : IGameManager
     private void networkManager_OnReady(object sender, EventArgs e)
     {
         NetworkManager networkManager = sender as NetworkManager;
-        if ((UnityEngine.Object)networkManager == (UnityEngine.Object)null)
+        if (networkManager == null)
             return;
         networkManager.OnReady -= new EventHandler(this.networkManager_OnReady);
         networkManager.OnError -= new EventHandler(this.networkManager_OnError);
@@ -102,8 +102,16 @@ internal partial class BotLobbyManager : IGameManager
         this.StartLobby();
     }
 
+    private void StartLobby()
+    {
+        this._authRequestTime = Time.time;
+        this.transportManager.OnAuthReady += new EventHandler(this.onAuthorizeOnAuthServer);
+        this.transportManager.StartAuth();
+    }
+
     private void onAuthorizeOnAuthServer(object sender, EventArgs e)
     {
+        this.transportManager.OnAuthReady -= new EventHandler(this.onAuthorizeOnAuthServer);
         // Auth response time is measured from _authRequestTime; the lobby connect timer starts
         // here, right before StartLobby.
         this.botStatistic.AuthResponceTime = Time.time - this._authRequestTime;
@@ -130,7 +138,7 @@ internal partial class BotLobbyManager : IGameManager
         // to mark the overlap.
         if (this.requestedLobbyInfo)
         {
-            this.Logger.Send((object)"requestLobbyInfo error. Lobby info already requested");
+            this.Logger.Send("requestLobbyInfo error. Lobby info already requested");
             this.botStatistic.LobbyInfoResponceTime = -1f;
         }
         else

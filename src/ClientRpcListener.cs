@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using AppodealAds.Native_Scripts;
 using Assets.Scripts.CommonServerData.Entries;
-using Assets.Scripts.Dal.Common;
 using Assets.Scripts.InstanceServer;
-using I2.Loc;
 using JetBrains.Annotations;
 using UnityEngine;
-using UnityEngine.Analytics;
 
 /// <summary>
 /// Прием входящих RPC.
@@ -544,7 +540,7 @@ class ClientRpcListener : uLink.MonoBehaviour
                     // Bone-placed effects create one instance per bone listed in the effect
                     // description, with BoneId set to the bone's index. An empty bone list creates
                     // nothing.
-                    if (fx.Placement == EnumFxPlacement.OnBone)
+                    if (fx.Placement == PlacementType.Local)
                     {
                         for (int i = 0; i < fx.bones.Count; i++)
                         {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.Audio;
 using System.Collections.Generic;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using EnumRes;
 using System;
 using System.Collections.Generic;
 using uLink;

@@ -178,7 +178,8 @@ internal enum IndicatorType
     Maximizer,
     FlakJacket,
     HealthBottle,
-    Count
+    Count,
+    MaxOnLocation = Count,
 }
 
 public enum GetCurrencySource
@@ -212,7 +213,8 @@ internal enum EntityType
 	Bird = 5,
 	Booster = 6,
 	Turret = 7,
-	Accessory = 8	
+	Accessory = 8,
+	Hero = Person,
 }
 
 internal enum DamageReason
@@ -245,14 +247,22 @@ internal enum FxBehaviour
 }
 
 /// <summary>
-/// Combinable bits: Shop | Accessory is 3. No member is 0, so an empty filter has no name and
-/// prints as "0".
+/// Combinable bits: Shop | Accessory is 3. Weapon and Attachments are the same two shop kinds
+/// (LobbyShopForm.SetShopType). Discount, Premium and Gold are not bits but shop filter ids, the
+/// Id of a filter in the shop data (FormManager.OpenShopFilter): Discount is the first tab (0, as
+/// ShopCategoryId.Sale), Premium 5 (as ShopCategoryId.VIP), Gold 6 (as CurrencyShopType.Gold).
+/// An empty filter therefore prints as "Discount".
 /// </summary>
 [System.Flags]
 internal enum FilterType 
 {
     Shop = 1,
     Accessory = 2,   
+    Weapon = Shop,
+    Attachments = Accessory,
+    Discount = 0,
+    Premium = 5,
+    Gold = 6,
 }
 
 /// <summary>
@@ -459,6 +469,7 @@ internal enum CurrencyShopType
 {
 	Gold = 6,
 	Emerald = 7,
+	Money = Emerald,
 }
 
 internal enum GuildStatus
@@ -1123,6 +1134,7 @@ internal enum AccessoryType
 	GunHelp,
 	ScopeHelp,
 	Suppressor,
+	Head,
 }
 
 internal enum PriceType

@@ -8,7 +8,6 @@ using System.Linq;
 using Assets.Scripts.Utils.Common;
 using UnityEngine;
 using XmlUtils = Assets.Scripts.Utils.Common.XmlUtils;
-using uZoneServer;
 
 
 internal class FinalPlaceQuest : IQuest

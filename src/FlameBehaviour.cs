@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Assets.Scripts.CommonServerData;
+using Assets.Scripts.CommonServerData.Entries;
 using UnityEngine;
 using NetworkView = uLink.NetworkView;
 using RPCMode = uLink.RPCMode;
@@ -21,7 +22,8 @@ internal class FlameBehaviour : BulletBehaviour
 	{
 		Enter,
 		Stay,
-		Exit
+		Exit,
+		FLOOR
 	}
 
 	private const float DAMAGE_RATE = 0.5f;

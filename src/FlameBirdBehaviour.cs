@@ -1,4 +1,3 @@
-using Assets.Scripts.CommonServerData.BirdData;
 using UnityEngine;
 using NetworkView = uLink.NetworkView;
 

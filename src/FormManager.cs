@@ -1,5 +1,4 @@
 #if !UNITY_WEBGL && !UNITY_STANDALONE
-using TinyJSON;
 #endif
 using Assets.Scripts.CommonServerData.Entries;
 using System;
@@ -1722,7 +1721,7 @@ internal class FormManager : IGameManager
         // on a real respawn event it locks before current(dead) form is disposed
         if (next == FormType.Respawn && curr != FormType.Location)
         {
-            openedForms.PushAfter(next, FormType.Location);
+            openedForms.PushAfter(next, (int)FormType.Location);
             return;
         }
 
@@ -2826,7 +2825,7 @@ internal class FormManager : IGameManager
     }
 
     public void ShowMessageBox(MessageBoxType type, string buttonOkText, string buttonCancelText, string titleText, string text,
-        MessageBoxAcceptHandler accept, MessageBoxDeclineHandler decline, bool fromLocation)
+        MessageBoxAcceptHandler accept = null, MessageBoxDeclineHandler decline = null, bool fromLocation = false)
     {
         ShowMessageBox(type, buttonOkText, buttonCancelText, titleText, text, accept, decline, 0f, fromLocation, false);
     }

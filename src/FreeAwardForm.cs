@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Assets.Scripts.Server;
 
 /// <summary>
 /// Lobby form listing free rewards per social-network filter. Each reward type has a left toggle, a

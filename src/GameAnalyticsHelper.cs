@@ -1,7 +1,5 @@
 using System.Text;
-using Assets.Scripts.UI._2D.Windows;
 using Assets.Scripts.CommonServerData.Entries;
-using Assets.Scripts.UI.Base;
 using UnityEngine;
 
 internal class GameAnalyticsHelper

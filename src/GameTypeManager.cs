@@ -1,7 +1,6 @@
 using UnityEngine;
 using Assets.Scripts.CommonServerData.Entries;
 
-enum GameType { TeamMode = 1, Rating = 2, Deathmatch = 3, DuelMode = 4, GuildMode = 5, Training = 6, Tournament = 7, Survival = 8 }
 
 abstract class GameTypeManager : ActivatedByTimer {
     /// <summary>

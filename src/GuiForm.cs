@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Assets.Scripts.CommonServerData.Entries;
 using Jboy;
-using Jboy.Localization;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Jboy;
 using uLink;
-using Assets.Scripts.ServerLobby;
-using Assets.Scripts.ServerLobby.Entries;
 using Assets.Scripts.Utils.Common;
 using Assets.Scripts.CommonServerData.Entries;
 

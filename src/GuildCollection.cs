@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.ServerLobby;
-using Assets.Scripts.ServerLobby.Entries;
 using Jalvivio.Utils.Sockets;
 using Jboy;
 using uGameDB;

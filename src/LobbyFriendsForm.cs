@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using Assets.Scripts.Server;
 
 /// <summary>
 /// Friends panel for sending and receiving gifts. Friends come from the social network, are matched

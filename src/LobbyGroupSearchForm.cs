@@ -3,10 +3,10 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using Assets.Scripts.CommonServerData.Entries;
-using Assets.Scripts.CommonServerData.EntriesEnums;
 using System.Collections;
 using System.Collections.Generic;
 using System;
+using Assets.Scripts.Server;
 
 internal class LobbyGroupSearchForm : GuiForm
 {

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using ValneTo.DataBase;
-using ValneTo.Internal;
 
 class LobbyGuildTreasureForm : GuiForm
 {
@@ -130,7 +128,7 @@ class LobbyGuildTreasureForm : GuiForm
         }
     }
 
-    void OnGuildInfo(Data.Guild guild)
+    void OnGuildInfo(Guild guild)
     {
         // Cache the tax as the price so a later buy error can report the amount the player tried
         // to pay.

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 
 using System.Collections.Generic;
 
-using ValneTo.DataBase;
 
 
 

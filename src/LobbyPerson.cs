@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using Assets.Scripts.CommonServerData;
 using Assets.Scripts.CommonServerData.Entries;
-using ULobby.Common;
-using ULobby.Dao;
 using Jboy;
 using uLink;
-using ULobby.DaoMapper;
 using Assets.Scripts.Utils.Common;
 
 class LobbyPerson
@@ -144,7 +141,7 @@ class LobbyPerson
 		var item = serverDataCollection.GetItemById(HeadId) as ItemAccessory;
 		if (item != null)
 		{
-			if (item.TryTakeItem(this) != TakeItemResult.Ok)
+			if (item.TryTakeItem(this) != Errors.Success)
 			{
 				HeadId = -1;
 			}

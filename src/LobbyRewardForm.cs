@@ -1,10 +1,8 @@
-using Valdavio;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using TORMETIA;
 
 /// <summary>
 /// Reward screen shown after a match: fills XP, gold and gem bonus texts, animates them in

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Text;
-using Assets.Scripts.Common.Managers;
-using Assets.Scripts.CommonServerData.Comparers;
 using Assets.Scripts.CommonServerData.Entries;
 using UnityEngine;
 

@@ -1,9 +1,7 @@
-using Valdavio;
 
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using TORMETIA;
 
 /// <summary>
 /// Control settings screen; values are written back to config and saved only on Hide, and only when

@@ -157,7 +157,7 @@ internal class LobbySettingsForm : GuiForm
         ScrollHelper scrollHelper = Root.AddComponent<ScrollHelper>();
         // The scroll area covers the whole screen minus a band scaled by ScreenCoef; with
         // ScreenCoef 1.5 on a 1080-pixel screen the height is 1080 - 300 = 780.
-        scrollHelper.Initialize(this, new Rect(0, 0, Screen.width, Screen.height - 200 * config.ScreenCoef), false, null);
+        scrollHelper.Initialize(this, new Rect(0, 0, Screen.width, Screen.height - 200 * config.ScreenCoef), false, null, false);
     }
 
     /// <summary>

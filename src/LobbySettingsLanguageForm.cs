@@ -113,7 +113,7 @@ class LobbySettingsLanguageForm : GuiForm
         }
 
         ScrollHelper scrollHelper = Root.AddComponent<ScrollHelper>();
-        scrollHelper.Initialize(this, new Rect(0, 0, Screen.width, Screen.height - 200 * config.ScreenCoef), true, scroller);
+        scrollHelper.Initialize(this, new Rect(0, 0, Screen.width, Screen.height - 200 * config.ScreenCoef), true, scroller, true);
     }
 
     public override GuiElement GetFrame(int index)

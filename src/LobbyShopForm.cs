@@ -318,7 +318,7 @@ internal class LobbyShopForm : GuiForm
                 {
                     logger.Send("Sign: " + itemIndex + ":" + filters[itemIndex].Sign);
                 }
-                if (filters[itemIndex].Sign != AppSign.NONE)
+                if (filters[itemIndex].Sign != SignType.None)
                 {
                     // An existing sign is kept only if it already shows the same kind. Otherwise
                     // it is replaced.
@@ -600,7 +600,7 @@ internal class LobbyShopForm : GuiForm
                 if (item == null)
                     continue;
                 Utils.DestroySign(signFrames, item.SignGui, false);
-                if (item.Data.Sign != AppSign.NONE)
+                if (item.Data.Sign != SignType.None)
                 {
                     Utils.CreateSign(signFrames, item.SignGui, item.Data.Sign, formManager);
                 }

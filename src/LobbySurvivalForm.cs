@@ -1,10 +1,6 @@
 using System;
 using Assets.Scripts.CommonServerData.Entries;
-using Assets.Scripts.JupiterSimpleJSON;
 using Jboy;
-using Jboy.Core.App.Config;
-using Jboy.Core.App.Localization;
-using Jboy.Core.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,15 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Xml.Serialization;
 using System.Text.RegularExpressions;
-using GB;
-using GB.XmlProcess.DataControl;
-using GB.Language;
 
-using Facebook.MiniJSON;
 using System;
-using GB.MiniJSON;
-using GB.LitJSON;
-using GB.XmlProcess;
 internal class Locale 
 {
     private Dictionary<int, string>[] dict;

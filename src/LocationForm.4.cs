@@ -3,19 +3,12 @@ using UnityEngine;
 using UnityEngine.UI;
 using Assets.Scripts.CommonServerData;
 using Assets.Scripts.CommonServerData.Entries;
-using Facebook;
 using JetBrains.Annotations;
-using Notifications;
-using PersonPostProcessEffect;
-using uAchievements;
-using Validation;
 using Object = UnityEngine.Object;
 using System.Linq;
 using System.Collections.Generic;
-using StatsdClient;
 using System.Diagnostics;
 using Debug=UnityEngine.Debug;
-using Assets.Scripts.CommonServerData.Patrons;
 
 internal partial class LocationForm : GuiForm
 {

@@ -760,7 +760,7 @@ internal partial class LocationForm : GuiForm
 				return;
 			}
 
-			if (person.DamageReason != DamageObject.DamageReason.By_Bullet)
+			if (person.DamageReason != DamageReason.PrimaryWeapon)
 			{
 				return;
 			}

@@ -6,7 +6,6 @@ using UnityEngine.EventSystems;
 using Jboy;
 using System.Linq;
 using UnityEngine.Events;
-using StatsdClient;
 
 internal partial class LocationForm : GuiForm
 {

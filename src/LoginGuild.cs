@@ -1,5 +1,4 @@
 using Assets.Scripts.CommonServerData.Entries;
-using Assets.Scripts.ServerLobby.Entries;
 using Jboy;
 using uLink;
 

@@ -1,4 +1,3 @@
-using Assets.Scripts.Bird;
 using System;
 using System.Collections.Generic;
 using System.Xml;

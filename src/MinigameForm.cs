@@ -53,13 +53,6 @@ class MinigameForm : PersonGuiForm, IElementSelector {
 		WaitFinish
 	}
 
-	private enum ItemType
-	{
-		Item = 0,
-		Gold,
-		Gems
-	}
-
 	struct SlotInfo
 	{
 		public ItemType type;

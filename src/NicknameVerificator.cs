@@ -1,5 +1,3 @@
-using Boomlagoon.JSON;
-using Smart;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Assets.Scripts.CommonServerData;
 using Assets.Scripts;
-using EvtaZo.DataMiner;
 using System.Linq;
-using Draronor.Commons.Logging;
-using StatsdClient;
 
 
 /// <summary>

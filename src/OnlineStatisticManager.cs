@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Draronor.Commons.Logging;
 using Shooter.Transport.Protocol;
 
 /// <summary>

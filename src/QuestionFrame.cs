@@ -1,4 +1,3 @@
-using Assets.Scripts.CommonServerData.ArmoredJoystick;
 using UnityEngine;
 
 /// <summary>

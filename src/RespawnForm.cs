@@ -1034,7 +1034,7 @@ class RespawnForm : GuiForm
         if (networkManager != null)
         {
             networkManager.Form.OnBuyItemAnswer += OnBuyItemAnswer;
-            networkManager.Client.OnBuyItemRequest(id, isGold, true, isTutorial);
+            networkManager.Client.OnBuyItemRequest(id, isGold, true, isTutorial, false);
         }
     }
 
@@ -1079,7 +1079,7 @@ class RespawnForm : GuiForm
                     }
                 }
 
-                formManager.OnBuyError(errorCode, true, g > 0, g, p);
+                formManager.OnBuyError(errorCode, true, g > 0, g, p, true);
             }
         }
     }

@@ -697,7 +697,7 @@ internal class SelectGameModeForm : PersonGuiForm
                 }
             }
 
-            Utils.DestroySign(signFrames, sign);
+            Utils.DestroySign(signFrames, sign, false);
         }
     }
 
@@ -935,7 +935,7 @@ internal class SelectGameModeForm : PersonGuiForm
                     formManager.PlaySound("wrong_click");
                 }
 
-                formManager.OnBuyError(errorCode, false, tournamentMenuInfo.IsGold, tournamentMenuInfo.GoldPrice, tournamentMenuInfo.EmeraldPrice);
+                formManager.OnBuyError(errorCode, false, tournamentMenuInfo.IsGold, tournamentMenuInfo.GoldPrice, tournamentMenuInfo.EmeraldPrice, false);
                 tournamentMenuInfo.IsBuyRequested = false;
             }
         }

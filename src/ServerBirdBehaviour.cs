@@ -6,7 +6,6 @@ using Assets.Scripts.CommonServerData.Entries;
 using uLink;
 using UnityEngine;
 using UnityEngine.UI;
-using Utils;
 using Jboy;
 
 using NetworkView = uLink.NetworkView;

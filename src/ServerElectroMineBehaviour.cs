@@ -7,9 +7,7 @@ using uLink;
 using NetworkView = uLink.NetworkView;
 using NetworkViewID = uLink.NetworkViewID;
 
-using Assets.Scripts.CommonServerData.Configs;
 using Assets.Scripts.CommonServerData;
-using Assets.Scripts.CommonServerData.Bird;
 
 /// <summary>
 /// Electric mine: explodes in series on nearby enemies; the rank 1 variant then stays for a while

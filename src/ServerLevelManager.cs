@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.UI.Controls;
 
 class ServerLevelManager : LevelManager
 {
@@ -12,7 +11,7 @@ class ServerLevelManager : LevelManager
     /// </summary>
     public ServerLevelManager(IResourceManager resourceManager, EntityManager entityManager, NetworkManager networkManager, IPathBuilder pathBuilder,
         ILogger logger, AppConfig config, ServerDatabaseManager database, InstanceGameManager instManager, string levelName, CursorManager cursorManager, Profiler profiler, PlayerPersistentData playerData)
-        : base(resourceManager, entityManager, null, null, networkManager, pathBuilder, logger, config, cursorManager, profiler, false, null, playerData)
+        : base(resourceManager, entityManager, null, null, networkManager, pathBuilder, logger, config, cursorManager, profiler, false, null, playerData, null, null, null)
 	{
 		this.database = database;
 		this.levelName = levelName;
@@ -45,7 +44,7 @@ class ServerLevelManager : LevelManager
 		net.OnReady -= OnConfigReady;
 		net.OnError -= OnConfigError;
 
-		net.RegisterStage(LoadingStage.Server);
+		net.RegisterStage(LoadingStage.Server, null);
 	}
 
 	private void OnConfigError(object sender, EventArgs e)
@@ -65,9 +64,9 @@ class ServerLevelManager : LevelManager
 			true,
 			database,
             this.instGameManager,
-            this.networkManager);
+            this.networkManager, null, this.Logger, null, this.config);
 
-		this.loader.StartLoading(levelName, false);
+		this.loader.StartLoading(levelName, false, null);
 
 		// The level starts loading before the camera is told it is running as a server.
 		var cameraBehaviour = FindBehaviour(BehaviourType.Camera) as CameraBehaviour;

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Xml;
-using Jalvivio.Plugins;
-using Jboy.Core.Utils;
 using uLink;
 using UnityEngine;
 using uGameDB;
@@ -3000,7 +2998,7 @@ class ServerLobbyManager : MonoBehaviour
     internal void NotifyAboutBuyPremium(LobbyLogin login)
     {
         bool isNew;
-        int seconds = login.PremiumSeconds(out isNew);
+        long seconds = login.PremiumSeconds(out isNew);
         SendRpc("BuyPremium", login.player, seconds);
     }
     

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Assets.Scripts.CommonServerData;
 using Assets.Scripts.CommonServerData.Entries;
 using Assets.Scripts.InstanceServer;
+using soldalio.raldedor.PlayServer;
 using UnityEngine;
 using uLink;
 using NetworkView = uLink.NetworkView;
@@ -531,7 +532,7 @@ internal class ServerPersonBehaviour : INetworkPersonBehaviour
 		SendQuests();
 		SendRunSpeed();
 		SendReloadSpeed();
-		GameStatistics.Instance.SendCanRemove(LoginId, bSend: false);
+		GameStatistics.Instance.SendCanRemove(LoginId, false);
 	}
 
 	private void SendRunSpeed()

@@ -6,6 +6,7 @@ using UnityEngine;
 using Assets.Scripts.CommonServerData;
 using Assets.Scripts.CommonServerData.Entries;
 using Assets.Scripts.InstanceServer;
+using soldalio.raldedor.PlayServer;
 using MonoBehaviour = uLink.MonoBehaviour;
 using Network = uLink.Network;
 using NetworkConnectionError = uLink.NetworkConnectionError;

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
+using Assets.Scripts.Server;
 
 class Settings
 {

@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
 using Jboy;
+using Assets.Scripts.Server;
 
 class ShareWithFriendsForm : GuiForm
 {

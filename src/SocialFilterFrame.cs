@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using Assets.Scripts.Server;
 /// <summary>
 /// Tile for one social filter; ToggleGroup must be assigned after InitFormControls has found the
 /// toggle, or no listener is attached.

@@ -1,4 +1,3 @@
-using Lug2;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using uLink;
 using UnityEngine;
+using Assets.Scripts.Server;
 
 internal class StandaloneSocialNetwork : ISocialNetwork
 {

@@ -3,16 +3,10 @@ using System.Collections.Generic;
 using System;
 using System.Reflection;
 using Assets.Scripts.InstanceServer;
-using Assets.Scripts.InstanceServer.Log;
-using Assets.Scripts.Common;
-using Valdavio;
 using ICSharpCode.SharpZipLib.Zip;
-using FentaTix.Supports;
-using Assets.Scripts.Servers.Logging;
-using ValdavioBot;
 using System.Timers;
-using Assets.Scripts.Common.Managers;
 using uLink;
+using MonoBehaviour = UnityEngine.MonoBehaviour;
 
 
 

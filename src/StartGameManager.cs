@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Controller;
-using Assets.Scripts.UI.Windows.Lobby;
 using System.Reflection;
 using Assets.Scripts.Utils;
-using Assets.Scripts.Api;
 
 
 [Obfuscation(Exclude = true, ApplyToMembers = false)]

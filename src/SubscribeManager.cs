@@ -3,7 +3,6 @@ using uLink;
 using System;
 using System.Linq;
 using Assets.Scripts.CommonServerData.Entries;
-using EntryCollections;
 
 class SubscribeManager : IGameManager
 {
@@ -1559,6 +1558,7 @@ class SubscribeManager : IGameManager
     public enum GameRankingType
     {
         Rank = 1,
-        Efficiency
+        Efficiency,
+        Reputation
     }
 }

@@ -78,7 +78,7 @@ class TeamFrame : GuiFrame
                 nameText.text = value.login.FullPersonName;
                 if (localizationManager != null)
                 {
-                    rankText.text = localizationManager.MessageTemplatesStorage.getRankTitle(value.login.Person.Rank);
+                    rankText.text = localizationManager.MessageTemplatesStorage.getRankTitle((uint)value.login.Person.Rank);
                 }
                 // Team -1 shows the neutral background, 1 the friend one and 2 the enemy one. Any
                 // other team id leaves the backgrounds as they were.

@@ -1,13 +1,10 @@
-using Assets.Scripts.UI._2D;
 using System;
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
 using System.Linq;
 using UnityEngine.UI;
-using Assets.Scripts.Common;
 using Assets.Scripts.CommonServerData;
-using Assets.Scripts.CommonServerData.Info;
 using Assets.Scripts.CommonServerData.Entries;
 
 class TopForm : GuiForm

@@ -1,3 +1,4 @@
+using Assets.Scripts.Server;
 internal class UniversalSocialNetwork : ISocialNetwork
 {
     private WebSocialNetwork web;

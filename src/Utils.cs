@@ -107,7 +107,7 @@ static class Utils
 		}
 	}
 
-    public static string getDateTime(int timeSec, bool days, bool hours, bool minutes, bool seconds, bool showZero)
+    public static string getDateTime(int timeSec, bool days = true, bool hours = true, bool minutes = true, bool seconds = true, bool showZero = true)
     {
         return getDateTime(timeSec, days, hours, minutes, seconds, showZero, false);
     }

@@ -2,6 +2,15 @@ using UnityEngine;
 
 internal class VibrationManager
 {
+    /// <summary>
+    /// Vibration effect ids for gameplay events, passed to Play(int). Explosion is the id
+    /// PersonDataReceiver plays through PlayExplosion.
+    /// </summary>
+    public static class Gameplay
+    {
+        public const int Explosion = 77;
+    }
+
     private bool playLowHealth;
     private bool playExplosion;
     private bool playHealing;
@@ -44,7 +53,7 @@ internal class VibrationManager
         return false;
     }
 
-    public void Stop(bool allVibration)
+    public void Stop(bool allVibration = false)
     {
         if (allVibration || (!playLowHealth && !playExplosion && !playHealing))
         {

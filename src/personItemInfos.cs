@@ -107,7 +107,7 @@ internal class personItemInfos
 
 	public override string ToString()
 	{
-		string text = string.Concat(new object[8] { "Login : ", loginid, ", Person : ", personType, ", HPElixir (", hp_elixir_id, " : ", hp_elixir_count, ")" });
+		string text = string.Concat(new object[9] { "Login : ", loginid, ", Person : ", personType, ", HPElixir (", hp_elixir_id, " : ", hp_elixir_count, ")" });
 		text = text + ", EnergyElixir (" + energy_elixir_id + " : " + energy_elixir_count + ")";
 		text = text + ", Equip (" + equip_id + " : " + equip_count + ")";
 		text = text + ", selected_ammo_id = " + selected_ammo_id;

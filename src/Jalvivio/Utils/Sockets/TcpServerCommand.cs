@@ -90,7 +90,7 @@ namespace Jalvivio.Utils.Sockets
 
             if (this.ByteParams == null)
             {
-                this.ByteParams = new byte[this.ByteParamsCapacity];
+                this.ByteParams = new byte[ByteParamsCapacity];
             }
 
             int logOffset;

@@ -1,14 +1,8 @@
 namespace soldalio.raldedor.PlayServer
 {
-    using soldalio.raldedor;
+    using Assets.Scripts.InstanceServer;
+    using Assets.Scripts.CommonServerData;
     using Assets.Scripts.Server;
-    using com.rennotor.client;
-    using Common;
-    using CommonServerData;
-    using Core;
-    using Debugging;
-    using I2.Loc;
-    using InstanceServer;
     using uLink;
     using System;
     using System.Collections;
@@ -125,7 +119,7 @@ internal class ServerStartGameManager : StartGameManager
 
         // InstanceEvents is initialised, and the static game type is set, before
         // gameTypeManager.Init runs. gameType comes from the "-gameType" argument read in Awake.
-        soldalio.raldedor.InstanceEvents.Init();
+        InstanceEvents.Init();
         GameTypeManager gameTypeManager = GameTypeManager.GetGameTypeManager(gameType, logger, instanceGameManager);
         GameTypeManager.intance = gameTypeManager;
         GameTypeManager.CurrentGameType = gameType;

@@ -208,7 +208,7 @@ namespace Assets.Scripts.CommonServerData.Entries
                         AddBonus(i, (Stats)keyPair.Key, keyPair.Value);
         }
 
-        internal int GetBonusValue(Stats stat, int upLevel)
+        internal int GetBonusValue(Stats stat, int upLevel = 0)
         {
             if (!Bonuses.ContainsKey(upLevel))
                 return 0;

@@ -1,0 +1,41 @@
+/// <summary>
+/// Kind of an entity behaviour (IBehaviour.Type); an entity holds at most one behaviour of each
+/// kind, and behaviours decide by kind which others may interrupt them.
+/// </summary>
+public enum BehaviourType
+{
+    Stand,
+    Move,
+    Rotate,
+    Jump,
+    LongJump,
+    Gravity,
+    Attack,
+    ExtraAttack,
+    Aim,
+    Reload,
+    Weapon,
+    Ammo,
+    Death,
+    Hit,
+    Reaction,
+    Stun,
+    KnockDown,
+    Camera,
+    Occlusion,
+    Highlight,
+    HandLayer,
+    FollowPlatform,
+    UiObserver,
+    Booster,
+    Hologram,
+    Turret,
+    RocketBird,
+    ShotBird,
+    PlasmaBird,
+    MineBird,
+    MinigameBird,
+    LobbyBird,
+    Lobby,
+    StupidBot,
+}

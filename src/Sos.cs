@@ -14,11 +14,6 @@ internal static class Sos
     private static UdpClient client;
     private static IPEndPoint target;
 
-    public static bool Enabled
-    {
-        get { lock (sync) { return client != null; } }
-    }
-
     /// <summary>
     /// Points the sink at host:port when enabled is true; otherwise closes it.
     /// </summary>
@@ -55,7 +50,7 @@ internal static class Sos
         }
     }
 
-    public static void Close()
+    private static void Close()
     {
         lock (sync)
         {

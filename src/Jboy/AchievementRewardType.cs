@@ -1,5 +1,3 @@
-using Assets.Scripts.CommonServerData.Entries;
-
 namespace Jboy
 {
 	/// <summary>

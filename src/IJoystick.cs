@@ -66,7 +66,14 @@ abstract class IJoystick : MonoBehaviour
     public abstract bool BeginTouch();
     public abstract void EndTouch();
     public abstract void UpdateTouchZone();
-    protected abstract Vector2 ComputePosition(float x, float y);
+
+    /// <summary>
+    /// The point relative to the zone centre, in zone sizes.
+    /// </summary>
+    protected virtual Vector2 ComputePosition(float x, float y)
+    {
+        return new Vector2((x - touchZone.center.x) / touchZone.width, (y - touchZone.center.y) / touchZone.height);
+    }
 
     public bool ZoneContains(Vector2 point)
     {

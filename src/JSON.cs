@@ -42,7 +42,7 @@ internal static class JSON
         }
         if (value is string || value is char)
         {
-            WriteString(value.ToString(), sb);
+            JsonText.AppendString(sb, value.ToString());
             return true;
         }
         if (value is bool)
@@ -62,7 +62,7 @@ internal static class JSON
             {
                 return false;
             }
-            sb.Append(d.ToString("R", CultureInfo.InvariantCulture));
+            JsonText.AppendNumber(sb, d);
             return true;
         }
         if (value is sbyte || value is byte || value is short || value is ushort || value is int
@@ -83,7 +83,7 @@ internal static class JSON
                     sb.Append(',');
                 }
                 first = false;
-                WriteString(Convert.ToString(entry.Key, CultureInfo.InvariantCulture), sb);
+                JsonText.AppendString(sb, Convert.ToString(entry.Key, CultureInfo.InvariantCulture));
                 sb.Append(':');
                 if (!Encode(entry.Value, sb))
                 {
@@ -114,35 +114,6 @@ internal static class JSON
             return true;
         }
         return false;
-    }
-
-    private static void WriteString(string s, StringBuilder sb)
-    {
-        sb.Append('"');
-        foreach (char c in s)
-        {
-            switch (c)
-            {
-                case '"': sb.Append("\\\""); break;
-                case '\\': sb.Append("\\\\"); break;
-                case '\b': sb.Append("\\b"); break;
-                case '\f': sb.Append("\\f"); break;
-                case '\n': sb.Append("\\n"); break;
-                case '\r': sb.Append("\\r"); break;
-                case '\t': sb.Append("\\t"); break;
-                default:
-                    if (c < ' ')
-                    {
-                        sb.Append("\\u").Append(((int)c).ToString("x4"));
-                    }
-                    else
-                    {
-                        sb.Append(c);
-                    }
-                    break;
-            }
-        }
-        sb.Append('"');
     }
 
     private class Parser
@@ -211,27 +182,15 @@ internal static class JSON
 
         private bool Match(string word)
         {
-            if (string.CompareOrdinal(text, pos, word, 0, word.Length) == 0)
-            {
-                pos += word.Length;
-                return true;
-            }
-            return false;
+            return JsonText.TryReadWord(text, ref pos, word);
         }
 
         private bool TryParseObject(out object value)
         {
             value = null;
             Hashtable table = new Hashtable();
-            pos++;
-            SkipWhitespace();
-            if (pos < text.Length && text[pos] == '}')
-            {
-                pos++;
-                value = table;
-                return true;
-            }
-            while (true)
+            bool closed = TryParseOpen('}');
+            while (!closed)
             {
                 SkipWhitespace();
                 string key;
@@ -251,39 +210,21 @@ internal static class JSON
                     return false;
                 }
                 table[key] = item;
-                SkipWhitespace();
-                if (AtEnd)
+                if (!TryParseNext('}', out closed))
                 {
                     return false;
                 }
-                if (text[pos] == ',')
-                {
-                    pos++;
-                    continue;
-                }
-                if (text[pos] == '}')
-                {
-                    pos++;
-                    value = table;
-                    return true;
-                }
-                return false;
             }
+            value = table;
+            return true;
         }
 
         private bool TryParseArray(out object value)
         {
             value = null;
             ArrayList list = new ArrayList();
-            pos++;
-            SkipWhitespace();
-            if (pos < text.Length && text[pos] == ']')
-            {
-                pos++;
-                value = list;
-                return true;
-            }
-            while (true)
+            bool closed = TryParseOpen(']');
+            while (!closed)
             {
                 object item;
                 if (!TryParseValue(out item))
@@ -291,86 +232,68 @@ internal static class JSON
                     return false;
                 }
                 list.Add(item);
-                SkipWhitespace();
-                if (AtEnd)
+                if (!TryParseNext(']', out closed))
                 {
                     return false;
                 }
-                if (text[pos] == ',')
-                {
-                    pos++;
-                    continue;
-                }
-                if (text[pos] == ']')
-                {
-                    pos++;
-                    value = list;
-                    return true;
-                }
+            }
+            value = list;
+            return true;
+        }
+
+        /// <summary>
+        /// Steps over the opening '{' or '['; true when the close char follows at once (an empty
+        /// object or array), which is stepped over too.
+        /// </summary>
+        private bool TryParseOpen(char close)
+        {
+            pos++;
+            SkipWhitespace();
+            if (pos < text.Length && text[pos] == close)
+            {
+                pos++;
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// After an item of an object or array: steps over the ',' before the next item, or over the
+        /// close char (closed is then true); false when neither follows.
+        /// </summary>
+        private bool TryParseNext(char close, out bool closed)
+        {
+            closed = false;
+            SkipWhitespace();
+            if (AtEnd)
+            {
                 return false;
             }
+            if (text[pos] == ',')
+            {
+                pos++;
+                return true;
+            }
+            if (text[pos] == close)
+            {
+                pos++;
+                closed = true;
+                return true;
+            }
+            return false;
         }
 
         private bool TryParseString(out string value)
         {
-            value = null;
-            StringBuilder sb = new StringBuilder();
-            pos++;
-            while (pos < text.Length)
-            {
-                char c = text[pos++];
-                if (c == '"')
-                {
-                    value = sb.ToString();
-                    return true;
-                }
-                if (c != '\\')
-                {
-                    sb.Append(c);
-                    continue;
-                }
-                if (pos >= text.Length)
-                {
-                    return false;
-                }
-                char e = text[pos++];
-                switch (e)
-                {
-                    case '"': sb.Append('"'); break;
-                    case '\\': sb.Append('\\'); break;
-                    case '/': sb.Append('/'); break;
-                    case 'b': sb.Append('\b'); break;
-                    case 'f': sb.Append('\f'); break;
-                    case 'n': sb.Append('\n'); break;
-                    case 'r': sb.Append('\r'); break;
-                    case 't': sb.Append('\t'); break;
-                    case 'u':
-                        int code;
-                        if (pos + 4 > text.Length
-                            || !int.TryParse(text.Substring(pos, 4), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out code))
-                        {
-                            return false;
-                        }
-                        sb.Append((char)code);
-                        pos += 4;
-                        break;
-                    default:
-                        return false;
-                }
-            }
-            return false;
+            string error;
+            return JsonText.TryReadString(text, ref pos, out value, out error);
         }
 
         private bool TryParseNumber(out object value)
         {
             value = null;
-            int start = pos;
-            while (pos < text.Length && "+-0123456789.eE".IndexOf(text[pos]) >= 0)
-            {
-                pos++;
-            }
             double number;
-            if (!double.TryParse(text.Substring(start, pos - start), NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+            if (!JsonText.TryReadNumber(text, ref pos, out number))
             {
                 return false;
             }

@@ -74,11 +74,6 @@ class JumpJoystick : IJoystick
         Release();
     }
 
-    protected override Vector2 ComputePosition(float x, float y)
-    {
-        return new Vector2((x - touchZone.center.x) / touchZone.width, (y - touchZone.center.y) / touchZone.height);
-    }
-
     private void Press(Vector2 point)
     {
         pressed = true;

@@ -109,6 +109,6 @@ class LookTouchPad : IJoystick
     {
         if (touchZone.width <= 0 || touchZone.height <= 0)
             return Vector2.zero;
-        return new Vector2((x - touchZone.center.x) / touchZone.width, (y - touchZone.center.y) / touchZone.height);
+        return base.ComputePosition(x, y);
     }
 }

@@ -1,6 +1,4 @@
 using System;
-using System.Globalization;
-using System.Text;
 
 namespace Jboy
 {
@@ -213,73 +211,25 @@ namespace Jboy
 
 		private bool TryWord(string word)
 		{
-			if (string.CompareOrdinal(text, pos, word, 0, word.Length) == 0)
-			{
-				pos += word.Length;
-				return true;
-			}
-			return false;
+			return JsonText.TryReadWord(text, ref pos, word);
 		}
 
 		private string ParseString()
 		{
-			StringBuilder sb = new StringBuilder();
-			pos++;
-			while (pos < text.Length)
+			string value;
+			string error;
+			if (!JsonText.TryReadString(text, ref pos, out value, out error))
 			{
-				char c = text[pos++];
-				if (c == '"')
-				{
-					return sb.ToString();
-				}
-				if (c != '\\')
-				{
-					sb.Append(c);
-					continue;
-				}
-				if (pos >= text.Length)
-				{
-					break;
-				}
-				char e = text[pos++];
-				switch (e)
-				{
-					case '"': sb.Append('"'); break;
-					case '\\': sb.Append('\\'); break;
-					case '/': sb.Append('/'); break;
-					case 'b': sb.Append('\b'); break;
-					case 'f': sb.Append('\f'); break;
-					case 'n': sb.Append('\n'); break;
-					case 'r': sb.Append('\r'); break;
-					case 't': sb.Append('\t'); break;
-					case 'u':
-						int code;
-						if (pos + 4 > text.Length
-							|| !int.TryParse(text.Substring(pos, 4), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out code))
-						{
-							throw Error("\\u escape");
-						}
-						sb.Append((char)code);
-						pos += 4;
-						break;
-					default:
-						throw Error("escape");
-				}
+				throw Error(error);
 			}
-			throw Error("end of string");
+			return value;
 		}
 
 		private double ParseNumber()
 		{
-			int start = pos;
-			while (pos < text.Length && "+-0123456789.eE".IndexOf(text[pos]) >= 0)
-			{
-				pos++;
-			}
 			double number;
-			if (!double.TryParse(text.Substring(start, pos - start), NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+			if (!JsonText.TryReadNumber(text, ref pos, out number))
 			{
-				pos = start;
 				throw Error("number");
 			}
 			return number;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Globalization;
 using System.Text;
 
 namespace Jboy
@@ -44,7 +43,7 @@ namespace Jboy
 		public void WritePropertyName(string name)
 		{
 			BeginValue();
-			AppendString(name);
+			JsonText.AppendString(sb, name);
 			sb.Append(':');
 			afterPropertyName = true;
 		}
@@ -61,14 +60,14 @@ namespace Jboy
 			}
 			else
 			{
-				AppendString(value);
+				JsonText.AppendString(sb, value);
 			}
 		}
 
 		public void WriteNumber(double value)
 		{
 			BeginValue();
-			sb.Append(value.ToString("R", CultureInfo.InvariantCulture));
+			JsonText.AppendNumber(sb, value);
 		}
 
 		public void WriteBoolean(bool value)
@@ -97,35 +96,6 @@ namespace Jboy
 				}
 				firstItem.Push(false);
 			}
-		}
-
-		private void AppendString(string s)
-		{
-			sb.Append('"');
-			foreach (char c in s)
-			{
-				switch (c)
-				{
-					case '"': sb.Append("\\\""); break;
-					case '\\': sb.Append("\\\\"); break;
-					case '\b': sb.Append("\\b"); break;
-					case '\f': sb.Append("\\f"); break;
-					case '\n': sb.Append("\\n"); break;
-					case '\r': sb.Append("\\r"); break;
-					case '\t': sb.Append("\\t"); break;
-					default:
-						if (c < ' ')
-						{
-							sb.Append("\\u").Append(((int)c).ToString("x4"));
-						}
-						else
-						{
-							sb.Append(c);
-						}
-						break;
-				}
-			}
-			sb.Append('"');
 		}
 	}
 }

@@ -51,6 +51,15 @@ namespace UnityEngine
 			}
 		}
 
+		// A prefab read from a view file is an asset: it is kept out of the scene's object list.
+		internal void RemoveFromScene()
+		{
+			lock (s_live)
+			{
+				s_live.Remove(this);
+			}
+		}
+
 		// Every GameObject not destroyed, in creation order.
 		public static GameObject[] AllLive()
 		{

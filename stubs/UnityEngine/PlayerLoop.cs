@@ -41,6 +41,9 @@ namespace UnityEngine
 			public bool Cancelled;
 		}
 
+		// Runs each frame after Start and before FixedUpdate/Update (the uLink stand-in handles its network messages here).
+		internal static event Action BeforeUpdate;
+
 		// Set by Application.Quit; the player program stops its loop when it is set.
 		public static bool QuitRequested { get; internal set; }
 
@@ -99,6 +102,10 @@ namespace UnityEngine
 					b.m_started = true;
 					Messages.Send(b, "Start");
 				}
+			}
+			if (BeforeUpdate != null)
+			{
+				BeforeUpdate();
 			}
 			live = ActiveBehaviours();
 			Send(live, "FixedUpdate");

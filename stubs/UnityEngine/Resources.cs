@@ -23,6 +23,10 @@ namespace UnityEngine
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			string basePath = Path.Combine(Root, path.Replace('/', Path.DirectorySeparatorChar));
+			if (File.Exists(basePath + ".prefab") && systemTypeInstance.IsAssignableFrom(typeof(GameObject)))
+			{
+				return ViewReader.LoadPrefab(basePath + ".prefab", Path.GetFileName(path));
+			}
 			foreach (string ext in s_textExtensions)
 			{
 				string file = basePath + ext;
@@ -95,9 +99,15 @@ namespace UnityEngine
 
 		public Object mainAsset { get; private set; }
 
-		// The bytes of a bundle load as one text asset, its main asset.
+		internal List<string> m_scenes = new List<string>();
+
+		// A view file loads as its scenes and assets (ViewReader); other bytes load as one text asset, the main asset.
 		public static AssetBundle CreateFromMemoryImmediate(byte[] binary)
 		{
+			if (binary != null && ViewReader.IsView(binary))
+			{
+				return ViewReader.ReadBundle(binary);
+			}
 			TextAsset main = new TextAsset(binary ?? new byte[0]);
 			main.name = "main";
 			return new AssetBundle(main, null);
@@ -156,6 +166,11 @@ namespace UnityEngine
 			}
 			m_assets.Clear();
 			mainAsset = null;
+			foreach (string scene in m_scenes)
+			{
+				SceneManagement.SceneManager.UnregisterScene(scene);
+			}
+			m_scenes.Clear();
 		}
 	}
 }

@@ -35,7 +35,23 @@ namespace UnityEngine.SceneManagement
 		// The player program registers each scene (in build order) with the action that makes its objects.
 		public static void RegisterScene(string name, Action build)
 		{
+			int index = IndexOf(name);
+			if (index >= 0)
+			{
+				s_scenes[index] = new KeyValuePair<string, Action>(name, build);
+				return;
+			}
 			s_scenes.Add(new KeyValuePair<string, Action>(name, build));
+		}
+
+		// A scene bundle's scenes can no longer be loaded once the bundle is unloaded.
+		internal static void UnregisterScene(string name)
+		{
+			int index = IndexOf(name);
+			if (index >= 0)
+			{
+				s_scenes.RemoveAt(index);
+			}
 		}
 
 		internal static bool HasScene(string name)

@@ -100,10 +100,9 @@ namespace uLink
 	}
 
 	/// <summary>
-	/// An RPC goes to the peers that its target names; the part addressed to this process
-	/// (RPCMode.Server on the server, All modes) is dispatched here by name to the [RPC] methods
-	/// of this object's components. Peers other than this process get nothing until the message
-	/// transport exists (Network has no remote connections yet).
+	/// An RPC goes to the peers that its target names (see Network.SendRPC for the routing) and
+	/// is dispatched there, and here when this process is among the targets, by name to the
+	/// [RPC] methods of the components of the object whose NetworkView has the same view id.
 	/// </summary>
 	public class NetworkView : NetworkViewBase
 	{
@@ -113,36 +112,7 @@ namespace uLink
 			{
 				return;
 			}
-			bool toSelf;
-			List<NetworkPlayer> remote = new List<NetworkPlayer>();
-			switch (mode)
-			{
-				case RPCMode.Server:
-					toSelf = Network.isServer;
-					if (!Network.isServer)
-					{
-						remote.Add(NetworkPlayer.server);
-					}
-					break;
-				case RPCMode.All:
-				case RPCMode.AllBuffered:
-					toSelf = true;
-					remote.AddRange(Network.connections);
-					break;
-				default:
-					toSelf = false;
-					remote.AddRange(Network.connections);
-					break;
-			}
-			if (mode == RPCMode.AllBuffered || mode == RPCMode.OthersBuffered)
-			{
-				Network.BufferRPC(Network.player, viewID, rpcName, args);
-			}
-			Network.SendRPC(remote, this, rpcName, args);
-			if (toSelf)
-			{
-				RPCDispatcher.Invoke(gameObject, rpcName, args, new NetworkMessageInfo(Network.player, this));
-			}
+			Network.SendRPC(this, rpcName, mode, args);
 		}
 
 		public void RPC(string rpcName, NetworkPlayer target, params object[] args)
@@ -151,12 +121,7 @@ namespace uLink
 			{
 				return;
 			}
-			if (target == Network.player)
-			{
-				RPCDispatcher.Invoke(gameObject, rpcName, args, new NetworkMessageInfo(Network.player, this));
-				return;
-			}
-			Network.SendRPC(new[] { target }, this, rpcName, args);
+			Network.SendRPC(this, rpcName, target, args);
 		}
 
 		public void RPC<T>(string rpcName, NetworkPlayer target, T arg)

@@ -37,20 +37,34 @@ namespace Assets.Scripts.Utils.Common
 
         public static int getInt(XmlNode node, string name, int defaultValue)
         {
-            int result;
-            string value = getAttribute(node, name);
-            if (value != null && int.TryParse(value.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out result))
-            {
-                return result;
-            }
-            return defaultValue;
+            return getValue(node, name, defaultValue, tryParseInt);
         }
 
         public static float getFloat(XmlNode node, string name, float defaultValue)
         {
-            float result;
+            return getValue(node, name, defaultValue, tryParseFloat);
+        }
+
+        private delegate bool TryParse<T>(string text, out T value);
+
+        private static bool tryParseInt(string text, out int value)
+        {
+            return int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
+        }
+
+        private static bool tryParseFloat(string text, out float value)
+        {
+            return float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+        }
+
+        /// <summary>
+        /// The trimmed attribute read by parse; defaultValue when it is missing or unreadable.
+        /// </summary>
+        private static T getValue<T>(XmlNode node, string name, T defaultValue, TryParse<T> parse)
+        {
+            T result;
             string value = getAttribute(node, name);
-            if (value != null && float.TryParse(value.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out result))
+            if (value != null && parse(value.Trim(), out result))
             {
                 return result;
             }
@@ -138,25 +152,21 @@ namespace Assets.Scripts.Utils.Common
         /// </summary>
         public static List<int> ConvertToList(string value)
         {
-            List<int> result = new List<int>();
-            foreach (string item in ConvertToStringList(value))
-            {
-                int number;
-                if (int.TryParse(item, NumberStyles.Integer, CultureInfo.InvariantCulture, out number))
-                {
-                    result.Add(number);
-                }
-            }
-            return result;
+            return convertToList<int>(value, tryParseInt);
         }
 
         public static List<float> ConvertToFloatList(string value)
         {
-            List<float> result = new List<float>();
+            return convertToList<float>(value, tryParseFloat);
+        }
+
+        private static List<T> convertToList<T>(string value, TryParse<T> parse)
+        {
+            List<T> result = new List<T>();
             foreach (string item in ConvertToStringList(value))
             {
-                float number;
-                if (float.TryParse(item, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+                T number;
+                if (parse(item, out number))
                 {
                     result.Add(number);
                 }
@@ -176,8 +186,8 @@ namespace Assets.Scripts.Utils.Common
                 int key;
                 int number;
                 if (pair.Length == 2
-                    && int.TryParse(pair[0].Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out key)
-                    && int.TryParse(pair[1].Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out number))
+                    && tryParseInt(pair[0].Trim(), out key)
+                    && tryParseInt(pair[1].Trim(), out number))
                 {
                     result[key] = number;
                 }

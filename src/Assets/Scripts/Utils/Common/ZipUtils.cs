@@ -1,7 +1,7 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Text;
+using Jalvivio.Common.Utils.Zlib;
 
 namespace Assets.Scripts.Utils.Common
 {
@@ -27,7 +27,7 @@ namespace Assets.Scripts.Utils.Common
         private static byte[] Inflate(byte[] packed)
         {
             using (MemoryStream input = new MemoryStream(packed))
-            using (ZLibStream inflater = new ZLibStream(input, CompressionMode.Decompress))
+            using (ZInputStream inflater = new ZInputStream(input))
             using (MemoryStream output = new MemoryStream(packed.Length * 4))
             {
                 inflater.CopyTo(output);

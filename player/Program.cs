@@ -1,0 +1,305 @@
+// The player program: does the Unity player's part for the lobby, instance, client and bot programs.
+// It makes the scene objects the code finds by name, adds the start class, runs frames until
+// Application.Quit and, for the client, plays the person's part on standard input and output.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+internal static class Program
+{
+    private static readonly ConcurrentQueue<string> typed = new ConcurrentQueue<string>();
+    private static readonly List<KeyCode> held = new List<KeyCode>();
+
+    // dotnet run --project player -- lobby|instance|client|bot [command line]. The code reads its
+    // flags itself from Environment.GetCommandLineArgs(), which already holds this command line.
+    private static int Main(string[] args)
+    {
+        string program = args.Length > 0 ? args[0] : string.Empty;
+        if (program != "lobby" && program != "instance" && program != "client" && program != "bot")
+        {
+            Console.Error.WriteLine("usage: Player lobby|instance|client|bot [command line]");
+            return 2;
+        }
+
+        // Game.csproj ships src/Assets/StreamingAssets and Resources under Assets/ next to the
+        // program, where the engine stand-in looks by default; the run's own files (PlayerPrefs,
+        // downloads, device id) go to run/<program> unless the environment names another folder.
+        // The client is the Android build.
+        Default("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Directory.GetCurrentDirectory(), "run", program));
+        if (program == "client")
+        {
+            Default("UNITY_PLATFORM", "Android");
+        }
+        Debug.Log("Player " + program + ": streamingAssetsPath=" + Application.streamingAssetsPath + " persistentDataPath=" + Application.persistentDataPath);
+
+        MakeScene(program);
+
+        Console.CancelKeyPress += (s, e) => { e.Cancel = true; Application.Quit(); };
+        if (program == "client")
+        {
+            Thread reader = new Thread(ReadInput) { IsBackground = true };
+            reader.Start();
+        }
+
+        while (!PlayerLoop.QuitRequested)
+        {
+            DateTime frameStart = DateTime.UtcNow;
+            string line;
+            while (typed.TryDequeue(out line))
+            {
+                Do(line);
+            }
+            PlayerLoop.RunFrame();
+            foreach (KeyCode key in held)
+            {
+                Input.ReleaseKey(key);
+            }
+            held.Clear();
+            int rate = Application.targetFrameRate > 0 ? Application.targetFrameRate : 60;
+            TimeSpan rest = TimeSpan.FromSeconds(1.0 / rate) - (DateTime.UtcNow - frameStart);
+            if (rest > TimeSpan.Zero)
+            {
+                Thread.Sleep(rest);
+            }
+        }
+        PlayerLoop.SendToAll("OnApplicationQuit");
+        return 0;
+    }
+
+    private static void Default(string variable, string value)
+    {
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(variable)))
+        {
+            Environment.SetEnvironmentVariable(variable, value);
+        }
+    }
+
+    // The scene of each program: the shipped view Resources/Scenes/<program> when there is one
+    // (its objects appear at the end of a frame, as a loaded scene does), then the objects the code
+    // looks up by name that the view lacks, then the start class.
+    private static void MakeScene(string program)
+    {
+        TextAsset view = Resources.Load<TextAsset>("Scenes/" + program);
+        if (view != null)
+        {
+            AssetBundle.CreateFromMemoryImmediate(view.bytes);
+            UnityEngine.SceneManagement.SceneManager.LoadScene(program, UnityEngine.SceneManagement.LoadSceneMode.Additive);
+            PlayerLoop.RunFrame();
+        }
+        GameObject camera = Ensure("Main Camera", typeof(Camera), typeof(AudioListener));
+        camera.tag = "MainCamera";
+
+        if (program == "lobby")
+        {
+            Ensure("ServerLobbyManager", typeof(uLink.NetworkView), typeof(ServerLobbyManager));
+            return;
+        }
+
+        Ensure("NetworkPrototype");
+        Ensure("NetworkInstances");
+        Ensure("SharedData", typeof(SharedGameData));
+        if (program == "instance")
+        {
+            camera.AddComponent<uLinkStatisticsGUI>();
+            Ensure("Network", typeof(uLink.NetworkView), typeof(ServerRpcListener));
+            Ensure("ServerStartGameManager", typeof(soldalio.raldedor.PlayServer.ServerStartGameManager));
+            return;
+        }
+
+        Ensure("Network", typeof(uLink.NetworkView), typeof(ClientRpcListener));
+        Ensure("LobbyClient", typeof(uLink.NetworkView), typeof(LobbyRpcListener));
+        if (program == "bot")
+        {
+            Ensure("StartBotManager", typeof(StartBotManager));
+            return;
+        }
+
+        camera.AddComponent<GameAnalytics>();
+        Ensure("ObjectsPool");
+        Ensure("LoadingRoot");
+        Ensure("Canvas", typeof(RectTransform), typeof(Canvas));
+        Ensure("EventSystem", typeof(EventSystem));
+        Ensure("StartGameManager", typeof(StartGameManager), typeof(ClientTransportManager));
+    }
+
+    // The named scene object with the given components, made or completed.
+    private static GameObject Ensure(string name, params Type[] components)
+    {
+        GameObject go = GameObject.Find(name) ?? new GameObject(name);
+        foreach (Type type in components)
+        {
+            if (go.GetComponent(type) == null)
+            {
+                go.AddComponent(type);
+            }
+        }
+        return go;
+    }
+
+    private static void ReadInput()
+    {
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            typed.Enqueue(line);
+        }
+    }
+
+    // One typed line: click <name> | type <name> <text> | key <KeyCode> | screen | quit.
+    private static void Do(string line)
+    {
+        string[] words = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0)
+        {
+            return;
+        }
+        GameObject target = words.Length > 1 ? FindControl(words[1]) : null;
+        switch (words[0])
+        {
+            case "click":
+                if (target == null)
+                {
+                    Console.WriteLine("no control " + (words.Length > 1 ? words[1] : string.Empty));
+                    return;
+                }
+                PointerEventData data = new PointerEventData(EventSystem.current);
+                Handler<IPointerDownHandler>(target)?.OnPointerDown(data);
+                Handler<IPointerUpHandler>(target)?.OnPointerUp(data);
+                Handler<IPointerClickHandler>(target)?.OnPointerClick(data);
+                break;
+            case "type":
+                InputField field = target != null ? target.GetComponent<InputField>() : null;
+                if (field == null)
+                {
+                    Console.WriteLine("no input field " + (words.Length > 1 ? words[1] : string.Empty));
+                    return;
+                }
+                field.ActivateInputField();
+                field.text = words.Length > 2 ? words[2] : string.Empty;
+                field.DeactivateInputField();
+                break;
+            case "key":
+                KeyCode key;
+                if (words.Length < 2 || !Enum.TryParse(words[1], true, out key))
+                {
+                    Console.WriteLine("no key " + (words.Length > 1 ? words[1] : string.Empty));
+                    return;
+                }
+                Input.PressKey(key);
+                held.Add(key);
+                break;
+            case "screen":
+                PrintScreen();
+                break;
+            case "quit":
+                Application.Quit();
+                break;
+            default:
+                Console.WriteLine("commands: click <name> | type <name> <text> | key <KeyCode> | screen | quit");
+                break;
+        }
+    }
+
+    // The nearest object, from the target up, that takes the event (as Unity's event system finds it).
+    private static T Handler<T>(GameObject target) where T : class
+    {
+        for (Transform t = target.transform; t != null; t = t.parent)
+        {
+            T handler = t.GetComponent<T>();
+            if (handler != null)
+            {
+                return handler;
+            }
+        }
+        return null;
+    }
+
+    // The open forms of the code's FormManager, each with its root (GuiForm keeps both to itself).
+    private static List<GameObject> OpenForms()
+    {
+        List<GameObject> roots = new List<GameObject>();
+        if (FormManager.Instance == null)
+        {
+            return roots;
+        }
+        PropertyInfo isOpen = typeof(GuiForm).GetProperty("IsOpen", BindingFlags.Instance | BindingFlags.NonPublic);
+        PropertyInfo root = typeof(GuiForm).GetProperty("Root", BindingFlags.Instance | BindingFlags.NonPublic);
+        foreach (FormType type in Enum.GetValues(typeof(FormType)))
+        {
+            GuiForm form = FormManager.Instance.Get(type);
+            GameObject formRoot = form != null ? root.GetValue(form) as GameObject : null;
+            if (formRoot != null && (bool)isOpen.GetValue(form) && !roots.Contains(formRoot))
+            {
+                roots.Add(formRoot);
+            }
+        }
+        return roots;
+    }
+
+    // A visible control by name: depth first through the open forms as GuiControl.Find searches,
+    // then any active object of the scene with that name.
+    private static GameObject FindControl(string name)
+    {
+        foreach (GameObject root in OpenForms())
+        {
+            Transform found = FindVisible(root.transform, name);
+            if (found != null)
+            {
+                return found.gameObject;
+            }
+        }
+        return GameObject.Find(name);
+    }
+
+    private static Transform FindVisible(Transform t, string name)
+    {
+        if (!t.gameObject.activeInHierarchy)
+        {
+            return null;
+        }
+        if (t.name == name)
+        {
+            return t;
+        }
+        for (int i = 0; i < t.childCount; i++)
+        {
+            Transform found = FindVisible(t.GetChild(i), name);
+            if (found != null)
+            {
+                return found;
+            }
+        }
+        return null;
+    }
+
+    // Each open form's name and its visible texts, each under the control that takes its clicks.
+    private static void PrintScreen()
+    {
+        List<GameObject> forms = OpenForms();
+        if (forms.Count == 0)
+        {
+            Console.WriteLine("(no open form)");
+        }
+        foreach (GameObject root in forms)
+        {
+            Console.WriteLine("form " + root.name);
+            foreach (Text text in root.GetComponentsInChildren<Text>())
+            {
+                if (!text.enabled)
+                {
+                    continue;
+                }
+                Component control = (Component)text.GetComponentInParent<Selectable>() ?? text.GetComponentInParent<EventTrigger>();
+                string owner = control != null ? control.name : text.name;
+                Console.WriteLine("  " + owner + ": " + text.text);
+            }
+        }
+        Console.Out.Flush();
+    }
+}

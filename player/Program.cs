@@ -29,9 +29,10 @@ internal static class Program
 
         // Game.csproj ships src/Assets/StreamingAssets and Resources under Assets/ next to the
         // program, where the engine stand-in looks by default; the run's own files (PlayerPrefs,
-        // downloads, device id) go to run/<program> unless the environment names another folder.
+        // downloads, device id) go to run/<program> beside it unless the environment names another
+        // folder.
         // The client is the Android build.
-        Default("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Directory.GetCurrentDirectory(), "run", program));
+        Default("UNITY_PERSISTENT_DATA_PATH", Path.Combine(AppContext.BaseDirectory, "run", program));
         if (program == "client")
         {
             Default("UNITY_PLATFORM", "Android");
@@ -94,7 +95,7 @@ internal static class Program
         }
         GameObject camera = Ensure("Main Camera", typeof(Camera), typeof(AudioListener));
         camera.tag = "MainCamera";
-
+        Ensure("LoadingRoot");
         if (program == "lobby")
         {
             Ensure("ServerLobbyManager", typeof(uLink.NetworkView), typeof(ServerLobbyManager));
@@ -122,7 +123,6 @@ internal static class Program
 
         camera.AddComponent<GameAnalytics>();
         Ensure("ObjectsPool");
-        Ensure("LoadingRoot");
         Ensure("Canvas", typeof(RectTransform), typeof(Canvas));
         Ensure("EventSystem", typeof(EventSystem));
         Ensure("StartGameManager", typeof(StartGameManager), typeof(ClientTransportManager));

@@ -145,6 +145,10 @@ namespace AuthServer
                         {
                             handler(client);
                         }
+                        catch (IOException ex)
+                        {
+                            ILogger.Instance.Send(what + " connection closed: " + ex.Message, ErrorLevel.debug);
+                        }
                         catch (Exception ex)
                         {
                             ILogger.Instance.Send(what + " connection: " + ex.Message, ErrorLevel.warning);

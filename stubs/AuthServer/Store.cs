@@ -50,7 +50,7 @@ namespace AuthServer
         public int Kills;
         public int Deaths;
 
-        public int Efficiency { get { return Kills * 100 / Math.Max(1, Deaths); } }
+        [System.Text.Json.Serialization.JsonIgnore] public int Efficiency { get { return Kills * 100 / Math.Max(1, Deaths); } }
     }
 
     internal class GuildEntry
@@ -66,8 +66,8 @@ namespace AuthServer
         public int Looses;
         public int Draw;
 
-        public int Efficiency { get { return Kills * 100 / Math.Max(1, Deaths); } }
-        public int GwEfficiency { get { return Wins * 100 / Math.Max(1, Wins + Looses + Draw); } }
+        [System.Text.Json.Serialization.JsonIgnore] public int Efficiency { get { return Kills * 100 / Math.Max(1, Deaths); } }
+        [System.Text.Json.Serialization.JsonIgnore] public int GwEfficiency { get { return Wins * 100 / Math.Max(1, Wins + Looses + Draw); } }
     }
 
     internal class StoreData

@@ -15,6 +15,8 @@ internal static class Program
 {
     private static readonly ConcurrentQueue<string> typed = new ConcurrentQueue<string>();
     private static readonly List<KeyCode> held = new List<KeyCode>();
+    private const int NetworkViewId = 1;
+    private const int LobbyViewId = 2;
 
     // dotnet run --project player -- lobby|instance|client|bot [command line]. The code reads its
     // flags itself from Environment.GetCommandLineArgs(), which already holds this command line.
@@ -30,12 +32,13 @@ internal static class Program
         // Game.csproj ships src/Assets/StreamingAssets and Resources under Assets/ next to the
         // program, where the engine stand-in looks by default; the run's own files (PlayerPrefs,
         // downloads, device id) go to run/<program> beside it unless the environment names another
-        // folder.
-        // The client is the Android build.
+        // folder. The client is the Android build, which decrypts its bundles: it reads the copy
+        // that the build encrypted (tools/EncryptViews.targets).
         Default("UNITY_PERSISTENT_DATA_PATH", Path.Combine(AppContext.BaseDirectory, "run", program));
         if (program == "client")
         {
             Default("UNITY_PLATFORM", "Android");
+            Default("UNITY_STREAMING_ASSETS_PATH", Path.Combine(AppContext.BaseDirectory, "ClientStreamingAssets"));
         }
         Debug.Log("Player " + program + ": streamingAssetsPath=" + Application.streamingAssetsPath + " persistentDataPath=" + Application.persistentDataPath);
 
@@ -98,7 +101,7 @@ internal static class Program
         Ensure("LoadingRoot");
         if (program == "lobby")
         {
-            Ensure("ServerLobbyManager", typeof(uLink.NetworkView), typeof(ServerLobbyManager));
+            SceneView(Ensure("ServerLobbyManager", typeof(uLink.NetworkView), typeof(ServerLobbyManager)), LobbyViewId);
             return;
         }
 
@@ -108,13 +111,13 @@ internal static class Program
         if (program == "instance")
         {
             camera.AddComponent<uLinkStatisticsGUI>();
-            Ensure("Network", typeof(uLink.NetworkView), typeof(ServerRpcListener));
+            SceneView(Ensure("Network", typeof(uLink.NetworkView), typeof(ServerRpcListener)), NetworkViewId);
             Ensure("ServerStartGameManager", typeof(soldalio.raldedor.PlayServer.ServerStartGameManager));
             return;
         }
 
-        Ensure("Network", typeof(uLink.NetworkView), typeof(ClientRpcListener));
-        Ensure("LobbyClient", typeof(uLink.NetworkView), typeof(LobbyRpcListener));
+        SceneView(Ensure("Network", typeof(uLink.NetworkView), typeof(ClientRpcListener)), NetworkViewId);
+        SceneView(Ensure("LobbyClient", typeof(uLink.NetworkView), typeof(LobbyRpcListener)), LobbyViewId);
         if (program == "bot")
         {
             Ensure("StartBotManager", typeof(StartBotManager));
@@ -126,6 +129,14 @@ internal static class Program
         Ensure("Canvas", typeof(RectTransform), typeof(Canvas));
         Ensure("EventSystem", typeof(EventSystem));
         Ensure("StartGameManager", typeof(StartGameManager), typeof(ClientTransportManager));
+    }
+
+    // A scene view's fixed id, the same as its peer's in the other program's scene (the lobby's
+    // view answers LobbyClient, the instance's Network answers the client's); scene views belong
+    // to the server.
+    private static void SceneView(GameObject go, int id)
+    {
+        go.GetComponent<uLink.NetworkView>().SetViewID(new uLink.NetworkViewID(id), uLink.NetworkPlayer.server);
     }
 
     // The named scene object with the given components, made or completed.

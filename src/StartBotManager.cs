@@ -139,7 +139,7 @@ class StartBotManager : MonoBehaviour
 		botStatistic = new BotStatistic(networkManager, logger, resultFileName);
 		managers.Add(botStatistic);
 
-		BotLevelManager botLevelManager = new BotLevelManager(resourceManager, entityManager, null, networkManager, 
+		BotLevelManager botLevelManager = new BotLevelManager(resourceManager, entityManager, clientTransportManager, networkManager, 
 		                                                      pathBuilder, logger, cfg, botStatistic, playerPersistentData);
 		managers.Add(botLevelManager);
 

@@ -2,10 +2,11 @@
 # Makes the Android update that main.xml's update_res_android points at (url file:///tmp/shooter-update,
 # xml "update"): the manifest update.xml, the base zip of the files the client reads from
 # persistentDataPath/game (Gui, cfg/SceneXml, settings, entities, fx, forbidden_words, lng) and the
-# check file the client fetches after unzipping. Usage: make_update.sh [outdir]
+# check file the client fetches after unzipping, from the client's encrypted copy of StreamingAssets
+# (ClientStreamingAssets beside the built player). Usage: make_update.sh [outdir] [client assets dir]
 set -e
-sa="$(cd "$(dirname "$0")" && pwd)/StreamingAssets"
 out="${1:-/tmp/shooter-update}"
+sa="${2:-$(cd "$(dirname "$0")/../.." && pwd)/player/bin/Debug/net10.0/ClientStreamingAssets}"
 mkdir -p "$out"
 tmp="$out/base.tmp.zip"
 rm -f "$tmp"

@@ -32,6 +32,13 @@ namespace UnityEngine
 		{
 			try
 			{
+				// A file address is read from the path after "file://", as the player does, so
+				// "file:///" + "/abs/path" (four slashes) reads /abs/path.
+				if (address.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
+				{
+					m_bytes = File.ReadAllBytes(Uri.UnescapeDataString(address.Substring("file://".Length)));
+					return;
+				}
 				Uri uri = new Uri(address);
 				if (uri.IsFile)
 				{

@@ -2,7 +2,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text;
 
 namespace AuthServer
 {
@@ -10,7 +12,8 @@ namespace AuthServer
     /// data/*.xml go out as "XC" (content, file name), as the lobby's handlers read them
     /// (promotions.xml, tournament.xml, remoteconfig.xml, advert.xml, shop.xml, quest.xml,
     /// sicialprizes.xml). data/prices/TYPE_ID.xml go out as "PP" (TYPE, ID, content). The files are
-    /// sent as they are stored; a file is sent again when it changes.
+    /// stored as plain XML and sent encoded as the lobby's ZipUtils decodes them (zlib, then Base64;
+    /// the lobby's XOR key is empty); a file is sent again when it changes.
     /// </summary>
     internal class RemoteXml
     {
@@ -39,7 +42,7 @@ namespace AuthServer
                 if (!Changed(file))
                     continue;
                 string name = Path.GetFileName(file);
-                link.Send(Wire.Command("AS", "XC", File.ReadAllText(file).Trim(), name));
+                link.Send(Wire.Command("AS", "XC", Encode(file), name));
                 ILogger.Instance.Send("Sent remote XML " + name);
             }
             string prices = Path.Combine(dataDir, "prices");
@@ -57,9 +60,18 @@ namespace AuthServer
                 }
                 if (!Changed(file))
                     continue;
-                link.Send(Wire.Command("AS", "PP", stem.Substring(0, cut), priceId, File.ReadAllText(file).Trim()));
+                link.Send(Wire.Command("AS", "PP", stem.Substring(0, cut), priceId, Encode(file)));
                 ILogger.Instance.Send("Sent price points " + stem);
             }
+        }
+
+        private static string Encode(string file)
+        {
+            byte[] xml = Encoding.UTF8.GetBytes(File.ReadAllText(file).Trim());
+            MemoryStream packed = new MemoryStream();
+            using (ZLibStream zlib = new ZLibStream(packed, CompressionLevel.Optimal))
+                zlib.Write(xml, 0, xml.Length);
+            return Convert.ToBase64String(packed.ToArray());
         }
 
         private bool Changed(string file)

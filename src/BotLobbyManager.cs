@@ -112,6 +112,7 @@ internal partial class BotLobbyManager : IGameManager
     private void onAuthorizeOnAuthServer(object sender, EventArgs e)
     {
         this.transportManager.OnAuthReady -= new EventHandler(this.onAuthorizeOnAuthServer);
+        this.playerData.LoginId = this.transportManager.LoginData.LoginId;
         // Auth response time is measured from _authRequestTime; the lobby connect timer starts
         // here, right before StartLobby.
         this.botStatistic.AuthResponceTime = Time.time - this._authRequestTime;

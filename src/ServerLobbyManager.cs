@@ -3293,6 +3293,8 @@ class ServerLobbyManager : MonoBehaviour
                     levelswitchSystem.OnLoginsInfoReceived += SendFriendLoginNameResponse;
                     
                     levelswitchSystem.OnGuildRatingReceived += GuildCollection.Instance.OnGuildRatingsReceived;
+                    
+                    levelswitchSystem.LoginKick += OnLoginKick;
                 }
             }
         }
@@ -3344,6 +3346,21 @@ class ServerLobbyManager : MonoBehaviour
 #endregion
     
 #region P2P Logic
+    /// <summary>
+    /// The auth server's kick ("LK"): the login leaves its instance and the lobby.
+    /// </summary>
+    private void OnLoginKick(int loginId)
+    {
+        LobbyLogin login = LoginCollections.GetLoginById(loginId);
+        if (login == null)
+        {
+            return;
+        }
+        
+        KickLoginFromInstance(login);
+        Network.CloseConnection(login.player, true);
+    }
+    
     public void KickLoginFromInstance(LobbyLogin login)
     {
         if (login == null)

@@ -134,6 +134,8 @@ class StartBotManager : MonoBehaviour
 			null, null, null, null);
 
 		managers.Add(networkManager);
+		INetworkManager.SetInstance(networkManager);
+		networkManager.Lobby.OnEnterGame += clientTransportManager.OnReciveEnterToInstanceData;
 
 		// resultFileName is already set from the launch options when this runs.
 		botStatistic = new BotStatistic(networkManager, logger, resultFileName);

@@ -85,6 +85,9 @@ namespace AuthServer
         private const int ReasonAccountRequest = 0;
         private const int ReasonItemBuy = 1;
 
+        // LoginBlockReason.AdminBlock (src/Enumerators.cs).
+        private const int AdminBlock = 4;
+
         private const int NodeTypeLobby = 3;
         private const int LoginWaitMs = 15000;
 
@@ -111,6 +114,9 @@ namespace AuthServer
             if (options.RatingPort > 0)
                 StartRatingHttp(options.RatingPort);
             ILogger.Instance.Send("Accounts in " + Path.GetFullPath(options.StatePath) + ", remote XMLs from " + Path.GetFullPath(options.DataDir));
+            var operatorThread = new Thread(ReadOperator);
+            operatorThread.IsBackground = true;
+            operatorThread.Start();
 
             while (true)
             {
@@ -124,6 +130,45 @@ namespace AuthServer
                         if (++pingId % 15 == 0)
                             lobby.Send(Wire.Command("AS", "PI", pingId));
                     }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Operator lines on standard input: "kick LOGIN" sends the lobby "LK"; "block LOGIN MINUTES"
+        /// refuses the login's auth requests until then and kicks it.
+        /// </summary>
+        private void ReadOperator()
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                int loginId, minutes = 0;
+                if (words.Length < 2 || (words[0] != "kick" && words[0] != "block") || !int.TryParse(words[1], out loginId)
+                    || (words[0] == "block" && (words.Length < 3 || !int.TryParse(words[2], out minutes))))
+                {
+                    ILogger.Instance.Send("Operator commands: kick <loginId> | block <loginId> <minutes>", ErrorLevel.warning);
+                    continue;
+                }
+                lock (Sync)
+                {
+                    if (words[0] == "block")
+                    {
+                        WithAccount(loginId, a =>
+                        {
+                            a.BlockReason = AdminBlock;
+                            a.BlockedUntil = DateTimeOffset.UtcNow.AddMinutes(minutes).ToUnixTimeSeconds();
+                            ILogger.Instance.Send("Login " + a.LoginId + " blocked by the operator for " + minutes + " minutes");
+                        });
+                    }
+                    if (lobby == null || !lobby.Authorised)
+                    {
+                        ILogger.Instance.Send("No lobby to kick login " + loginId + " from", ErrorLevel.warning);
+                        continue;
+                    }
+                    lobby.Send(Wire.Command("AS", "LK", loginId));
+                    ILogger.Instance.Send("Sent kick of login " + loginId);
                 }
             }
         }

@@ -355,6 +355,11 @@ namespace uLink
 		{
 			MessageKind kind = (MessageKind)stream.ReadByte();
 			Connection from = link.tag as Connection;
+			if (kind == MessageKind.Ping || kind == MessageKind.Pong)
+			{
+				OnPingMessage(link, kind, stream);
+				return;
+			}
 			if (kind == MessageKind.Login)
 			{
 				if (from == null && !_pending.Exists(p => p.link == link))
@@ -507,6 +512,10 @@ namespace uLink
 					return;
 				case MessageKind.BufferedRPCs:
 					ReceiveBufferedRPCs(stream);
+					return;
+				case MessageKind.Ping:
+				case MessageKind.Pong:
+					OnPingMessage(link, kind, stream);
 					return;
 			}
 			Connection server = GetConnection(NetworkPlayer.server);

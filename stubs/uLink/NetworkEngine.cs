@@ -25,6 +25,7 @@ namespace uLink
 
 		private static readonly List<InstantiateRecord> _instantiates = new List<InstantiateRecord>();
 		private static double _nextStateSend;
+		private static double _nextPing;
 
 		/// <summary>
 		/// Makes a copy of a prefab that has a NetworkView, owned by this process, with a new view
@@ -379,6 +380,43 @@ namespace uLink
 			}
 		}
 
+		// ---- ping ----
+
+		/// <summary>Once a second every connection gets a Ping with this end's clock; the other end echoes it as a Pong.</summary>
+		private static void SendPings()
+		{
+			BitStream ping = new BitStream(true);
+			ping.WriteByte((byte)MessageKind.Ping);
+			ping.WriteInt32((int)_clock.ElapsedMilliseconds);
+			foreach (Connection c in new List<Connection>(_connections.Values))
+			{
+				if (c.link != null)
+				{
+					c.link.Send(ping);
+				}
+			}
+		}
+
+		/// <summary>Answers a Ping; a Pong's round trip in milliseconds goes into the connection's running average ping.</summary>
+		private static void OnPingMessage(Link link, MessageKind kind, BitStream stream)
+		{
+			int stamp = stream.ReadInt32();
+			if (kind == MessageKind.Ping)
+			{
+				BitStream pong = new BitStream(true);
+				pong.WriteByte((byte)MessageKind.Pong);
+				pong.WriteInt32(stamp);
+				link.Send(pong);
+				return;
+			}
+			Connection c = _isServer ? link.tag as Connection : GetConnection(NetworkPlayer.server);
+			if (c != null)
+			{
+				int rtt = (int)_clock.ElapsedMilliseconds - stamp;
+				c.statistics.averagePing = c.statistics.averagePing == 0 ? rtt : (c.statistics.averagePing * 3 + rtt) / 4;
+			}
+		}
+
 		// ---- state synchronization ----
 
 		/// <summary>
@@ -391,6 +429,11 @@ namespace uLink
 			if (_isServer && _pending.Count > 0)
 			{
 				CheckApprovals();
+			}
+			if (_status == NetworkStatus.Connected && time >= _nextPing)
+			{
+				_nextPing = time + 1.0;
+				SendPings();
 			}
 			if (_status != NetworkStatus.Connected || time < _nextStateSend)
 			{

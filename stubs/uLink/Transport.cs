@@ -22,6 +22,8 @@ namespace uLink
 		Destroy = 7,
 		State = 8,
 		BufferedRPCs = 9,
+		Ping = 10,
+		Pong = 11,
 		PeerHello = 20,
 		PeerWelcome = 21,
 		PeerDenied = 22,

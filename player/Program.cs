@@ -120,6 +120,7 @@ internal static class Program
         SceneView(Ensure("LobbyClient", typeof(uLink.NetworkView), typeof(LobbyRpcListener)), LobbyViewId);
         if (program == "bot")
         {
+            Ensure("Root");
             Ensure("StartBotManager", typeof(StartBotManager));
             return;
         }

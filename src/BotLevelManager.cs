@@ -43,6 +43,16 @@ class BotLevelManager : LevelManager
 		state = State.Preloading;
 	}
 
+	/// <summary>
+	/// BotLobbyManager already connects to the instance on EnterGame; reconnecting here would
+	/// drop the hero the first connection spawned.
+	/// </summary>
+	protected override void StartLevel()
+	{
+		if (uLink.Network.status != uLink.NetworkStatus.Connected)
+			base.StartLevel();
+	}
+
 	public override void Update()
 	{
 		// State order is Preloading, then Loading, then Playing; Idle and Playing do nothing on

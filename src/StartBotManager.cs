@@ -119,12 +119,15 @@ class StartBotManager : MonoBehaviour
 
 		FxManager fxManager = new FxManager(resourceManager, pathBuilder, cfg, logger);
 		managers.Add(fxManager);
+		IFxManager.SetInstance(fxManager);
 
 		EntityManager entityManager = new EntityManager(resourceManager, behavioursPool, pathBuilder, logger, cfg);
 		managers.Add(entityManager);
+		IEntityManager.SetInstance(entityManager);
 
 		AmmoManager ammoManager = new AmmoManager(entityManager, logger, fxManager, cfg);
 		managers.Add(ammoManager);
+		IAmmoManager.SetInstance(ammoManager);
 
 		PlayerPersistentData playerPersistentData = new PlayerPersistentData();
 		

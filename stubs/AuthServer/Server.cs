@@ -76,6 +76,7 @@ namespace AuthServer
         // Codes of AuthServerConnector.Errors, the first parameter of the "DS01" answer.
         private const int AuthSuccess = 0;
         private const int AuthServiceNotAvailable = 1;
+        private const int AuthBadResponse = 2;
         private const int AuthOldVersion = 3;
         private const int AuthVersionNotAvailable = 4;
         private const int AuthMaxLobbyOnline = 5;
@@ -776,8 +777,9 @@ namespace AuthServer
                 account = store.GetOrCreateAccount(deviceId, externId, options.StartDiamonds);
                 if (account.BlockedUntil > DateTimeOffset.UtcNow.ToUnixTimeSeconds())
                 {
+                    // A refusal, not an outage: ServiceNotAvailable would make the client retry at once.
                     ILogger.Instance.Send("Login " + account.LoginId + " is blocked", ErrorLevel.warning);
-                    return new object[] { AuthServiceNotAvailable };
+                    return new object[] { AuthBadResponse };
                 }
                 if (!string.IsNullOrEmpty(externId))
                     account.ExternId = externId;

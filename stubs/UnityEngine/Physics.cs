@@ -10,7 +10,7 @@ namespace UnityEngine
 		private static readonly string[] s_names =
 		{
 			"Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
-			"Ground", "Platform", "Wall", "Contender", "Hero", "Bullet"
+			"Ground", "Platform", "Wall", "Contender", "Hero", "Bullet", "Bird"
 		};
 
 		private int m_Mask;

@@ -1,0 +1,66 @@
+using System;
+using System.Diagnostics;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+// The real programs as a user starts them (README, Start), on free loopback ports.
+public class ProgramsTests
+{
+    [Fact]
+    public void LobbyRegistersOnTheAuthStandInAndTakesConnections()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run auth = programs.StartAuth();
+            auth.WaitFor("Listening for auth");
+            Programs.Run lobby = programs.StartPlayer("lobby");
+            lobby.WaitFor("Lobby is registered on dispatcher");
+            auth.WaitFor("Lobby authorised");
+
+            int port = programs.Cfg("lobby.xml", "lobby_udp_info");
+            Stopwatch watch = Stopwatch.StartNew();
+            while (true)
+            {
+                try
+                {
+                    using (TcpClient client = new TcpClient())
+                    {
+                        client.Connect("127.0.0.1", port);
+                        break;
+                    }
+                }
+                catch (SocketException) when (watch.Elapsed < Programs.Timeout)
+                {
+                    Thread.Sleep(200);
+                }
+            }
+        }
+    }
+
+    [Fact]
+    public void ClientChecksItsVersionAndUpdatesOnTheWayToGuestLogin()
+    {
+        using (Programs programs = new Programs())
+        {
+            programs.MakeUpdate();
+            Programs.Run auth = programs.StartAuth();
+            auth.WaitFor("Listening for auth");
+            Programs.Run lobby = programs.StartPlayer("lobby");
+            lobby.WaitFor("Lobby is registered on dispatcher");
+
+            Programs.Run client = programs.StartPlayer("client");
+            auth.WaitFor("Client auth: device \\w+, version [\\d.]+, version check only");
+            client.WaitFor("Auth ~ Version ok");
+            client.WaitFor("Base bundle: base-\\d+\\.zip");
+            client.WaitFor("Game data is updated successfully");
+            client.Send("screen");
+            client.WaitFor("^(form |\\(no open form\\))");
+            // Next step (once the model bundles exist): the guest login - the auth stand-in logs
+            // "Client auth: device ..." without "version check only", the lobby approves the uLink
+            // connection, and `screen` shows the lobby forms with the person's name, gold and diamonds.
+            client.Send("quit");
+            Assert.True(client.Process.WaitForExit(30000), "the client did not quit:\n" + client.Text);
+        }
+    }
+}

@@ -107,6 +107,7 @@ internal static class Program
 
         Ensure("NetworkPrototype");
         Ensure("NetworkInstances");
+        Ensure("Root");
         Ensure("SharedData", typeof(SharedGameData));
         if (program == "instance")
         {
@@ -120,7 +121,6 @@ internal static class Program
         SceneView(Ensure("LobbyClient", typeof(uLink.NetworkView), typeof(LobbyRpcListener)), LobbyViewId);
         if (program == "bot")
         {
-            Ensure("Root");
             Ensure("StartBotManager", typeof(StartBotManager));
             return;
         }

@@ -163,6 +163,7 @@ namespace uLink
 			_status = NetworkStatus.Connected;
 			_lastError = NetworkConnectionError.NoError;
 			Link.AcceptLoop(listener, OnAccepted);
+			UnityEngine.Debug.Log("uLink: server listening on 127.0.0.1:" + _listenPort);
 			SendToAll("uLink_OnServerInitialized", null);
 			return NetworkConnectionError.NoError;
 		}

@@ -570,8 +570,9 @@ internal class NetworkManager : INetworkManager
 
                 uLink.NetworkView view = null;
                 // A server uses the view on the ServerRpcListener, and a client uses the view on
-                // the ClientRpcListener.
-                if (uLink.Network.isServer)
+                // the ClientRpcListener. The instance runs this before InitializeServer, so a
+                // program with no ClientRpcListener takes the server's view too.
+                if (uLink.Network.isServer || client == null)
                 {
                     if (server != null)
                         view = server.GetComponent<uLink.NetworkView>();

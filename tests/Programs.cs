@@ -71,7 +71,7 @@ public sealed class Programs : IDisposable
         return int.Parse(Regex.Match(xml, "<" + element + "\\s[^>]*\\b" + attribute + "=\"(\\d+)\"").Groups[1].Value);
     }
 
-    public Run StartAuth()
+    public Run StartAuth(string data = null)
     {
         string cfg = Path.Combine(ServerAssets, "cfg");
         return Start("auth", Path.Combine(BuiltDir("AuthServer"), "AuthServer.dll"), null,
@@ -80,18 +80,24 @@ public sealed class Programs : IDisposable
             "--auth-port", Cfg("main.xml", "host").ToString(),
             "--rating-port", Cfg("main.xml", "rating_server").ToString(),
             "--lobby-port", Cfg("lobby.xml", "lobby_udp_info").ToString(),
-            "--data", Path.Combine(RepoRoot, "stubs", "AuthServer", "data"),
+            "--data", data ?? Path.Combine(RepoRoot, "stubs", "AuthServer", "data"),
             "--state", Path.Combine(Root, "auth", "auth.json"));
     }
 
     public Run StartPlayer(string program, params string[] args)
     {
+        return StartPlayerAs(program, program, args);
+    }
+
+    // A program with its own files in run/<name>, e.g. a second bot that signs in as another device.
+    public Run StartPlayerAs(string name, string program, params string[] args)
+    {
         Dictionary<string, string> env = new Dictionary<string, string>
         {
             ["UNITY_STREAMING_ASSETS_PATH"] = program == "client" ? ClientAssets : ServerAssets,
-            ["UNITY_PERSISTENT_DATA_PATH"] = Path.Combine(Root, "run", program),
+            ["UNITY_PERSISTENT_DATA_PATH"] = Path.Combine(Root, "run", name),
         };
-        return Start(program, Path.Combine(PlayerDir, "Player.dll"), env, new[] { program }.Concat(args).ToArray());
+        return Start(name, Path.Combine(PlayerDir, "Player.dll"), env, new[] { program }.Concat(args).ToArray());
     }
 
     // The client's Android update at main.xml's update_res_android url, made as README says.

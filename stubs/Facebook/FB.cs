@@ -28,7 +28,7 @@ public class FBResult
 
 /// <summary>
 /// Facebook cannot be reached from here: Init completes locally, a login ends with an error and
-/// no session, and every Graph request or dialog answers with the same error.
+/// no session, and every Graph request or dialog answers with the same error, one frame later.
 /// </summary>
 public static class FB
 {
@@ -66,9 +66,10 @@ public static class FB
 		Answer(callback);
 	}
 
+	/// <summary>As the SDK does, the answer comes on a later frame, after the caller has returned.</summary>
 	private static void Answer(Action<FBResult> callback)
 	{
 		if (callback != null)
-			callback(new FBResult(string.Empty, NotReachable));
+			UnityEngine.PlayerLoop.AtEndOfFrame(() => callback(new FBResult(string.Empty, NotReachable)));
 	}
 }

@@ -146,6 +146,7 @@ namespace Assets.Scripts.InstanceServer
                 if(gr != null)
                 {
                     goldReward += gr.GoldReward;
+                    diamondReward += gr.DiamondReward;
                 }
             }
         }
@@ -177,6 +178,7 @@ namespace Assets.Scripts.InstanceServer
         internal void RewardForGame()
         {
             goldReward += (int) cache_goldReward;
+            diamondReward += (int) cache_diamondReward;
             
             if(havePremium)
             {

@@ -1,0 +1,161 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Assets.Scripts.CommonServerData;
+using Assets.Scripts.CommonServerData.Entries;
+using Assets.Scripts.InstanceServer;
+using UnityEngine;
+using Xunit;
+
+// A match (issue 10) through the programs: two bots search a Deathmatch, the lobby starts an
+// instance through the uZone stand-in, both enter it, and at the end the lobby hands out the
+// rewards; and the rules the match rests on, through the project's own classes.
+public class MatchTests
+{
+    [Fact]
+    public void TwoBotsAreMatchedEnterTheInstanceAndGetTheirRewardsWhenTheTimeIsUp()
+    {
+        using (Programs programs = new Programs())
+        {
+            // The test's copy of the remote config the auth stand-in pushes: a Deathmatch of two
+            // players and 20 s, so the group starts when the second bot joins and ends soon.
+            string data = Path.Combine(programs.Root, "data");
+            foreach (string file in Directory.GetFiles(Path.Combine(programs.RepoRoot, "stubs", "AuthServer", "data"), "*", SearchOption.AllDirectories))
+            {
+                string dest = Path.Combine(data, Path.GetRelativePath(Path.Combine(programs.RepoRoot, "stubs", "AuthServer", "data"), file));
+                Directory.CreateDirectory(Path.GetDirectoryName(dest));
+                File.Copy(file, dest);
+            }
+            string remote = Path.Combine(data, "remoteconfig.xml");
+            string xml = Regex.Replace(File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>",
+                "<Type GameType=\"deathmatch\" TimeSec=\"20\" EndPointTimeSec=\"10\" Members=\"2\"/>");
+            File.WriteAllText(remote, Regex.Replace(xml, "EndPointNoobTimeSec=\"\\d+\"", "EndPointNoobTimeSec=\"10\""));
+
+            Programs.Run auth = programs.StartAuth(data);
+            auth.WaitFor("Listening for auth");
+            Programs.Run lobby = programs.StartPlayer("lobby");
+            lobby.WaitFor("Lobby is registered on dispatcher");
+
+            Programs.Run[] bots = new Programs.Run[2];
+            string[] logins = new string[2];
+            for (int i = 0; i < 2; i++)
+            {
+                bots[i] = programs.StartPlayerAs("bot" + (i + 1), "bot", "-resultfile", Path.Combine(programs.Root, "bot" + (i + 1) + ".xml"));
+                logins[i] = Regex.Match(bots[i].WaitFor("Auth ~ Login id = \\d+"), "Login id = (\\d+)").Groups[1].Value;
+            }
+            Assert.NotEqual(logins[0], logins[1]);
+
+            // Both get the same instance, and the instance (its output is the lobby's) approves
+            // and registers both.
+            string port0 = Regex.Match(bots[0].WaitFor("EnterGameResult: 0, "), "EnterGameResult: 0, [^,]+, (\\d+)").Groups[1].Value;
+            string port1 = Regex.Match(bots[1].WaitFor("EnterGameResult: 0, "), "EnterGameResult: 0, [^,]+, (\\d+)").Groups[1].Value;
+            Assert.Equal(port0, port1);
+            foreach (string login in logins)
+            {
+                lobby.WaitFor("RegisterPlayer loginId = " + login + " name = Bot#" + login);
+            }
+
+            // The end: the last statistic sends the bots home; the winner's diamond goes through
+            // the auth stand-in's "AC" (game reward, reason 3); the instance tells the lobby and stops.
+            bots[0].WaitFor("End of the fight");
+            bots[1].WaitFor("End of the fight");
+            auth.WaitFor("Account (" + logins[0] + "|" + logins[1] + "): reason 3, summ 1, diamonds \\d+");
+            lobby.WaitFor("Notify lobby about stop");
+            lobby.WaitFor("OnInstanceStoppedInstance");
+            Assert.DoesNotContain("Exception", lobby.Text);
+        }
+    }
+
+    private static ServerDataCollections LoadData()
+    {
+        AppConfig cfg = new AppConfig();
+        ServerDataCollections data = new ServerDataCollections(cfg, new GameEventManager());
+        data.Load(new ResourceManager(null, null, cfg, null), new PathBuilder(cfg).GetShooterXml(), null, null);
+        return data;
+    }
+
+    private static LobbyLogin MakeLogin(int loginId)
+    {
+        LobbyLogin login = new LobbyLogin(false);
+        login.loginId = loginId;
+        login.personType = PersonType.Sniper;
+        return login;
+    }
+
+    [Fact]
+    public void SearchFillsOneGroupAndLeavingTheQueueDropsThePlayerThenTheEmptyGroup()
+    {
+        AppConfig cfg = new AppConfig();
+        ServerDataCollections data = LoadData();
+        SubscribeManager.GroupInfo.serverDataCollection = data;
+        ServerLobbyManager lobby = new GameObject("ServerLobbyManager").AddComponent<ServerLobbyManager>();
+        SubscribeManager subscribe = new SubscribeManager(null, new NodeManager(cfg, data, null), lobby, cfg);
+
+        LobbyLogin a = MakeLogin(101), b = MakeLogin(102), c = MakeLogin(103);
+        int replace;
+        SubscribeManager.GroupInfo first = subscribe.SearchGameAndAddPerson(a, GameType.Deathmatch, string.Empty, false, out replace);
+        SubscribeManager.GroupInfo second = subscribe.SearchGameAndAddPerson(b, GameType.Deathmatch, string.Empty, false, out replace);
+        Assert.Same(first, second);
+        Assert.Equal(2, first.PersonCount);
+        Assert.Equal(first.gameId, b.GameId);
+        Assert.False(first.bReady);
+        // Another mode gets its own group.
+        SubscribeManager.GroupInfo duel = subscribe.SearchGameAndAddPerson(c, GameType.DuelMode, string.Empty, false, out replace);
+        Assert.NotSame(first, duel);
+
+        // OnUnsubscribeGroup's call: the player leaves the group that has not started.
+        subscribe.UnSubscribe(b, false);
+        Assert.Equal(-1, b.GameId);
+        Assert.Equal(1, first.PersonCount);
+        subscribe.UnSubscribe(a, false);
+        Assert.Equal(0, first.PersonCount);
+        // The empty group is gone: the next search opens a new one.
+        SubscribeManager.GroupInfo next = subscribe.SearchGameAndAddPerson(a, GameType.Deathmatch, string.Empty, false, out replace);
+        Assert.NotEqual(first.gameId, next.gameId);
+
+        // Once the group is being started, leaving the queue keeps the player in it.
+        next.bStartInProgress = true;
+        subscribe.UnSubscribe(a, false);
+        Assert.Equal(next.gameId, a.GameId);
+        Assert.Equal(1, next.PersonCount);
+    }
+
+    [Fact]
+    public void TheWinnerHasTheMostKillsAndRewardsFollowThePositionAndTheKills()
+    {
+        List<PersonStatistics> stats = new List<PersonStatistics>
+        {
+            new PersonStatistics(1, "a", 1, 0, PersonType.Sniper, -1) { KillCounter = 2, DeathCounter = 3 },
+            new PersonStatistics(2, "b", 1, 0, PersonType.Shotgun, -1) { KillCounter = 2, DeathCounter = 1 },
+            new PersonStatistics(3, "c", 1, 0, PersonType.Rocketeer, -1) { KillCounter = 5, DeathCounter = 4 },
+            new PersonStatistics(4, "d", 1, 0, PersonType.Sniper, -1) { KillCounter = 0, DeathCounter = 0 },
+        };
+        stats.Sort(new PersonStatisticComparer());
+        // Kills first, then fewer deaths.
+        Assert.Equal(new[] { 3, 2, 1, 4 }, stats.Select(s => s.loginId));
+
+        // shooter.xml GameReward: 1st 100 gold and 1 diamond, 2nd 50, 3rd 25, 4th nothing; the
+        // gold and diamonds cached from kills are added whole at the end.
+        PersonStatistics.SetServerDataCollections(LoadData());
+        try
+        {
+            for (int i = 0; i < stats.Count; i++)
+            {
+                stats[i].RewardForTotalPosition(i + 1);
+            }
+            stats[0].cache_goldReward = 12.7f;
+            stats[0].cache_diamondReward = 1.5f;
+            foreach (PersonStatistics s in stats)
+            {
+                s.RewardForGame();
+            }
+        }
+        finally
+        {
+            PersonStatistics.SetServerDataCollections(null);
+        }
+        Assert.Equal(new[] { 112, 50, 25, 0 }, stats.Select(s => s.goldReward));
+        Assert.Equal(new[] { 2, 0, 0, 0 }, stats.Select(s => s.diamondReward));
+    }
+}

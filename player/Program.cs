@@ -255,7 +255,7 @@ internal static class Program
     }
 
     // A visible control by name: depth first through the open forms as GuiControl.Find searches,
-    // then any active object of the scene with that name.
+    // then any active object of the scene with that name. "A/B" is a B found below a visible A.
     private static GameObject FindControl(string name)
     {
         foreach (GameObject root in OpenForms())
@@ -275,10 +275,20 @@ internal static class Program
         {
             return null;
         }
-        if (t.name == name)
+        int slash = name.IndexOf('/');
+        if (t.name == (slash < 0 ? name : name.Substring(0, slash)))
         {
-            return t;
+            Transform below = slash < 0 ? t : FindVisibleBelow(t, name.Substring(slash + 1));
+            if (below != null)
+            {
+                return below;
+            }
         }
+        return FindVisibleBelow(t, name);
+    }
+
+    private static Transform FindVisibleBelow(Transform t, string name)
+    {
         for (int i = 0; i < t.childCount; i++)
         {
             Transform found = FindVisible(t.GetChild(i), name);
@@ -290,7 +300,8 @@ internal static class Program
         return null;
     }
 
-    // Each open form's name and its visible texts, each under the control that takes its clicks.
+    // Each open form's name and its visible texts, each under the control that takes its clicks,
+    // then its visible toggles as parent/toggle: on or off.
     private static void PrintScreen()
     {
         List<GameObject> forms = OpenForms();
@@ -310,6 +321,18 @@ internal static class Program
                 Component control = (Component)text.GetComponentInParent<Selectable>() ?? text.GetComponentInParent<EventTrigger>();
                 string owner = control != null ? control.name : text.name;
                 Console.WriteLine("  " + owner + ": " + text.text);
+            }
+            foreach (Toggle toggle in root.GetComponentsInChildren<Toggle>())
+            {
+                Console.WriteLine("  " + toggle.transform.parent.name + "/" + toggle.name + ": " + (toggle.isOn ? "on" : "off"));
+            }
+            // Bars that are not full (health, a magazine, a cooldown) as parent/image: fill.
+            foreach (Image image in root.GetComponentsInChildren<Image>())
+            {
+                if (image.enabled && image.fillAmount < 1f)
+                {
+                    Console.WriteLine("  " + image.transform.parent.name + "/" + image.name + ": fill " + image.fillAmount.ToString("0.00"));
+                }
             }
         }
         Console.Out.Flush();

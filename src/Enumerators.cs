@@ -260,8 +260,8 @@ internal enum FilterType
     Accessory = 2,   
     Weapon = Shop,
     Attachments = Accessory,
-    Discount = 0,
-    Premium = 5,
+    Discount = 10,
+    Premium = 8,
     Gold = 6,
 }
 

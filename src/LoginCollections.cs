@@ -213,6 +213,10 @@ class LoginCollections
                 login = new LobbyLogin(true);
                 login.loginId = data.loginId;
                 logins[data.loginId] = login;
+                if (serverDataCollection != null)
+                {
+                    serverDataCollection.OnLoginCreate(login);
+                }
             }
             login.ticket = data.ticket;
             login.ticketSetupTime = Time.time;

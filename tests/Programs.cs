@@ -71,17 +71,18 @@ public sealed class Programs : IDisposable
         return int.Parse(Regex.Match(xml, "<" + element + "\\s[^>]*\\b" + attribute + "=\"(\\d+)\"").Groups[1].Value);
     }
 
-    public Run StartAuth(string data = null)
+    // extra: more options of the auth stand-in, e.g. "--start-diamonds", "25".
+    public Run StartAuth(string data = null, params string[] extra)
     {
         string cfg = Path.Combine(ServerAssets, "cfg");
-        return Start("auth", Path.Combine(BuiltDir("AuthServer"), "AuthServer.dll"), null,
+        return Start("auth", Path.Combine(BuiltDir("AuthServer"), "AuthServer.dll"), null, new[] {
             "--lobby-config", Path.Combine(cfg, "lobby.xml"), "--main-config", Path.Combine(cfg, "main.xml"),
             "--dispatcher-port", Cfg("lobby.xml", "dispatcher").ToString(),
             "--auth-port", Cfg("main.xml", "host").ToString(),
             "--rating-port", Cfg("main.xml", "rating_server").ToString(),
             "--lobby-port", Cfg("lobby.xml", "lobby_udp_info").ToString(),
             "--data", data ?? Path.Combine(RepoRoot, "stubs", "AuthServer", "data"),
-            "--state", Path.Combine(Root, "auth", "auth.json"));
+            "--state", Path.Combine(Root, "auth", "auth.json") }.Concat(extra).ToArray());
     }
 
     public Run StartPlayer(string program, params string[] args)

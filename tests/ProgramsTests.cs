@@ -56,9 +56,7 @@ public class ProgramsTests
             client.WaitFor("Game data is updated successfully");
             client.Send("screen");
             client.WaitFor("^(form |\\(no open form\\))");
-            // Next step (once the model bundles exist): the guest login - the auth stand-in logs
-            // "Client auth: device ..." without "version check only", the lobby approves the uLink
-            // connection, and `screen` shows the lobby forms with the person's name, gold and diamonds.
+            // The guest login that follows: SignInTests.
             client.Send("quit");
             Assert.True(client.Process.WaitForExit(30000), "the client did not quit:\n" + client.Text);
         }

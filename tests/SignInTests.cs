@@ -1,0 +1,182 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+
+// Sign-in, entering the lobby, the person and the settings (issue 6) through the programs, as a
+// player types them into the client.
+public class SignInTests
+{
+    // Facebook does not answer here (job 2), the guest login reaches the lobby and a new login gets
+    // CreatePersonForm (job 1), a wrong nickname shows its error and sends nothing, a good one is
+    // stored (job 3); the next start of the client finds the same login and its name, the arrows
+    // choose the hero and the sound form saves the vibration (jobs 4, 5), the start after that
+    // gets both back from the lobby, and a rename from the settings lasts to the next start (job 7).
+    [Fact]
+    public void GuestCreatesAPersonChoosesAHeroSavesSettingsAndRenamesAndTheLobbyKeepsThem()
+    {
+        using (Programs programs = new Programs())
+        {
+            programs.MakeUpdate();
+            Programs.Run auth = programs.StartAuth(null, "--start-diamonds", "25");
+            auth.WaitFor("Listening for auth");
+            Programs.Run lobby = programs.StartPlayer("lobby");
+            lobby.WaitFor("Lobby is registered on dispatcher");
+
+            // First start: the login form; Facebook is not reachable and the form stays usable.
+            Programs.Run client = programs.StartPlayer("client");
+            client.WaitFor("Login ~ ShowLoginForm");
+            client.Send("click FbButton");
+            client.WaitFor("FB ~ LoginCallback = :Facebook is not reachable:False");
+            Assert.Matches("form LoginForm\n  FbButton: Login account\n  GuestButton: Login guest", Screen(client, "form LoginForm"));
+
+            client.Send("click GuestButton");
+            string device = Regex.Match(auth.WaitFor("Client auth: device \\w+, version [\\d.]+$"), "device (\\w+)").Groups[1].Value;
+            string login = Regex.Match(client.WaitFor("Auth ~ Login id = \\d+"), "Login id = (\\d+)").Groups[1].Value;
+            lobby.WaitFor("Client is approved");
+            client.WaitFor("\\[->\\] LobbyInfo: , \\d+");
+            Screen(client, "form CreatePersonForm\n  Text: Create person title\n  HugeButton: Create person create");
+
+            // Harmless mistakes: the error shows and no RenamePersonRequest goes out (the lobby
+            // answers every one with RenamePersonAnswer).
+            client.Send("type InputField myadmin");
+            client.Send("click HugeButton");
+            Screen(client, "form TopForm\n  Text: Nickname forbidden words");
+            client.Send("type InputField ab");
+            client.Send("click HugeButton");
+            Screen(client, "form TopForm\n  Text: Nickname too short");
+            Thread.Sleep(500);
+            Assert.DoesNotContain("RenamePersonAnswer", client.Text);
+
+            client.Send("type InputField Gunner");
+            client.Send("click HugeButton");
+            client.WaitFor("\\[->\\] RenamePersonAnswer: 0");
+            // A new person goes on to the game search form with its name, its gold and its diamonds
+            // (the auth stand-in's 25 and what the lobby adds), as the last OnMoneyChange says.
+            Screen(client, "NameText: Gunner");
+            Screen(client, () => Money(client) + "(.|\n)*NameText: Gunner");
+            Assert.True(int.Parse(Regex.Match(Money(client), "\\d+$").Value) >= 25);
+            Assert.Single(Regex.Matches(client.Text, "RenamePersonAnswer"));
+            Quit(client);
+
+            // Second start with the same files: the same device and login, the lobby with the name.
+            client = programs.StartPlayer("client");
+            client.WaitFor("Login ~ ShowLoginForm");
+            client.Send("click GuestButton");
+            Assert.Equal(login, Regex.Match(client.WaitFor("Auth ~ Login id = \\d+"), "Login id = (\\d+)").Groups[1].Value);
+            Assert.Equal(2, Regex.Matches(auth.Text, "Client auth: device " + device + ", version [\\d.]+$", RegexOptions.Multiline).Count);
+            int hero = int.Parse(Regex.Match(client.WaitFor("\\[->\\] LobbyInfo: Gunner, \\d+"), "Gunner, (\\d+)").Groups[1].Value);
+            Screen(client, () => "form LobbyMenuForm(.|\n)*  NameText: Gunner(.|\n)*" + Money(client));
+
+            // Job 4: the right arrow chooses the next hero; the lobby answers SelectPersonReceived.
+            int answers = CountIn(client.Text, "SelectPersonReceived: 0");
+            client.Send("click RightArrow");
+            client.WaitFor("Vibrate ~ Play 1");
+            WaitUntil(() => CountIn(client.Text, "SelectPersonReceived: 0") > answers);
+
+            // Job 5: settings, sound: the vibration toggle goes off and is saved when the form closes.
+            client.Send("click SetingsButton");
+            Screen(client, "form LobbySettingsForm");
+            client.Send("click SoundButton");
+            Screen(client, "form LobbySettingsSoundForm(.|\n)*  VibrateButton/Toggle: on");
+            client.Send("click Toggle");
+            Screen(client, "  VibrateButton/Toggle: off");
+            client.Send("key Escape");
+            Screen(client, "form LobbySettingsForm");
+            Quit(client);
+
+            // Third start: the lobby sends back the chosen hero and the saved settings.
+            client = programs.StartPlayer("client");
+            client.WaitFor("Login ~ ShowLoginForm");
+            client.Send("click GuestButton");
+            client.WaitFor("\\[->\\] SettingsGet: \\{.*\"vibrate\":false");
+            client.WaitFor("\\[->\\] LobbyInfo: Gunner, " + (hero % 6 + 1) + "$");
+            Screen(client, "form LobbyMenuForm(.|\n)*  NameText: Gunner");
+            client.Send("click SetingsButton");
+            Screen(client, "form LobbySettingsForm");
+            client.Send("click SoundButton");
+            Screen(client, "form LobbySettingsSoundForm(.|\n)*  VibrateButton/Toggle: off");
+
+            // Job 7: a later rename from the settings, and the next start has the new name.
+            client.Send("key Escape");
+            Screen(client, "form LobbySettingsForm");
+            client.Send("click NameButton");
+            Screen(client, "Text: Settings change name title");
+            client.Send("type InputField Sniper7");
+            client.Send("click HugeButton");
+            client.WaitFor("\\[->\\] RenamePersonAnswer: 0");
+            Screen(client, "form LobbySettingsForm(.|\n)*  NameText: Sniper7");
+            Quit(client);
+
+            client = programs.StartPlayer("client");
+            client.WaitFor("Login ~ ShowLoginForm");
+            client.Send("click GuestButton");
+            client.WaitFor("\\[->\\] LobbyInfo: Sniper7, ");
+            Screen(client, "form LobbyMenuForm(.|\n)*  NameText: Sniper7");
+            Quit(client);
+            Assert.DoesNotContain("Exception", lobby.Text);
+        }
+    }
+
+    // The top bar as the last OnMoneyChange (gold, diamonds) of the lobby sets it.
+    private static string Money(Programs.Run client)
+    {
+        Match money = Regex.Matches(client.Text, "OnMoneyChange: (\\d+), (\\d+)").Last();
+        return "form TopForm\n  Text: " + money.Groups[1].Value + "\n  Text: " + money.Groups[2].Value;
+    }
+
+    private static int CountIn(string text, string pattern)
+    {
+        return Regex.Matches(text, pattern).Count;
+    }
+
+    private static void WaitUntil(Func<bool> condition)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        while (!condition())
+        {
+            Assert.True(watch.Elapsed < Programs.Timeout, "timed out");
+            Thread.Sleep(100);
+        }
+    }
+
+    // The client's `screen` (printed up to the help line that an unknown command adds after it),
+    // asked again until it matches the pattern.
+    private static string Screen(Programs.Run client, string pattern)
+    {
+        return Screen(client, () => pattern);
+    }
+
+    private static string Screen(Programs.Run client, Func<string> pattern)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        string screen;
+        do
+        {
+            int before = CountIn(client.Text, "\ncommands: ");
+            client.Send("screen");
+            client.Send("?");
+            WaitUntil(() => CountIn(client.Text, "\ncommands: ") > before);
+            string text = client.Text;
+            int end = text.LastIndexOf("\ncommands: ");
+            int start = text.LastIndexOf("\ncommands: ", Math.Max(0, end - 1));
+            screen = text.Substring(start < 0 ? 0 : start, end - (start < 0 ? 0 : start));
+            screen = string.Join("\n", screen.Split('\n').Where(l => l.StartsWith("form ") || l.StartsWith("  ") || l == "(no open form)"));
+            if (Regex.IsMatch(screen, pattern()))
+            {
+                return screen;
+            }
+            Thread.Sleep(300);
+        }
+        while (watch.Elapsed < TimeSpan.FromSeconds(20));
+        throw new Exception("the screen did not show /" + pattern() + "/:\n" + screen);
+    }
+
+    private static void Quit(Programs.Run client)
+    {
+        client.Send("quit");
+        Assert.True(client.Process.WaitForExit(30000), "the client did not quit:\n" + client.Text);
+    }
+}

@@ -255,9 +255,23 @@ internal static class Program
     }
 
     // A visible control by name: depth first through the open forms as GuiControl.Find searches,
-    // then any active object of the scene with that name. "A/B" is a B found below a visible A.
+    // then any active object of the scene with that name. "A/B" is a B found below a visible A;
+    // "A#2" is the third visible A (the frames of a list share one name).
     private static GameObject FindControl(string name)
     {
+        int hash = name.IndexOf('#');
+        int skip;
+        if (hash > 0 && int.TryParse(name.Substring(hash + 1).Split('/')[0], out skip))
+        {
+            string rest = name.Substring(hash + 1).Contains("/") ? name.Substring(name.IndexOf('/', hash)) : string.Empty;
+            List<Transform> all = new List<Transform>();
+            foreach (GameObject root in OpenForms())
+            {
+                FindAllVisible(root.transform, name.Substring(0, hash), all);
+            }
+            Transform found = skip < all.Count ? (rest.Length > 0 ? FindVisibleBelow(all[skip], rest.Substring(1)) : all[skip]) : null;
+            return found != null ? found.gameObject : null;
+        }
         foreach (GameObject root in OpenForms())
         {
             Transform found = FindVisible(root.transform, name);
@@ -267,6 +281,22 @@ internal static class Program
             }
         }
         return GameObject.Find(name);
+    }
+
+    private static void FindAllVisible(Transform t, string name, List<Transform> all)
+    {
+        if (!t.gameObject.activeInHierarchy)
+        {
+            return;
+        }
+        if (t.name == name)
+        {
+            all.Add(t);
+        }
+        for (int i = 0; i < t.childCount; i++)
+        {
+            FindAllVisible(t.GetChild(i), name, all);
+        }
     }
 
     private static Transform FindVisible(Transform t, string name)

@@ -40,6 +40,13 @@ internal static class Program
             Default("UNITY_PLATFORM", "Android");
             Default("UNITY_STREAMING_ASSETS_PATH", Path.Combine(AppContext.BaseDirectory, "ClientStreamingAssets"));
         }
+        // A run may let the game's clock go faster than the wall clock (Time.timeScale), so that
+        // long timers (e.g. the lobby's unload of idle logins) come within a test's time.
+        float scale;
+        if (float.TryParse(Environment.GetEnvironmentVariable("UNITY_TIME_SCALE"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out scale) && scale > 0f)
+        {
+            Time.timeScale = scale;
+        }
         Debug.Log("Player " + program + ": streamingAssetsPath=" + Application.streamingAssetsPath + " persistentDataPath=" + Application.persistentDataPath);
 
         MakeScene(program);
@@ -362,6 +369,32 @@ internal static class Program
                 if (image.enabled && image.fillAmount < 1f)
                 {
                     Console.WriteLine("  " + image.transform.parent.name + "/" + image.name + ": fill " + image.fillAmount.ToString("0.00"));
+                }
+            }
+        }
+        // The loading screen (LoadingScreenControl) while its image or its connect icon shows:
+        // those two (the icon "red" in a connection error) and its texts that are not empty.
+        GameObject loading = GameObject.Find("LoadingCanvas");
+        List<Image> shown = new List<Image>();
+        foreach (Image image in loading != null ? loading.GetComponentsInChildren<Image>() : new Image[0])
+        {
+            if (image.enabled && (image.name == "LoadingImage" || image.name == "Connect"))
+            {
+                shown.Add(image);
+            }
+        }
+        if (shown.Count > 0)
+        {
+            Console.WriteLine("loading " + loading.name);
+            foreach (Image image in shown)
+            {
+                Console.WriteLine("  " + image.name + ": " + (image.color == Color.red ? "red" : "shown"));
+            }
+            foreach (Text text in loading.GetComponentsInChildren<Text>())
+            {
+                if (text.enabled && !string.IsNullOrEmpty(text.text))
+                {
+                    Console.WriteLine("  " + text.name + ": " + text.text);
                 }
             }
         }

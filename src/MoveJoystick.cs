@@ -15,7 +15,6 @@ class MoveJoystick : IJoystick {
         if (texture != null)
         {
             Transform stick = Utils3D.FindTransformByName(texture.transform, "Stick");
-Console.WriteLine("DBG MJ " + texture.transform.name + " children=" + texture.transform.childCount + " parent=" + (texture.transform.parent ? texture.transform.parent.name : "-") + " id=" + gameObject.GetInstanceID() + " stick=" + (stick != null) + "\n" + Environment.StackTrace);
             handle = stick.GetComponent<GUITexture>();
 
             UpdateTouchZone();

@@ -4,6 +4,8 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Assets.Scripts.CommonServerData;
 using Jalvivio.Utils.Sockets;
 using Shooter.Transport;
@@ -86,6 +88,113 @@ public class LiveTests
             string sent = Encoding.UTF8.GetString(listener.Receive(ref from));
             Assert.Contains("shooter.Instances.fps:30|c", sent);
             Assert.Contains("shooter.Lobby.instances_count:0|c", sent);
+        }
+    }
+
+    // Waits until the text has at least count matches of the pattern.
+    private static void WaitForCount(Func<string> text, string pattern, int count, string what)
+    {
+        DateTime end = DateTime.Now + Programs.Timeout;
+        while (Regex.Matches(text(), pattern).Count < count)
+        {
+            if (DateTime.Now > end)
+            {
+                throw new TimeoutException(what + ": fewer than " + count + " lines matching /" + pattern + "/");
+            }
+            Thread.Sleep(200);
+        }
+    }
+
+    [Fact]
+    public void AuthKickDisconnectsThePlayerFromItsInstance()
+    {
+        using (Programs programs = new Programs())
+        {
+            // A Deathmatch of two that lasts longer than the test: both bots are in the instance.
+            string data = Path.Combine(programs.Root, "data");
+            string shipped = Path.Combine(programs.RepoRoot, "stubs", "AuthServer", "data");
+            foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+            {
+                string dest = Path.Combine(data, Path.GetRelativePath(shipped, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(dest));
+                File.Copy(file, dest);
+            }
+            string remote = Path.Combine(data, "remoteconfig.xml");
+            File.WriteAllText(remote, Regex.Replace(File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>",
+                "<Type GameType=\"deathmatch\" TimeSec=\"300\" Members=\"2\"/>"));
+
+            Programs.Run auth = programs.StartAuth(data);
+            auth.WaitFor("Listening for auth");
+            Programs.Run lobby = programs.StartPlayer("lobby");
+            lobby.WaitFor("Lobby is registered on dispatcher");
+            Programs.Run[] bots = new Programs.Run[2];
+            string[] logins = new string[2];
+            for (int i = 0; i < 2; i++)
+            {
+                bots[i] = programs.StartPlayerAs("bot" + (i + 1), "bot", "-resultfile", Path.Combine(programs.Root, "bot" + (i + 1) + ".xml"));
+                logins[i] = Regex.Match(bots[i].WaitFor("Auth ~ Login id = \\d+"), "Login id = (\\d+)").Groups[1].Value;
+            }
+            // Both persons are made in the instance (LoginKick finds the player by its person).
+            WaitForCount(() => lobby.Text, "OnInstantiate sender = ", 2, "instance");
+            // Leaving the lobby for the instance was each bot's one disconnect so far.
+            const string disconnected = "uLink_OnDisconnectedFromServer -> Disconnected";
+            Assert.Single(Regex.Matches(bots[0].Text, disconnected));
+
+            // The operator's kick: "LK" to the lobby, whose KickLoginFromInstance has the instance
+            // (its output is the lobby's) close that player's connection; the other bot stays.
+            auth.Send("kick " + logins[0]);
+            auth.WaitFor("Sent kick of login " + logins[0]);
+            lobby.WaitFor("Cleaning up after player");
+            WaitForCount(() => bots[0].Text, disconnected, 2, "bot1");
+            Assert.Single(Regex.Matches(bots[1].Text, disconnected));
+        }
+    }
+
+    [Fact]
+    public void TheLobbySendsItsOnlineCountEverySecond()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run auth = programs.StartAuth(null, "--verbose");
+            auth.WaitFor("Listening for auth");
+            Programs.Run lobby = programs.StartPlayer("lobby");
+            lobby.WaitFor("Lobby is registered on dispatcher");
+            auth.WaitFor("lobby -> ASGO 0\\|0");
+
+            // A bot waits in the lobby for a group (the shipped Deathmatch needs more players):
+            // OnlineStatisticManager counts it, every second.
+            programs.StartPlayerAs("bot1", "bot", "-resultfile", Path.Combine(programs.Root, "bot1.xml"));
+            auth.WaitFor("lobby -> ASGO 1\\|1");
+            WaitForCount(() => auth.Text, "lobby -> ASGO 1\\|1", 3, "auth");
+            MatchCollection times = Regex.Matches(auth.Text, "(\\d\\d:\\d\\d:\\d\\d\\.\\d+) \\[debug\\] lobby -> ASGO 1\\|1");
+            TimeSpan step = TimeSpan.Parse(times[2].Groups[1].Value) - TimeSpan.Parse(times[1].Groups[1].Value);
+            Assert.InRange(step.TotalSeconds, 0.5, 2);
+        }
+    }
+
+    [Fact]
+    public void ALoginThatLeavesTheLobbyIsTrackedAsLogout()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run auth = programs.StartAuth(null, "--verbose");
+            auth.WaitFor("Listening for auth");
+            Programs.Run lobby = programs.StartPlayer("lobby");
+            lobby.WaitFor("Lobby is registered on dispatcher");
+            Programs.Run bot = programs.StartPlayerAs("bot1", "bot", "-resultfile", Path.Combine(programs.Root, "bot1.xml"));
+            string login = Regex.Match(bot.WaitFor("Auth ~ Login id = \\d+"), "Login id = (\\d+)").Groups[1].Value;
+            auth.WaitFor("lobby -> ASGO 1\\|1");
+
+            // The bot goes away; the lobby's OnlineStatisticManager finds the login offline and
+            // GameAnalyticsHelper sends "TC", which the stand-in records in tracks.log.
+            bot.Process.Kill(entireProcessTree: true);
+            string tracks = Path.Combine(programs.Root, "auth", "tracks.log");
+            Func<string> text = () => File.Exists(tracks) ? File.ReadAllText(tracks) : string.Empty;
+            WaitForCount(text, "\\tLogout\\t", 1, "tracks.log");
+            // The session is the one the login got at sign-in (its registration bonus track).
+            string session = Regex.Match(text(), "\\tBuyEmerald\\t(\\w+)\\tloginId=" + login + "&").Groups[1].Value;
+            Assert.NotEqual(string.Empty, session);
+            Assert.Contains("\tLogout\t" + session + "\tloginId=" + login + Environment.NewLine, text());
         }
     }
 }

@@ -93,7 +93,13 @@ public sealed class Programs : IDisposable
     // A program with its own files in run/<name>, e.g. a second bot that signs in as another device.
     public Run StartPlayerAs(string name, string program, params string[] args)
     {
-        Dictionary<string, string> env = new Dictionary<string, string>
+        return StartPlayerWith(name, program, null, args);
+    }
+
+    // The same with more environment, e.g. UNITY_TIME_SCALE or UNITY_DATA_PATH (player/Program.cs).
+    public Run StartPlayerWith(string name, string program, Dictionary<string, string> more, params string[] args)
+    {
+        Dictionary<string, string> env = new Dictionary<string, string>(more ?? new Dictionary<string, string>())
         {
             ["UNITY_STREAMING_ASSETS_PATH"] = program == "client" ? ClientAssets : ServerAssets,
             ["UNITY_PERSISTENT_DATA_PATH"] = Path.Combine(Root, "run", name),

@@ -23,8 +23,9 @@ namespace SponsorPay
 	}
 
 	/// <summary>
-	/// Keeps the credentials and custom parameters it is given. Every request is answered at once
-	/// with "nothing available" or an error.
+	/// Keeps the credentials and custom parameters it is given. Every request is answered with
+	/// "nothing available" or an error, at the end of the frame (after the caller has done its own
+	/// bookkeeping), as the SDK answers later.
 	/// </summary>
 	public class SponsorPayPlugin
 	{
@@ -69,7 +70,7 @@ namespace SponsorPay
 			if (!Started())
 				return;
 			if (OnBrandEngageRequestResponseReceived != null)
-				OnBrandEngageRequestResponseReceived(false);
+				UnityEngine.PlayerLoop.AtEndOfFrame(() => OnBrandEngageRequestResponseReceived(false));
 		}
 
 		public void StartBrandEngage()
@@ -83,7 +84,7 @@ namespace SponsorPay
 			if (!Started())
 				return;
 			if (OnOfferWallResultReceived != null)
-				OnOfferWallResultReceived("ERROR");
+				UnityEngine.PlayerLoop.AtEndOfFrame(() => OnOfferWallResultReceived("ERROR"));
 		}
 
 		public void RequestNewCoins()
@@ -98,7 +99,7 @@ namespace SponsorPay
 			if (!Started())
 				return;
 			if (OnInterstitialRequestResponseReceived != null)
-				OnInterstitialRequestResponseReceived(false);
+				UnityEngine.PlayerLoop.AtEndOfFrame(() => OnInterstitialRequestResponseReceived(false));
 		}
 
 		public void ShowInterstitialAd()

@@ -338,7 +338,7 @@ internal static class Program
     }
 
     // Each open form's name and its visible texts, each under the control that takes its clicks,
-    // then its visible toggles as parent/toggle: on or off.
+    // then its visible toggles as parent/toggle: on or off, and its bars that are not full.
     private static void PrintScreen()
     {
         List<GameObject> forms = OpenForms();
@@ -363,7 +363,7 @@ internal static class Program
             {
                 Console.WriteLine("  " + toggle.transform.parent.name + "/" + toggle.name + ": " + (toggle.isOn ? "on" : "off"));
             }
-            // Bars that are not full (health, a magazine, a cooldown) as parent/image: fill.
+            // Health, a magazine or a cooldown as parent/image: fill.
             foreach (Image image in root.GetComponentsInChildren<Image>())
             {
                 if (image.enabled && image.fillAmount < 1f)

@@ -601,10 +601,12 @@ class StartGameManager : MonoBehaviour
 	void onNetworkProblems(object sender, EventArgs e)
 	{
 		loadingScreenControl.SetConnectError(true);
-		// IAmmoManager.Instance exists only after CreateManagers has run. A network problem
-		// reported before that, such as during the version check, reaches this line with whatever
-		// instance is current.
-		IAmmoManager.Instance.DestroyAmmoPool();
+		// IAmmoManager.Instance exists only after CreateManagers has run; a network problem during
+		// the version check comes before that.
+		if (IAmmoManager.Instance != null)
+		{
+			IAmmoManager.Instance.DestroyAmmoPool();
+		}
 		if (fxManager != null)
 		{
 			fxManager.DestroyFxPool();

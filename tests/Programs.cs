@@ -96,7 +96,7 @@ public sealed class Programs : IDisposable
         return StartPlayerWith(name, program, null, args);
     }
 
-    // The same with more environment, e.g. UNITY_TIME_SCALE or UNITY_DATA_PATH (player/Program.cs).
+    // The same with more environment, e.g. UNITY_TIME_SCALE (player/Program.cs) or UNITY_DATA_PATH (Application).
     public Run StartPlayerWith(string name, string program, Dictionary<string, string> more, params string[] args)
     {
         Dictionary<string, string> env = new Dictionary<string, string>(more ?? new Dictionary<string, string>())

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -120,6 +123,116 @@ public class SignInTests
         }
     }
 
+    // Job 8: a new login gets its person, the next start turns the vibration off; the client
+    // closes, the lobby saves the login and, with the lobby's game clock 40 times faster than the
+    // wall clock, its unload timer drops the idle login from memory (LobbyUnloadManager, 300 s);
+    // the next connection loads the login from the bucket, with the person, the gold and diamonds
+    // and the settings unchanged.
+    [Fact]
+    public void ALoginThatTheLobbyUnloadedComesBackFromTheBucketUnchanged()
+    {
+        using (Programs programs = new Programs())
+        {
+            programs.MakeUpdate();
+            Programs.Run auth = programs.StartAuth();
+            auth.WaitFor("Listening for auth");
+            Programs.Run lobby = programs.StartPlayerWith("lobby", "lobby", new Dictionary<string, string> { ["UNITY_TIME_SCALE"] = "40" });
+            lobby.WaitFor("Lobby is registered on dispatcher");
+
+            Programs.Run client = programs.StartPlayer("client");
+            client.WaitFor("Login ~ ShowLoginForm");
+            client.Send("click GuestButton");
+            string login = Regex.Match(client.WaitFor("Auth ~ Login id = \\d+"), "Login id = (\\d+)").Groups[1].Value;
+            Screen(client, "form CreatePersonForm");
+            client.Send("type InputField Gunner");
+            client.Send("click HugeButton");
+            client.WaitFor("\\[->\\] RenamePersonAnswer: 0");
+            Screen(client, "form StartGameForm\n  NameText: Gunner");
+            Quit(client);
+
+            // The next start, while the lobby still has the login: the vibration goes off.
+            client = programs.StartPlayer("client");
+            client.WaitFor("Login ~ ShowLoginForm");
+            client.Send("click GuestButton");
+            Screen(client, "form LobbyMenuForm(.|\n)*  NameText: Gunner");
+            client.Send("click SetingsButton");
+            Screen(client, "form LobbySettingsForm");
+            client.Send("click SoundButton");
+            Screen(client, "  VibrateButton/Toggle: on");
+            client.Send("click Toggle");
+            Screen(client, "  VibrateButton/Toggle: off");
+            client.Send("key Escape");
+            Screen(client, "form LobbySettingsForm");
+            string money = Money(client);
+            int unloads = CountIn(lobby.Text, "Unload login " + login + "(\n|$)");
+            Quit(client);
+
+            // The lobby saves and drops the idle login; the start after that loads it.
+            WaitUntil(() => CountIn(lobby.Text, "Unload login " + login + "(\n|$)") > unloads);
+            client = programs.StartPlayer("client");
+            client.WaitFor("Login ~ ShowLoginForm");
+            client.Send("click GuestButton");
+            client.WaitFor("\\[->\\] SettingsGet: \\{.*\"vibrate\":false");
+            client.WaitFor("\\[->\\] LobbyInfo: Gunner, ");
+            Screen(client, "form LobbyMenuForm(.|\n)*  NameText: Gunner(.|\n)*" + money);
+            Assert.Equal(money, Money(client));
+            Quit(client);
+            Assert.DoesNotContain("Exception", lobby.Text);
+            Assert.DoesNotContain("can't be read", lobby.Text);
+        }
+    }
+
+    // Job 9: with the auth server down the client's version check fails, the loading screen shows
+    // the connection error (its connect icon red) and the check is asked again every 3 s
+    // (CheckClientVersion.RetryDelay); when the auth server comes up with a lobby of a newer
+    // version (the lobby's own copy of Resources/client.txt), the client's check answers
+    // OldVersion, the update box opens and the check is not asked again.
+    [Fact]
+    public void WithoutAuthTheLoadingScreenShowsTheErrorAndRetriesAndAnOlderClientIsAskedToUpdate()
+    {
+        using (Programs programs = new Programs())
+        {
+            programs.MakeUpdate();
+            Programs.Run client = programs.StartPlayer("client");
+            client.WaitFor("Client version check failed: ServiceNotAvailable");
+            Screen(client, "\\(no open form\\)\nloading LoadingCanvas\n  LoadingImage: shown\n  Connect: red");
+            WaitUntil(() => CountIn(client.Text, "Client version check failed: ServiceNotAvailable") >= 2);
+            MatchCollection tries = Regex.Matches(client.Text, "^(\\S+ \\S+) .*Auth ~ Connect to .*check version only = True", RegexOptions.Multiline);
+            TimeSpan delay = DateTime.Parse(tries[1].Groups[1].Value, CultureInfo.InvariantCulture) - DateTime.Parse(tries[0].Groups[1].Value, CultureInfo.InvariantCulture);
+            Assert.InRange(delay.TotalSeconds, 2.9, 4.5);
+            Quit(client);
+
+            string data = Path.Combine(programs.Root, "newer-lobby");
+            string resources = Path.Combine(programs.PlayerDir, "Assets", "Resources");
+            foreach (string file in Directory.GetFiles(resources, "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(data, "Resources", Path.GetRelativePath(resources, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            string shipped = File.ReadAllText(Path.Combine(resources, "client.txt")).Trim();
+            string[] parts = shipped.Split('.');
+            string newer = parts[0] + "." + (int.Parse(parts[1]) + 1) + ".0";
+            File.WriteAllText(Path.Combine(data, "Resources", "client.txt"), newer);
+
+            Programs.Run auth = programs.StartAuth();
+            auth.WaitFor("Listening for auth");
+            Programs.Run lobby = programs.StartPlayerWith("lobby", "lobby", new Dictionary<string, string> { ["UNITY_DATA_PATH"] = data });
+            lobby.WaitFor("Lobby is registered on dispatcher");
+            auth.WaitFor("Lobby node: .*, version " + Regex.Escape(newer) + ",");
+            client = programs.StartPlayer("client");
+            client.WaitFor("Client version check failed: OldVersion");
+            Assert.Contains("Auth ~ Connect to 127.0.0.1:" + programs.Cfg("main.xml", "host") + ", version = " + shipped + ", check version only = True", client.Text);
+            // The box gets google_play_update_title/_text; the texts load only when the managers
+            // start after the check (AndroidSystemHelper.Start), so before that they show as ids.
+            client.WaitFor("update box: ");
+            int asked = CountIn(client.Text, "Auth ~ Connect to ");
+            Thread.Sleep(4000);
+            Assert.Equal(asked, CountIn(client.Text, "Auth ~ Connect to "));
+            Screen(client, "\\(no open form\\)\nloading LoadingCanvas\n  LoadingImage: shown");
+        }
+    }
+
     // The top bar as the last OnMoneyChange (gold, diamonds) of the lobby sets it.
     private static string Money(Programs.Run client)
     {
@@ -163,7 +276,7 @@ public class SignInTests
             int end = text.LastIndexOf("\ncommands: ");
             int start = text.LastIndexOf("\ncommands: ", Math.Max(0, end - 1));
             screen = text.Substring(start < 0 ? 0 : start, end - (start < 0 ? 0 : start));
-            screen = string.Join("\n", screen.Split('\n').Where(l => l.StartsWith("form ") || l.StartsWith("  ") || l == "(no open form)"));
+            screen = string.Join("\n", screen.Split('\n').Where(l => l.StartsWith("form ") || l.StartsWith("loading ") || l.StartsWith("  ") || l == "(no open form)"));
             if (Regex.IsMatch(screen, pattern()))
             {
                 return screen;

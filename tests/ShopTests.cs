@@ -1,0 +1,278 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Assets.Scripts.CommonServerData;
+using Assets.Scripts.CommonServerData.Entries;
+using Xunit;
+
+// The shop, the currencies and the offers (issue 7) through the programs, as a player types them
+// into the client, and the server rules they rest on through the project's own classes. A new
+// login has the start bonus of cfg/shooter (1000 gold, 10 diamonds that the auth stand-in holds).
+public class ShopTests
+{
+    // Job 1: the shop button opens LobbyShopForm; the filters (ShopFilterAnswer) fill the tabs and
+    // a tab's items (ShopItemsAnswer) fill the grid with the names and prices of cfg/shooter and
+    // shop.xml; the accessories switch shows the Head filter.
+    [Fact]
+    public void TheShopShowsTheFiltersAndTheItemsWithTheirPrices()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run client = EnterLobby(programs);
+            OpenShop(client);
+            client.WaitFor("\\[->\\] ShopFilterAnswer: WeaponUpgrades, Ammo, SecondAmmo, Elixir, Equip, ItemPack, GoldPack, DiamondPack, Premium, MiniGame, Sale, Head$");
+            Screen(client, "form LobbyShopForm(.|\n)*  Text: WeaponUpgrades\n  Text: Ammo\n  Text: SecondAmmo\n  Text: Elixir\n  Text: Equip\n  Text: ItemPack\n  Text: GoldPack\n  Text: DiamondPack\n  Text: Premium\n  Text: Sale\n");
+            Screen(client, "  FilterButtonFrame\\(Clone\\)/Body: on\n(  FilterButtonFrame\\(Clone\\)/Body: off\n){9}");
+
+            client.Send("click FilterButtonFrame(Clone)#3/Body");
+            client.WaitFor("\\[->\\] ShopItemsAnswer: PersonId = \\d, FilterId = 3, Count = 2");
+            Screen(client, "  Title: Health elixir\n  Description: Health elixir.\n  PriceRegularText: 50\n(.|\n)*  Title: Energy elixir\n  Description: Energy elixir.\n  PriceRegularText: 50\n");
+
+            client.Send("click AccessoriesButton");
+            client.WaitFor("\\[->\\] ShopItemsAnswer: PersonId = \\d, FilterId = 11, Count = 1");
+            Screen(client, "TopForm/AccessoriesButton: on(.|\n)*form LobbyShopForm\n  Title: Helmet\n  Description: Helmet.\n  PriceRegularText: 500\n");
+            Quit(client);
+        }
+    }
+
+    // Jobs 2 and 4: Buy takes the price off the gold in the top bar (BuyItemAnswer 0 and
+    // OnMoneyChange) and the item shows as owned; Wear dresses the hero (TakeAccessory); after a
+    // reconnect the gold, the helmet and its being worn are kept by the lobby.
+    [Fact]
+    public void BuyingForGoldLowersTheGoldAndTheItemStaysOwnedAndWornAfterAReconnect()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run client = EnterLobby(programs);
+            Screen(client, "form TopForm\n  Text: 1000\n  Text: 10\n");
+            OpenShop(client);
+            client.Send("click FilterButtonFrame(Clone)#3/Body");
+            Screen(client, "  Title: Health elixir\n  Description: Health elixir.\n  PriceRegularText: 50\n  PricePremiumText: \\d+\n  AvailableText: 3\n");
+            client.Send("click ShopItemSmallFrame(Clone)#0/BuyButton/Body");
+            client.WaitFor("\\[->\\] BuyItemAnswer: 0, 131$");
+            client.WaitFor("\\[->\\] OnMoneyChange: 950, 10$");
+            Screen(client, "form TopForm\n  Text: 950\n  Text: 10\n(.|\n)*  Title: Health elixir\n  Description: Health elixir.\n  PriceRegularText: 50\n  PricePremiumText: \\d+\n  AvailableText: 4\n");
+
+            client.Send("click AccessoriesButton");
+            Screen(client, "  Title: Helmet\n(.|\n)*  AvailableText: 0\n");
+            client.Send("click ShopItemSmallFrame(Clone)#0/BuyButton/Body");
+            client.WaitFor("\\[->\\] BuyItemAnswer: 0, 1401$");
+            Screen(client, "form TopForm\n  Text: 450\n  Text: 10\n(.|\n)*  Title: Helmet\n(.|\n)*  AvailableText: 1\n(.|\n)*  WearButton: Shop wear\n");
+            client.Send("click ShopItemSmallFrame(Clone)#0/WearButton");
+            client.WaitFor("\\[->\\] TakeAccessory: 1401$");
+            Screen(client, "  WearButton: Shop weared\n");
+            Quit(client);
+
+            client = programs.StartPlayer("client");
+            client.WaitFor("Login ~ ShowLoginForm");
+            client.Send("click GuestButton");
+            Screen(client, "form LobbyMenuForm(.|\n)*form TopForm\n  Text: 450\n  Text: 10\n");
+            OpenShop(client);
+            client.Send("click AccessoriesButton");
+            Screen(client, "  Title: Helmet\n(.|\n)*  AvailableText: 1\n(.|\n)*  WearButton: Shop weared\n(.|\n)*ShopItemSmallFrame\\(Clone\\)/WearButton: on");
+            Quit(client);
+        }
+    }
+
+    // Jobs 3 and 5: an item priced in diamonds is charged by the auth stand-in ("AC", reason
+    // ItemBuy) and the top bar follows; without enough diamonds the stand-in refuses, the lobby
+    // answers NotEnoughEmerald (102), the client asks ShowConfirmRequest(7) and PaymentConfirmForm
+    // offers the 10-diamond pack; the balance stays.
+    [Fact]
+    public void BuyingForDiamondsGoesThroughTheAuthStandInAndTooFewDiamondsOffersAPack()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run auth;
+            Programs.Run client = EnterLobby(programs, out auth);
+            OpenShop(client);
+            client.Send("click FilterButtonFrame(Clone)#5/Body");
+            Screen(client, "  Title: Starter pack\n  Description: Starter pack.\n  PriceRegularText: 10\n");
+            client.Send("click ShopItemSmallFrame(Clone)#0/BuyButton/Body");
+            auth.WaitFor("Account \\d+: reason 1, summ 10, diamonds 0$");
+            client.WaitFor("\\[->\\] BuyItemAnswer: 0, 1601$");
+            Screen(client, "form TopForm\n  Text: 1000\n  Text: 0\n");
+
+            client.Send("click FilterButtonFrame(Clone)#2/Body");
+            Screen(client, "  Title: [\\w ]+ bird II\n(.|\n)*  PriceRegularText: 5\n");
+            client.Send("click ShopItemSmallFrame(Clone)#0/BuyButton/Body");
+            auth.WaitFor("Account \\d+: reason 1, summ 5 refused, diamonds 0$");
+            client.WaitFor("\\[->\\] BuyItemAnswer: 102, 12\\d1$");
+            client.WaitFor("\\[<-\\] ShowConfirmRequest: 7, ");
+            Screen(client, "form PaymentConfirmForm\n(.|\n)*  Title: Mbox notenough ems top\n(.|\n)*  Text: 10\n");
+            Assert.Equal("1000, 0", Regex.Matches(client.Text, "OnMoneyChange: (\\d+, \\d+)").Last().Groups[1].Value);
+            Quit(client);
+        }
+    }
+
+    // Jobs 5 and 6: without enough gold the lobby answers NotEnoughMoney (101), the client asks
+    // ShowConfirmRequest(6) and PaymentConfirmForm offers the smallest gold pack that covers the
+    // price (1000, not 5000); its Buy goes to the billing stand-in, which answers unpaid, so no
+    // gold is credited.
+    [Fact]
+    public void TooLittleGoldOffersTheSmallestCoveringPackAndUnpaidBillingCreditsNothing()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run client = EnterLobby(programs);
+            OpenShop(client);
+            client.Send("click FilterButtonFrame(Clone)#4/Body");
+            Screen(client, "  Title: Flak jacket\n  Description: Flak jacket.\n  PriceRegularText: 200\n");
+            for (int i = 1; i <= 6; i++)
+            {
+                client.Send("click ShopItemSmallFrame(Clone)#0/BuyButton/Body");
+                client.WaitFor(i == 6 ? "\\[->\\] BuyItemAnswer: 101, 1501$" : "\\[->\\] OnMoneyChange: " + (1000 - 200 * i) + ", 10$");
+                Screen(client, i == 6 ? "form PaymentConfirmForm" : "AvailableText: " + 25 * i + "\n");
+            }
+            client.WaitFor("\\[<-\\] ShowConfirmRequest: 6, ");
+            Screen(client, "form PaymentConfirmForm\n(.|\n)*  Title: Mbox notenough gold top\n(.|\n)*  Text: 1000\n");
+
+            client.Send("click CurrencyShopItemFrame/BuyButton");
+            client.WaitFor("InApp ~ purchase: sku = gold_usd_\\d+_1");
+            client.WaitFor("InApp ~ OnPurchaseFailedEvent: .*Billing service is not available");
+            Screen(client, "form TopForm\n  Text: 0\n  Text: 10\n(.|\n)*form LobbyShopForm");
+            Thread.Sleep(1000);
+            Assert.Equal("0, 10", Regex.Matches(client.Text, "OnMoneyChange: (\\d+, \\d+)").Last().Groups[1].Value);
+            Quit(client);
+        }
+    }
+
+    // The rules under the jobs: the gold path takes the price only when it is there
+    // (IsEnoughMoney), a weapon upgrade above the person's rank is refused (CanBuyItem), and the
+    // diamond path changes nothing in the lobby (the auth server charges; emeraldHack is off).
+    [Fact]
+    public void GoldIsTakenOnlyWhenEnoughAndDiamondsAndRanksAreCheckedElsewhere()
+    {
+        ServerDataCollections data = LoadData();
+        LobbyLogin login = new LobbyLogin(true);
+        login.AddGold(120, GetCurrencySource.None);
+
+        int price;
+        Item elixir = data.GetItemById(131);
+        Assert.True(elixir.IsEnoughMoney(login, true, out price));
+        Assert.Equal(50, price);
+        Assert.Equal(70, login.Gold);
+        Assert.False(data.GetItemById(1501).IsEnoughMoney(login, true, out price));
+        Assert.Equal(70, login.Gold);
+        Assert.False(elixir.IsEnoughMoney(login, false, out price));
+
+        Assert.True(data.BuyItem(131, true, login, false, false, BuyItemSource.LobbyShop, null));
+        Assert.Equal(20, login.Gold);
+        Assert.False(data.BuyItem(131, true, login, false, false, BuyItemSource.LobbyShop, null));
+        Assert.Equal(20, login.Gold);
+        Assert.False(data.BuyItem(1601, false, login, false, false, BuyItemSource.LobbyShop, null));
+        Assert.Equal(20, login.Gold);
+
+        Errors error;
+        Item upgrade = data.GetItemById(1311);
+        Assert.False(upgrade.CanBuyItem(data, login, null, out error));
+        Assert.Equal(Errors.NotEnoughRank, error);
+        Assert.True(elixir.CanBuyItem(data, login, null, out error));
+        Assert.Equal(Errors.Success, error);
+    }
+
+    // The shop filters are listed in the order of their ids (LobbyShopForm marks the tab whose
+    // position equals the filter id), with the ids the client names: Discount 10 (the sale
+    // layout), gold packs 6, diamond packs 7, premium 8 and the accessories' first filter 11.
+    [Fact]
+    public void ShopFilterIdsAreTheirPositionsAndTheIdsTheClientNames()
+    {
+        FilterInfos filters = LoadData().GetShopFilters();
+        for (int i = 0; i < filters.Items.Count; i++)
+        {
+            Assert.Equal(i, filters.Items[i].Id);
+        }
+        Assert.Equal("Sale", filters.Items[(int)FilterType.Discount].Name);
+        Assert.Equal("GoldPack", filters.Items[(int)FilterType.Gold].Name);
+        Assert.Equal("GoldPack", filters.Items[(int)CurrencyShopType.Gold].Name);
+        Assert.Equal("DiamondPack", filters.Items[(int)CurrencyShopType.Emerald].Name);
+        Assert.Equal("Premium", filters.Items[(int)FilterType.Premium].Name);
+        Assert.Equal(FilterType.Accessory, filters.Items[11].FilterType);
+    }
+
+    private static ServerDataCollections LoadData()
+    {
+        AppConfig cfg = new AppConfig();
+        ServerDataCollections data = new ServerDataCollections(cfg, new GameEventManager());
+        bool ready = false;
+        data.Load(new ResourceManager(null, null, cfg, null), new PathBuilder(cfg).GetShooterXml(),
+            (s, e) => ready = true, (s, e) => Assert.Fail("cfg/shooter did not load"));
+        Assert.True(ready);
+        return data;
+    }
+
+    // The shop button, and the filter tabs once they are there.
+    private static void OpenShop(Programs.Run client)
+    {
+        client.Send("click ShopButton/Body");
+        Screen(client, "form LobbyShopForm(.|\n)*  FilterButtonFrame\\(Clone\\)/Body: on\n");
+    }
+
+    // A new guest with a person ("Shopper"), started again so that it opens in LobbyMenuForm.
+    private static Programs.Run EnterLobby(Programs programs)
+    {
+        Programs.Run auth;
+        return EnterLobby(programs, out auth);
+    }
+
+    private static Programs.Run EnterLobby(Programs programs, out Programs.Run auth)
+    {
+        programs.MakeUpdate();
+        auth = programs.StartAuth();
+        auth.WaitFor("Listening for auth");
+        Programs.Run lobby = programs.StartPlayer("lobby");
+        lobby.WaitFor("Lobby is registered on dispatcher");
+        Programs.Run client = programs.StartPlayer("client");
+        client.WaitFor("Login ~ ShowLoginForm");
+        client.Send("click GuestButton");
+        Screen(client, "form CreatePersonForm");
+        client.Send("type InputField Shopper");
+        client.Send("click HugeButton");
+        client.WaitFor("\\[->\\] RenamePersonAnswer: 0");
+        Quit(client);
+        client = programs.StartPlayer("client");
+        client.WaitFor("Login ~ ShowLoginForm");
+        client.Send("click GuestButton");
+        Screen(client, "form LobbyMenuForm(.|\n)*  NameText: Shopper");
+        return client;
+    }
+
+    // The client's `screen` (printed up to the help line that an unknown command adds after it),
+    // asked again until it matches the pattern.
+    private static string Screen(Programs.Run client, string pattern)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        string screen;
+        do
+        {
+            int before = Regex.Matches(client.Text, "\ncommands: ").Count;
+            client.Send("screen");
+            client.Send("?");
+            while (Regex.Matches(client.Text, "\ncommands: ").Count <= before)
+            {
+                Assert.True(watch.Elapsed < Programs.Timeout, "timed out");
+                Thread.Sleep(100);
+            }
+            string text = client.Text;
+            int end = text.LastIndexOf("\ncommands: ");
+            int start = text.LastIndexOf("\ncommands: ", Math.Max(0, end - 1));
+            screen = text.Substring(start < 0 ? 0 : start, end - (start < 0 ? 0 : start));
+            screen = string.Join("\n", screen.Split('\n').Where(l => l.StartsWith("form ") || l.StartsWith("  ") || l == "(no open form)")) + "\n";
+            if (Regex.IsMatch(screen, pattern))
+            {
+                return screen;
+            }
+            Thread.Sleep(300);
+        }
+        while (watch.Elapsed < TimeSpan.FromSeconds(20));
+        throw new Exception("the screen did not show /" + pattern + "/:\n" + screen);
+    }
+
+    private static void Quit(Programs.Run client)
+    {
+        client.Send("quit");
+        Assert.True(client.Process.WaitForExit(30000), "the client did not quit:\n" + client.Text);
+    }
+}

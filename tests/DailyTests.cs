@@ -1,0 +1,347 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Xml;
+using Assets.Scripts.CommonServerData;
+using Xunit;
+
+// The lobby-side jobs of issue 9 (daily login reward, daily quests, ranks, free awards and the
+// ads stand-in behind them) from the client as a player plays them, and the rules they rest on.
+public class DailyTests
+{
+    // Auth stand-in and lobby on free ports; the lobby's copy of lobby.xml allows the GM names
+    // (RenamePersonRequest "bonusdate" moves the last daily bonus back a day).
+    private static Programs.Run StartServers(Programs programs)
+    {
+        string lobbyXml = Path.Combine(programs.ServerAssets, "cfg", "lobby.xml");
+        File.WriteAllText(lobbyXml, File.ReadAllText(lobbyXml).Replace("<allowCheat>false</allowCheat>", "<allowCheat>true</allowCheat>"));
+        programs.MakeUpdate();
+        Programs.Run auth = programs.StartAuth();
+        auth.WaitFor("Listening for auth");
+        Programs.Run lobby = programs.StartPlayer("lobby");
+        lobby.WaitFor("Lobby is registered on dispatcher");
+        return lobby;
+    }
+
+    // One entry of the same device as a guest, up to the lobby's answer.
+    private static Programs.Run Enter(Programs programs)
+    {
+        Programs.Run client = programs.StartPlayer("client");
+        client.WaitFor("Login ~ ShowLoginForm");
+        client.Send("click GuestButton");
+        client.WaitFor("OnLobbyInfoRecieved");
+        Thread.Sleep(500);
+        return client;
+    }
+
+    // The screen after the typed lines (asked again every 2 s): the output from here on, once a
+    // line matches the pattern.
+    private static string Screen(Programs.Run client, string pattern, params string[] lines)
+    {
+        int from = client.Text.Split('\n').Length;
+        foreach (string line in lines)
+        {
+            client.Send(line);
+            Thread.Sleep(300);
+        }
+        client.Send("screen");
+        Stopwatch watch = Stopwatch.StartNew();
+        while (true)
+        {
+            string text = string.Join("\n", client.Text.Split('\n').Skip(from));
+            if (Regex.IsMatch(text, pattern, RegexOptions.Multiline))
+            {
+                return text;
+            }
+            if (watch.Elapsed > Programs.Timeout)
+            {
+                throw new TimeoutException("no /" + pattern + "/ on the screen:\n" + text);
+            }
+            Thread.Sleep(200);
+            if (watch.ElapsedMilliseconds % 2000 < 200)
+            {
+                // Asked again while a form is still on its way.
+                client.Send("screen");
+            }
+        }
+    }
+
+    private static void Quit(Programs.Run client)
+    {
+        client.Send("quit");
+        Assert.True(client.Process.WaitForExit(30000), "the client did not quit");
+    }
+
+    private static int LastGold(Programs.Run client)
+    {
+        return int.Parse(Regex.Matches(client.Text, "\\[->\\] OnMoneyChange: (\\d+),").Last().Groups[1].Value);
+    }
+
+    // A new login names its person and leaves (the lobby is entered with a name from then on).
+    private static void CreatePerson(Programs.Run client, string name)
+    {
+        client.Send("type InputField " + name);
+        client.Send("click HugeButton");
+        WaitCount(client, "RenamePersonAnswer: 0", 1);
+    }
+
+    private static void WaitCount(Programs.Run client, string pattern, int count)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        while (Regex.Matches(client.Text, pattern).Count < count)
+        {
+            Assert.True(watch.Elapsed < Programs.Timeout, "fewer than " + count + " /" + pattern + "/:\n" + client.Text);
+            Thread.Sleep(200);
+        }
+    }
+
+    [Fact]
+    public void TheDailyRewardIsGrantedOnTheFirstEntryOfADayOnly()
+    {
+        using (Programs programs = new Programs())
+        {
+            StartServers(programs);
+
+            // The day the login is made gives no daily reward (the first-day flag).
+            Programs.Run client = Enter(programs);
+            Assert.DoesNotContain("form LobbyDailyRewardForm", Screen(client, "^form CreatePersonForm"));
+            CreatePerson(client, "Daily1");
+            int gold = LastGold(client);
+            // Back to the name form, where the GM name makes the last bonus a day old.
+            Screen(client, "^form ", "click BackButton", "type InputField bonusdate", "click HugeButton");
+            WaitCount(client, "RenamePersonAnswer: 0", 2);
+            Quit(client);
+
+            // The next entry grants day 1 (100 gold) and shows the calendar.
+            client = Enter(programs);
+            string screen = Screen(client, "^  rewardText: 1$");
+            Assert.Contains("form LobbyDailyRewardForm", screen);
+            Assert.Matches("DayText: Today\\n  Title: [^\\n]*\\n  rewardText: 100\\n", screen);
+            Assert.Matches("DayText: Tomorrow\\n  Title: [^\\n]*\\n  rewardText: 200\\n", screen);
+            Assert.Equal(gold + 100, LastGold(client));
+            // Continue closes it.
+            screen = Screen(client, "^form LobbyMenuForm", "click ContinueButton");
+            Assert.DoesNotContain("form LobbyDailyRewardForm", screen);
+            Quit(client);
+
+            // A second entry the same day grants nothing.
+            client = Enter(programs);
+            screen = Screen(client, "^form LobbyMenuForm");
+            Assert.DoesNotContain("form LobbyDailyRewardForm", screen);
+            Assert.Equal(gold + 100, LastGold(client));
+            Quit(client);
+        }
+    }
+
+    [Fact]
+    public void TheNewPlayerRewardIsOfferedAfterTheFirstMatchAndCreditedOnce()
+    {
+        using (Programs programs = new Programs())
+        {
+            // The test's copy of the auth stand-in's data: a Deathmatch of three and 20 s.
+            string source = Path.Combine(RepoRoot, "stubs", "AuthServer", "data");
+            string data = Path.Combine(programs.Root, "data");
+            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+            {
+                string dest = Path.Combine(data, Path.GetRelativePath(source, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(dest));
+                File.Copy(file, dest);
+            }
+            string remote = Path.Combine(data, "remoteconfig.xml");
+            File.WriteAllText(remote, Regex.Replace(File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>",
+                "<Type GameType=\"deathmatch\" TimeSec=\"20\" EndPointTimeSec=\"10\" Members=\"3\"/>"));
+            programs.MakeUpdate();
+            programs.StartAuth(data).WaitFor("Listening for auth");
+            programs.StartPlayer("lobby").WaitFor("Lobby is registered on dispatcher");
+
+            // A new person is queued for a Deathmatch at once; two bots fill it.
+            Programs.Run client = Enter(programs);
+            CreatePerson(client, "NewP");
+            client.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Deathmatch");
+            programs.StartPlayerAs("bot1", "bot");
+            programs.StartPlayerAs("bot2", "bot");
+            client.WaitFor("\\[->\\] SendStatistic: 0, ");
+            Screen(client, "^form LocationRatingTutorialForm");
+            client.Send("click OkButton");
+            client.WaitFor("\\[<-\\] GetLobbyInfo: False");
+            Screen(client, "^form LobbyRewardForm");
+            int gold = LastGold(client);
+
+            // Under the match's reward form: the first game's prize (remoteconfig Game1Rewards).
+            string screen = Screen(client, "^form DontForgetForm", "click ContinueButton");
+            Assert.Contains("CountText: 300", screen);
+            Screen(client, "^form LobbyGroupSearchForm", "click NextButton");
+            WaitCount(client, "\\[->\\] OnMoneyChange: " + (gold + 300) + ",", 1);
+            Thread.Sleep(1000);
+            Assert.Equal(gold + 300, LastGold(client));
+            Assert.DoesNotContain("form DontForgetForm", Screen(client, "^form "));
+            Quit(client);
+        }
+    }
+
+    [Fact]
+    public void TheDailyQuestFormListsTheLoginsQuestsFromQuestXml()
+    {
+        using (Programs programs = new Programs())
+        {
+            StartServers(programs);
+            Programs.Run client = Enter(programs);
+            CreatePerson(client, "Quest1");
+            Quit(client);
+
+            client = Enter(programs);
+            string screen = Screen(client, "Description: Finish first", "click PlayButton", "click DailyQuestButton/Body");
+            client.WaitFor("\\[->\\] DailyQuestAnswer");
+            Assert.Contains("form DailyQuestForm", screen);
+            // One quest of each tier of stubs/AuthServer/data/quest.xml, with its parameters.
+            Assert.Matches("Title: Daily quest easy\\n  Description: Kill 5 enemies in Deathmatch\\n  progressText: Daily quest uncomplete\\n  rewardText: 100", screen);
+            Assert.Matches("Title: Daily quest hard\\n  Description: Win 2 team matches\\n  progressText: Daily quest uncomplete\\n  rewardText: 300", screen);
+            Assert.Matches("Title: Daily quest impossible\\n  Description: Finish first in Deathmatch", screen);
+            Assert.Matches("Timer: 2[34] : ", screen);
+            Quit(client);
+        }
+    }
+
+    [Fact]
+    public void TheRankFormShowsTheRanksWithTheirStars()
+    {
+        using (Programs programs = new Programs())
+        {
+            StartServers(programs);
+            Programs.Run client = Enter(programs);
+            client.WaitFor("\\[->\\] RankListResponse");
+            CreatePerson(client, "Rank1");
+            Quit(client);
+
+            client = Enter(programs);
+            string screen = Screen(client, "^form LobbyRankForm", "click RankButton/Body");
+            Assert.Matches("Title: Rank 2\\n  RankBodyText: Rank 2, star: 1\\n", screen);
+            Assert.Matches("Title: Rank 11\\n  RankBodyText: Rank 11, stars: 2\\n", screen);
+            Assert.Equal(29, Regex.Matches(screen, "RankBodyText: ").Count);
+            Assert.DoesNotContain("!_", screen);
+            Quit(client);
+        }
+    }
+
+    [Fact]
+    public void FreeAwardsShowTheGamesNetworkAndTheAdButtonsFindNoAd()
+    {
+        using (Programs programs = new Programs())
+        {
+            StartServers(programs);
+            Programs.Run client = Enter(programs);
+            CreatePerson(client, "Free1");
+            Quit(client);
+
+            client = Enter(programs);
+            int gold = LastGold(client);
+            string screen = Screen(client, "FreeAwardForm/AdvertisementButton", "click FreeButton");
+            client.WaitFor("\\[->\\] FreeAwardsAnswer");
+            Assert.Contains("form FreeAwardForm", screen);
+            Assert.Contains("Text: Get the gun", screen);
+            Assert.Contains("FreeAwardForm/FreeEmeraldsButton: on", screen);
+
+            // The offer wall and the video go to the Fyber stand-in, which has neither: the form
+            // stays, nothing is credited, and the offer wall's gate opens again.
+            screen = Screen(client, "^form FreeAwardForm", "click GetEmeraldsButton", "click AdvertisementButton", "click WatchButton");
+            client.WaitFor("Fyber ~ DisplayOffer = True");
+            client.WaitFor("Fyber ~ OnMBEResultReceived: ERROR");
+            client.WaitFor("Fyber ~ DisplayVideoOffer = True");
+            client.WaitFor("Fyber ~ OnSPBrandEngageResponseReceived: offersAvailable = False");
+            Assert.Contains("FreeAwardForm/AdvertisementButton: on", screen);
+            Assert.Equal(gold, LastGold(client));
+            Quit(client);
+        }
+    }
+
+    private static readonly string RepoRoot = typeof(Programs).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "RepoRoot").Value;
+
+    private static ServerDataCollections RemoteData()
+    {
+        AppConfig cfg = new AppConfig();
+        ServerDataCollections data = new ServerDataCollections(cfg, new GameEventManager());
+        XmlDocument doc = new XmlDocument();
+        doc.Load(Path.Combine(RepoRoot, "stubs", "AuthServer", "data", "remoteconfig.xml"));
+        data.InitRemoteConfig(doc.DocumentElement);
+        return data;
+    }
+
+    [Fact]
+    public void ADailyBonusIsDueOncePerCalendarDayAndTheChainStartsAgainAfterTheLastDay()
+    {
+        ServerDataCollections data = RemoteData();
+        Assert.Equal(3, data.TotalDailyBonusCount);
+
+        // A new login gets nothing on the day it is made.
+        LobbyLogin login = new LobbyLogin(true);
+        Assert.Equal(-1, login.GetAvailableBonus(data));
+
+        // Next day (the GM "bonusdate" moves the last claim back a day): day 0, 100 gold, and
+        // nothing more that day.
+        login.MoveBonusDate();
+        Assert.Equal(0, login.AddPersonBonus(data));
+        Assert.Equal(100, login.Gold);
+        Assert.Equal(-1, login.AddPersonBonus(data));
+        Assert.Equal(100, login.Gold);
+
+        // Two days later the chain skips ahead by two; past the last day it starts again at 0.
+        login.MoveBonusDate();
+        login.MoveBonusDate();
+        Assert.Equal(2, login.GetAvailableBonus(data));
+        login.MoveBonusDate();
+        Assert.Equal(0, login.GetAvailableBonus(data));
+        // The day after a claim gives the following day's bonus (200 gold).
+        Assert.Equal(0, login.AddPersonBonus(data));
+        login.MoveBonusDate();
+        Assert.Equal(1, login.AddPersonBonus(data));
+        Assert.Equal(100 + 100 + 200, login.Gold);
+    }
+
+    [Fact]
+    public void QuestsAreRenewedOnceMoreThanADayHasPassedKeepingTheTimeOfDay()
+    {
+        XmlDocument doc = new XmlDocument();
+        doc.Load(Path.Combine(RepoRoot, "stubs", "AuthServer", "data", "quest.xml"));
+        QuestBuilder.instance.LoadXML(doc.DocumentElement["Quests"]);
+        LobbyLogin.serverDataCollection = new ServerDataCollections(new AppConfig(), new GameEventManager());
+
+        LobbyLogin login = new LobbyLogin(false);
+        login.CheckQuest();
+        Assert.Equal(new[] { 1, 2, 3 }, login.quests.quests.Select(q => q.Id));
+        LoginQuestCollection first = login.quests;
+
+        // Within the day the set stays.
+        first.CreateTime = DateTime.Now.AddHours(-23);
+        login.CheckQuest();
+        Assert.Same(first, login.quests);
+
+        // After it a new set starts, dated whole days on from the old one.
+        DateTime old = DateTime.Now.AddHours(-50);
+        first.CreateTime = old;
+        login.CheckQuest();
+        Assert.NotSame(first, login.quests);
+        Assert.Equal(old.AddDays(2), login.quests.CreateTime);
+        Assert.Equal(3, login.quests.quests.Count);
+    }
+
+    [Fact]
+    public void TheRankListHasTheRankAndStarsThatTheRankFormGivesEachSkill()
+    {
+        ServerDataCollections data = RemoteData();
+        RankList list = data.GetRankList();
+        // LobbyRankForm shows skills 2..30: title rank (id - 2) / 3 + 2, stars by (id - 1) % 3.
+        for (int id = 2; id <= 30; id++)
+        {
+            RankInfo info = list.Ranks.Single(r => r.Id == id);
+            Assert.Equal((id - 2) / 3 + 2, info.Rank);
+            Assert.Equal((id - 2) % 3 + 1, info.Stars);
+        }
+        // The person's place follows the XP along the chain.
+        Assert.Equal(1 + 100, data.TotalXPForSkill(2));
+        Assert.Equal(1 + 100 + 300, data.TotalXPForSkill(3));
+    }
+}

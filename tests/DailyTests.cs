@@ -242,7 +242,7 @@ public class DailyTests
             string screen = Screen(client, "FreeAwardForm/AdvertisementButton", "click FreeButton");
             client.WaitFor("\\[->\\] FreeAwardsAnswer");
             Assert.Contains("form FreeAwardForm", screen);
-            Assert.Contains("Text: Get the gun", screen);
+            Assert.Contains("Text: Game network", screen);
             Assert.Contains("FreeAwardForm/FreeEmeraldsButton: on", screen);
 
             // The offer wall and the video go to the Fyber stand-in, which has neither: the form

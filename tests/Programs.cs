@@ -242,12 +242,23 @@ public sealed class Programs : IDisposable
             Process.StandardInput.Flush();
         }
 
+        // An exited program counts only once its last output lines have been read.
+        private bool Exited()
+        {
+            if (!Process.HasExited)
+            {
+                return false;
+            }
+            Process.WaitForExit();
+            return true;
+        }
+
         // The first line that matches the pattern, waited for up to Timeout.
         public string WaitFor(string pattern)
         {
             Regex regex = new Regex(pattern);
             Stopwatch watch = Stopwatch.StartNew();
-            for (bool over = false; ; over = watch.Elapsed > Timeout || Process.HasExited)
+            for (bool over = false; ; over = watch.Elapsed > Timeout || Exited())
             {
                 lock (lines)
                 {

@@ -19,29 +19,17 @@ public class BattleTests
         {
             // The test's remote config: a Deathmatch of three and 20 s, so the group starts when
             // both bots have joined the client and the match ends soon.
-            string source = Path.Combine(programs.RepoRoot, "stubs", "AuthServer", "data");
-            string data = Path.Combine(programs.Root, "data");
-            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                string dest = Path.Combine(data, Path.GetRelativePath(source, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(dest));
-                File.Copy(file, dest);
-            }
+            string data = programs.CopyData();
             string remote = Path.Combine(data, "remoteconfig.xml");
             File.WriteAllText(remote, Regex.Replace(File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>",
                 "<Type GameType=\"deathmatch\" TimeSec=\"20\" EndPointTimeSec=\"10\" Members=\"3\"/>"));
 
             programs.MakeUpdate();
-            Programs.Run auth = programs.StartAuth(data);
-            auth.WaitFor("Listening for auth");
-            Programs.Run lobby = programs.StartPlayer("lobby");
-            lobby.WaitFor("Lobby is registered on dispatcher");
+            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth, data);
 
             // A new guest names its person and goes straight to the Deathmatch search; the waiting
             // form shows the group.
-            Programs.Run client = programs.StartPlayer("client");
-            client.WaitFor("Login ~ ShowLoginForm");
-            client.Send("click GuestButton");
+            Programs.Run client = programs.StartGuest();
             client.WaitFor("\\[->\\] LobbyInfo: , \\d+");
             client.Send("type InputField Warrior");
             client.Send("click HugeButton");

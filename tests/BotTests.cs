@@ -15,10 +15,7 @@ public class BotTests
     {
         using (Programs programs = new Programs())
         {
-            Programs.Run auth = programs.StartAuth();
-            auth.WaitFor("Listening for auth");
-            Programs.Run lobby = programs.StartPlayer("lobby");
-            lobby.WaitFor("Lobby is registered on dispatcher");
+            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth);
 
             string result = Path.Combine(programs.Root, "bot.xml");
             Programs.Run bot = programs.StartPlayer("bot", "-resultfile", result, "-onlylobby", "-saveinterval", "6");

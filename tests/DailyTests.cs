@@ -20,19 +20,13 @@ public class DailyTests
         string lobbyXml = Path.Combine(programs.ServerAssets, "cfg", "lobby.xml");
         File.WriteAllText(lobbyXml, File.ReadAllText(lobbyXml).Replace("<allowCheat>false</allowCheat>", "<allowCheat>true</allowCheat>"));
         programs.MakeUpdate();
-        Programs.Run auth = programs.StartAuth();
-        auth.WaitFor("Listening for auth");
-        Programs.Run lobby = programs.StartPlayer("lobby");
-        lobby.WaitFor("Lobby is registered on dispatcher");
-        return lobby;
+        return programs.StartAuthAndLobby(out _);
     }
 
     // One entry of the same device as a guest, up to the lobby's answer.
     private static Programs.Run Enter(Programs programs)
     {
-        Programs.Run client = programs.StartPlayer("client");
-        client.WaitFor("Login ~ ShowLoginForm");
-        client.Send("click GuestButton");
+        Programs.Run client = programs.StartGuest();
         client.WaitFor("OnLobbyInfoRecieved");
         Thread.Sleep(500);
         return client;
@@ -143,20 +137,12 @@ public class DailyTests
         using (Programs programs = new Programs())
         {
             // The test's copy of the auth stand-in's data: a Deathmatch of three and 20 s.
-            string source = Path.Combine(RepoRoot, "stubs", "AuthServer", "data");
-            string data = Path.Combine(programs.Root, "data");
-            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                string dest = Path.Combine(data, Path.GetRelativePath(source, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(dest));
-                File.Copy(file, dest);
-            }
+            string data = programs.CopyData();
             string remote = Path.Combine(data, "remoteconfig.xml");
             File.WriteAllText(remote, Regex.Replace(File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>",
                 "<Type GameType=\"deathmatch\" TimeSec=\"20\" EndPointTimeSec=\"10\" Members=\"3\"/>"));
             programs.MakeUpdate();
-            programs.StartAuth(data).WaitFor("Listening for auth");
-            programs.StartPlayer("lobby").WaitFor("Lobby is registered on dispatcher");
+            programs.StartAuthAndLobby(out _, data);
 
             // A new person is queued for a Deathmatch at once; two bots fill it.
             Programs.Run client = Enter(programs);

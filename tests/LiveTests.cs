@@ -111,22 +111,12 @@ public class LiveTests
         using (Programs programs = new Programs())
         {
             // A Deathmatch of two that lasts longer than the test: both bots are in the instance.
-            string data = Path.Combine(programs.Root, "data");
-            string shipped = Path.Combine(programs.RepoRoot, "stubs", "AuthServer", "data");
-            foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
-            {
-                string dest = Path.Combine(data, Path.GetRelativePath(shipped, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(dest));
-                File.Copy(file, dest);
-            }
+            string data = programs.CopyData();
             string remote = Path.Combine(data, "remoteconfig.xml");
             File.WriteAllText(remote, Regex.Replace(File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>",
                 "<Type GameType=\"deathmatch\" TimeSec=\"300\" Members=\"2\"/>"));
 
-            Programs.Run auth = programs.StartAuth(data);
-            auth.WaitFor("Listening for auth");
-            Programs.Run lobby = programs.StartPlayer("lobby");
-            lobby.WaitFor("Lobby is registered on dispatcher");
+            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth, data);
             Programs.Run[] bots = new Programs.Run[2];
             string[] logins = new string[2];
             for (int i = 0; i < 2; i++)
@@ -155,10 +145,7 @@ public class LiveTests
     {
         using (Programs programs = new Programs())
         {
-            Programs.Run auth = programs.StartAuth(null, "--verbose");
-            auth.WaitFor("Listening for auth");
-            Programs.Run lobby = programs.StartPlayer("lobby");
-            lobby.WaitFor("Lobby is registered on dispatcher");
+            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth, null, "--verbose");
             auth.WaitFor("lobby -> ASGO 0\\|0");
 
             // A bot waits in the lobby for a group (the shipped Deathmatch needs more players):
@@ -177,10 +164,7 @@ public class LiveTests
     {
         using (Programs programs = new Programs())
         {
-            Programs.Run auth = programs.StartAuth(null, "--verbose");
-            auth.WaitFor("Listening for auth");
-            Programs.Run lobby = programs.StartPlayer("lobby");
-            lobby.WaitFor("Lobby is registered on dispatcher");
+            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth, null, "--verbose");
             Programs.Run bot = programs.StartPlayerAs("bot1", "bot", "-resultfile", Path.Combine(programs.Root, "bot1.xml"));
             string login = Regex.Match(bot.WaitFor("Auth ~ Login id = \\d+"), "Login id = (\\d+)").Groups[1].Value;
             auth.WaitFor("lobby -> ASGO 1\\|1");

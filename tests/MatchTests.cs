@@ -20,22 +20,13 @@ public class MatchTests
         {
             // The test's copy of the remote config the auth stand-in pushes: a Deathmatch of two
             // players and 20 s, so the group starts when the second bot joins and ends soon.
-            string data = Path.Combine(programs.Root, "data");
-            foreach (string file in Directory.GetFiles(Path.Combine(programs.RepoRoot, "stubs", "AuthServer", "data"), "*", SearchOption.AllDirectories))
-            {
-                string dest = Path.Combine(data, Path.GetRelativePath(Path.Combine(programs.RepoRoot, "stubs", "AuthServer", "data"), file));
-                Directory.CreateDirectory(Path.GetDirectoryName(dest));
-                File.Copy(file, dest);
-            }
+            string data = programs.CopyData();
             string remote = Path.Combine(data, "remoteconfig.xml");
             string xml = Regex.Replace(File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>",
                 "<Type GameType=\"deathmatch\" TimeSec=\"20\" EndPointTimeSec=\"10\" Members=\"2\"/>");
             File.WriteAllText(remote, Regex.Replace(xml, "EndPointNoobTimeSec=\"\\d+\"", "EndPointNoobTimeSec=\"10\""));
 
-            Programs.Run auth = programs.StartAuth(data);
-            auth.WaitFor("Listening for auth");
-            Programs.Run lobby = programs.StartPlayer("lobby");
-            lobby.WaitFor("Lobby is registered on dispatcher");
+            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth, data);
 
             Programs.Run[] bots = new Programs.Run[2];
             string[] logins = new string[2];

@@ -85,6 +85,33 @@ public sealed class Programs : IDisposable
             "--state", Path.Combine(Root, "auth", "auth.json") }.Concat(extra).ToArray());
     }
 
+    // The auth stand-in and the lobby, each waited for until it is up; the lobby is returned.
+    public Run StartAuthAndLobby(out Run auth, string data = null, params string[] extra)
+    {
+        auth = StartAuth(data, extra);
+        auth.WaitFor("Listening for auth");
+        Run lobby = StartPlayer("lobby");
+        lobby.WaitFor("Lobby is registered on dispatcher");
+        return lobby;
+    }
+
+    // A copy of the auth stand-in's data in Root/data, for a test to change.
+    public string CopyData()
+    {
+        string data = Path.Combine(Root, "data");
+        CopyDir(Path.Combine(RepoRoot, "stubs", "AuthServer", "data"), data);
+        return data;
+    }
+
+    // A client started up to its login form, where it signs in as a guest.
+    public Run StartGuest()
+    {
+        Run client = StartPlayer("client");
+        client.WaitFor("Login ~ ShowLoginForm");
+        client.Send("click GuestButton");
+        return client;
+    }
+
     public Run StartPlayer(string program, params string[] args)
     {
         return StartPlayerAs(program, program, args);
@@ -240,6 +267,14 @@ public sealed class Programs : IDisposable
         {
             Process.StandardInput.WriteLine(line);
             Process.StandardInput.Flush();
+        }
+
+        // The name typed into the open name form and sent, up to the lobby's answer.
+        public void Rename(string name)
+        {
+            Send("type InputField " + name);
+            Send("click HugeButton");
+            WaitFor("\\[->\\] RenamePersonAnswer: 0");
         }
 
         // An exited program counts only once its last output lines have been read.

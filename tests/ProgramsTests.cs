@@ -12,10 +12,7 @@ public class ProgramsTests
     {
         using (Programs programs = new Programs())
         {
-            Programs.Run auth = programs.StartAuth();
-            auth.WaitFor("Listening for auth");
-            Programs.Run lobby = programs.StartPlayer("lobby");
-            lobby.WaitFor("Lobby is registered on dispatcher");
+            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth);
             auth.WaitFor("Lobby authorised");
 
             int port = programs.Cfg("lobby.xml", "lobby_udp_info");
@@ -44,10 +41,7 @@ public class ProgramsTests
         using (Programs programs = new Programs())
         {
             programs.MakeUpdate();
-            Programs.Run auth = programs.StartAuth();
-            auth.WaitFor("Listening for auth");
-            Programs.Run lobby = programs.StartPlayer("lobby");
-            lobby.WaitFor("Lobby is registered on dispatcher");
+            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth);
 
             Programs.Run client = programs.StartPlayer("client");
             auth.WaitFor("Client auth: device \\w+, version [\\d.]+, version check only");

@@ -65,9 +65,7 @@ public class ShopTests
             Screen(client, "  WearButton: Shop weared\n");
             Quit(client);
 
-            client = programs.StartPlayer("client");
-            client.WaitFor("Login ~ ShowLoginForm");
-            client.Send("click GuestButton");
+            client = programs.StartGuest();
             Screen(client, "form LobbyMenuForm(.|\n)*form TopForm\n  Text: 450\n  Text: 10\n");
             OpenShop(client);
             client.Send("click AccessoriesButton");
@@ -220,21 +218,12 @@ public class ShopTests
     private static Programs.Run EnterLobby(Programs programs, out Programs.Run auth)
     {
         programs.MakeUpdate();
-        auth = programs.StartAuth();
-        auth.WaitFor("Listening for auth");
-        Programs.Run lobby = programs.StartPlayer("lobby");
-        lobby.WaitFor("Lobby is registered on dispatcher");
-        Programs.Run client = programs.StartPlayer("client");
-        client.WaitFor("Login ~ ShowLoginForm");
-        client.Send("click GuestButton");
+        programs.StartAuthAndLobby(out auth);
+        Programs.Run client = programs.StartGuest();
         Screen(client, "form CreatePersonForm");
-        client.Send("type InputField Shopper");
-        client.Send("click HugeButton");
-        client.WaitFor("\\[->\\] RenamePersonAnswer: 0");
+        client.Rename("Shopper");
         Quit(client);
-        client = programs.StartPlayer("client");
-        client.WaitFor("Login ~ ShowLoginForm");
-        client.Send("click GuestButton");
+        client = programs.StartGuest();
         Screen(client, "form LobbyMenuForm(.|\n)*  NameText: Shopper");
         return client;
     }

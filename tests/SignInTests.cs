@@ -23,10 +23,7 @@ public class SignInTests
         using (Programs programs = new Programs())
         {
             programs.MakeUpdate();
-            Programs.Run auth = programs.StartAuth(null, "--start-diamonds", "25");
-            auth.WaitFor("Listening for auth");
-            Programs.Run lobby = programs.StartPlayer("lobby");
-            lobby.WaitFor("Lobby is registered on dispatcher");
+            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth, null, "--start-diamonds", "25");
 
             // First start: the login form; Facebook is not reachable and the form stays usable.
             Programs.Run client = programs.StartPlayer("client");
@@ -53,9 +50,7 @@ public class SignInTests
             Thread.Sleep(500);
             Assert.DoesNotContain("RenamePersonAnswer", client.Text);
 
-            client.Send("type InputField Gunner");
-            client.Send("click HugeButton");
-            client.WaitFor("\\[->\\] RenamePersonAnswer: 0");
+            client.Rename("Gunner");
             // A new person goes on to the game search form with its name, its gold and its diamonds
             // (the auth stand-in's 25 and what the lobby adds), as the last OnMoneyChange says.
             Screen(client, "NameText: Gunner");
@@ -65,9 +60,7 @@ public class SignInTests
             Quit(client);
 
             // Second start with the same files: the same device and login, the lobby with the name.
-            client = programs.StartPlayer("client");
-            client.WaitFor("Login ~ ShowLoginForm");
-            client.Send("click GuestButton");
+            client = programs.StartGuest();
             Assert.Equal(login, Regex.Match(client.WaitFor("Auth ~ Login id = \\d+"), "Login id = (\\d+)").Groups[1].Value);
             Assert.Equal(2, Regex.Matches(auth.Text, "Client auth: device " + device + ", version [\\d.]+$", RegexOptions.Multiline).Count);
             int hero = int.Parse(Regex.Match(client.WaitFor("\\[->\\] LobbyInfo: Gunner, \\d+"), "Gunner, (\\d+)").Groups[1].Value);
@@ -91,9 +84,7 @@ public class SignInTests
             Quit(client);
 
             // Third start: the lobby sends back the chosen hero and the saved settings.
-            client = programs.StartPlayer("client");
-            client.WaitFor("Login ~ ShowLoginForm");
-            client.Send("click GuestButton");
+            client = programs.StartGuest();
             client.WaitFor("\\[->\\] SettingsGet: \\{.*\"vibrate\":false");
             client.WaitFor("\\[->\\] LobbyInfo: Gunner, " + (hero % 6 + 1) + "$");
             Screen(client, "form LobbyMenuForm(.|\n)*  NameText: Gunner");
@@ -107,15 +98,11 @@ public class SignInTests
             Screen(client, "form LobbySettingsForm");
             client.Send("click NameButton");
             Screen(client, "Text: Settings change name title");
-            client.Send("type InputField Sniper7");
-            client.Send("click HugeButton");
-            client.WaitFor("\\[->\\] RenamePersonAnswer: 0");
+            client.Rename("Sniper7");
             Screen(client, "form LobbySettingsForm(.|\n)*  NameText: Sniper7");
             Quit(client);
 
-            client = programs.StartPlayer("client");
-            client.WaitFor("Login ~ ShowLoginForm");
-            client.Send("click GuestButton");
+            client = programs.StartGuest();
             client.WaitFor("\\[->\\] LobbyInfo: Sniper7, ");
             Screen(client, "form LobbyMenuForm(.|\n)*  NameText: Sniper7");
             Quit(client);
@@ -139,21 +126,15 @@ public class SignInTests
             Programs.Run lobby = programs.StartPlayerWith("lobby", "lobby", new Dictionary<string, string> { ["UNITY_TIME_SCALE"] = "40" });
             lobby.WaitFor("Lobby is registered on dispatcher");
 
-            Programs.Run client = programs.StartPlayer("client");
-            client.WaitFor("Login ~ ShowLoginForm");
-            client.Send("click GuestButton");
+            Programs.Run client = programs.StartGuest();
             string login = Regex.Match(client.WaitFor("Auth ~ Login id = \\d+"), "Login id = (\\d+)").Groups[1].Value;
             Screen(client, "form CreatePersonForm");
-            client.Send("type InputField Gunner");
-            client.Send("click HugeButton");
-            client.WaitFor("\\[->\\] RenamePersonAnswer: 0");
+            client.Rename("Gunner");
             Screen(client, "form StartGameForm\n  NameText: Gunner");
             Quit(client);
 
             // The next start, while the lobby still has the login: the vibration goes off.
-            client = programs.StartPlayer("client");
-            client.WaitFor("Login ~ ShowLoginForm");
-            client.Send("click GuestButton");
+            client = programs.StartGuest();
             Screen(client, "form LobbyMenuForm(.|\n)*  NameText: Gunner");
             client.Send("click SetingsButton");
             Screen(client, "form LobbySettingsForm");
@@ -169,9 +150,7 @@ public class SignInTests
 
             // The lobby saves and drops the idle login; the start after that loads it.
             WaitUntil(() => CountIn(lobby.Text, "Unload login " + login + "(\n|$)") > unloads);
-            client = programs.StartPlayer("client");
-            client.WaitFor("Login ~ ShowLoginForm");
-            client.Send("click GuestButton");
+            client = programs.StartGuest();
             client.WaitFor("\\[->\\] SettingsGet: \\{.*\"vibrate\":false");
             client.WaitFor("\\[->\\] LobbyInfo: Gunner, ");
             Screen(client, "form LobbyMenuForm(.|\n)*  NameText: Gunner(.|\n)*" + money);

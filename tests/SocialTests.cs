@@ -47,19 +47,12 @@ public class SocialTests
             string lobbyXml = Path.Combine(programs.ServerAssets, "cfg", "lobby.xml");
             File.WriteAllText(lobbyXml, File.ReadAllText(lobbyXml).Replace("<allowCheat>false</allowCheat>", "<allowCheat>true</allowCheat>"));
             programs.MakeUpdate();
-            Programs.Run auth = programs.StartAuth();
-            auth.WaitFor("Listening for auth");
-            Programs.Run lobby = programs.StartPlayer("lobby");
-            lobby.WaitFor("Lobby is registered on dispatcher");
+            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth);
 
-            Programs.Run client = programs.StartPlayer("client");
-            client.WaitFor("Login ~ ShowLoginForm");
-            client.Send("click GuestButton");
+            Programs.Run client = programs.StartGuest();
             client.WaitFor("\\[->\\] GetSignsResponse");
             Thread.Sleep(500);
-            client.Send("type InputField Alpha");
-            client.Send("click HugeButton");
-            client.WaitFor("\\[->\\] RenamePersonAnswer: 0");
+            client.Rename("Alpha");
             client.Send("click BackButton");
             client.WaitFor("\\[<-\\] OnUnsubscribeGroup");
             Thread.Sleep(500);
@@ -69,9 +62,7 @@ public class SocialTests
             client.Send("quit");
             Assert.True(client.Process.WaitForExit(30000), "the client did not quit:\n" + client.Text);
 
-            client = programs.StartPlayer("client");
-            client.WaitFor("Login ~ ShowLoginForm");
-            client.Send("click GuestButton");
+            client = programs.StartGuest();
             client.WaitFor("\\[->\\] LobbyInfo: Alpha");
             client.WaitFor("\\[->\\] GetSignsResponse");
             Thread.Sleep(500);

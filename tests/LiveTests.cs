@@ -61,6 +61,46 @@ public class LiveTests
         Assert.Equal(new[] { 3, 7, 9 }, RemoteXmlConfig.RankingList);
     }
 
+    // A price changed in the auth server's shop.xml while the lobby runs is pushed again ("XC"),
+    // and the next look at the shop's tab shows it on the client.
+    [Fact]
+    public void AChangedShopPriceShowsInTheClientsShop()
+    {
+        using (Programs programs = new Programs())
+        {
+            string data = programs.CopyData();
+            programs.MakeUpdate();
+            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth, data);
+            Programs.Run client = programs.StartGuest();
+            client.WaitFor("\\[->\\] LobbyInfo: , \\d+");
+            client.Send("type InputField Trader");
+            client.Send("click HugeButton");
+            client.WaitFor("\\[->\\] RenamePersonAnswer: 0");
+            client.Send("click ShopButton/Body");
+            client.WaitFor("\\[->\\] ShopFilterAnswer: ");
+            client.Send("click FilterButtonFrame(Clone)#3/Body");
+            client.WaitFor("\\[->\\] ShopItemsAnswer: PersonId = \\d, FilterId = 3, ");
+            client.Send("screen");
+            client.WaitFor("  PriceRegularText: 50$");
+
+            string shop = Path.Combine(data, "shop.xml");
+            File.WriteAllText(shop, File.ReadAllText(shop).Replace("<Item Id=\"131\" GoldPrice=\"50\"", "<Item Id=\"131\" GoldPrice=\"70\""));
+            File.SetLastWriteTimeUtc(shop, DateTime.UtcNow.AddMinutes(1));
+            WaitForCount(() => auth.Text, "Sent remote XML shop.xml", 2, "auth");
+            // The lobby applies it on its next frame: the tab is asked again until the price shows.
+            DateTime end = DateTime.Now + Programs.Timeout;
+            while (!Regex.IsMatch(client.Text, "  PriceRegularText: 70\n") && DateTime.Now < end)
+            {
+                client.Send("click FilterButtonFrame(Clone)#2/Body");
+                client.Send("click FilterButtonFrame(Clone)#3/Body");
+                Thread.Sleep(500);
+                client.Send("screen");
+                Thread.Sleep(500);
+            }
+            client.WaitFor("  PriceRegularText: 70$");
+        }
+    }
+
     [Fact]
     public void AuthKickReachesTheLobbyAsLoginKick()
     {
@@ -156,6 +196,52 @@ public class LiveTests
             MatchCollection times = Regex.Matches(auth.Text, "(\\d\\d:\\d\\d:\\d\\d\\.\\d+) \\[debug\\] lobby -> ASGO 1\\|1");
             TimeSpan step = TimeSpan.Parse(times[2].Groups[1].Value) - TimeSpan.Parse(times[1].Groups[1].Value);
             Assert.InRange(step.TotalSeconds, 0.5, 2);
+        }
+    }
+
+    // A client in the lobby pings every 3 s (NetworkManager.Update → InstancePing); the lobby keeps
+    // its login online at the auth server with "LP" and the lobby's game type.
+    [Fact]
+    public void AClientInTheLobbyIsKeptOnlineByItsPings()
+    {
+        using (Programs programs = new Programs())
+        {
+            programs.MakeUpdate();
+            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth, null, "--verbose");
+            Programs.Run client = programs.StartGuest();
+            string login = Regex.Match(client.WaitFor("Auth ~ Login id = \\d+"), "Login id = (\\d+)").Groups[1].Value;
+            string ping = "(\\d\\d:\\d\\d:\\d\\d\\.\\d+) \\[debug\\] lobby -> ASLP " + login + "\\|" + (int)GameType.Lobby;
+            WaitForCount(() => auth.Text, ping, 3, "auth");
+            MatchCollection times = Regex.Matches(auth.Text, ping);
+            TimeSpan step = TimeSpan.Parse(times[2].Groups[1].Value) - TimeSpan.Parse(times[1].Groups[1].Value);
+            Assert.InRange(step.TotalSeconds, 2.5, 4);
+        }
+    }
+
+    // Device services on a device without them: AndroidSystemHelper gives the device's language to
+    // LocalizationManager (a German device opens the login form in German), the push helper finds
+    // no Play services and registers nothing, no install referrer arrives, so the login carries
+    // no extern id and no affiliate.
+    [Fact]
+    public void ADeviceWithoutServicesGivesItsLanguageAndNothingElse()
+    {
+        using (Programs programs = new Programs())
+        {
+            programs.MakeUpdate();
+            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth, null, "--verbose");
+            Programs.Run client = programs.StartPlayerWith("client", "client", new System.Collections.Generic.Dictionary<string, string> { ["LANG"] = "de_DE.UTF-8" });
+            client.WaitFor("SystemHelper ~ Language code = de-DE");
+            client.WaitFor("Localization ReInit: code = 1031");
+            client.WaitFor("Login ~ ShowLoginForm");
+            client.Send("screen");
+            client.WaitFor("GuestButton: Als Gast anmelden");
+            client.Send("click GuestButton");
+            client.WaitFor("\\[->\\] LobbyInfo: ");
+            Assert.DoesNotContain("Push ~", client.Text);
+            Assert.DoesNotContain("referrer = ", client.Text);
+            string account = File.ReadAllText(Path.Combine(programs.Root, "auth", "auth.json"));
+            Assert.Contains("\"ExternId\": \"\",\n      \"AffilateId\": 0,", account);
+            Assert.Contains("\"Language\": \"de\"", account);
         }
     }
 

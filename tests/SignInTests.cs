@@ -161,6 +161,40 @@ public class SignInTests
         }
     }
 
+    // Job 6: the language form lists the languages that main.xml does not exclude; picking German
+    // reloads the texts of the open forms from lng/1031.xml, the lobby keeps the choice in the
+    // settings and the next start comes up in German.
+    [Fact]
+    public void ALanguagePickedInTheSettingsChangesTheTextsAndIsKept()
+    {
+        using (Programs programs = new Programs())
+        {
+            programs.MakeUpdate();
+            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth);
+            Programs.Run client = programs.StartGuest();
+            Screen(client, "form CreatePersonForm");
+            client.Rename("Linguist");
+            Screen(client, "form StartGameForm");
+            Quit(client);
+
+            client = programs.StartGuest();
+            Screen(client, "form LobbyMenuForm");
+            client.Send("click SetingsButton");
+            Screen(client, "form LobbySettingsForm");
+            client.Send("click LanguageButton");
+            Screen(client, "form LobbySettingsLanguageForm\n  LanguageButtonFrame\\(Clone\\): German\n  LanguageButtonFrame\\(Clone\\): English\n  Text: Settings language title");
+            client.Send("click LanguageButtonFrame(Clone)#0");
+            client.WaitFor("Localization ReInit: code = 1031");
+            Screen(client, "  Text: Einstellungen Sprache – Titel\n(.|\n)*  RankText: Rang 1");
+            Quit(client);
+
+            client = programs.StartGuest();
+            client.WaitFor("\\[->\\] SettingsGet: \\{.*\"currentLanguage\":1031");
+            Screen(client, "form LobbyMenuForm(.|\n)*  RankText: Rang 1");
+            Quit(client);
+        }
+    }
+
     // Job 9: with the auth server down the client's version check fails, the loading screen shows
     // the connection error (its connect icon red) and the check is asked again every 3 s
     // (CheckClientVersion.RetryDelay); when the auth server comes up with a lobby of a newer

@@ -1125,7 +1125,7 @@ internal class PersonDataReceiver : INetworkDataReceiver
                 weapon.Refresh();
             }
 
-            this.entity.Loader.LoadAccessories();
+            entity.Loader.LoadAccessories();
 
 			EventListener eventListener = gameObject.GetComponent<EventListener>();
             if (eventListener != null) 

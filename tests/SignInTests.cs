@@ -161,6 +161,42 @@ public class SignInTests
         }
     }
 
+    // The lobby's approval reads ticket, login id, language and version from the login data: a
+    // missing field, an unknown login or another ticket than the login's is denied with its error.
+    [Fact]
+    public void TheLobbyApprovesOnlyTheTicketOfAKnownLogin()
+    {
+        LobbyLogin login = new LobbyLogin();
+        login.loginId = 9001;
+        login.ticket = "good";
+        LoginCollections.GetLogins()[login.loginId] = login;
+        ServerLobbyManager lobby = new UnityEngine.GameObject("lobby").AddComponent<ServerLobbyManager>();
+        Func<object[], uLink.NetworkPlayerApproval> approve = fields =>
+        {
+            uLink.BitStream data = new uLink.BitStream();
+            foreach (object field in fields)
+            {
+                data.WriteObject(field.GetType(), field);
+            }
+            uLink.NetworkPlayerApproval approval = new uLink.NetworkPlayerApproval(uLink.NetworkPlayer.unassigned, new uLink.BitStream(data.GetDataByteArray()));
+            typeof(ServerLobbyManager).GetMethod("uLink_OnPlayerApproval", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(lobby, new object[] { approval });
+            return approval;
+        };
+        try
+        {
+            Assert.Equal((uLink.NetworkConnectionError)(-3), approve(new object[] { "good", 9001, "en" }).error);
+            Assert.Equal((uLink.NetworkConnectionError)129, approve(new object[] { "good", 9002, "en", "1.0.0" }).error);
+            Assert.Equal((uLink.NetworkConnectionError)22, approve(new object[] { "bad", 9001, "en", "1.0.0" }).error);
+            uLink.NetworkPlayerApproval approved = approve(new object[] { "good", 9001, "en", "1.0.0" });
+            Assert.Equal(uLink.NetworkApprovalStatus.Approved, approved.status);
+            Assert.Equal(9001, approved.localData);
+        }
+        finally
+        {
+            LoginCollections.GetLogins().Remove(login.loginId);
+        }
+    }
+
     // Job 6: the language form lists the languages that main.xml does not exclude; picking German
     // reloads the texts of the open forms from lng/1031.xml, the lobby keeps the choice in the
     // settings and the next start comes up in German.

@@ -12,27 +12,35 @@ using Xunit;
 // player types them into the client.
 public class SignInTests
 {
-    // Facebook does not answer here (job 2), the guest login reaches the lobby and a new login gets
-    // CreatePersonForm (job 1), a wrong nickname shows its error and sends nothing, a good one is
-    // stored (job 3); the next start of the client finds the same login and its name, the arrows
-    // choose the hero and the sound form saves the vibration (jobs 4, 5), the start after that
-    // gets both back from the lobby, and a rename from the settings lasts to the next start (job 7).
+    // Job 2: Facebook does not answer here; the login form stays usable.
     [Fact]
-    public void GuestCreatesAPersonChoosesAHeroSavesSettingsAndRenamesAndTheLobbyKeepsThem()
+    public void FacebookSignInIsNotReachableAndTheLoginFormStays()
     {
         using (Programs programs = new Programs())
         {
             programs.MakeUpdate();
-            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth, null, "--start-diamonds", "25");
-
-            // First start: the login form; Facebook is not reachable and the form stays usable.
+            programs.StartAuthAndLobby(out Programs.Run auth);
             Programs.Run client = programs.StartPlayer("client");
             client.WaitFor("Login ~ ShowLoginForm");
             client.Send("click FbButton");
             client.WaitFor("FB ~ LoginCallback = :Facebook is not reachable:False");
             Assert.Matches("form LoginForm\n  FbButton: Login account\n  GuestButton: Login guest", Screen(client, "form LoginForm"));
+            Assert.DoesNotMatch("Client auth: device \\w+, version [\\d.]+(\n|$)", auth.Text);
+        }
+    }
 
-            client.Send("click GuestButton");
+    // Jobs 1 and 3: the guest login reaches the lobby and a new login gets CreatePersonForm; a
+    // wrong nickname shows its error and sends nothing, a good one is stored and the new person
+    // goes on with its gold and diamonds; the next start of the client finds the same login and
+    // its name.
+    [Fact]
+    public void AGuestCreatesAPersonAndTheNextStartFindsTheSameLogin()
+    {
+        using (Programs programs = new Programs())
+        {
+            programs.MakeUpdate();
+            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth, null, "--start-diamonds", "25");
+            Programs.Run client = programs.StartGuest();
             string device = Regex.Match(auth.WaitFor("Client auth: device \\w+, version [\\d.]+$"), "device (\\w+)").Groups[1].Value;
             string login = Regex.Match(client.WaitFor("Auth ~ Login id = \\d+"), "Login id = (\\d+)").Groups[1].Value;
             lobby.WaitFor("Client is approved");
@@ -63,16 +71,42 @@ public class SignInTests
             client = programs.StartGuest();
             Assert.Equal(login, Regex.Match(client.WaitFor("Auth ~ Login id = \\d+"), "Login id = (\\d+)").Groups[1].Value);
             Assert.Equal(2, Regex.Matches(auth.Text, "Client auth: device " + device + ", version [\\d.]+$", RegexOptions.Multiline).Count);
-            int hero = int.Parse(Regex.Match(client.WaitFor("\\[->\\] LobbyInfo: Gunner, \\d+"), "Gunner, (\\d+)").Groups[1].Value);
+            client.WaitFor("\\[->\\] LobbyInfo: Gunner, \\d+");
             Screen(client, () => "form LobbyMenuForm(.|\n)*  NameText: Gunner(.|\n)*" + Money(client));
+            Quit(client);
+            Assert.DoesNotContain("Exception", lobby.Text);
+        }
+    }
 
-            // Job 4: the right arrow chooses the next hero; the lobby answers SelectPersonReceived.
+    // Job 4: the right arrow chooses the next hero; the lobby answers SelectPersonReceived and the
+    // next start comes with that hero.
+    [Fact]
+    public void TheArrowChoosesTheNextHeroAndTheLobbyKeepsIt()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run client = EnterLobbyAgain(programs, "Gunner");
+            int hero = int.Parse(Regex.Match(client.WaitFor("\\[->\\] LobbyInfo: Gunner, \\d+"), "Gunner, (\\d+)").Groups[1].Value);
             int answers = CountIn(client.Text, "SelectPersonReceived: 0");
             client.Send("click RightArrow");
             client.WaitFor("Vibrate ~ Play 1");
             WaitUntil(() => CountIn(client.Text, "SelectPersonReceived: 0") > answers);
+            Quit(client);
 
-            // Job 5: settings, sound: the vibration toggle goes off and is saved when the form closes.
+            client = programs.StartGuest();
+            client.WaitFor("\\[->\\] LobbyInfo: Gunner, " + (hero % 6 + 1) + "$");
+            Quit(client);
+        }
+    }
+
+    // Job 5: settings, sound: the vibration toggle goes off and is saved when the form closes; the
+    // next start gets it back from the lobby and the form shows it.
+    [Fact]
+    public void TheSoundSettingsAreSavedAndComeBackOnTheNextStart()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run client = EnterLobbyAgain(programs, "Gunner");
             client.Send("click SetingsButton");
             Screen(client, "form LobbySettingsForm");
             client.Send("click SoundButton");
@@ -83,18 +117,25 @@ public class SignInTests
             Screen(client, "form LobbySettingsForm");
             Quit(client);
 
-            // Third start: the lobby sends back the chosen hero and the saved settings.
             client = programs.StartGuest();
             client.WaitFor("\\[->\\] SettingsGet: \\{.*\"vibrate\":false");
-            client.WaitFor("\\[->\\] LobbyInfo: Gunner, " + (hero % 6 + 1) + "$");
-            Screen(client, "form LobbyMenuForm(.|\n)*  NameText: Gunner");
+            Screen(client, "form LobbyMenuForm");
             client.Send("click SetingsButton");
             Screen(client, "form LobbySettingsForm");
             client.Send("click SoundButton");
             Screen(client, "form LobbySettingsSoundForm(.|\n)*  VibrateButton/Toggle: off");
+            Quit(client);
+        }
+    }
 
-            // Job 7: a later rename from the settings, and the next start has the new name.
-            client.Send("key Escape");
+    // Job 7: a later rename from the settings, and the next start has the new name.
+    [Fact]
+    public void ARenameFromTheSettingsLastsToTheNextStart()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run client = EnterLobbyAgain(programs, "Gunner");
+            client.Send("click SetingsButton");
             Screen(client, "form LobbySettingsForm");
             client.Send("click NameButton");
             Screen(client, "Text: Settings change name title");
@@ -106,8 +147,22 @@ public class SignInTests
             client.WaitFor("\\[->\\] LobbyInfo: Sniper7, ");
             Screen(client, "form LobbyMenuForm(.|\n)*  NameText: Sniper7");
             Quit(client);
-            Assert.DoesNotContain("Exception", lobby.Text);
         }
+    }
+
+    // A new guest with a person of this name, started again so that it opens in LobbyMenuForm.
+    private static Programs.Run EnterLobbyAgain(Programs programs, string name)
+    {
+        programs.MakeUpdate();
+        programs.StartAuthAndLobby(out Programs.Run auth);
+        Programs.Run client = programs.StartGuest();
+        Screen(client, "form CreatePersonForm");
+        client.Rename(name);
+        Screen(client, "form StartGameForm");
+        Quit(client);
+        client = programs.StartGuest();
+        Screen(client, "form LobbyMenuForm(.|\n)*  NameText: " + name);
+        return client;
     }
 
     // Job 8: a new login gets its person, the next start turns the vibration off; the client
@@ -205,16 +260,7 @@ public class SignInTests
     {
         using (Programs programs = new Programs())
         {
-            programs.MakeUpdate();
-            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth);
-            Programs.Run client = programs.StartGuest();
-            Screen(client, "form CreatePersonForm");
-            client.Rename("Linguist");
-            Screen(client, "form StartGameForm");
-            Quit(client);
-
-            client = programs.StartGuest();
-            Screen(client, "form LobbyMenuForm");
+            Programs.Run client = EnterLobbyAgain(programs, "Linguist");
             client.Send("click SetingsButton");
             Screen(client, "form LobbySettingsForm");
             client.Send("click LanguageButton");

@@ -1,4 +1,8 @@
+using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -84,5 +88,236 @@ public class SocialTests
             client.WaitFor("\\[->\\] GuildInfoResponse: \\d+, Wolves, WLV");
             client.Send("quit");
         }
+    }
+
+    // A gift goes one way a day: the sender's side reads Sended and the friend's Recieve until the
+    // friend takes it (both Recieved); neither can send the other another that day.
+    [Fact]
+    public void AGiftIsSentAndTakenOnceADay()
+    {
+        LobbyLogin alpha = new LobbyLogin(false) { loginId = 1 };
+        LobbyLogin bravo = new LobbyLogin(false) { loginId = 2 };
+        Assert.Equal(new[] { 2 }, alpha.GetLoginIdsForGifts(new[] { 1, 2 }));
+        alpha.SendGift(bravo);
+        Assert.Equal(GiftStatus.Sended, alpha.GetFriendGiftStatuses(new[] { 2 }).Items[0].Status);
+        Assert.Equal(GiftStatus.Recieve, bravo.GetFriendGiftStatuses(new[] { 1 }).Items[0].Status);
+        Assert.Empty(alpha.GetLoginIdsForGifts(new[] { 2 }));
+        bravo.SendGift(alpha);
+        Assert.Equal(GiftStatus.Recieve, bravo.GetFriendGiftStatuses(new[] { 1 }).Items[0].Status);
+        alpha.ReceiveGift(bravo);
+        Assert.Equal(GiftStatus.Sended, alpha.GetFriendGiftStatuses(new[] { 2 }).Items[0].Status);
+        bravo.ReceiveGift(alpha);
+        Assert.Equal(GiftStatus.Recieved, alpha.GetFriendGiftStatuses(new[] { 2 }).Items[0].Status);
+        Assert.Equal(GiftStatus.Recieved, bravo.GetFriendGiftStatuses(new[] { 1 }).Items[0].Status);
+        Assert.Empty(bravo.GetLoginIdsForGifts(new[] { 1 }));
+    }
+
+    // A party (GroupManager): an invite taken joins the inviter's group, up to three (two in a
+    // duel); a member of the group is not invited again, and one who leaves is out of it.
+    [Fact]
+    public void APartyTakesInvitedFriendsUpToItsSizeAndLosesTheOneWhoLeaves()
+    {
+        GroupManager groups = new GroupManager(null);
+        LobbyLogin[] logins = Enumerable.Range(1, 4).Select(i => new LobbyLogin(false) { loginId = i }).ToArray();
+        GroupManager.FriendGroup group;
+        Assert.False(groups.CanAcceptInvite(logins[1], logins[0], 0, (l, b) => { }, out group));
+        for (int i = 1; i < 4; i++)
+        {
+            Assert.True(groups.CanAddRequest(logins[0], logins[i], GameType.Deathmatch));
+            groups.AddRequest(logins[0], logins[i], GameType.Deathmatch);
+        }
+        Assert.True(groups.CanAcceptInvite(logins[1], logins[0], 0, (l, b) => { }, out group));
+        Assert.False(groups.CanAddRequest(logins[0], logins[1], GameType.Deathmatch));
+        Assert.True(groups.CanAcceptInvite(logins[2], logins[0], 0, (l, b) => { }, out group));
+        Assert.Equal(new[] { 1, 2, 3 }, group.loginIds);
+        Assert.True(group.IsFull);
+        Assert.False(groups.CanAcceptInvite(logins[3], logins[0], 0, (l, b) => { }, out group));
+        groups.RemovePersonFromGroup(logins[1], groups.GetGroupByLoginId(2));
+        Assert.Null(groups.GetGroupByLoginId(2));
+        Assert.Equal(new[] { 1, 3 }, groups.GetGroupByLoginId(1).loginIds);
+        Assert.False(groups.CanAddRequest(logins[0], logins[1], GameType.DuelMode));
+    }
+
+    // Issue 8 job 1 with issue 11 job 12's friend part: friends made in battle are listed on the
+    // share form's game network tab (DorrenixFriendsListRequest); a delete takes them off both lists.
+    [Fact]
+    public void FriendsMadeInBattleAreListedAndOneDeletesTheOther()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run[] clients = FriendsFromBattle(programs);
+            foreach (Programs.Run client in clients)
+            {
+                ToModes(client);
+                client.Send("click FriendButton/Body");
+                client.WaitFor("\\[->\\] DorrenixFriendsListResponse");
+            }
+            Screen(clients[0], s => s.Contains("form ShareWithFriendsForm\n") && s.Contains("DorrenixNameText: Bravo\n"));
+            Screen(clients[1], s => s.Contains("form ShareWithFriendsForm\n") && s.Contains("DorrenixNameText: Alpha\n"));
+
+            clients[0].Send("click ShareWithFriendsForm/DeleteButton");
+            Screen(clients[0], s => s.Contains("form ShareWithFriendsForm\n") && !s.Contains("DorrenixNameText"));
+            clients[1].Send("click BackButton");
+            Screen(clients[1], s => s.Contains("form SelectGameModeForm\n"));
+            clients[1].Send("click FriendButton/Body");
+            Screen(clients[1], s => s.Contains("form ShareWithFriendsForm\n") && !s.Contains("DorrenixNameText")
+                && Regex.Matches(clients[1].Text, "DorrenixFriendsListResponse").Count == 2);
+        }
+    }
+
+    // Issue 8 job 4: Alpha invites its friend Bravo from the party form (FriendGroupInvite), Bravo
+    // takes it on the top form's invite panel (FriendGroupInviteAccept): both party forms show the
+    // two; Bravo leaves (LeaveFriendGroup) and Alpha's shows Alpha alone.
+    [Fact]
+    public void FriendsMakeAPartyAndOneLeavesIt()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run[] clients = FriendsFromBattle(programs);
+            Programs.Run alpha = clients[0], bravo = clients[1];
+            ToModes(bravo);
+            ToModes(alpha);
+            alpha.Send("click DeathmatchButton");
+            Screen(alpha, s => s.Contains("form LobbyGroupSearchForm\n") && s.Contains("DorrenixNameText: Bravo\n"));
+            alpha.Send("click InviteButton");
+            bravo.WaitFor("\\[->\\] FriendGroupInviteRecieve");
+            Screen(bravo, s => s.Contains("  NameText: Alpha\n  NameTextLocation: \n"));
+            bravo.Send("click InvitePanel/RecieveButton");
+            bravo.WaitFor("\\[->\\] FriendGroupInviteAcceptSuccess");
+            Screen(bravo, s => s.Contains("form LobbyGroupSearchForm\n") && s.Contains("\n  NameText: Alpha\n  ReadyText:"));
+            Screen(alpha, s => s.Contains("\n  NameText: Bravo\n  ReadyText:"));
+
+            bravo.Send("click LeaveButton");
+            Screen(alpha, s => s.Contains("form LobbyGroupSearchForm\n") && !s.Contains("\n  NameText: Bravo\n"));
+            Screen(bravo, s => s.Contains("form LobbyGroupSearchForm\n") && !s.Contains("\n  NameText: Alpha\n"));
+        }
+    }
+
+    // Issue 8 job 3: the share form shows the referrer counts (SocialFriendReferersRequest, "FR" to
+    // the auth stand-in) on the Facebook tab, whose invite asks the login's referral parameter
+    // (LoginParamsRequest, "LS") before it goes to the social network (a guest's logs it only).
+    [Fact]
+    public void TheShareFormShowsTheReferrerCountsAndAsksTheInviteParameter()
+    {
+        using (Programs programs = new Programs())
+        {
+            programs.MakeUpdate();
+            programs.StartAuthAndLobby(out Programs.Run auth);
+            Programs.Run client = programs.StartGuest();
+            client.WaitFor("\\[->\\] LobbyInfo: , \\d+");
+            client.Send("type InputField Charlie");
+            client.Send("click HugeButton");
+            client.WaitFor("\\[->\\] GroupInfo: ");
+            client.Send("quit");
+            Assert.True(client.Process.WaitForExit(30000), "the client did not quit:\n" + client.Text);
+
+            client = programs.StartGuest();
+            Screen(client, s => s.Contains("form LobbyMenuForm\n"));
+            client.Send("click FriendsButton/Body");
+            Screen(client, s => s.Contains("  InviteFriendsButton: "));
+            client.Send("click InviteFriendsButton");
+            client.WaitFor("\\[->\\] SocialFriendReferersResponse: 0, 0");
+            client.Send("click SocialFilterFrame(Clone)#1/Body");
+            Screen(client, s => s.Contains("  AcceptedValue: 0\n  SergantValue: 0\n") && s.Contains("  InviteButton: "));
+            client.Send("click InviteButton");
+            client.WaitFor("\\[<-\\] LoginParamsRequest: 1, facebook");
+            client.WaitFor("\\[->\\] LoginParamsResponse: i=1\\.\\d+\\.facebook, facebook");
+        }
+    }
+
+    // Two new guests, Alpha and Bravo, meet in a Deathmatch of two (the test's remote config) and
+    // become friends on the battle's rating form: Alpha invites (LocationFriendInvite), Bravo takes
+    // it (LocationFriendRecieve, the instance tells the lobby MakeFriends); both leave through the
+    // pause menu for the lobby.
+    private static Programs.Run[] FriendsFromBattle(Programs programs)
+    {
+        string data = programs.CopyData();
+        string remote = Path.Combine(data, "remoteconfig.xml");
+        File.WriteAllText(remote, Regex.Replace(File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>",
+            "<Type GameType=\"deathmatch\" TimeSec=\"120\" Members=\"2\"/>"));
+        programs.MakeUpdate();
+        programs.StartAuthAndLobby(out Programs.Run auth, data);
+        string[] names = { "Alpha", "Bravo" };
+        Programs.Run[] clients = names.Select(n => programs.StartPlayerAs(n, "client")).ToArray();
+        for (int i = 0; i < 2; i++)
+        {
+            clients[i].WaitFor("Login ~ ShowLoginForm");
+            clients[i].Send("click GuestButton");
+            clients[i].WaitFor("\\[->\\] LobbyInfo: , \\d+");
+            clients[i].Send("type InputField " + names[i]);
+            clients[i].Send("click HugeButton");
+        }
+        foreach (Programs.Run client in clients)
+        {
+            client.WaitFor("\\[->\\] UpdatePersonData");
+            Screen(client, s => s.Contains("form DailyQuestForm"));
+            client.Send("click ContinueButton");
+            client.WaitFor("\\[->\\] PersonName: ViewID \\d+, " + names[1 - Array.IndexOf(clients, client)] + ", ");
+            client.Send("click InfoPanel");
+            Screen(client, s => s.Contains("form LocationRatingForm\n") && s.Contains("  Panel: " + names[1 - Array.IndexOf(clients, client)] + "\n"));
+        }
+        clients[0].Send("click InviteButton");
+        clients[1].WaitFor("\\[->\\] LocationFriendInviteReceive");
+        clients[1].Send("click RecieveButton/Body");
+        foreach (Programs.Run client in clients)
+        {
+            // Invited or Recieved, then Friends.
+            Stopwatch watch = Stopwatch.StartNew();
+            while (Regex.Matches(client.Text, "\\[->\\] LocationFriendStatusChange").Count < 2)
+            {
+                Assert.True(watch.Elapsed < Programs.Timeout, client.Name + ": no second LocationFriendStatusChange");
+                Thread.Sleep(200);
+            }
+            client.Send("click ClickHandler");
+            client.Send("click Pause");
+            Screen(client, s => s.Contains("form PauseForm\n"));
+            client.Send("click MenuButton");
+            Screen(client, s => s.Contains("  CancelButton: Menu text\n"));
+            client.Send("click CancelButton");
+            client.WaitFor("\\[<-\\] GetLobbyInfo: False");
+        }
+        return clients;
+    }
+
+    // From the lobby the battle left: past the reminder, if it shows, to the game modes.
+    private static void ToModes(Programs.Run client)
+    {
+        string screen = Screen(client, s => s.Contains("form DontForgetForm\n") || s.Contains("form SelectGameModeForm\n"));
+        if (screen.Contains("form DontForgetForm\n"))
+        {
+            client.Send("click NextButton");
+            Screen(client, s => s.Contains("form SelectGameModeForm\n"));
+        }
+    }
+
+    // The client's `screen` (printed up to the help line that an unknown command adds after it),
+    // asked again until it shows what the test waits for.
+    private static string Screen(Programs.Run client, Func<string, bool> shows)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        string screen;
+        do
+        {
+            int before = Regex.Matches(client.Text, "\ncommands: ").Count;
+            client.Send("screen");
+            client.Send("?");
+            while (Regex.Matches(client.Text, "\ncommands: ").Count <= before)
+            {
+                Assert.True(watch.Elapsed < Programs.Timeout, "timed out");
+                Thread.Sleep(100);
+            }
+            string text = client.Text;
+            int end = text.LastIndexOf("\ncommands: ");
+            int start = Math.Max(0, text.LastIndexOf("\ncommands: ", Math.Max(0, end - 1)));
+            screen = string.Join("\n", text.Substring(start, end - start).Split('\n')
+                .Where(l => l.StartsWith("form ") || l.StartsWith("  ") || l == "(no open form)")) + "\n";
+            if (shows(screen))
+            {
+                return screen;
+            }
+            Thread.Sleep(300);
+        }
+        while (watch.Elapsed < TimeSpan.FromSeconds(30));
+        throw new Exception(client.Name + "'s screen did not show what was waited for:\n" + screen);
     }
 }

@@ -224,7 +224,7 @@ class ClientRpcListener : uLink.MonoBehaviour
     /// Обнова медалей
     /// </summary>
     [RPC, UsedImplicitly]
-    void ChangeMedal()
+    void ChangeMedal(int medalCount)
     {
         LogCommand("ChangeMedal");
         if (networkManager != null)

@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+
+// What a player does in battle (issue 11 jobs 6-15) through the programs: a new guest is matched
+// into a Deathmatch with one bot, plays on its LocationForm and the instance (its log is the
+// lobby's, which starts it) answers.
+public class InBattleTests
+{
+    // Job 6: the energy potion is drunk on the instance and its pad's count drops; once a bot's hit
+    // took health, the health potion is drunk too.
+    [Fact]
+    public void PotionsAreDrunkOnTheInstanceAndThePadCountsDrop()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run client = Battle(programs, null, null, out Programs.Run lobby, out _, out _);
+            string view = HeroView(client);
+            client.Send("click EnergyBottlePad");
+            lobby.WaitFor("add elixir effect 139");
+            Screen(client, "Text: 3\n  Text: 3\n  Text: 2\n");
+            client.WaitFor("OnChangeHealth: ViewID " + view + ", 0\\.\\d+, False");
+            client.Send("click HealthBottlePad");
+            lobby.WaitFor("add elixir effect 131");
+            Screen(client, "Text: 3\n  Text: 2\n  Text: 2\n");
+        }
+    }
+
+    // Job 7: the instance spawns a booster at the level's booster point and, nobody taking it,
+    // removes it after its time (the test's remote config: spawn after 2 s, live 3 s).
+    [Fact]
+    public void ABoosterIsSpawnedAtTheLevelsPointAndRemovedAfterItsTime()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run client = Battle(programs, "BoosterSpawnTime=\"2\" BoosterLiveTime=\"3\"", null, out Programs.Run lobby, out _, out _);
+            string id = Regex.Match(client.WaitFor("\\[->\\] SpawnBooster: \\d+, \\d+, \\(5\\.0, 0\\.0, 5\\.0\\)"), "SpawnBooster: (\\d+), ").Groups[1].Value;
+            lobby.WaitFor("Booster \\d+ is spawned in \\(5\\.0, 0\\.0, 5\\.0\\)");
+            client.WaitFor("\\[->\\] DestroyBooster: " + id + ", False");
+        }
+    }
+
+    // Job 10: a chat line reaches both players and shows on the sender's LocationForm; a forbidden
+    // or empty line is not sent.
+    [Fact]
+    public void AChatLineReachesBothPlayersAndAForbiddenOneIsNotSent()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run client = Battle(programs, null, null, out _, out Programs.Run bot, out _);
+            client.Send("type InputField hello all");
+            client.WaitFor("\\[->\\] ChatMessageAnswer: \\d+, hello all");
+            bot.WaitFor("\\[->\\] ChatMessageAnswer: \\d+, hello all");
+            Screen(client, "form LocationForm\n(.|\n)*  Message: hello all\n");
+            client.Send("type InputField myadmin");
+            client.Send("type InputField ");
+            client.Send("type InputField good game");
+            bot.WaitFor("\\[->\\] ChatMessageAnswer: \\d+, good game");
+            Assert.DoesNotContain("myadmin", bot.Text);
+            Assert.Equal(2, Regex.Matches(bot.Text, "\\[->\\] ChatMessageAnswer: ").Count);
+        }
+    }
+
+    // Job 11: Pause opens PauseForm, Resume returns to the battle; Menu asks and goes to the lobby.
+    [Fact]
+    public void PauseResumesAndMenuLeavesForTheLobby()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run client = Battle(programs, null, null, out _, out _, out _);
+            client.Send("click Pause");
+            Screen(client, "form PauseForm\n");
+            client.Send("click ResumeButton");
+            Assert.DoesNotContain("form PauseForm", Screen(client, "form LocationForm\n"));
+            client.Send("click Pause");
+            Screen(client, "form PauseForm\n");
+            client.Send("click MenuButton");
+            Screen(client, "form MessageBoxForm\n  Text: Exit to menu title\n(.|\n)*CancelButton: Menu text");
+            client.Send("click CancelButton");
+            client.WaitFor("uLink_OnDisconnectedFromServer");
+            client.WaitFor("\\[->\\] LobbyInfo: Warrior, ");
+        }
+    }
+
+    // Job 13: aim assist turned off in the in-battle controls settings is saved through the
+    // instance and comes back from the lobby.
+    [Fact]
+    public void AimAssistTurnedOffInBattleIsSaved()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run client = Battle(programs, null, null, out Programs.Run lobby, out _, out _);
+            client.Send("click Pause");
+            client.Send("click ControlsButton");
+            Screen(client, "form LobbySettingsControlsForm\n(.|\n)*AimAssistButton/Toggle: on");
+            client.Send("click AimAssistButton/Toggle");
+            Screen(client, "AimAssistButton/Toggle: off");
+            client.Send("click PauseButtons/ResumeButton");
+            lobby.WaitFor("RPC SettingsSave: settings = .*\"aimAssistMobile\":false");
+            Screen(client, "form LocationForm\n");
+            client.Send("click Pause");
+            client.Send("click MenuButton");
+            client.Send("click CancelButton");
+            client.WaitFor("\\[->\\] SettingsGet: .*\"aimAssistMobile\":false");
+        }
+    }
+
+    // Job 14: a new player's first match shows the tutorial's first step over the battle.
+    [Fact]
+    public void ANewPlayersFirstMatchShowsTheTutorialsFirstStep()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run client = Battle(programs, null, null, out _, out _, out _);
+            Screen(client, "form LocationForm\n(.|\n)*Text: Push the <size=\\d+><color=#ffff00ff>left stick</color></size> up to run forward");
+        }
+    }
+
+    // Job 15: a client whose game clock runs ahead of the wall clock reports itself, and the lobby
+    // blocks its login at the auth server ("BL").
+    [Fact]
+    public void ASpeedHackingClientIsBlockedThroughTheLobby()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run client = Battle(programs, null, new Dictionary<string, string> { ["UNITY_TIME_SCALE"] = "4" }, out Programs.Run lobby, out _, out Programs.Run auth);
+            lobby.WaitFor("AntiSpeedHack -> busted block");
+            auth.WaitFor("Login \\d+ blocked until .*, reason ");
+        }
+    }
+
+    // A new guest named Warrior, matched into a Deathmatch with one bot, on its LocationForm.
+    private static Programs.Run Battle(Programs programs, string remote, Dictionary<string, string> clientEnv, out Programs.Run lobby, out Programs.Run bot, out Programs.Run auth)
+    {
+        string data = programs.CopyData();
+        string file = Path.Combine(data, "remoteconfig.xml");
+        string text = Regex.Replace(File.ReadAllText(file), "<Type GameType=\"deathmatch\"[^>]*/>", "<Type GameType=\"deathmatch\" TimeSec=\"300\" Members=\"2\"/>");
+        if (remote != null)
+        {
+            text = text.Replace("<RemoteXmlConfig ", "<RemoteXmlConfig " + remote + " ");
+        }
+        File.WriteAllText(file, text);
+        programs.MakeUpdate();
+        lobby = programs.StartAuthAndLobby(out auth, data);
+        Programs.Run client = programs.StartPlayerWith("client", "client", clientEnv);
+        client.WaitFor("Login ~ ShowLoginForm");
+        client.Send("click GuestButton");
+        client.WaitFor("\\[->\\] LobbyInfo: , \\d+");
+        client.Rename("Warrior");
+        client.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Deathmatch");
+        bot = programs.StartPlayerAs("bot1", "bot");
+        client.WaitFor("\\[->\\] UpdatePersonData");
+        Screen(client, "form DailyQuestForm");
+        client.Send("click ContinueButton");
+        Screen(client, "form LocationForm\n");
+        return client;
+    }
+
+    private static string HeroView(Programs.Run client)
+    {
+        return Regex.Match(client.WaitFor("\\[->\\] PersonName: ViewID \\d+, Warrior, "), "ViewID (\\d+)").Groups[1].Value;
+    }
+
+    // The client's `screen` (up to the help line an unknown command prints after it), asked again
+    // until it matches the pattern.
+    private static string Screen(Programs.Run client, string pattern)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        string screen;
+        do
+        {
+            int before = Regex.Matches(client.Text, "\ncommands: ").Count;
+            client.Send("screen");
+            client.Send("?");
+            while (Regex.Matches(client.Text, "\ncommands: ").Count <= before)
+            {
+                Assert.True(watch.Elapsed < Programs.Timeout, "timed out");
+                Thread.Sleep(100);
+            }
+            string text = client.Text;
+            int end = text.LastIndexOf("\ncommands: ");
+            int start = text.LastIndexOf("\ncommands: ", Math.Max(0, end - 1));
+            screen = text.Substring(start < 0 ? 0 : start, end - (start < 0 ? 0 : start));
+            screen = string.Join("\n", screen.Split('\n').Where(l => l.StartsWith("form ") || l.StartsWith("  ") || l == "(no open form)"));
+            if (Regex.IsMatch(screen, pattern))
+            {
+                return screen;
+            }
+            Thread.Sleep(300);
+        }
+        while (watch.Elapsed < TimeSpan.FromSeconds(20));
+        throw new Exception("the screen did not show /" + pattern + "/:\n" + screen);
+    }
+}

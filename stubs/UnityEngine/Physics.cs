@@ -308,7 +308,8 @@ namespace UnityEngine
 				b.Expand(radius * 2f);
 			}
 			float d;
-			if (!b.IntersectRay(ray, out d) || d > maxDistance)
+			// As in Unity, a collider that the ray starts inside (or on) is not hit.
+			if (b.Contains(ray.origin) || !b.IntersectRay(ray, out d) || d > maxDistance)
 			{
 				return false;
 			}

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Assets.Scripts.CommonServerData;
@@ -190,6 +191,155 @@ public class ShopTests
         Assert.Equal(FilterType.Accessory, filters.Items[11].FilterType);
     }
 
+    // Job 7: Play on the mode's waiting form opens LobbyStartGameShopForm on the Ammo tab with
+    // the class's heavy ammo for 100 gold and the bag strip (BagItemsIconResponse: bird, health and
+    // energy elixirs 3 each); Buy takes the gold, Take puts the heavy ammo into the bag (50), and a
+    // bought elixir raises its bag count to 4.
+    [Fact]
+    public void TheShopBeforeAMatchBuysTakesAndShowsTheBag()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run client = EnterLobby(programs);
+            client.Send("click PlayButton");
+            client.Send("click DeathmatchButton");
+            Screen(client, "form LobbyGroupSearchForm");
+            client.Send("click PlayButton");
+            client.WaitFor("\\[->\\] BagItemsIconResponse");
+            Screen(client, "form LobbyStartGameShopForm\n  Title: [\\w ]+ ammo\n(.|\n)*  Title: [\\w ]+ heavy ammo\n(.|\n)*  PriceRegularText: 100\n(.|\n)*  text: 3\n  text: 3\n  text: 3\n");
+            client.Send("click ShopItemFrame(Clone)#1/BuyButton/Body");
+            client.WaitFor("\\[->\\] BuyItemAnswer: 0, 11\\d1$");
+            client.WaitFor("\\[->\\] OnMoneyChange: 900, 10$");
+            Screen(client, "form TopForm\n  Text: 900\n(.|\n)*  AvailableText: 50\n(.|\n)*  TakeButton: Shop take\n");
+            client.Send("click ShopItemFrame(Clone)#1/TakeButton");
+            client.WaitFor("\\[->\\] TakeItemResponse");
+            Screen(client, "  TakeButton: Shop taken\n(.|\n)*  text: 50\n  text: 3\n  text: 3\n  text: 3\n");
+            client.Send("click FilterButtonFrame(Clone)#3/Body");
+            Screen(client, "  Title: Health elixir\n");
+            client.Send("click ShopItemFrame(Clone)#0/BuyButton/Body");
+            client.WaitFor("\\[->\\] OnMoneyChange: 850, 10$");
+            Screen(client, "  text: 50\n  text: 3\n  text: 4\n  text: 3\n");
+            Quit(client);
+        }
+    }
+
+    // Job 8: after a match (the client and two bots, a 20 s Deathmatch of three in the test's
+    // remote config) the lobby opens LobbyRewardForm with the match's gold and the reward shop
+    // (RewardShopItemAnswer); Buy there (autoTake) takes the elixir's price.
+    [Fact]
+    public void TheRewardShopAfterAMatchShowsTheRewardAndSells()
+    {
+        using (Programs programs = new Programs())
+        {
+            string data = programs.CopyData();
+            string remote = System.IO.Path.Combine(data, "remoteconfig.xml");
+            System.IO.File.WriteAllText(remote, Regex.Replace(System.IO.File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>",
+                "<Type GameType=\"deathmatch\" TimeSec=\"20\" EndPointTimeSec=\"10\" Members=\"3\"/>"));
+            programs.MakeUpdate();
+            programs.StartAuthAndLobby(out Programs.Run auth, data);
+            Programs.Run client = programs.StartGuest();
+            client.WaitFor("\\[->\\] LobbyInfo: , \\d+");
+            client.Send("type InputField Warrior");
+            client.Send("click HugeButton");
+            client.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Deathmatch");
+            programs.StartPlayerAs("bot1", "bot");
+            programs.StartPlayerAs("bot2", "bot");
+            client.WaitFor("GuiLocation loaded successfully");
+            client.WaitFor("\\[->\\] SendStatistic: 0, ");
+            Screen(client, "form LocationRatingTutorialForm\n");
+            client.Send("click OkButton");
+            client.WaitFor("\\[->\\] RewardShopItemAnswer: PersonId = -1, FilterId = -1, Count = 4");
+            string gold = Regex.Matches(client.Text, "OnMoneyChange: (\\d+), ").Last().Groups[1].Value;
+            Screen(client, "form LobbyRewardForm\n(.|\n)*  Title: Health elixir\n  Description: Health elixir.\n  PriceRegularText: 50\n(.|\n)*  Text: \\d+\n  Text: \\d+\n  Text: \\d+\n");
+            client.Send("click ShopItemFrame(Clone)#2/BuyButton/Body");
+            client.WaitFor("\\[->\\] BuyItemAnswer: 0, 131$");
+            client.WaitFor("\\[->\\] OnMoneyChange: " + (int.Parse(gold) - 50) + ", ");
+            Screen(client, "form LobbyRewardForm\n(.|\n)*  Title: Health elixir\n(.|\n)*  AvailableText: 4\n");
+            Quit(client);
+        }
+    }
+
+    // Job 9: the person frame's wagon opens SpecialOfferForm (promotions.xml's PaymentPromotion,
+    // 24 h) whose OK goes to the diamond packs; the second wagon opens SpecialItemOfferForm (the
+    // ItemOfferPack: 3 elixirs and 500 gold for 10 diamonds), whose OK buys item 322 through the
+    // auth stand-in.
+    [Fact]
+    public void TheSpecialOffersShowTheirTimersAndTheItemOfferIsBought()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run auth;
+            Programs.Run client = EnterLobby(programs, out auth);
+            client.Send("click VagonImage");
+            client.WaitFor("\\[->\\] SpecialOfferResponse");
+            Screen(client, "form SpecialOfferForm\n  Timer: 00:23:59:\\d\\d\n");
+            client.Send("click OkButton");
+            Screen(client, "form LobbyCurrencyShopForm\n  Title: 10 diamonds\n");
+            client.Send("click BackButton");
+            Screen(client, "form LobbyMenuForm");
+
+            client.Send("click VagonItemImage");
+            Screen(client, "form SpecialItemOfferForm\n  OkButton: 10\n  Timer: 00:23:59:\\d\\d\n  Text: \n  Text: 3\n  Text: 500\n");
+            client.Send("click OkButton");
+            auth.WaitFor("Account \\d+: reason 1, summ 10, diamonds 0$");
+            client.WaitFor("\\[->\\] BuyItemAnswer: 0, 322$");
+            client.WaitFor("\\[->\\] OnMoneyChange: 1500, 0$");
+            Screen(client, "form LobbyMenuForm(.|\n)*form TopForm\n  Text: 1500\n  Text: 0\n");
+            Quit(client);
+        }
+    }
+
+    // Job 10 (its rules; a medal comes only from a kill in battle): the lobby's MinigameGetInfo
+    // draws a reward of remoteconfig's MiniGame (50 gold or an elixir) and pays it, one per medal;
+    // the next try on sale is MiniGameTryItems[tries], and CanBuyItem marks any other slot
+    // LogicError while it still answers true (as written).
+    [Fact]
+    public void TheMinigameDrawsAPaidRewardAndSellsOnlyTheNextTry()
+    {
+        ServerDataCollections data = LoadData();
+        System.Xml.XmlDocument remote = new System.Xml.XmlDocument();
+        string root = typeof(ShopTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "RepoRoot").Value;
+        remote.Load(System.IO.Path.Combine(root, "stubs/AuthServer/data/remoteconfig.xml"));
+        data.InitRemoteConfig(remote.DocumentElement);
+        LobbyLogin login = new LobbyLogin(true);
+        Assert.NotNull(data.miniGame.Hit(data, login, 0));
+        Assert.True(login.Gold == 50 || login.elixires[131] == 1, "gold " + login.Gold);
+
+        Assert.Equal(9, data.MiniGameTryItems.Count);
+        login.Person.MiniGameMaxTryCount = 1;
+        Errors error;
+        Assert.True(data.GetItemById(332).CanBuyItem(data, login, null, out error));
+        Assert.Equal(Errors.Success, error);
+        Assert.True(data.GetItemById(331).CanBuyItem(data, login, null, out error));
+        Assert.Equal(Errors.LogicError, error);
+    }
+
+    // Job 11: the top bar's premium button opens the shop on filter 8; buying the 7-day premium
+    // (20 diamonds, the auth stand-in started with 30 more) sends BuyPremium with its seconds and
+    // the premium timer runs in the top bar, also after a reconnect.
+    [Fact]
+    public void PremiumOpensFilter8AndBuyingItStartsTheTimer()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run auth;
+            Programs.Run client = EnterLobby(programs, out auth, "--start-diamonds", "30");
+            Screen(client, "form TopForm\n  Text: 1000\n  Text: 40\n  Timer: \n");
+            client.Send("click PremiumButton/Body");
+            client.WaitFor("\\[->\\] ShopItemsAnswer: PersonId = \\d, FilterId = 8, Count = 1");
+            Screen(client, "form LobbyShopForm\n  Title: Premium 7 days\n  Description: Premium 7 days.\n  PriceRegularText: 20\n");
+            client.Send("click ShopItemSmallFrame(Clone)#0/BuyButton/Body");
+            auth.WaitFor("Account \\d+: reason 1, summ 20, diamonds 20$");
+            client.WaitFor("\\[->\\] BuyPremium: 60479\\d$");
+            Screen(client, "form TopForm\n  Text: 1000\n  Text: 20\n  Timer: 6d:23:59:\\d\\d\n");
+            Quit(client);
+
+            client = programs.StartGuest();
+            Screen(client, "form TopForm\n  Text: 1000\n  Text: 20\n  Timer: 6d:23:5\\d:\\d\\d\n");
+            Quit(client);
+        }
+    }
+
     private static ServerDataCollections LoadData()
     {
         AppConfig cfg = new AppConfig();
@@ -215,10 +365,10 @@ public class ShopTests
         return EnterLobby(programs, out auth);
     }
 
-    private static Programs.Run EnterLobby(Programs programs, out Programs.Run auth)
+    private static Programs.Run EnterLobby(Programs programs, out Programs.Run auth, params string[] authArgs)
     {
         programs.MakeUpdate();
-        programs.StartAuthAndLobby(out auth);
+        programs.StartAuthAndLobby(out auth, null, authArgs);
         Programs.Run client = programs.StartGuest();
         Screen(client, "form CreatePersonForm");
         client.Rename("Shopper");

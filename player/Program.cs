@@ -15,6 +15,11 @@ internal static class Program
 {
     private static readonly ConcurrentQueue<string> typed = new ConcurrentQueue<string>();
     private static readonly List<KeyCode> held = new List<KeyCode>();
+    private static readonly Dictionary<string, Touch> fingers = new Dictionary<string, Touch>();
+    private static readonly Dictionary<string, Vector2> landed = new Dictionary<string, Vector2>();
+    private static readonly Dictionary<string, Vector2> moves = new Dictionary<string, Vector2>();
+    private static readonly HashSet<string> lifting = new HashSet<string>();
+    private static int lastFinger;
     private const int NetworkViewId = 1;
     private const int LobbyViewId = 2;
 
@@ -66,7 +71,9 @@ internal static class Program
             {
                 Do(line);
             }
+            Input.SetTouches(new List<Touch>(fingers.Values).ToArray());
             PlayerLoop.RunFrame();
+            Lift();
             foreach (KeyCode key in held)
             {
                 Input.ReleaseKey(key);
@@ -119,7 +126,7 @@ internal static class Program
         if (program == "instance")
         {
             camera.AddComponent<uLinkStatisticsGUI>();
-            SceneView(Ensure("Network", typeof(uLink.NetworkView), typeof(ServerRpcListener)), NetworkViewId);
+            SceneView(Ensure("Network", typeof(uLink.NetworkView), typeof(ServerRpcListener), typeof(ClientRpcListener)), NetworkViewId);
             Ensure("ServerStartGameManager", typeof(soldalio.raldedor.PlayServer.ServerStartGameManager));
             return;
         }
@@ -170,7 +177,7 @@ internal static class Program
         }
     }
 
-    // One typed line: click <name> | type <name> <text> | key <KeyCode> | screen | quit.
+    // One typed line: click <name> | type <name> <text> | key <KeyCode> | touch <name> [dx dy] | untouch <name> | screen | quit.
     private static void Do(string line)
     {
         string[] words = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
@@ -213,6 +220,10 @@ internal static class Program
                 Input.PressKey(key);
                 held.Add(key);
                 break;
+            case "touch":
+            case "untouch":
+                Finger(words[0] == "touch", words.Length > 1 ? words[1] : string.Empty, words.Length > 2 ? words[2] : "0 0", target);
+                break;
             case "screen":
                 PrintScreen();
                 break;
@@ -220,9 +231,86 @@ internal static class Program
                 Application.Quit();
                 break;
             default:
-                Console.WriteLine("commands: click <name> | type <name> <text> | key <KeyCode> | screen | quit");
+                Console.WriteLine("commands: click <name> | type <name> <text> | key <KeyCode> | touch <name> [dx dy] | untouch <name> | screen | quit");
                 break;
         }
+    }
+
+    // touch <name> [dx dy]: a finger lands on the centre of the named control's screen rect (a
+    // joystick's GUITexture or a UI control), moves dx dy pixels from there in the next frame and
+    // stays until untouch <name> lifts it (one finger per name, as a player holds a stick).
+    private static void Finger(bool down, string name, string offset, GameObject target)
+    {
+        Touch finger;
+        bool holding = fingers.TryGetValue(name, out finger);
+        if (!down)
+        {
+            if (holding)
+            {
+                lifting.Add(name);
+            }
+            return;
+        }
+        GUITexture texture = target != null ? target.GetComponent<GUITexture>() : null;
+        GuiControl control = target != null ? target.GetComponent<GuiControl>() : null;
+        string[] d = offset.Split(' ');
+        float dx, dy;
+        if ((!holding && texture == null && control == null) || d.Length != 2 || !float.TryParse(d[0], out dx) || !float.TryParse(d[1], out dy))
+        {
+            Console.WriteLine("no touch control " + name);
+            return;
+        }
+        moves[name] = new Vector2(dx, dy);
+        if (!holding)
+        {
+            Rect rect = texture != null ? texture.pixelInset : new GuiElement(control).Rectangle;
+            landed[name] = rect.center;
+            fingers[name] = new Touch { fingerId = ++lastFinger, position = rect.center, phase = TouchPhase.Began, tapCount = 1 };
+        }
+    }
+
+    // After a frame: a lifted finger is gone, one let go ends in the next frame (so a tap lasts a
+    // frame at least), one that is not where the player holds it moves there, the others rest.
+    private static void Lift()
+    {
+        foreach (string name in new List<string>(fingers.Keys))
+        {
+            Touch finger = fingers[name];
+            if (finger.phase == TouchPhase.Ended)
+            {
+                fingers.Remove(name);
+                continue;
+            }
+            if (lifting.Remove(name))
+            {
+                finger.phase = TouchPhase.Ended;
+                fingers[name] = finger;
+                continue;
+            }
+            Vector2 to = landed[name] + moves[name];
+            finger.deltaPosition = to - finger.position;
+            finger.phase = finger.deltaPosition != Vector2.zero ? TouchPhase.Moved : TouchPhase.Stationary;
+            finger.position = to;
+            fingers[name] = finger;
+        }
+    }
+
+    private static string Avatar(string title, GameObject go)
+    {
+        Animator animator = go.GetComponent<Animator>();
+        Vector3 at = go.transform.position;
+        string line = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}: at {1:0.0} {2:0.0} {3:0.0} heading {4:0}", title, at.x, at.y, at.z, go.transform.eulerAngles.y);
+        if (animator == null)
+        {
+            return line;
+        }
+        line += string.Format(System.Globalization.CultureInfo.InvariantCulture, " Run {0} X {1:0.00} Y {2:0.00} Aim {3:0.00}",
+            animator.GetBool("Run"), animator.GetFloat("X"), animator.GetFloat("Y"), animator.GetFloat("Aim"));
+        foreach (string trigger in new[] { "Jump", "Shoot", "ShootAngry", "ShootSlow", "Reload", "ReloadAngry", "ReloadSpit", "ExtraAttack" })
+        {
+            line += animator.GetBool(trigger) ? " " + trigger : string.Empty;
+        }
+        return line;
     }
 
     // The nearest object, from the target up, that takes the event (as Unity's event system finds it).
@@ -370,6 +458,22 @@ internal static class Program
                 {
                     Console.WriteLine("  " + image.transform.parent.name + "/" + image.name + ": fill " + image.fillAmount.ToString("0.00"));
                 }
+            }
+        }
+        // In battle: the hero and each contender as their avatars show them (place, heading and the
+        // animator's run, stick and aim values; the clips and root motion are the engine's part).
+        Entity hero = IEntityManager.Instance != null ? IEntityManager.Instance.Hero : null;
+        if (hero != null && hero.RpgData != null && !hero.RpgData.IsLobby)
+        {
+            Console.WriteLine(Avatar("hero " + hero.RpgData.PersonType, hero.gameObject));
+        }
+        SharedGameData shared = hero != null ? UnityEngine.Object.FindObjectOfType<SharedGameData>() : null;
+        foreach (GameObject contender in shared != null ? shared.GetContenders() : new List<GameObject>())
+        {
+            PersonDataReceiver person = contender != null ? contender.GetComponent<PersonDataReceiver>() : null;
+            if (person != null)
+            {
+                Console.WriteLine(Avatar("contender " + person.NickName, contender));
             }
         }
         // The loading screen (LoadingScreenControl) while its image or its connect icon shows:

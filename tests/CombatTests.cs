@@ -1,0 +1,173 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+
+// A player's hands in battle (issue 11 jobs 1-5) through the programs: two new guests, Warrior
+// and Target, are matched into a Deathmatch of two; Warrior holds its sticks and taps its pads
+// (player/Program.cs: touch, untouch, click) and both screens show the heroes as their avatars
+// (place, heading, animator values). The clips, root motion and animation events that end a jump,
+// a reload or an extra attack are the engine's part: the tests stop at the animator.
+public class CombatTests
+{
+    // Job 1: the left stick runs the hero (Run, Y), the look pad turns it and the aim is set; the
+    // owner's state sync reaches the other client, whose contender turns to the same heading.
+    [Fact]
+    public void TheLeftStickRunsTheLookPadTurnsAndTheOtherClientSeesTheTurn()
+    {
+        using (Programs programs = new Programs())
+        {
+            Match(programs, out Programs.Run warrior, out Programs.Run target, out _);
+            float before = Heading(Screen(warrior, "hero \\w+: "), "hero \\w+");
+            warrior.Send("touch JoystickLeft 0 100");
+            Screen(warrior, "hero \\w+: .* Run True X 0\\.00 Y 1\\.00 Aim -?\\d");
+            warrior.Send("touch TouchPad 100 0");
+            Screen(warrior, "hero ");
+            warrior.Send("touch TouchPad 200 0");
+            string screen = Screen(warrior, "hero \\w+: .* heading (?!" + Math.Round(before) + " )\\d+");
+            warrior.Send("untouch TouchPad");
+            Stopwatch watch = Stopwatch.StartNew();
+            float after, seen;
+            while (Math.Abs(((after = Heading(Screen(warrior, "hero \\w+: "), "hero \\w+")) - (seen = Heading(Screen(target, "contender Warrior: "), "contender Warrior")) + 540f) % 360f - 180f) > 2f)
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "the contender turned to " + seen + ", the hero to " + after + ":\n" + screen);
+                Thread.Sleep(300);
+            }
+            Screen(target, "contender Warrior: .* X 0\\.00 Y 1\\.00");
+            Assert.DoesNotContain("no touch control", warrior.Text);
+        }
+    }
+
+    // Job 2: a tap on the jump button makes the grounded hero jump (the animator's Jump trigger).
+    [Fact]
+    public void TheJumpButtonMakesTheGroundedHeroJump()
+    {
+        using (Programs programs = new Programs())
+        {
+            Match(programs, out Programs.Run warrior, out _, out _);
+            Assert.DoesNotMatch("hero \\w+: .* Jump", Screen(warrior, "hero \\w+: "));
+            warrior.Send("touch JoystickJump");
+            warrior.Send("untouch JoystickJump");
+            Screen(warrior, "hero \\w+: .* Jump");
+        }
+    }
+
+    // Job 3: the right stick held fires the class's weapon (the animator's shoot trigger, the
+    // magazine bar drops where the class has one); let go, a machine gun's or shotgun's magazine
+    // count reaches the instance, which also counts each spawned shot (CheatVerifier, through
+    // OnSpawnBullet). A new guest's class is drawn at random (LobbyLogin.cs:1609).
+    [Fact]
+    public void TheRightStickFiresTheClassWeaponAndTheInstanceHearsTheMagazine()
+    {
+        using (Programs programs = new Programs())
+        {
+            Match(programs, out Programs.Run warrior, out _, out Programs.Run lobby);
+            warrior.Send("touch JoystickRight");
+            string hero = Regex.Match(Screen(warrior, "hero \\w+: .* Shoot"), "hero (\\w+)").Groups[1].Value;
+            if (hero != "Flamethrower" && hero != "Plasmagun")
+            {
+                Screen(warrior, "BulletsPad/Progress: fill 0\\.\\d\\d");
+            }
+            warrior.Send("untouch JoystickRight");
+            if (hero == "Machinegunner" || hero == "Shotgun")
+            {
+                lobby.WaitFor("UpdateMagazineCapacity: magazineCapacity = \\d+");
+            }
+            Assert.DoesNotContain("RPC OnSpawnBullet with 6 arguments has no receiver", lobby.Text);
+        }
+    }
+
+    // Job 4: a tap on the ammo pad starts the reload (the animator's reload trigger) and asks the
+    // instance for the magazine; the refill and ReloadWeapon follow the reload clip's end.
+    [Fact]
+    public void TheAmmoPadStartsAReloadThatAsksTheInstanceForTheMagazine()
+    {
+        using (Programs programs = new Programs())
+        {
+            Match(programs, out Programs.Run warrior, out _, out Programs.Run lobby);
+            warrior.Send("click BulletsPad");
+            Screen(warrior, "hero \\w+: .* Reload");
+            lobby.WaitFor("RequestMagazineCapacity \\d+");
+        }
+    }
+
+    // Job 5: a tap on the bird pad starts the extra attack (the animator's ExtraAttack trigger) and
+    // the pad's cooldown; the bird itself is made by the clip's animation event.
+    [Fact]
+    public void TheBirdPadStartsTheExtraAttackAndItsCooldown()
+    {
+        using (Programs programs = new Programs())
+        {
+            Match(programs, out Programs.Run warrior, out _, out _);
+            warrior.Send("click BirdsPad");
+            Screen(warrior, "BirdsPad/Progress: fill 0\\.\\d\\d(.|\\n)*hero \\w+: .* ExtraAttack");
+        }
+    }
+
+    private static float Heading(string screen, string who)
+    {
+        return float.Parse(Regex.Match(screen, who + ": at \\S+ \\S+ \\S+ heading (\\d+)").Groups[1].Value, CultureInfo.InvariantCulture);
+    }
+
+    // Two new guests, Warrior and Target, matched into a Deathmatch of two, each on its LocationForm.
+    private static void Match(Programs programs, out Programs.Run warrior, out Programs.Run target, out Programs.Run lobby)
+    {
+        string data = programs.CopyData();
+        string file = Path.Combine(data, "remoteconfig.xml");
+        File.WriteAllText(file, Regex.Replace(File.ReadAllText(file), "<Type GameType=\"deathmatch\"[^>]*/>", "<Type GameType=\"deathmatch\" TimeSec=\"300\" Members=\"2\"/>"));
+        programs.MakeUpdate();
+        lobby = programs.StartAuthAndLobby(out _, data);
+        warrior = programs.StartPlayerAs("warrior", "client");
+        target = programs.StartPlayerAs("target", "client");
+        foreach (Programs.Run client in new[] { warrior, target })
+        {
+            client.WaitFor("Login ~ ShowLoginForm");
+            client.Send("click GuestButton");
+            client.WaitFor("\\[->\\] LobbyInfo: , \\d+");
+        }
+        warrior.Rename("Warrior");
+        target.Rename("Target");
+        foreach (Programs.Run client in new[] { warrior, target })
+        {
+            client.WaitFor("\\[->\\] UpdatePersonData");
+            Screen(client, "form DailyQuestForm");
+            client.Send("click ContinueButton");
+            Screen(client, "form LocationForm\n");
+        }
+    }
+
+    // The client's `screen` (up to the help line an unknown command prints after it), asked again
+    // until it matches the pattern.
+    private static string Screen(Programs.Run client, string pattern)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        string screen;
+        do
+        {
+            int before = Regex.Matches(client.Text, "\ncommands: ").Count;
+            client.Send("screen");
+            client.Send("?");
+            while (Regex.Matches(client.Text, "\ncommands: ").Count <= before)
+            {
+                Assert.True(watch.Elapsed < Programs.Timeout, "timed out");
+                Thread.Sleep(100);
+            }
+            string text = client.Text;
+            int end = text.LastIndexOf("\ncommands: ");
+            int start = text.LastIndexOf("\ncommands: ", Math.Max(0, end - 1));
+            screen = text.Substring(start < 0 ? 0 : start, end - (start < 0 ? 0 : start));
+            screen = string.Join("\n", screen.Split('\n').Where(l => Regex.IsMatch(l, "^(form |  |hero |contender |\\(no open form\\))")));
+            if (Regex.IsMatch(screen, pattern))
+            {
+                return screen;
+            }
+            Thread.Sleep(300);
+        }
+        while (watch.Elapsed < TimeSpan.FromSeconds(20));
+        throw new Exception("the screen did not show /" + pattern + "/:\n" + screen);
+    }
+}

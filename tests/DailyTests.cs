@@ -244,6 +244,205 @@ public class DailyTests
         }
     }
 
+    // A Deathmatch of one, `seconds` long, in the test's copy of the auth stand-in's data (the
+    // remote config further changed by `change`): a new person is queued for it at once, plays it
+    // alone (`during` on the battle screen) and so finishes first; returns back in the lobby.
+    private static Programs.Run PlayAlone(Programs programs, string name, int seconds, Func<string, string> change, Action<Programs.Run> during)
+    {
+        string data = programs.CopyData();
+        string remote = Path.Combine(data, "remoteconfig.xml");
+        File.WriteAllText(remote, change(Regex.Replace(File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>",
+            "<Type GameType=\"deathmatch\" TimeSec=\"" + seconds + "\" EndPointTimeSec=\"10\" Members=\"1\"/>")));
+        programs.MakeUpdate();
+        programs.StartAuthAndLobby(out _, data);
+
+        Programs.Run client = Enter(programs);
+        CreatePerson(client, name);
+        client.WaitFor("\\[->\\] UpdatePersonData");
+        Screen(client, "^form DailyQuestForm");
+        Screen(client, "^form LocationForm", "click ContinueButton");
+        during(client);
+        client.WaitFor("\\[->\\] SendStatistic: 0, ");
+        Screen(client, "^form LocationRatingTutorialForm");
+        client.Send("click OkButton");
+        client.WaitFor("\\[<-\\] GetLobbyInfo: False");
+        return client;
+    }
+
+    [Fact]
+    public void AQuestDoneInAMatchShowsAsCompleteInTheDailyQuestForm()
+    {
+        using (Programs programs = new Programs())
+        {
+            // Alone in the Deathmatch, the person finishes first: quest.xml's "Finish first in
+            // Deathmatch" is done on the instance, which tells the client and the lobby (QuestSync).
+            Programs.Run client = PlayAlone(programs, "Quest3", 10, r => r, c => { });
+            client.WaitFor("\\[->\\] DailyQuestNotificationReceived");
+            Quit(client);
+
+            client = Enter(programs);
+            string screen = Screen(client, "Description: Finish first", "click PlayButton", "click DailyQuestButton/Body");
+            Assert.Matches("Description: Finish first in Deathmatch\\n  progressText: Daily quest complete\\n", screen);
+            Assert.Matches("Description: Kill 5 enemies in Deathmatch\\n  progressText: Daily quest uncomplete\\n", screen);
+            Quit(client);
+        }
+    }
+
+    [Fact]
+    public void AnAchievementDoneInAMatchIsCreditedAndShownDoneInTheAchievementsForm()
+    {
+        using (Programs programs = new Programs())
+        {
+            // The winner of the match gets shooter.xml's FirstVictory (100 gold) on top of the
+            // first place's 100 gold; the instance syncs it to the lobby (AchievementSync).
+            Programs.Run client = PlayAlone(programs, "Ach4", 10, r => r, c => { });
+            int start = int.Parse(Regex.Match(client.Text, "\\[->\\] OnMoneyChange: (\\d+),").Groups[1].Value);
+            Assert.Equal(start + 200, LastGold(client));
+            Quit(client);
+
+            // The achievements form lists shooter.xml's six; one of them is done (no mask left).
+            client = Enter(programs);
+            string screen = Screen(client, "AchievementFrame\\(Clone\\)/GreenMask: fill", "click AchievementsButton/Body");
+            Assert.Contains("form LobbyAchievementsForm", screen);
+            Assert.Equal(6, Regex.Matches(screen, "\\n  RewardText: ").Count);
+            Assert.Contains("Title: FirstVictory\n  BodyText: FirstVictory.\n", screen);
+            Assert.Single(Regex.Matches(screen, "AchievementFrame\\(Clone\\)/GreenMask: fill 0\\.00"));
+            Quit(client);
+        }
+    }
+
+    [Fact]
+    public void TheTournamentFormShowsItsPrizesAndWhenItStartsSellsTheTicketAndJoins()
+    {
+        using (Programs programs = new Programs())
+        {
+            string data = programs.CopyData();
+            programs.MakeUpdate();
+            programs.StartAuthAndLobby(out Programs.Run auth, data, "--verbose");
+            Programs.Run client = Enter(programs);
+            CreatePerson(client, "Tour8");
+            Quit(client);
+
+            // tournament.xml (pushed by the auth stand-in when it changes) now starts in 20 s.
+            client = Enter(programs);
+            int diamonds = int.Parse(Regex.Matches(client.Text, "\\[->\\] OnMoneyChange: \\d+, (\\d+)").Last().Groups[1].Value);
+            string tournament = Path.Combine(data, "tournament.xml");
+            string xml = File.ReadAllText(tournament);
+            File.WriteAllText(tournament, Regex.Replace(xml, "Begin=\"[^\"]*\"", "Begin=\"" + DateTime.Now.AddSeconds(20).ToString("yyyy-dd-MM HH:mm:ss") + "\""));
+            WaitCount(auth, "Tournament state 1", 1);
+
+            string screen = Screen(client, "TournamentButton: Tournament timer till start", "click PlayButton");
+            screen = Screen(client, "MinRankValueText: ", "click TournamentButton");
+            client.WaitFor("\\[->\\] TournamentItemsAnswer");
+            Assert.Contains("form LobbyTournamentForm", screen);
+            Assert.Matches("CountText: 1000\\n  PlaceText: Tournament first place\\n", screen);
+            Assert.Contains("StartText: Tournament start", screen);
+            Assert.Contains("LivesLimitValueText: 3", screen);
+            Assert.Contains("CostValueText: 5", screen);
+
+            // At the start the form asks to buy the ticket; Continue buys it for 5 diamonds and
+            // joins the tournament's group.
+            screen = Screen(client, "^form MessageBoxForm");
+            Assert.Contains("Text: Tournament question emerald", screen);
+            client.Send("click OkButton");
+            client.WaitFor("\\[->\\] BuyItemAnswer: 0, 323");
+            client.WaitFor("\\[->\\] OnMoneyChange: \\d+, " + (diamonds - 5) + "$");
+            client.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Tournament");
+
+            // The lobby reports the state to the auth stand-in ("TS"), and at the end asks for
+            // the results ("TR").
+            File.WriteAllText(tournament, Regex.Replace(File.ReadAllText(tournament), "End=\"[^\"]*\"", "End=\"" + DateTime.Now.AddSeconds(2).ToString("yyyy-dd-MM HH:mm:ss") + "\""));
+            auth.WaitFor("Tournament state 3");
+            auth.WaitFor("lobby -> TRTR .*RT\\|TR");
+            Quit(client);
+        }
+    }
+
+    [Fact]
+    public void TheSurvivalFormShowsTheBestTimeAndGoldAndPlayQueuesThePerson()
+    {
+        using (Programs programs = new Programs())
+        {
+            StartServers(programs);
+            Programs.Run client = Enter(programs);
+            CreatePerson(client, "Surv9");
+            Quit(client);
+
+            client = Enter(programs);
+            string screen = Screen(client, "personQueueCounter: ", "click PlayButton", "click SurvivalButton");
+            client.WaitFor("\\[->\\] SurvivalInfoAnswer");
+            Assert.Contains("form LobbySurvivalForm", screen);
+            Assert.Contains("TimeValueText: 00:00:00", screen);
+            Assert.Contains("GoldWinValueText: 0", screen);
+            Assert.Contains("personQueueCounter: 0", screen);
+
+            // Play queues the person: the survival queue now counts one.
+            screen = Screen(client, "personQueueCounter: 1", "click LobbySurvivalForm/MyPerson/Panel/PlayButton");
+            client.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Survival");
+            Assert.Contains("form StartGameForm\n  Text: Survival", screen);
+            Quit(client);
+        }
+    }
+
+    [Fact]
+    public void AfterEnoughMatchesTheLobbyAsksForARatingAndYesSendsAppRated()
+    {
+        using (Programs programs = new Programs())
+        {
+            // The remote config's DisplayPraisedNum: asked after the first match.
+            Programs.Run client = PlayAlone(programs, "Rate10", 10,
+                r => r.Replace("<RemoteXmlConfig ", "<RemoteXmlConfig DisplayPraisedNum=\"1\" "), c => { });
+            client.WaitFor("\\[->\\] RateApp$");
+            Screen(client, "^form RateAppForm");
+            client.Send("click ButtonYes");
+            client.WaitFor("\\[<-\\] AppRated");
+            client.WaitFor("rate app page opened");
+            Assert.DoesNotContain("form RateAppForm", Screen(client, "^form DontForgetForm"));
+            Quit(client);
+        }
+    }
+
+    [Fact]
+    public void TheBattleTutorialStartsAtTheSavedStepAndTheSessionIsSavedWithTheSettings()
+    {
+        using (Programs programs = new Programs())
+        {
+            // A new login's settings are empty: its first match starts the hints at the first
+            // step, and the match saves the settings (SettingsSave through the instance) with the
+            // first session over; they come back with the lobby's settings.
+            Programs.Run client = PlayAlone(programs, "Tut11", 10, r => r, c => Screen(c, "left stick.*up to run forward"));
+            Assert.Equal("[->] SettingsGet: ", Regex.Match(client.Text, "\\[->\\] SettingsGet: .*").Value);
+            WaitCount(client, "\\[->\\] SettingsGet: ", 2);
+            string settings = Regex.Matches(client.Text, "\\[->\\] SettingsGet: .*").Last().Value;
+            Assert.Contains("\"isFirstGameSession\":false", settings);
+            Assert.Contains("\"tutorialStage\":1", settings);
+            Quit(client);
+        }
+    }
+
+    [Fact]
+    public void ATournamentTicketGivesEveryPersonTheLivesAndIsSoldOncePerTournament()
+    {
+        XmlDocument doc = new XmlDocument();
+        doc.LoadXml("<Root><TournamentTicket Id=\"323\" ItemType=\"tournamentticket\" DiamondPrice=\"5\"/>"
+            + "<Turnament TournamentId=\"7\" Begin=\"" + DateTime.Now.AddDays(-1).ToString("yyyy-dd-MM HH:mm:ss")
+            + "\" End=\"" + DateTime.Now.AddDays(1).ToString("yyyy-dd-MM HH:mm:ss") + "\" LiveCount=\"3\" PersonRank=\"1\"/></Root>");
+        ItemTournamentTicket ticket = new ItemTournamentTicket(doc.DocumentElement["TournamentTicket"]);
+        TournamentInfo.Fill(null, doc.DocumentElement);
+        Assert.Equal(TournamentState.Run, TournamentInfo.GetState());
+        // No price in tournament.xml: the ticket is free, which the lobby buys on its own.
+        Assert.True(ticket.GoldPrice <= 0 && ticket.DiamondPrice <= 0);
+        Assert.False(TournamentInfo.IsTimeError());
+
+        LobbyLogin login = new LobbyLogin(true);
+        login.GetNewLoginTournamentInfo();
+        Assert.True(ticket.CanBuyItem(null, login, null, out Errors err), err.ToString());
+        Assert.True(ticket.OnBuyItem(login, null, null));
+        Assert.True(login.loginTournamentInfo.BuyTicket);
+        Assert.All(login.persons.Keys, type => Assert.Equal(3, login.loginTournamentInfo.GetLifes(type)));
+        Assert.False(ticket.CanBuyItem(null, login, null, out err));
+    }
+
     private static readonly string RepoRoot = typeof(Programs).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "RepoRoot").Value;
 
     private static ServerDataCollections RemoteData()

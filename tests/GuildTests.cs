@@ -1,0 +1,276 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Assets.Scripts.CommonServerData.Entries;
+using UnityEngine;
+using Xunit;
+
+// Issue 8 jobs 6-9: running a guild, its treasury, guild wars and ratings, through the programs
+// and through the rules they rest on.
+public class GuildTests
+{
+    // Job 6: a guild through its master and a player without a guild. The player asks to join
+    // through the masters list (GuildMastersRequest, GuildMasterInviteRequest), the master accepts
+    // the request (GuildMasterInviteAccept), removes the member again and dissolves the guild after
+    // the confirm box; the lobby tells the auth stand-in ("DG").
+    [Fact]
+    public void MasterTakesARequestRemovesTheMemberAndDissolvesTheGuild()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run lobby = StartCheatLobby(programs, out Programs.Run auth);
+            Programs.Run alpha = Player(programs, "alpha", "Alpha", true);
+            Programs.Run bravo = Player(programs, "bravo", "Bravo", false);
+            CreateGuild(alpha, "Wolves", "WLV");
+
+            bravo.Send("click GuildButton/Body");
+            bravo.WaitFor("\\[->\\] FriendGuildInfoResponse");
+            bravo.Send("click GuildOptionsButton");
+            bravo.Send("click GuildRanksButton");
+            Screen(bravo, "DorrenixNameText: .*\\[WLV\\].* Alpha");
+            bravo.Send("click InviteButton");
+            alpha.WaitFor("\\[->\\] OnGuildInviteRequestRecieve");
+
+            // The request shows on the master's list at its next refresh.
+            Screen(alpha, "DorrenixNameText: Bravo");
+            alpha.Send("click RecieveButton/Body");
+            bravo.WaitFor("\\[->\\] GuildUpdateInfoRecieved");
+            Screen(alpha, "MembersValue: 2");
+            Screen(bravo, "NameValue: Wolves");
+
+            // The member's row on the master's list has the delete button.
+            Screen(alpha, "DorrenixNameText: .*\\[WLV\\].* Bravo");
+            alpha.Send("click DeleteButton");
+            bravo.WaitFor("\\[->\\] LeaveGuildRecieved");
+            Screen(alpha, "MembersValue: 1");
+
+            alpha.Send("click GuildOptionsButton");
+            alpha.Send("click DissolveButton");
+            Screen(alpha, "OkButton: Guild dissolve ok text");
+            alpha.Send("click OkButton");
+            alpha.WaitFor("\\[->\\] LeaveGuildRecieved");
+            auth.WaitFor("RT\\|DG\\|\\d+");
+            Assert.DoesNotContain("Exception", lobby.Text);
+        }
+    }
+
+    // Job 7: the master opens the treasury and buys item 321 for gold; the chest grows.
+    [Fact]
+    public void MasterPaysGoldIntoTheGuildChest()
+    {
+        using (Programs programs = new Programs())
+        {
+            StartCheatLobby(programs, out Programs.Run auth);
+            Programs.Run alpha = Player(programs, "alpha", "Alpha", true);
+            CreateGuild(alpha, "Wolves", "WLV");
+
+            alpha.Send("click GuildOptionsButton");
+            alpha.Send("click GuldTreasureButton");
+            Screen(alpha, "CurrencyValue: 1000");
+            alpha.Send("click BuyButton");
+            alpha.WaitFor("\\[->\\] BuyItemAnswer: 0, 321");
+            alpha.WaitFor("\\[->\\] OnMoneyChange: 95900");
+            Screen(alpha, "CurrencyValue: 1100");
+        }
+    }
+
+    // Job 8, its first part: while the guild wars run (the schedule of the shipped remote
+    // config), the master's guild wars button is checked by the lobby (CheckGuildModeButton: the
+    // chest can pay the stake) and opens the guild party, where the members online are listed. A
+    // war group needs three ready members of each guild (GroupManager.FriendGroup.AllPersonsReady).
+    [Fact]
+    public void GuildWarsButtonOpensTheGuildPartyWhenTheChestCanPayTheStake()
+    {
+        using (Programs programs = new Programs())
+        {
+            StartCheatLobby(programs, out Programs.Run auth);
+            Programs.Run alpha = Player(programs, "alpha", "Alpha", true);
+            CreateGuild(alpha, "Wolves", "WLV");
+
+            alpha.Send("click GuildOptionsButton");
+            alpha.Send("click GuildWarsButton");
+            alpha.WaitFor("\\[->\\] CheckGuildModeButtonAnswer");
+            Screen(alpha, "Text: Guildmembers online");
+            Screen(alpha, "NameText: .*\\[WLV\\].* Alpha");
+        }
+    }
+
+    // Job 9: two bots play a short Deathmatch, the lobby reports their results ("UR"); a player
+    // opens the ratings, whose lists the auth stand-in answers on rating.php by period and
+    // measure, the best first, and goes on to the guild ratings.
+    [Fact]
+    public void RatingsListTheReportedPlayersByPeriodAndMeasure()
+    {
+        using (Programs programs = new Programs())
+        {
+            string data = programs.CopyData();
+            string remote = Path.Combine(data, "remoteconfig.xml");
+            string xml = Regex.Replace(File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>",
+                "<Type GameType=\"deathmatch\" TimeSec=\"15\" EndPointTimeSec=\"10\" Members=\"2\"/>");
+            File.WriteAllText(remote, Regex.Replace(xml, "EndPointNoobTimeSec=\"\\d+\"", "EndPointNoobTimeSec=\"10\""));
+            programs.MakeUpdate();
+            programs.StartAuthAndLobby(out Programs.Run auth, data, "--verbose");
+
+            // The bots fill the Deathmatch before the player names its person and searches one.
+            Programs.Run[] bots = new Programs.Run[2];
+            for (int i = 0; i < 2; i++)
+            {
+                bots[i] = programs.StartPlayerAs("bot" + i, "bot", "-resultfile", Path.Combine(programs.Root, "bot" + i + ".xml"));
+            }
+            Programs.Run client = programs.StartPlayerAs("charlie", "client");
+            bots[0].WaitFor("EnterGameResult: 0, ");
+            bots[1].WaitFor("EnterGameResult: 0, ");
+            client = Player(programs, client, "Charlie", false);
+            auth.WaitFor("lobby -> ASUR \\d+\\|\\d+\\|Bot#");
+
+            client.Send("click RatingButton/Body");
+            auth.WaitFor("rating.php action=GetRating&loginId=\\d+&ratingId=0&fieldId=1&name=Charlie");
+            Screen(client, "Name: Bot#\\d+");
+            Screen(client, "Place: 2");
+            client.Send("click WeekButton");
+            client.Send("click KillsButton");
+            auth.WaitFor("rating.php action=GetRating&loginId=\\d+&ratingId=1&fieldId=2");
+            Screen(client, "LobbyRatingForm/KillsButton: on");
+
+            client.Send("click LobbyRatingForm/RatingButton");
+            auth.WaitFor("rating.php action=GetGuildRating&");
+            Screen(client, "form LobbyGuildRatingForm");
+        }
+    }
+
+    // The daily tax: GuildCollection's timer charges it when the UTC date has changed since its
+    // last tick, and only to a guild whose chest can pay a war stake.
+    [Fact]
+    public void TheTimerChargesTheDailyTaxToGuildsThatCanGoToWar()
+    {
+        Guild.LobbyLoginRegisterJSONCodec();
+        ServerLobbyManager.Instance = new GameObject("ServerLobbyManager").AddComponent<ServerLobbyManager>();
+        GuildCollection guilds = new GuildCollection(null, new AppConfig(), null);
+        GuildCollection.Instance = guilds;
+        Guild rich = guilds.CreateGuild(Login(201), "Wolves", "WLV");
+        Guild poor = guilds.CreateGuild(Login(202), "Ravens", "RVN");
+        poor.goldInChest = RemoteXmlConfig.GuildWarRate - 1;
+
+        guilds.OnTimer();
+        Assert.Equal(1000, rich.goldInChest);
+
+        typeof(GuildCollection).GetField("lastOnTimer", BindingFlags.NonPublic | BindingFlags.Instance)
+            .SetValue(guilds, DateTime.UtcNow.AddDays(-1));
+        guilds.OnTimer();
+        Assert.Equal(1000 - rich.getTax(), rich.goldInChest);
+        Assert.Equal(RemoteXmlConfig.GuildWarRate - 1, poor.goldInChest);
+    }
+
+    // Challenge acceptance: a challenge is accepted only from a group that sent one, and only
+    // while the chest can pay the stake; the stake comes back doubled to the winner.
+    [Fact]
+    public void AChallengeNeedsAnInviteAndAStakeAndTheWinnerTakesBoth()
+    {
+        GuildWarsManager.InviteCollections invites = new GuildWarsManager.InviteCollections();
+        GuildWarsManager.GuildWarGroup wolves = new GuildWarsManager.GuildWarGroup(new GroupManager.FriendGroup(301, GameType.GuildMode), new Guild(Login(301), "Wolves", "WLV"));
+        GuildWarsManager.GuildWarGroup ravens = new GuildWarsManager.GuildWarGroup(new GroupManager.FriendGroup(302, GameType.GuildMode), new Guild(Login(302), "Ravens", "RVN"));
+        invites.AddInvite(wolves, ravens);
+        Assert.True(invites.HaveInvite(wolves.GroupId, ravens.GroupId));
+        Assert.False(invites.HaveInvite(ravens.GroupId, wolves.GroupId));
+        invites.RemoveInvites(ravens.GroupId);
+        Assert.False(invites.HaveInvite(wolves.GroupId, ravens.GroupId));
+
+        Guild guild = new Guild(Login(303), "Owls", "OWL");
+        Assert.True(guild.CanDoRate());
+        guild.DoRate();
+        Assert.Equal(1000 - RemoteXmlConfig.GuildWarRate, guild.goldInChest);
+        guild.StopWar(true);
+        Assert.Equal(1000 + RemoteXmlConfig.GuildWarRate, guild.goldInChest);
+        guild.goldInChest = RemoteXmlConfig.GuildWarRate - 1;
+        Assert.False(guild.CanDoRate());
+    }
+
+    private static LobbyLogin Login(int loginId)
+    {
+        LobbyLogin login = new LobbyLogin(false);
+        login.loginId = loginId;
+        login.personType = PersonType.Sniper;
+        return login;
+    }
+
+    // Auth stand-in (verbose, so the relayed commands show) and a lobby with allowCheat on in the
+    // test's own copy: a player gets gold through the GM name "gold".
+    private static Programs.Run StartCheatLobby(Programs programs, out Programs.Run auth)
+    {
+        string lobbyXml = Path.Combine(programs.ServerAssets, "cfg", "lobby.xml");
+        File.WriteAllText(lobbyXml, File.ReadAllText(lobbyXml).Replace("<allowCheat>false</allowCheat>", "<allowCheat>true</allowCheat>"));
+        programs.MakeUpdate();
+        return programs.StartAuthAndLobby(out auth, null, "--verbose");
+    }
+
+    // A new guest names its person (and types the GM name "gold"), then starts again and is
+    // signed in to the lobby's menu.
+    private static Programs.Run Player(Programs programs, string name, string nick, bool gold)
+    {
+        return Player(programs, programs.StartPlayerAs(name, "client"), nick, gold);
+    }
+
+    private static Programs.Run Player(Programs programs, Programs.Run client, string nick, bool gold)
+    {
+        client.WaitFor("Login ~ ShowLoginForm");
+        client.Send("click GuestButton");
+        client.WaitFor("\\[->\\] GetSignsResponse");
+        Thread.Sleep(500);
+        client.Rename(nick);
+        if (gold)
+        {
+            client.Send("click BackButton");
+            client.WaitFor("\\[<-\\] OnUnsubscribeGroup");
+            Screen(client, "HugeButton: Create person create");
+            client.Send("type InputField gold");
+            client.Send("click HugeButton");
+            client.WaitFor("\\[->\\] OnMoneyChange: 101000");
+        }
+        client.Send("quit");
+        Assert.True(client.Process.WaitForExit(30000), "the client did not quit:\n" + client.Text);
+
+        client = programs.StartPlayerAs(client.Name, "client");
+        client.WaitFor("Login ~ ShowLoginForm");
+        client.Send("click GuestButton");
+        client.WaitFor("\\[->\\] LobbyInfo: " + nick);
+        client.WaitFor("\\[->\\] GetSignsResponse");
+        Thread.Sleep(500);
+        return client;
+    }
+
+    private static void CreateGuild(Programs.Run client, string name, string abbreviation)
+    {
+        client.Send("click GuildButton/Body");
+        client.WaitFor("\\[->\\] FriendGuildInfoResponse");
+        client.Send("click NewGuildButton");
+        client.WaitFor("\\[->\\] CreateGuildInfoAnswer");
+        client.Send("type GuildNamePanel/InputField " + name);
+        client.Send("type GuildAbbreviationPanel/InputField " + abbreviation);
+        Screen(client, "HugeButton: Create guild 5000");
+        client.Send("click HugeButton");
+        client.WaitFor("\\[->\\] GuildInfoResponse: \\d+, " + name + ", " + abbreviation);
+    }
+
+    // The client's `screen`, asked again until one of its new lines matches.
+    private static void Screen(Programs.Run client, string pattern)
+    {
+        Regex regex = new Regex(pattern);
+        Stopwatch watch = Stopwatch.StartNew();
+        while (true)
+        {
+            int mark = client.Text.Split('\n').Length;
+            client.Send("screen");
+            Thread.Sleep(400);
+            if (client.Text.Split('\n').Skip(mark - 1).Any(regex.IsMatch))
+            {
+                return;
+            }
+            Assert.True(watch.Elapsed < Programs.Timeout, client.Name + ": no screen line matching /" + pattern + "/; last lines:\n"
+                + string.Join("\n", client.Text.Split('\n').TakeLast(40)));
+        }
+    }
+}

@@ -178,10 +178,11 @@ class NodeManager : IGameManager
         public uLink.NetworkPeer peer;
         public string ticket;
         public string levelName;
+        public GameType gameType;
 
         public OneInstanceInfo(string ticket, SubscribeManager.GroupInfo gi, string levelName)
         {
-            this.ticket = ticket; groupInfo = gi;this.levelName = levelName;
+            this.ticket = ticket; groupInfo = gi;this.levelName = levelName; gameType = gi.gameType;
         }
 
         public bool bNeedStopInstance()
@@ -312,9 +313,10 @@ class NodeManager : IGameManager
 
             foreach (var one in instanceList.Values)
             {
-                // Reusable means no group attached, already authenticated, and the same level
-                // name. The first match is claimed by attaching the group.
-                if (one.groupInfo == null && one.peer != uLink.NetworkPeer.unassigned && one.levelName == gi.LevelName)
+                // Reusable means no group attached, already authenticated, the same level name
+                // and the game type the instance was started with (its -gameType picks its rules).
+                // The first match is claimed by attaching the group.
+                if (one.groupInfo == null && one.peer != uLink.NetworkPeer.unassigned && one.levelName == gi.LevelName && one.gameType == gi.gameType)
                 {
                     one.groupInfo = gi;//record using
                     inst = one.instance;

@@ -86,6 +86,181 @@ public class BattleTests
         }
     }
 
+    // Job 1, 3 and 6 in the other modes of SelectGameModeForm: two new guests pick the mode, are
+    // matched into one instance, see the mode's battle screen and at the end the results, and come
+    // back to the lobby with their rewards, the winner's diamond through the auth stand-in.
+    [Theory]
+    [InlineData("teammode", "TeammodeButton", "TeamMode", "TeamPanel: 0\n  TeamPanel: 0\n")]
+    [InlineData("duelmode", "DuelButton", "DuelMode", "FirstScore: 1\\. (Alpha|Bravo):\n  YourScore: 2\\. (Alpha|Bravo):")]
+    [InlineData("tournament", "TournamentButton", "Tournament", "RatingText: Tournament title\n|Text: 3\n  RatingText: \n")]
+    public void TwoClientsPlayAMatchOfTheModeToItsEndAndGetTheirRewards(string mode, string button, string type, string battle)
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run[] clients = Players(programs, mode, 15, 2, out Programs.Run lobby, out Programs.Run auth);
+            foreach (Programs.Run client in clients)
+            {
+                Join(client, button, type);
+            }
+            string port = Regex.Match(clients[0].WaitFor("EnterGameResult: 0, "), "EnterGameResult: 0, [^,]+, (\\d+)").Groups[1].Value;
+            Assert.Contains("EnterGameResult: 0, 127.0.0.1, " + port + ", ", clients[1].WaitFor("EnterGameResult: 0, "));
+
+            string[] before = new string[2];
+            for (int i = 0; i < 2; i++)
+            {
+                clients[i].WaitFor("\\[->\\] UpdatePersonData");
+                Screen(clients[i], "form DailyQuestForm");
+                clients[i].Send("click ContinueButton");
+                clients[i].WaitFor("\\[->\\] PersonName: ViewID \\d+, " + (i == 0 ? "Bravo" : "Alpha") + ", ");
+                Screen(clients[i], "form LocationForm\n(.|\n)*(" + battle + ")");
+                before[i] = Regex.Matches(clients[i].Text, "OnMoneyChange: (\\d+), ").Last().Groups[1].Value;
+            }
+
+            // Job 5: the statistic's time runs the header's timer down, and the rating position
+            // (UpdateRating) is the rating bar's value.
+            clients[0].WaitFor("\\[->\\] UpdateRating: 1, ");
+            string first = Regex.Match(Screen(clients[0], "RatingValue: 1\n"), "Text: 00:(\\d\\d)\n").Groups[1].Value;
+            Screen(clients[0], "Text: 00:(?!" + first + ")\\d\\d\n");
+
+            // The end: the results name both players; back in the lobby the gold has grown.
+            for (int i = 0; i < 2; i++)
+            {
+                clients[i].WaitFor("\\[->\\] SendStatistic: 0, ");
+                Assert.Matches("Panel: Alpha(.|\n)*Panel: Bravo|Panel: Bravo(.|\n)*Panel: Alpha", Screen(clients[i], "form LocationRatingForm\n"));
+            }
+            auth.WaitFor("Account [12]: reason 3, summ 1, diamonds \\d+");
+            for (int i = 0; i < 2; i++)
+            {
+                Screen(clients[i], "form LocationRatingTutorialForm\n");
+                int changes = CountIn(clients[i].Text, "OnMoneyChange: ");
+                clients[i].Send("click OkButton");
+                clients[i].WaitFor("\\[<-\\] GetLobbyInfo: False");
+                Stopwatch watch = Stopwatch.StartNew();
+                while (CountIn(clients[i].Text, "OnMoneyChange: ") == changes && watch.Elapsed < Programs.Timeout)
+                {
+                    Thread.Sleep(200);
+                }
+                string after = Regex.Matches(clients[i].Text, "OnMoneyChange: (\\d+), ").Last().Groups[1].Value;
+                Assert.True(int.Parse(after) > int.Parse(before[i]), before[i] + " -> " + after);
+            }
+            lobby.WaitFor("Notify lobby about stop");
+        }
+    }
+
+    // Job 1 and 7 in Survival: a player waits in the survival queue until the group starts (the
+    // lobby's group creation time, 5 s in the test's copy), enters, has the 60 s survival timer,
+    // and is paid gold for each 10 s survived, shown on the battle screen.
+    [Fact]
+    public void ASurvivalPlayerEntersFromTheQueueAndIsPaidGoldForTheTimeSurvived()
+    {
+        using (Programs programs = new Programs())
+        {
+            string lobbyXml = Path.Combine(programs.ServerAssets, "cfg", "lobby.xml");
+            File.WriteAllText(lobbyXml, Regex.Replace(File.ReadAllText(lobbyXml), "<groupCreationTime>\\d+<", "<groupCreationTime>5000<"));
+            Programs.Run client = Players(programs, "survival", 600, 1, out _, out _)[0];
+            Join(client, "SurvivalButton", "Survival");
+            Screen(client, "form StartGameForm\n(.|\n)*Text: Survival\n  personQueueCounter: 1\n");
+            client.WaitFor("EnterGameResult: 0, ");
+            client.WaitFor("\\[->\\] SurvivalGameTimer");
+            client.WaitFor("\\[->\\] UpdatePersonData");
+            Screen(client, "form LocationForm\n(.|\n)*Text: 00:[45]\\d\n(.|\n)*GoldValue: 0\n");
+            client.WaitFor("\\[->\\] SendStatistic: -1, 10, ");
+            Screen(client, "form LocationForm\n(.|\n)*GoldValue: 1\n");
+        }
+    }
+
+    // Job 7 in a Tournament: leaving a running tournament match costs a life; with the last life
+    // gone (one life in the test's tournament) the lobby lets the player in no more.
+    [Fact]
+    public void LeavingATournamentMatchCostsALifeAndWithoutLivesTheLobbyRefusesTheTournament()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run client = Players(programs, "tournament", 300, 1, out Programs.Run lobby, out _, "LiveCount=\"3\"", "LiveCount=\"1\"")[0];
+            Join(client, "TournamentButton", "Tournament");
+            client.WaitFor("\\[->\\] UpdatePersonData");
+            Screen(client, "form DailyQuestForm");
+            client.Send("click ContinueButton");
+            Screen(client, "form LocationForm\n");
+            client.Send("click Pause");
+            Screen(client, "form PauseForm\n");
+            client.Send("click MenuButton");
+            Screen(client, "form MessageBoxForm\n");
+            client.Send("click CancelButton");
+            client.WaitFor("uLink_OnDisconnectedFromServer");
+            client.WaitFor("\\[->\\] LobbyInfo: Alpha, ");
+            Screen(client, "form DontForgetForm\n");
+            client.Send("click NextButton");
+            Screen(client, "form SelectGameModeForm\n");
+            client.Send("click TournamentButton");
+            Screen(client, "form MessageBoxForm\n  Text: Tournament title\n  Text: Tournament error life\n");
+        }
+    }
+
+    // New guests (Alpha, and Bravo for two) on the mode menu; the test's remote config makes the
+    // mode a match of that many players and the given seconds, and the tournament's data may be
+    // changed (text, replacement). A new person is searched into a Deathmatch at once; leaving
+    // that queue and naming it again goes back to the menu.
+    private static Programs.Run[] Players(Programs programs, string mode, int seconds, int count, out Programs.Run lobby, out Programs.Run auth, params string[] tournament)
+    {
+        string data = programs.CopyData();
+        string remote = Path.Combine(data, "remoteconfig.xml");
+        File.WriteAllText(remote, Regex.Replace(File.ReadAllText(remote), "(<Type GameType=\"" + mode + "\") TimeSec=\"\\d+\" Members=\"\\d+\"",
+            "$1 TimeSec=\"" + seconds + "\" EndPointTimeSec=\"5\" Members=\"" + count + "\""));
+        if (tournament.Length > 0)
+        {
+            string file = Path.Combine(data, "tournament.xml");
+            File.WriteAllText(file, File.ReadAllText(file).Replace(tournament[0], tournament[1]));
+        }
+        programs.MakeUpdate();
+        lobby = programs.StartAuthAndLobby(out auth, data);
+        string[] names = { "Alpha", "Bravo" };
+        Programs.Run[] clients = names.Take(count).Select(n => programs.StartPlayerAs(n.ToLower(), "client")).ToArray();
+        for (int i = 0; i < count; i++)
+        {
+            clients[i].WaitFor("Login ~ ShowLoginForm");
+            clients[i].Send("click GuestButton");
+            clients[i].WaitFor("\\[->\\] GetSignsResponse");
+        }
+        for (int i = 0; i < count; i++)
+        {
+            clients[i].Rename(names[i]);
+            clients[i].WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Deathmatch");
+            clients[i].Send("click BackButton");
+            clients[i].WaitFor("\\[<-\\] OnUnsubscribeGroup");
+            Screen(clients[i], "form CreatePersonForm\n");
+            clients[i].Send("type InputField " + names[i]);
+            clients[i].Send("click HugeButton");
+            Screen(clients[i], "form SelectGameModeForm\n");
+        }
+        return clients;
+    }
+
+    // The mode's button on the menu, then the group search's and the shop's Play (the tournament
+    // asks to buy its ticket instead), up to the lobby's group.
+    private static void Join(Programs.Run client, string button, string type)
+    {
+        client.Send("click " + button);
+        if (type == "Tournament")
+        {
+            Screen(client, "form MessageBoxForm\n");
+            client.Send("click OkButton");
+        }
+        else if (type != "Survival")
+        {
+            Screen(client, "form LobbyGroupSearchForm\n");
+            client.Send("click PlayButton");
+            Screen(client, "form LobbyStartGameShopForm\n");
+            client.Send("click PlayButton");
+        }
+        else
+        {
+            Screen(client, "form LobbySurvivalForm\n");
+            client.Send("click PlayButton");
+        }
+        client.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = " + type);
+    }
+
     private static int CountIn(string text, string pattern)
     {
         return Regex.Matches(text, pattern).Count;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Assets.Scripts.CommonServerData;
 using Assets.Scripts.CommonServerData.Entries;
@@ -110,6 +111,160 @@ public class MatchTests
         subscribe.UnSubscribe(a, false);
         Assert.Equal(next.gameId, a.GameId);
         Assert.Equal(1, next.PersonCount);
+    }
+
+    [Fact]
+    public void TeamModeFillsBothTeamsInTurn()
+    {
+        AppConfig cfg = new AppConfig();
+        ServerDataCollections data = LoadData();
+        SubscribeManager.GroupInfo.serverDataCollection = data;
+        ServerLobbyManager lobby = new GameObject("ServerLobbyManager").AddComponent<ServerLobbyManager>();
+        SubscribeManager subscribe = new SubscribeManager(null, new NodeManager(cfg, data, null), lobby, cfg);
+
+        int replace;
+        SubscribeManager.GroupInfo team = null;
+        for (int id = 201; id <= 204; id++)
+        {
+            team = subscribe.SearchGameAndAddPerson(MakeLogin(id), GameType.TeamMode, string.Empty, false, out replace);
+        }
+        Assert.Equal(new[] { 1, 2, 1, 2 }, new[] { 201, 202, 203, 204 }.Select(id => team.GetTeam(id)));
+        // Modes without teams give no team.
+        Assert.Equal(-1, subscribe.SearchGameAndAddPerson(MakeLogin(205), GameType.DuelMode, string.Empty, false, out replace).GetTeam(205));
+    }
+
+    // An instance left without its group (the only player left the queue) serves the next group
+    // of its own mode only: its rules (Survival's timer and gold, GuildMode's) are chosen by the
+    // game type it was started with.
+    [Fact]
+    public void AnIdleInstanceIsReusedOnlyForAGroupOfTheModeItWasStartedFor()
+    {
+        NodeManager.InstanceCollection instances = new NodeManager.InstanceCollection();
+        SubscribeManager.GroupInfo first = new SubscribeManager.GroupInfo(GameType.Deathmatch, 1, "zone01", false, 0);
+        instances.AddInstanceInfo("t1", first);
+        instances.OnRPCAuth("t1", new uLink.NetworkPeer("127.0.0.1", 1));
+        instances.OnRemoveGroup(first);
+
+        Assert.False(instances.GetInstanceForGroup(new SubscribeManager.GroupInfo(GameType.Survival, 1, "zone01", false, 0), out _, out _));
+        Assert.True(instances.GetInstanceForGroup(new SubscribeManager.GroupInfo(GameType.Deathmatch, 1, "zone01", false, 0), out _, out string ticket));
+        Assert.Equal("t1", ticket);
+    }
+
+    // Survival pays one gold per 10 s and five per minute survived; a tournament player without
+    // lives left is not resurrected, one with lives is.
+    [Fact]
+    public void SurvivalPaysForTheTimeAndATournamentPlayerWithoutLivesIsNotResurrected()
+    {
+        Assert.Equal(22, new SurvivalManager(null, null).GetGold(System.DateTime.Now.AddSeconds(-125)));
+
+        InstanceGameManager instance = new InstanceGameManager(null, null);
+        instance.group = new SubscribeManager.GroupInfo(GameType.Tournament, 1, "zone01", false, 0);
+        StandertGameTypeManager rules = new StandertGameTypeManager(null, instance);
+        ServerPersonBehaviour person = new GameObject("person").AddComponent<ServerPersonBehaviour>();
+        LobbyLogin login = MakeLogin(301);
+        login.loginTournamentInfo = new LobbyLogin.LoginTournamentInfo(1, System.DateTime.MinValue, 1);
+        Assert.True(rules.CanResurrect(login, person));
+        login.loginTournamentInfo.SetLifes(person.PersonType, 0);
+        Assert.False(rules.CanResurrect(login, person));
+        instance.group = new SubscribeManager.GroupInfo(GameType.Deathmatch, 1, "zone01", false, 0);
+        Assert.True(rules.CanResurrect(login, person));
+    }
+
+    // In Survival a kill restarts the killer's 60 s and ends the victim's run: only the killer
+    // keeps a statistic.
+    [Fact]
+    public void ASurvivalKillKeepsTheKillerInTheRunAndEndsTheVictims()
+    {
+        InstanceGameManager instance = new InstanceGameManager(null, null);
+        instance.group = new SubscribeManager.GroupInfo(GameType.Survival, 1, "zone01", false, 0);
+        SurvivalManager survival = new SurvivalManager(null, instance);
+        GameStatistics stats = GameStatistics.Instance;
+        stats.RegisterPlayer(501, "killer", 1, 0, PersonType.Sniper, -1, false);
+        stats.RegisterPlayer(502, "victim", 1, 0, PersonType.Sniper, -1, false);
+        try
+        {
+            survival.OnKillTarget(MakeLogin(501), MakeLogin(502), false, GameType.Survival);
+            survival.TryClearStatistic();
+            Assert.True(stats.Statistics.ContainsKey(501));
+            Assert.False(stats.Statistics.ContainsKey(502));
+        }
+        finally
+        {
+            stats.RemoveFromStatistics(501);
+            stats.RemoveFromStatistics(502);
+        }
+    }
+
+    // At the end of a team match the team with more kills wins the map (a tie goes to team 2);
+    // modes without teams have no winning team.
+    [Theory]
+    [InlineData((int)GameType.TeamMode, 3, 2, 1)]
+    [InlineData((int)GameType.TeamMode, 2, 2, 2)]
+    [InlineData((int)GameType.DuelMode, 3, 2, -2)]
+    public void TheTeamWithMoreKillsWinsTheMapAndModesWithoutTeamsHaveNoWinningTeam(int type, int kills1, int kills2, int winner)
+    {
+        InstanceGameManager instance = new InstanceGameManager(null, null);
+        instance.group = new SubscribeManager.GroupInfo((GameType)type, 1, "zone01", false, 0);
+        GameStatistics stats = GameStatistics.Instance;
+        stats.SetInstanceGameManager(instance);
+        InstanceEvents.Init();
+        int won = 0;
+        InstanceEvents.OnGameStop += (sorted, w, t) => won = w;
+        try
+        {
+            stats.RegisterPlayer(601, "a", 1, 0, PersonType.Sniper, 1, false);
+            stats.RegisterPlayer(602, "b", 1, 0, PersonType.Sniper, 2, false);
+            stats.Statistics[601].KillCounter = kills1;
+            stats.Statistics[602].KillCounter = kills2;
+            stats.OnGameStop();
+            Assert.Equal(winner, won);
+        }
+        finally
+        {
+            InstanceEvents.Init();
+            stats.SetInstanceGameManager(null);
+            stats.RemoveFromStatistics(601);
+            stats.RemoveFromStatistics(602);
+        }
+    }
+
+    // The instance lets in only a player with its ticket and a login of its group, once the game
+    // is running (job 3's approval).
+    [Fact]
+    public void TheInstanceDeniesAWrongTicketAnUnknownLoginAndAConnectionBeforeItRuns()
+    {
+        InstanceGameManager instance = new InstanceGameManager(null, null);
+        instance.group = new SubscribeManager.GroupInfo(GameType.Deathmatch, 1, "zone01", false, 0);
+        instance.group.AddPerson(MakeLogin(401), -1);
+        ServerRpcListener listener = new GameObject("Network").AddComponent<ServerRpcListener>();
+        typeof(ServerRpcListener).GetField("instanceGameManager", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(listener, instance);
+        typeof(ServerRpcListener).GetField("_blockedLogins", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(listener, new List<int>());
+        string saved = soldalio.raldedor.PlayServer.ServerStartGameManager.ticket;
+        soldalio.raldedor.PlayServer.ServerStartGameManager.ticket = "right";
+        try
+        {
+            instance.state = InstanceGameManager.GameState.Started;
+            Assert.Equal(uLink.NetworkConnectionError.NoError, Approve(listener, "right", 401));
+            Assert.Equal(uLink.NetworkConnectionError.ConnectionBanned, Approve(listener, "wrong", 401));
+            Assert.Equal(uLink.NetworkConnectionError.ConnectionBanned, Approve(listener, "right", 402));
+            instance.state = InstanceGameManager.GameState.Stopping;
+            Assert.Equal(uLink.NetworkConnectionError.UserDefined1 + 1, Approve(listener, "right", 401));
+        }
+        finally
+        {
+            soldalio.raldedor.PlayServer.ServerStartGameManager.ticket = saved;
+        }
+    }
+
+    private static uLink.NetworkConnectionError Approve(ServerRpcListener listener, string ticket, int loginId)
+    {
+        uLink.BitStream data = new uLink.BitStream(true);
+        data.Write(ticket);
+        data.Write(loginId);
+        uLink.NetworkPlayerApproval approval = new uLink.NetworkPlayerApproval(new uLink.NetworkPlayer(5), new uLink.BitStream(data.GetDataByteArray(), false));
+        typeof(ServerRpcListener).GetMethod("uLink_OnPlayerApproval", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(listener, new object[] { approval });
+        Assert.NotEqual(uLink.NetworkApprovalStatus.Pending, approval.status);
+        return approval.error;
     }
 
     [Fact]

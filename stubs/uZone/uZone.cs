@@ -411,13 +411,30 @@ namespace uZone
 			}
 		}
 
+		/// <summary>A free port whose next port is free too: the instance's peer-to-peer side listens
+		/// there (instance.xml p2pSelfConnect shiftport).</summary>
 		internal static int FreeLoopbackPort()
 		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			return port;
+			while (true)
+			{
+				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+				probe.Start();
+				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+				TcpListener next = new TcpListener(IPAddress.Loopback, port + 1);
+				try
+				{
+					next.Start();
+					next.Stop();
+					return port;
+				}
+				catch (SocketException)
+				{
+				}
+				finally
+				{
+					probe.Stop();
+				}
+			}
 		}
 
 		/// <summary>The address when <paramref name="host"/> names this machine, else null.</summary>

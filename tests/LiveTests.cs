@@ -111,6 +111,34 @@ public class LiveTests
         Assert.Equal(42, kicked);
     }
 
+    // The operator blocks a login: its next sign-in is refused by the auth server, the loading
+    // screen shows the error and the client does not reach the lobby again.
+    [Fact]
+    public void ABlockedLoginIsRefusedAtItsNextSignIn()
+    {
+        using (Programs programs = new Programs())
+        {
+            programs.MakeUpdate();
+            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth);
+            Programs.Run client = programs.StartGuest();
+            string login = Regex.Match(client.WaitFor("Auth ~ Login id = \\d+"), "Login id = (\\d+)").Groups[1].Value;
+            client.WaitFor("\\[->\\] LobbyInfo: ");
+
+            auth.Send("block " + login + " 5");
+            auth.WaitFor("Login " + login + " blocked by the operator for 5 minutes");
+            client.Send("quit");
+            Assert.True(client.Process.WaitForExit(30000));
+            int approvals = Regex.Matches(lobby.Text, "Client is approved").Count;
+
+            client = programs.StartGuest();
+            auth.WaitFor("Login " + login + " is blocked");
+            client.WaitFor("Auth ~ Request failed: BadRersponce");
+            client.Send("screen");
+            client.WaitFor("  ErrorMessage: Auth server logic error");
+            Assert.Equal(approvals, Regex.Matches(lobby.Text, "Client is approved").Count);
+        }
+    }
+
     [Fact]
     public void GraphiteCountersGoToTheStatsdPort()
     {

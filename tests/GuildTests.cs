@@ -58,6 +58,110 @@ public class GuildTests
         }
     }
 
+    // Job 6, the friend invite: Alpha (gold from the GM name "gold") and Bravo become friends in a
+    // Deathmatch of two (the steps of SocialTests' FriendsFromBattle); back in the lobby Alpha
+    // makes a guild and invites Bravo from the guild form's friend row (FriendGuildInvite), Bravo
+    // accepts on its guild form (FriendGuildInviteRecieve): both forms show the two members.
+    [Fact]
+    public void MasterInvitesAFriendMadeInBattleWhoAccepts()
+    {
+        using (Programs programs = new Programs())
+        {
+            string lobbyXml = Path.Combine(programs.ServerAssets, "cfg", "lobby.xml");
+            File.WriteAllText(lobbyXml, File.ReadAllText(lobbyXml).Replace("<allowCheat>false</allowCheat>", "<allowCheat>true</allowCheat>"));
+            string data = programs.CopyData();
+            string remote = Path.Combine(data, "remoteconfig.xml");
+            File.WriteAllText(remote, Regex.Replace(File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>",
+                "<Type GameType=\"deathmatch\" TimeSec=\"120\" Members=\"2\"/>"));
+            programs.MakeUpdate();
+            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth, data);
+            string[] names = { "Alpha", "Bravo" };
+            Programs.Run[] clients = names.Select(n => programs.StartPlayerAs(n, "client")).ToArray();
+            Programs.Run alpha = clients[0], bravo = clients[1];
+            foreach (Programs.Run client in clients)
+            {
+                client.WaitFor("Login ~ ShowLoginForm");
+                client.Send("click GuestButton");
+                client.WaitFor("\\[->\\] LobbyInfo: , \\d+");
+            }
+            alpha.Rename("Alpha");
+            alpha.Send("click BackButton");
+            alpha.WaitFor("\\[<-\\] OnUnsubscribeGroup");
+            Screen(alpha, "HugeButton: Create person create");
+            alpha.Send("type InputField gold");
+            alpha.Send("click HugeButton");
+            alpha.WaitFor("\\[->\\] OnMoneyChange: 101000");
+            Screen(alpha, "form SelectGameModeForm");
+            alpha.Send("click DeathmatchButton");
+            Screen(alpha, "form LobbyGroupSearchForm");
+            alpha.Send("click PlayButton");
+            Screen(alpha, "form LobbyStartGameShopForm");
+            alpha.Send("click PlayButton");
+            alpha.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Deathmatch");
+            bravo.Rename("Bravo");
+
+            foreach (Programs.Run client in clients)
+            {
+                client.WaitFor("\\[->\\] UpdatePersonData");
+                Screen(client, "form DailyQuestForm");
+                client.Send("click ContinueButton");
+                client.WaitFor("\\[->\\] PersonName: ViewID \\d+, " + names[1 - Array.IndexOf(clients, client)] + ", ");
+                client.Send("click InfoPanel");
+                Screen(client, "  Panel: " + names[1 - Array.IndexOf(clients, client)] + "$");
+            }
+            alpha.Send("click InviteButton");
+            bravo.WaitFor("\\[->\\] LocationFriendInviteReceive");
+            bravo.Send("click RecieveButton/Body");
+            foreach (Programs.Run client in clients)
+            {
+                Stopwatch watch = Stopwatch.StartNew();
+                while (Regex.Matches(client.Text, "\\[->\\] LocationFriendStatusChange").Count < 2)
+                {
+                    Assert.True(watch.Elapsed < Programs.Timeout, client.Name + ": no second LocationFriendStatusChange");
+                    Thread.Sleep(200);
+                }
+                client.Send("click ClickHandler");
+                client.Send("click Pause");
+                Screen(client, "form PauseForm");
+                client.Send("click MenuButton");
+                Screen(client, "  CancelButton: Menu text");
+                client.Send("click CancelButton");
+                client.WaitFor("\\[<-\\] GetLobbyInfo: False");
+                client.WaitFor("\\[->\\] DorrenixFriendsListRecieved");
+            }
+
+            // Back in the lobby (past the reminder, if it shows) to the menu's guild button.
+            foreach (Programs.Run client in clients)
+            {
+                Screen(client, "form (DontForgetForm|SelectGameModeForm)");
+                if (client.Text.LastIndexOf("form DontForgetForm") > client.Text.LastIndexOf("form SelectGameModeForm"))
+                {
+                    client.Send("click NextButton");
+                    Screen(client, "form SelectGameModeForm");
+                }
+                client.Send("click BackButton");
+                Screen(client, "form LobbyMenuForm");
+            }
+            CreateGuild(alpha, "Wolves", "WLV");
+            Screen(alpha, "DorrenixNameText: Bravo$");
+            alpha.Send("click InviteButton");
+            bravo.WaitFor("\\[->\\] OnGuildInviteRecieve");
+            alpha.WaitFor("\\[->\\] GuildUpdateInfoRecieved");
+
+            bravo.Send("click GuildButton/Body");
+            Screen(bravo, "DorrenixNameText: .*\\[WLV\\].* Alpha");
+            bravo.Send("click RecieveButton/Body");
+            bravo.WaitFor("\\[->\\] GuildInviteAccepted");
+            foreach (Programs.Run client in clients)
+            {
+                Screen(client, "MembersValue: 2");
+                Screen(client, "  NameText: .*\\[WLV\\].* Bravo");
+                Screen(client, "NameValue: Wolves");
+            }
+            Assert.DoesNotContain("Exception", lobby.Text);
+        }
+    }
+
     // Job 7: the master opens the treasury and buys item 321 for gold; the chest grows.
     [Fact]
     public void MasterPaysGoldIntoTheGuildChest()

@@ -408,14 +408,21 @@ public class DailyTests
         using (Programs programs = new Programs())
         {
             // A new login's settings are empty: its first match starts the hints at the first
-            // step, and the match saves the settings (SettingsSave through the instance) with the
-            // first session over; they come back with the lobby's settings.
-            Programs.Run client = PlayAlone(programs, "Tut11", 10, r => r, c => Screen(c, "left stick.*up to run forward"));
+            // step; the left stick pushed up passes it (the next hint's text waits for the
+            // panel's fade animation, the engine's part), and the step is saved (SettingsSave
+            // through the instance) with the first session over; they come back with the lobby's
+            // settings.
+            Programs.Run client = PlayAlone(programs, "Tut11", 10, r => r, c =>
+            {
+                Screen(c, "left stick.*up to run forward");
+                c.Send("touch JoystickLeft 0 100");
+                Screen(c, "hero \\w+: .* Run True X 0.00 Y 1.00");
+            });
             Assert.Equal("[->] SettingsGet: ", Regex.Match(client.Text, "\\[->\\] SettingsGet: .*").Value);
             WaitCount(client, "\\[->\\] SettingsGet: ", 2);
             string settings = Regex.Matches(client.Text, "\\[->\\] SettingsGet: .*").Last().Value;
             Assert.Contains("\"isFirstGameSession\":false", settings);
-            Assert.Contains("\"tutorialStage\":1", settings);
+            Assert.Contains("\"tutorialStage\":2", settings);
             Quit(client);
         }
     }

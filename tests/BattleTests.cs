@@ -34,7 +34,7 @@ public class BattleTests
             client.Send("type InputField Warrior");
             client.Send("click HugeButton");
             client.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Deathmatch");
-            Screen(client, "form StartGameForm\n  NameText: Warrior\n(.|\n)*Text: Deathmatch title");
+            client.Screen("form StartGameForm\n  NameText: Warrior\n(.|\n)*Text: Deathmatch title");
 
             Programs.Run[] bots = new Programs.Run[2];
             for (int i = 0; i < 2; i++)
@@ -52,7 +52,7 @@ public class BattleTests
             client.WaitFor("Scene loaded successfully: zone01");
             client.WaitFor("GuiLocation loaded successfully");
             client.WaitFor("\\[->\\] UpdatePersonData");
-            Screen(client, "form DailyQuestForm");
+            client.Screen("form DailyQuestForm");
             client.Send("click ContinueButton");
             // Both bots are the client's contenders: named on its instance connection, and on
             // screen in the score header (and as titles over the ones in sight).
@@ -61,7 +61,7 @@ public class BattleTests
                 string name = "Bot#" + Regex.Match(bot.WaitFor("Auth ~ Login id = \\d+"), "Login id = (\\d+)").Groups[1].Value;
                 client.WaitFor("\\[->\\] PersonName: ViewID \\d+, " + name + ", ");
             }
-            string screen = Screen(client, "form LocationForm\n");
+            string screen = client.Screen("form LocationForm\n");
             Assert.Matches("FirstScore: 1\\. (Bot#\\d+|Warrior):", screen);
             Assert.Matches("YourScore: \\d\\. Warrior:", screen);
             Assert.Matches("Text: 0[01]:\\d\\d", screen);
@@ -70,15 +70,15 @@ public class BattleTests
             // The time is up: the final statistic shows the results, then the first game's rating
             // hints; OK goes back to the lobby, whose money counter shows the match reward.
             client.WaitFor("\\[->\\] SendStatistic: 0, ");
-            string results = Screen(client, "form LocationRatingForm\n");
+            string results = client.Screen("form LocationRatingForm\n");
             Assert.Contains("Panel: Warrior", results);
-            Screen(client, "form LocationRatingTutorialForm\n");
+            client.Screen("form LocationRatingTutorialForm\n");
             client.Send("click OkButton");
             client.WaitFor("\\[<-\\] GetLobbyInfo: False");
-            Screen(client, "form TopForm\n  Text: \\d+\n  Text: \\d+\n");
+            client.Screen("form TopForm\n  Text: \\d+\n  Text: \\d+\n");
             string after = Regex.Matches(client.Text, "OnMoneyChange: (\\d+), ").Last().Groups[1].Value;
             Assert.True(int.Parse(after) > int.Parse(before), before + " -> " + after);
-            Assert.Contains("Text: " + after, Screen(client, "form TopForm\n  Text: " + after + "\n"));
+            Assert.Contains("Text: " + after, client.Screen("form TopForm\n  Text: " + after + "\n"));
             lobby.WaitFor("Notify lobby about stop");
 
             Match exception = Regex.Match(client.Text, "Exception: .*\\n.*\\n.*");
@@ -109,29 +109,29 @@ public class BattleTests
             for (int i = 0; i < 2; i++)
             {
                 clients[i].WaitFor("\\[->\\] UpdatePersonData");
-                Screen(clients[i], "form DailyQuestForm");
+                clients[i].Screen("form DailyQuestForm");
                 clients[i].Send("click ContinueButton");
                 clients[i].WaitFor("\\[->\\] PersonName: ViewID \\d+, " + (i == 0 ? "Bravo" : "Alpha") + ", ");
-                Screen(clients[i], "form LocationForm\n(.|\n)*(" + battle + ")");
+                clients[i].Screen("form LocationForm\n(.|\n)*(" + battle + ")");
                 before[i] = Regex.Matches(clients[i].Text, "OnMoneyChange: (\\d+), ").Last().Groups[1].Value;
             }
 
             // Job 5: the statistic's time runs the header's timer down, and the rating position
             // (UpdateRating) is the rating bar's value.
             clients[0].WaitFor("\\[->\\] UpdateRating: 1, ");
-            string first = Regex.Match(Screen(clients[0], "RatingValue: 1\n"), "Text: 00:(\\d\\d)\n").Groups[1].Value;
-            Screen(clients[0], "Text: 00:(?!" + first + ")\\d\\d\n");
+            string first = Regex.Match(clients[0].Screen("RatingValue: 1\n"), "Text: 00:(\\d\\d)\n").Groups[1].Value;
+            clients[0].Screen("Text: 00:(?!" + first + ")\\d\\d\n");
 
             // The end: the results name both players; back in the lobby the gold has grown.
             for (int i = 0; i < 2; i++)
             {
                 clients[i].WaitFor("\\[->\\] SendStatistic: 0, ");
-                Assert.Matches("Panel: Alpha(.|\n)*Panel: Bravo|Panel: Bravo(.|\n)*Panel: Alpha", Screen(clients[i], "form LocationRatingForm\n"));
+                Assert.Matches("Panel: Alpha(.|\n)*Panel: Bravo|Panel: Bravo(.|\n)*Panel: Alpha", clients[i].Screen("form LocationRatingForm\n"));
             }
             auth.WaitFor("Account [12]: reason 3, summ 1, diamonds \\d+");
             for (int i = 0; i < 2; i++)
             {
-                Screen(clients[i], "form LocationRatingTutorialForm\n");
+                clients[i].Screen("form LocationRatingTutorialForm\n");
                 int changes = CountIn(clients[i].Text, "OnMoneyChange: ");
                 clients[i].Send("click OkButton");
                 clients[i].WaitFor("\\[<-\\] GetLobbyInfo: False");
@@ -159,13 +159,13 @@ public class BattleTests
             File.WriteAllText(lobbyXml, Regex.Replace(File.ReadAllText(lobbyXml), "<groupCreationTime>\\d+<", "<groupCreationTime>5000<"));
             Programs.Run client = Players(programs, "survival", 600, 1, out _, out _)[0];
             Join(client, "SurvivalButton", "Survival");
-            Screen(client, "form StartGameForm\n(.|\n)*Text: Survival\n  personQueueCounter: 1\n");
+            client.Screen("form StartGameForm\n(.|\n)*Text: Survival\n  personQueueCounter: 1\n");
             client.WaitFor("EnterGameResult: 0, ");
             client.WaitFor("\\[->\\] SurvivalGameTimer");
             client.WaitFor("\\[->\\] UpdatePersonData");
-            Screen(client, "form LocationForm\n(.|\n)*Text: 00:[45]\\d\n(.|\n)*GoldValue: 0\n");
+            client.Screen("form LocationForm\n(.|\n)*Text: 00:[45]\\d\n(.|\n)*GoldValue: 0\n");
             client.WaitFor("\\[->\\] SendStatistic: -1, 10, ");
-            Screen(client, "form LocationForm\n(.|\n)*GoldValue: 1\n");
+            client.Screen("form LocationForm\n(.|\n)*GoldValue: 1\n");
         }
     }
 
@@ -179,21 +179,21 @@ public class BattleTests
             Programs.Run client = Players(programs, "tournament", 300, 1, out Programs.Run lobby, out _, "LiveCount=\"3\"", "LiveCount=\"1\"")[0];
             Join(client, "TournamentButton", "Tournament");
             client.WaitFor("\\[->\\] UpdatePersonData");
-            Screen(client, "form DailyQuestForm");
+            client.Screen("form DailyQuestForm");
             client.Send("click ContinueButton");
-            Screen(client, "form LocationForm\n");
+            client.Screen("form LocationForm\n");
             client.Send("click Pause");
-            Screen(client, "form PauseForm\n");
+            client.Screen("form PauseForm\n");
             client.Send("click MenuButton");
-            Screen(client, "form MessageBoxForm\n");
+            client.Screen("form MessageBoxForm\n");
             client.Send("click CancelButton");
             client.WaitFor("uLink_OnDisconnectedFromServer");
             client.WaitFor("\\[->\\] LobbyInfo: Alpha, ");
-            Screen(client, "form DontForgetForm\n");
+            client.Screen("form DontForgetForm\n");
             client.Send("click NextButton");
-            Screen(client, "form SelectGameModeForm\n");
+            client.Screen("form SelectGameModeForm\n");
             client.Send("click TournamentButton");
-            Screen(client, "form MessageBoxForm\n  Text: Tournament title\n  Text: Tournament error life\n");
+            client.Screen("form MessageBoxForm\n  Text: Tournament title\n  Text: Tournament error life\n");
         }
     }
 
@@ -228,10 +228,10 @@ public class BattleTests
             clients[i].WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Deathmatch");
             clients[i].Send("click BackButton");
             clients[i].WaitFor("\\[<-\\] OnUnsubscribeGroup");
-            Screen(clients[i], "form CreatePersonForm\n");
+            clients[i].Screen("form CreatePersonForm\n");
             clients[i].Send("type InputField " + names[i]);
             clients[i].Send("click HugeButton");
-            Screen(clients[i], "form SelectGameModeForm\n");
+            clients[i].Screen("form SelectGameModeForm\n");
         }
         return clients;
     }
@@ -243,19 +243,19 @@ public class BattleTests
         client.Send("click " + button);
         if (type == "Tournament")
         {
-            Screen(client, "form MessageBoxForm\n");
+            client.Screen("form MessageBoxForm\n");
             client.Send("click OkButton");
         }
         else if (type != "Survival")
         {
-            Screen(client, "form LobbyGroupSearchForm\n");
+            client.Screen("form LobbyGroupSearchForm\n");
             client.Send("click PlayButton");
-            Screen(client, "form LobbyStartGameShopForm\n");
+            client.Screen("form LobbyStartGameShopForm\n");
             client.Send("click PlayButton");
         }
         else
         {
-            Screen(client, "form LobbySurvivalForm\n");
+            client.Screen("form LobbySurvivalForm\n");
             client.Send("click PlayButton");
         }
         client.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = " + type);
@@ -264,36 +264,5 @@ public class BattleTests
     private static int CountIn(string text, string pattern)
     {
         return Regex.Matches(text, pattern).Count;
-    }
-
-    // The client's `screen` (printed up to the help line that an unknown command adds after it),
-    // asked again until it matches the pattern.
-    private static string Screen(Programs.Run client, string pattern)
-    {
-        Stopwatch watch = Stopwatch.StartNew();
-        string screen;
-        do
-        {
-            int before = CountIn(client.Text, "\ncommands: ");
-            client.Send("screen");
-            client.Send("?");
-            while (CountIn(client.Text, "\ncommands: ") <= before)
-            {
-                Assert.True(watch.Elapsed < Programs.Timeout, "timed out");
-                Thread.Sleep(100);
-            }
-            string text = client.Text;
-            int end = text.LastIndexOf("\ncommands: ");
-            int start = text.LastIndexOf("\ncommands: ", Math.Max(0, end - 1));
-            screen = text.Substring(start < 0 ? 0 : start, end - (start < 0 ? 0 : start));
-            screen = string.Join("\n", screen.Split('\n').Where(l => l.StartsWith("form ") || l.StartsWith("  ") || l == "(no open form)"));
-            if (Regex.IsMatch(screen, pattern))
-            {
-                return screen;
-            }
-            Thread.Sleep(300);
-        }
-        while (watch.Elapsed < TimeSpan.FromSeconds(20));
-        throw new Exception("the screen did not show /" + pattern + "/:\n" + screen);
     }
 }

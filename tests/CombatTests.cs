@@ -22,22 +22,22 @@ public class CombatTests
         using (Programs programs = new Programs())
         {
             Match(programs, out Programs.Run warrior, out Programs.Run target, out _);
-            float before = Heading(Screen(warrior, "hero \\w+: "), "hero \\w+");
+            float before = Heading(warrior.Screen("hero \\w+: "), "hero \\w+");
             warrior.Send("touch JoystickLeft 0 100");
-            Screen(warrior, "hero \\w+: .* Run True X 0\\.00 Y 1\\.00 Aim -?\\d");
+            warrior.Screen("hero \\w+: .* Run True X 0\\.00 Y 1\\.00 Aim -?\\d");
             warrior.Send("touch TouchPad 100 0");
-            Screen(warrior, "hero ");
+            warrior.Screen("hero ");
             warrior.Send("touch TouchPad 200 0");
-            string screen = Screen(warrior, "hero \\w+: .* heading (?!" + Math.Round(before) + " )\\d+");
+            string screen = warrior.Screen("hero \\w+: .* heading (?!" + Math.Round(before) + " )\\d+");
             warrior.Send("untouch TouchPad");
             Stopwatch watch = Stopwatch.StartNew();
             float after, seen;
-            while (Math.Abs(((after = Heading(Screen(warrior, "hero \\w+: "), "hero \\w+")) - (seen = Heading(Screen(target, "contender Warrior: "), "contender Warrior")) + 540f) % 360f - 180f) > 2f)
+            while (Math.Abs(((after = Heading(warrior.Screen("hero \\w+: "), "hero \\w+")) - (seen = Heading(target.Screen("contender Warrior: "), "contender Warrior")) + 540f) % 360f - 180f) > 2f)
             {
                 Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "the contender turned to " + seen + ", the hero to " + after + ":\n" + screen);
                 Thread.Sleep(300);
             }
-            Screen(target, "contender Warrior: .* X 0\\.00 Y 1\\.00");
+            target.Screen("contender Warrior: .* X 0\\.00 Y 1\\.00");
             Assert.DoesNotContain("no touch control", warrior.Text);
         }
     }
@@ -49,10 +49,10 @@ public class CombatTests
         using (Programs programs = new Programs())
         {
             Match(programs, out Programs.Run warrior, out _, out _);
-            Assert.DoesNotMatch("hero \\w+: .* Jump", Screen(warrior, "hero \\w+: "));
+            Assert.DoesNotMatch("hero \\w+: .* Jump", warrior.Screen("hero \\w+: "));
             warrior.Send("touch JoystickJump");
             warrior.Send("untouch JoystickJump");
-            Screen(warrior, "hero \\w+: .* Jump");
+            warrior.Screen("hero \\w+: .* Jump");
         }
     }
 
@@ -67,10 +67,10 @@ public class CombatTests
         {
             Match(programs, out Programs.Run warrior, out _, out Programs.Run lobby);
             warrior.Send("touch JoystickRight");
-            string hero = Regex.Match(Screen(warrior, "hero \\w+: .* Shoot"), "hero (\\w+)").Groups[1].Value;
+            string hero = Regex.Match(warrior.Screen("hero \\w+: .* Shoot"), "hero (\\w+)").Groups[1].Value;
             if (hero != "Flamethrower" && hero != "Plasmagun")
             {
-                Screen(warrior, "BulletsPad/Progress: fill 0\\.\\d\\d");
+                warrior.Screen("BulletsPad/Progress: fill 0\\.\\d\\d");
             }
             warrior.Send("untouch JoystickRight");
             if (hero == "Machinegunner" || hero == "Shotgun")
@@ -90,7 +90,7 @@ public class CombatTests
         {
             Match(programs, out Programs.Run warrior, out _, out Programs.Run lobby);
             warrior.Send("click BulletsPad");
-            Screen(warrior, "hero \\w+: .* Reload");
+            warrior.Screen("hero \\w+: .* Reload");
             lobby.WaitFor("RequestMagazineCapacity \\d+");
         }
     }
@@ -104,7 +104,7 @@ public class CombatTests
         {
             Match(programs, out Programs.Run warrior, out _, out _);
             warrior.Send("click BirdsPad");
-            Screen(warrior, "BirdsPad/Progress: fill 0\\.\\d\\d(.|\\n)*hero \\w+: .* ExtraAttack");
+            warrior.Screen("BirdsPad/Progress: fill 0\\.\\d\\d(.|\\n)*hero \\w+: .* ExtraAttack");
         }
     }
 
@@ -134,40 +134,9 @@ public class CombatTests
         foreach (Programs.Run client in new[] { warrior, target })
         {
             client.WaitFor("\\[->\\] UpdatePersonData");
-            Screen(client, "form DailyQuestForm");
+            client.Screen("form DailyQuestForm");
             client.Send("click ContinueButton");
-            Screen(client, "form LocationForm\n");
+            client.Screen("form LocationForm\n");
         }
-    }
-
-    // The client's `screen` (up to the help line an unknown command prints after it), asked again
-    // until it matches the pattern.
-    private static string Screen(Programs.Run client, string pattern)
-    {
-        Stopwatch watch = Stopwatch.StartNew();
-        string screen;
-        do
-        {
-            int before = Regex.Matches(client.Text, "\ncommands: ").Count;
-            client.Send("screen");
-            client.Send("?");
-            while (Regex.Matches(client.Text, "\ncommands: ").Count <= before)
-            {
-                Assert.True(watch.Elapsed < Programs.Timeout, "timed out");
-                Thread.Sleep(100);
-            }
-            string text = client.Text;
-            int end = text.LastIndexOf("\ncommands: ");
-            int start = text.LastIndexOf("\ncommands: ", Math.Max(0, end - 1));
-            screen = text.Substring(start < 0 ? 0 : start, end - (start < 0 ? 0 : start));
-            screen = string.Join("\n", screen.Split('\n').Where(l => Regex.IsMatch(l, "^(form |  |hero |contender |\\(no open form\\))")));
-            if (Regex.IsMatch(screen, pattern))
-            {
-                return screen;
-            }
-            Thread.Sleep(300);
-        }
-        while (watch.Elapsed < TimeSpan.FromSeconds(20));
-        throw new Exception("the screen did not show /" + pattern + "/:\n" + screen);
     }
 }

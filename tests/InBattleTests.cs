@@ -23,11 +23,11 @@ public class InBattleTests
             string view = HeroView(client);
             client.Send("click EnergyBottlePad");
             lobby.WaitFor("add elixir effect 139");
-            Screen(client, "Text: 3\n  Text: 3\n  Text: 2\n");
+            client.Screen("Text: 3\n  Text: 3\n  Text: 2\n");
             client.WaitFor("OnChangeHealth: ViewID " + view + ", 0\\.\\d+, False");
             client.Send("click HealthBottlePad");
             lobby.WaitFor("add elixir effect 131");
-            Screen(client, "Text: 3\n  Text: 2\n  Text: 2\n");
+            client.Screen("Text: 3\n  Text: 2\n  Text: 2\n");
         }
     }
 
@@ -56,7 +56,7 @@ public class InBattleTests
             client.Send("type InputField hello all");
             client.WaitFor("\\[->\\] ChatMessageAnswer: \\d+, hello all");
             bot.WaitFor("\\[->\\] ChatMessageAnswer: \\d+, hello all");
-            Screen(client, "form LocationForm\n(.|\n)*  Message: hello all\n");
+            client.Screen("form LocationForm\n(.|\n)*  Message: hello all\n");
             client.Send("type InputField myadmin");
             client.Send("type InputField ");
             client.Send("type InputField good game");
@@ -74,13 +74,13 @@ public class InBattleTests
         {
             Programs.Run client = Battle(programs, null, null, out _, out _, out _);
             client.Send("click Pause");
-            Screen(client, "form PauseForm\n");
+            client.Screen("form PauseForm\n");
             client.Send("click ResumeButton");
-            Assert.DoesNotContain("form PauseForm", Screen(client, "form LocationForm\n"));
+            Assert.DoesNotContain("form PauseForm", client.Screen("form LocationForm\n"));
             client.Send("click Pause");
-            Screen(client, "form PauseForm\n");
+            client.Screen("form PauseForm\n");
             client.Send("click MenuButton");
-            Screen(client, "form MessageBoxForm\n  Text: Exit to menu title\n(.|\n)*CancelButton: Menu text");
+            client.Screen("form MessageBoxForm\n  Text: Exit to menu title\n(.|\n)*CancelButton: Menu text");
             client.Send("click CancelButton");
             client.WaitFor("uLink_OnDisconnectedFromServer");
             client.WaitFor("\\[->\\] LobbyInfo: Warrior, ");
@@ -97,12 +97,12 @@ public class InBattleTests
             Programs.Run client = Battle(programs, null, null, out Programs.Run lobby, out _, out _);
             client.Send("click Pause");
             client.Send("click ControlsButton");
-            Screen(client, "form LobbySettingsControlsForm\n(.|\n)*AimAssistButton/Toggle: on");
+            client.Screen("form LobbySettingsControlsForm\n(.|\n)*AimAssistButton/Toggle: on");
             client.Send("click AimAssistButton/Toggle");
-            Screen(client, "AimAssistButton/Toggle: off");
+            client.Screen("AimAssistButton/Toggle: off");
             client.Send("click PauseButtons/ResumeButton");
             lobby.WaitFor("RPC SettingsSave: settings = .*\"aimAssistMobile\":false");
-            Screen(client, "form LocationForm\n");
+            client.Screen("form LocationForm\n");
             client.Send("click Pause");
             client.Send("click MenuButton");
             client.Send("click CancelButton");
@@ -117,7 +117,7 @@ public class InBattleTests
         using (Programs programs = new Programs())
         {
             Programs.Run client = Battle(programs, null, null, out _, out _, out _);
-            Screen(client, "form LocationForm\n(.|\n)*Text: Push the <size=\\d+><color=#ffff00ff>left stick</color></size> up to run forward");
+            client.Screen("form LocationForm\n(.|\n)*Text: Push the <size=\\d+><color=#ffff00ff>left stick</color></size> up to run forward");
         }
     }
 
@@ -155,45 +155,14 @@ public class InBattleTests
         client.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Deathmatch");
         bot = programs.StartPlayerAs("bot1", "bot");
         client.WaitFor("\\[->\\] UpdatePersonData");
-        Screen(client, "form DailyQuestForm");
+        client.Screen("form DailyQuestForm");
         client.Send("click ContinueButton");
-        Screen(client, "form LocationForm\n");
+        client.Screen("form LocationForm\n");
         return client;
     }
 
     private static string HeroView(Programs.Run client)
     {
         return Regex.Match(client.WaitFor("\\[->\\] PersonName: ViewID \\d+, Warrior, "), "ViewID (\\d+)").Groups[1].Value;
-    }
-
-    // The client's `screen` (up to the help line an unknown command prints after it), asked again
-    // until it matches the pattern.
-    private static string Screen(Programs.Run client, string pattern)
-    {
-        Stopwatch watch = Stopwatch.StartNew();
-        string screen;
-        do
-        {
-            int before = Regex.Matches(client.Text, "\ncommands: ").Count;
-            client.Send("screen");
-            client.Send("?");
-            while (Regex.Matches(client.Text, "\ncommands: ").Count <= before)
-            {
-                Assert.True(watch.Elapsed < Programs.Timeout, "timed out");
-                Thread.Sleep(100);
-            }
-            string text = client.Text;
-            int end = text.LastIndexOf("\ncommands: ");
-            int start = text.LastIndexOf("\ncommands: ", Math.Max(0, end - 1));
-            screen = text.Substring(start < 0 ? 0 : start, end - (start < 0 ? 0 : start));
-            screen = string.Join("\n", screen.Split('\n').Where(l => l.StartsWith("form ") || l.StartsWith("  ") || l == "(no open form)"));
-            if (Regex.IsMatch(screen, pattern))
-            {
-                return screen;
-            }
-            Thread.Sleep(300);
-        }
-        while (watch.Elapsed < TimeSpan.FromSeconds(20));
-        throw new Exception("the screen did not show /" + pattern + "/:\n" + screen);
     }
 }

@@ -277,6 +277,65 @@ public sealed class Programs : IDisposable
             WaitFor("\\[->\\] RenamePersonAnswer: 0");
         }
 
+        // The client's `screen` (printed up to the help line that an unknown command adds after it):
+        // the forms with their texts, the hero and the contenders, a line each and a newline at the
+        // end; asked again until it matches the pattern.
+        public string Screen(string pattern)
+        {
+            return Screen(screen => Regex.IsMatch(screen, pattern));
+        }
+
+        public string Screen(Func<string> pattern)
+        {
+            return Screen(screen => Regex.IsMatch(screen, pattern()));
+        }
+
+        public string Screen(Func<string, bool> shows)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            string screen;
+            do
+            {
+                int before = Regex.Matches(Text, "\ncommands: ").Count;
+                Send("screen");
+                Send("?");
+                while (Regex.Matches(Text, "\ncommands: ").Count <= before)
+                {
+                    if (watch.Elapsed > Timeout || Exited())
+                    {
+                        throw new TimeoutException(Name + " did not answer `screen`; last lines:\n" + Tail());
+                    }
+                    Thread.Sleep(100);
+                }
+                string text = Text;
+                int end = text.LastIndexOf("\ncommands: ");
+                int start = text.LastIndexOf("\ncommands: ", Math.Max(0, end - 1));
+                screen = text.Substring(start < 0 ? 0 : start, end - (start < 0 ? 0 : start));
+                screen = string.Join("\n", screen.Split('\n').Where(l => Regex.IsMatch(l, "^(form |loading |  |hero |contender |\\(no open form\\))"))) + "\n";
+                if (shows(screen))
+                {
+                    return screen;
+                }
+                Thread.Sleep(300);
+            }
+            while (watch.Elapsed < TimeSpan.FromSeconds(30));
+            throw new Exception(Name + ": the screen did not show what was waited for:\n" + screen);
+        }
+
+        public void Quit()
+        {
+            Send("quit");
+            if (!Process.WaitForExit(30000))
+            {
+                throw new TimeoutException(Name + " did not quit; last lines:\n" + Tail());
+            }
+        }
+
+        private string Tail()
+        {
+            return string.Join("\n", Text.Split('\n').TakeLast(40));
+        }
+
         // An exited program counts only once its last output lines have been read.
         private bool Exited()
         {
@@ -305,9 +364,8 @@ public sealed class Programs : IDisposable
                 }
                 if (over)
                 {
-                    string tail = string.Join("\n", Text.Split('\n').TakeLast(40));
                     throw new TimeoutException(Name + (Process.HasExited ? " exited (" + Process.ExitCode + ")" : " timed out")
-                        + " before a line matching /" + pattern + "/; last lines:\n" + tail);
+                        + " before a line matching /" + pattern + "/; last lines:\n" + Tail());
                 }
                 Thread.Sleep(200);
             }

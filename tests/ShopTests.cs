@@ -24,17 +24,17 @@ public class ShopTests
             Programs.Run client = EnterLobby(programs);
             OpenShop(client);
             client.WaitFor("\\[->\\] ShopFilterAnswer: WeaponUpgrades, Ammo, SecondAmmo, Elixir, Equip, ItemPack, GoldPack, DiamondPack, Premium, MiniGame, Sale, Head$");
-            Screen(client, "form LobbyShopForm(.|\n)*  Text: WeaponUpgrades\n  Text: Ammo\n  Text: SecondAmmo\n  Text: Elixir\n  Text: Equip\n  Text: ItemPack\n  Text: GoldPack\n  Text: DiamondPack\n  Text: Premium\n  Text: Sale\n");
-            Screen(client, "  FilterButtonFrame\\(Clone\\)/Body: on\n(  FilterButtonFrame\\(Clone\\)/Body: off\n){9}");
+            client.Screen("form LobbyShopForm(.|\n)*  Text: WeaponUpgrades\n  Text: Ammo\n  Text: SecondAmmo\n  Text: Elixir\n  Text: Equip\n  Text: ItemPack\n  Text: GoldPack\n  Text: DiamondPack\n  Text: Premium\n  Text: Sale\n");
+            client.Screen("  FilterButtonFrame\\(Clone\\)/Body: on\n(  FilterButtonFrame\\(Clone\\)/Body: off\n){9}");
 
             client.Send("click FilterButtonFrame(Clone)#3/Body");
             client.WaitFor("\\[->\\] ShopItemsAnswer: PersonId = \\d, FilterId = 3, Count = 2");
-            Screen(client, "  Title: Health elixir\n  Description: Health elixir.\n  PriceRegularText: 50\n(.|\n)*  Title: Energy elixir\n  Description: Energy elixir.\n  PriceRegularText: 50\n");
+            client.Screen("  Title: Health elixir\n  Description: Health elixir.\n  PriceRegularText: 50\n(.|\n)*  Title: Energy elixir\n  Description: Energy elixir.\n  PriceRegularText: 50\n");
 
             client.Send("click AccessoriesButton");
             client.WaitFor("\\[->\\] ShopItemsAnswer: PersonId = \\d, FilterId = 11, Count = 1");
-            Screen(client, "TopForm/AccessoriesButton: on(.|\n)*form LobbyShopForm\n  Title: Helmet\n  Description: Helmet.\n  PriceRegularText: 500\n");
-            Quit(client);
+            client.Screen("TopForm/AccessoriesButton: on(.|\n)*form LobbyShopForm\n  Title: Helmet\n  Description: Helmet.\n  PriceRegularText: 500\n");
+            client.Quit();
         }
     }
 
@@ -47,31 +47,31 @@ public class ShopTests
         using (Programs programs = new Programs())
         {
             Programs.Run client = EnterLobby(programs);
-            Screen(client, "form TopForm\n  Text: 1000\n  Text: 10\n");
+            client.Screen("form TopForm\n  Text: 1000\n  Text: 10\n");
             OpenShop(client);
             client.Send("click FilterButtonFrame(Clone)#3/Body");
-            Screen(client, "  Title: Health elixir\n  Description: Health elixir.\n  PriceRegularText: 50\n  PricePremiumText: \\d+\n  AvailableText: 3\n");
+            client.Screen("  Title: Health elixir\n  Description: Health elixir.\n  PriceRegularText: 50\n  PricePremiumText: \\d+\n  AvailableText: 3\n");
             client.Send("click ShopItemSmallFrame(Clone)#0/BuyButton/Body");
             client.WaitFor("\\[->\\] BuyItemAnswer: 0, 131$");
             client.WaitFor("\\[->\\] OnMoneyChange: 950, 10$");
-            Screen(client, "form TopForm\n  Text: 950\n  Text: 10\n(.|\n)*  Title: Health elixir\n  Description: Health elixir.\n  PriceRegularText: 50\n  PricePremiumText: \\d+\n  AvailableText: 4\n");
+            client.Screen("form TopForm\n  Text: 950\n  Text: 10\n(.|\n)*  Title: Health elixir\n  Description: Health elixir.\n  PriceRegularText: 50\n  PricePremiumText: \\d+\n  AvailableText: 4\n");
 
             client.Send("click AccessoriesButton");
-            Screen(client, "  Title: Helmet\n(.|\n)*  AvailableText: 0\n");
+            client.Screen("  Title: Helmet\n(.|\n)*  AvailableText: 0\n");
             client.Send("click ShopItemSmallFrame(Clone)#0/BuyButton/Body");
             client.WaitFor("\\[->\\] BuyItemAnswer: 0, 1401$");
-            Screen(client, "form TopForm\n  Text: 450\n  Text: 10\n(.|\n)*  Title: Helmet\n(.|\n)*  AvailableText: 1\n(.|\n)*  WearButton: Shop wear\n");
+            client.Screen("form TopForm\n  Text: 450\n  Text: 10\n(.|\n)*  Title: Helmet\n(.|\n)*  AvailableText: 1\n(.|\n)*  WearButton: Shop wear\n");
             client.Send("click ShopItemSmallFrame(Clone)#0/WearButton");
             client.WaitFor("\\[->\\] TakeAccessory: 1401$");
-            Screen(client, "  WearButton: Shop weared\n");
-            Quit(client);
+            client.Screen("  WearButton: Shop weared\n");
+            client.Quit();
 
             client = programs.StartGuest();
-            Screen(client, "form LobbyMenuForm(.|\n)*form TopForm\n  Text: 450\n  Text: 10\n");
+            client.Screen("form LobbyMenuForm(.|\n)*form TopForm\n  Text: 450\n  Text: 10\n");
             OpenShop(client);
             client.Send("click AccessoriesButton");
-            Screen(client, "  Title: Helmet\n(.|\n)*  AvailableText: 1\n(.|\n)*  WearButton: Shop weared\n(.|\n)*ShopItemSmallFrame\\(Clone\\)/WearButton: on");
-            Quit(client);
+            client.Screen("  Title: Helmet\n(.|\n)*  AvailableText: 1\n(.|\n)*  WearButton: Shop weared\n(.|\n)*ShopItemSmallFrame\\(Clone\\)/WearButton: on");
+            client.Quit();
         }
     }
 
@@ -88,21 +88,21 @@ public class ShopTests
             Programs.Run client = EnterLobby(programs, out auth);
             OpenShop(client);
             client.Send("click FilterButtonFrame(Clone)#5/Body");
-            Screen(client, "  Title: Starter pack\n  Description: Starter pack.\n  PriceRegularText: 10\n");
+            client.Screen("  Title: Starter pack\n  Description: Starter pack.\n  PriceRegularText: 10\n");
             client.Send("click ShopItemSmallFrame(Clone)#0/BuyButton/Body");
             auth.WaitFor("Account \\d+: reason 1, summ 10, diamonds 0$");
             client.WaitFor("\\[->\\] BuyItemAnswer: 0, 1601$");
-            Screen(client, "form TopForm\n  Text: 1000\n  Text: 0\n");
+            client.Screen("form TopForm\n  Text: 1000\n  Text: 0\n");
 
             client.Send("click FilterButtonFrame(Clone)#2/Body");
-            Screen(client, "  Title: [\\w ]+ bird II\n(.|\n)*  PriceRegularText: 5\n");
+            client.Screen("  Title: [\\w ]+ bird II\n(.|\n)*  PriceRegularText: 5\n");
             client.Send("click ShopItemSmallFrame(Clone)#0/BuyButton/Body");
             auth.WaitFor("Account \\d+: reason 1, summ 5 refused, diamonds 0$");
             client.WaitFor("\\[->\\] BuyItemAnswer: 102, 12\\d1$");
             client.WaitFor("\\[<-\\] ShowConfirmRequest: 7, ");
-            Screen(client, "form PaymentConfirmForm\n(.|\n)*  Title: Mbox notenough ems top\n(.|\n)*  Text: 10\n");
+            client.Screen("form PaymentConfirmForm\n(.|\n)*  Title: Mbox notenough ems top\n(.|\n)*  Text: 10\n");
             Assert.Equal("1000, 0", Regex.Matches(client.Text, "OnMoneyChange: (\\d+, \\d+)").Last().Groups[1].Value);
-            Quit(client);
+            client.Quit();
         }
     }
 
@@ -118,23 +118,23 @@ public class ShopTests
             Programs.Run client = EnterLobby(programs);
             OpenShop(client);
             client.Send("click FilterButtonFrame(Clone)#4/Body");
-            Screen(client, "  Title: Flak jacket\n  Description: Flak jacket.\n  PriceRegularText: 200\n");
+            client.Screen("  Title: Flak jacket\n  Description: Flak jacket.\n  PriceRegularText: 200\n");
             for (int i = 1; i <= 6; i++)
             {
                 client.Send("click ShopItemSmallFrame(Clone)#0/BuyButton/Body");
                 client.WaitFor(i == 6 ? "\\[->\\] BuyItemAnswer: 101, 1501$" : "\\[->\\] OnMoneyChange: " + (1000 - 200 * i) + ", 10$");
-                Screen(client, i == 6 ? "form PaymentConfirmForm" : "AvailableText: " + 25 * i + "\n");
+                client.Screen(i == 6 ? "form PaymentConfirmForm" : "AvailableText: " + 25 * i + "\n");
             }
             client.WaitFor("\\[<-\\] ShowConfirmRequest: 6, ");
-            Screen(client, "form PaymentConfirmForm\n(.|\n)*  Title: Mbox notenough gold top\n(.|\n)*  Text: 1000\n");
+            client.Screen("form PaymentConfirmForm\n(.|\n)*  Title: Mbox notenough gold top\n(.|\n)*  Text: 1000\n");
 
             client.Send("click CurrencyShopItemFrame/BuyButton");
             client.WaitFor("InApp ~ purchase: sku = gold_usd_\\d+_1");
             client.WaitFor("InApp ~ OnPurchaseFailedEvent: .*Billing service is not available");
-            Screen(client, "form TopForm\n  Text: 0\n  Text: 10\n(.|\n)*form LobbyShopForm");
+            client.Screen("form TopForm\n  Text: 0\n  Text: 10\n(.|\n)*form LobbyShopForm");
             Thread.Sleep(1000);
             Assert.Equal("0, 10", Regex.Matches(client.Text, "OnMoneyChange: (\\d+, \\d+)").Last().Groups[1].Value);
-            Quit(client);
+            client.Quit();
         }
     }
 
@@ -203,23 +203,23 @@ public class ShopTests
             Programs.Run client = EnterLobby(programs);
             client.Send("click PlayButton");
             client.Send("click DeathmatchButton");
-            Screen(client, "form LobbyGroupSearchForm");
+            client.Screen("form LobbyGroupSearchForm");
             client.Send("click PlayButton");
             client.WaitFor("\\[->\\] BagItemsIconResponse");
-            Screen(client, "form LobbyStartGameShopForm\n  Title: [\\w ]+ ammo\n(.|\n)*  Title: [\\w ]+ heavy ammo\n(.|\n)*  PriceRegularText: 100\n(.|\n)*  text: 3\n  text: 3\n  text: 3\n");
+            client.Screen("form LobbyStartGameShopForm\n  Title: [\\w ]+ ammo\n(.|\n)*  Title: [\\w ]+ heavy ammo\n(.|\n)*  PriceRegularText: 100\n(.|\n)*  text: 3\n  text: 3\n  text: 3\n");
             client.Send("click ShopItemFrame(Clone)#1/BuyButton/Body");
             client.WaitFor("\\[->\\] BuyItemAnswer: 0, 11\\d1$");
             client.WaitFor("\\[->\\] OnMoneyChange: 900, 10$");
-            Screen(client, "form TopForm\n  Text: 900\n(.|\n)*  AvailableText: 50\n(.|\n)*  TakeButton: Shop take\n");
+            client.Screen("form TopForm\n  Text: 900\n(.|\n)*  AvailableText: 50\n(.|\n)*  TakeButton: Shop take\n");
             client.Send("click ShopItemFrame(Clone)#1/TakeButton");
             client.WaitFor("\\[->\\] TakeItemResponse");
-            Screen(client, "  TakeButton: Shop taken\n(.|\n)*  text: 50\n  text: 3\n  text: 3\n  text: 3\n");
+            client.Screen("  TakeButton: Shop taken\n(.|\n)*  text: 50\n  text: 3\n  text: 3\n  text: 3\n");
             client.Send("click FilterButtonFrame(Clone)#3/Body");
-            Screen(client, "  Title: Health elixir\n");
+            client.Screen("  Title: Health elixir\n");
             client.Send("click ShopItemFrame(Clone)#0/BuyButton/Body");
             client.WaitFor("\\[->\\] OnMoneyChange: 850, 10$");
-            Screen(client, "  text: 50\n  text: 3\n  text: 4\n  text: 3\n");
-            Quit(client);
+            client.Screen("  text: 50\n  text: 3\n  text: 4\n  text: 3\n");
+            client.Quit();
         }
     }
 
@@ -246,16 +246,16 @@ public class ShopTests
             programs.StartPlayerAs("bot2", "bot");
             client.WaitFor("GuiLocation loaded successfully");
             client.WaitFor("\\[->\\] SendStatistic: 0, ");
-            Screen(client, "form LocationRatingTutorialForm\n");
+            client.Screen("form LocationRatingTutorialForm\n");
             client.Send("click OkButton");
             client.WaitFor("\\[->\\] RewardShopItemAnswer: PersonId = -1, FilterId = -1, Count = 4");
             string gold = Regex.Matches(client.Text, "OnMoneyChange: (\\d+), ").Last().Groups[1].Value;
-            Screen(client, "form LobbyRewardForm\n(.|\n)*  Title: Health elixir\n  Description: Health elixir.\n  PriceRegularText: 50\n(.|\n)*  Text: \\d+\n  Text: \\d+\n  Text: \\d+\n");
+            client.Screen("form LobbyRewardForm\n(.|\n)*  Title: Health elixir\n  Description: Health elixir.\n  PriceRegularText: 50\n(.|\n)*  Text: \\d+\n  Text: \\d+\n  Text: \\d+\n");
             client.Send("click ShopItemFrame(Clone)#2/BuyButton/Body");
             client.WaitFor("\\[->\\] BuyItemAnswer: 0, 131$");
             client.WaitFor("\\[->\\] OnMoneyChange: " + (int.Parse(gold) - 50) + ", ");
-            Screen(client, "form LobbyRewardForm\n(.|\n)*  Title: Health elixir\n(.|\n)*  AvailableText: 4\n");
-            Quit(client);
+            client.Screen("form LobbyRewardForm\n(.|\n)*  Title: Health elixir\n(.|\n)*  AvailableText: 4\n");
+            client.Quit();
         }
     }
 
@@ -272,20 +272,20 @@ public class ShopTests
             Programs.Run client = EnterLobby(programs, out auth);
             client.Send("click VagonImage");
             client.WaitFor("\\[->\\] SpecialOfferResponse");
-            Screen(client, "form SpecialOfferForm\n  Timer: 00:23:59:\\d\\d\n");
+            client.Screen("form SpecialOfferForm\n  Timer: 00:23:59:\\d\\d\n");
             client.Send("click OkButton");
-            Screen(client, "form LobbyCurrencyShopForm\n  Title: 10 diamonds\n");
+            client.Screen("form LobbyCurrencyShopForm\n  Title: 10 diamonds\n");
             client.Send("click BackButton");
-            Screen(client, "form LobbyMenuForm");
+            client.Screen("form LobbyMenuForm");
 
             client.Send("click VagonItemImage");
-            Screen(client, "form SpecialItemOfferForm\n  OkButton: 10\n  Timer: 00:23:59:\\d\\d\n  Text: \n  Text: 3\n  Text: 500\n");
+            client.Screen("form SpecialItemOfferForm\n  OkButton: 10\n  Timer: 00:23:59:\\d\\d\n  Text: \n  Text: 3\n  Text: 500\n");
             client.Send("click OkButton");
             auth.WaitFor("Account \\d+: reason 1, summ 10, diamonds 0$");
             client.WaitFor("\\[->\\] BuyItemAnswer: 0, 322$");
             client.WaitFor("\\[->\\] OnMoneyChange: 1500, 0$");
-            Screen(client, "form LobbyMenuForm(.|\n)*form TopForm\n  Text: 1500\n  Text: 0\n");
-            Quit(client);
+            client.Screen("form LobbyMenuForm(.|\n)*form TopForm\n  Text: 1500\n  Text: 0\n");
+            client.Quit();
         }
     }
 
@@ -324,19 +324,19 @@ public class ShopTests
         {
             Programs.Run auth;
             Programs.Run client = EnterLobby(programs, out auth, "--start-diamonds", "30");
-            Screen(client, "form TopForm\n  Text: 1000\n  Text: 40\n  Timer: \n");
+            client.Screen("form TopForm\n  Text: 1000\n  Text: 40\n  Timer: \n");
             client.Send("click PremiumButton/Body");
             client.WaitFor("\\[->\\] ShopItemsAnswer: PersonId = \\d, FilterId = 8, Count = 1");
-            Screen(client, "form LobbyShopForm\n  Title: Premium 7 days\n  Description: Premium 7 days.\n  PriceRegularText: 20\n");
+            client.Screen("form LobbyShopForm\n  Title: Premium 7 days\n  Description: Premium 7 days.\n  PriceRegularText: 20\n");
             client.Send("click ShopItemSmallFrame(Clone)#0/BuyButton/Body");
             auth.WaitFor("Account \\d+: reason 1, summ 20, diamonds 20$");
             client.WaitFor("\\[->\\] BuyPremium: 60479\\d$");
-            Screen(client, "form TopForm\n  Text: 1000\n  Text: 20\n  Timer: 6d:23:59:\\d\\d\n");
-            Quit(client);
+            client.Screen("form TopForm\n  Text: 1000\n  Text: 20\n  Timer: 6d:23:59:\\d\\d\n");
+            client.Quit();
 
             client = programs.StartGuest();
-            Screen(client, "form TopForm\n  Text: 1000\n  Text: 20\n  Timer: 6d:23:5\\d:\\d\\d\n");
-            Quit(client);
+            client.Screen("form TopForm\n  Text: 1000\n  Text: 20\n  Timer: 6d:23:5\\d:\\d\\d\n");
+            client.Quit();
         }
     }
 
@@ -355,7 +355,7 @@ public class ShopTests
     private static void OpenShop(Programs.Run client)
     {
         client.Send("click ShopButton/Body");
-        Screen(client, "form LobbyShopForm(.|\n)*  FilterButtonFrame\\(Clone\\)/Body: on\n");
+        client.Screen("form LobbyShopForm(.|\n)*  FilterButtonFrame\\(Clone\\)/Body: on\n");
     }
 
     // A new guest with a person ("Shopper"), started again so that it opens in LobbyMenuForm.
@@ -370,48 +370,11 @@ public class ShopTests
         programs.MakeUpdate();
         programs.StartAuthAndLobby(out auth, null, authArgs);
         Programs.Run client = programs.StartGuest();
-        Screen(client, "form CreatePersonForm");
+        client.Screen("form CreatePersonForm");
         client.Rename("Shopper");
-        Quit(client);
+        client.Quit();
         client = programs.StartGuest();
-        Screen(client, "form LobbyMenuForm(.|\n)*  NameText: Shopper");
+        client.Screen("form LobbyMenuForm(.|\n)*  NameText: Shopper");
         return client;
-    }
-
-    // The client's `screen` (printed up to the help line that an unknown command adds after it),
-    // asked again until it matches the pattern.
-    private static string Screen(Programs.Run client, string pattern)
-    {
-        Stopwatch watch = Stopwatch.StartNew();
-        string screen;
-        do
-        {
-            int before = Regex.Matches(client.Text, "\ncommands: ").Count;
-            client.Send("screen");
-            client.Send("?");
-            while (Regex.Matches(client.Text, "\ncommands: ").Count <= before)
-            {
-                Assert.True(watch.Elapsed < Programs.Timeout, "timed out");
-                Thread.Sleep(100);
-            }
-            string text = client.Text;
-            int end = text.LastIndexOf("\ncommands: ");
-            int start = text.LastIndexOf("\ncommands: ", Math.Max(0, end - 1));
-            screen = text.Substring(start < 0 ? 0 : start, end - (start < 0 ? 0 : start));
-            screen = string.Join("\n", screen.Split('\n').Where(l => l.StartsWith("form ") || l.StartsWith("  ") || l == "(no open form)")) + "\n";
-            if (Regex.IsMatch(screen, pattern))
-            {
-                return screen;
-            }
-            Thread.Sleep(300);
-        }
-        while (watch.Elapsed < TimeSpan.FromSeconds(20));
-        throw new Exception("the screen did not show /" + pattern + "/:\n" + screen);
-    }
-
-    private static void Quit(Programs.Run client)
-    {
-        client.Send("quit");
-        Assert.True(client.Process.WaitForExit(30000), "the client did not quit:\n" + client.Text);
     }
 }

@@ -24,7 +24,7 @@ public class SignInTests
             client.WaitFor("Login ~ ShowLoginForm");
             client.Send("click FbButton");
             client.WaitFor("FB ~ LoginCallback = :Facebook is not reachable:False");
-            Assert.Matches("form LoginForm\n  FbButton: Login account\n  GuestButton: Login guest", Screen(client, "form LoginForm"));
+            Assert.Matches("form LoginForm\n  FbButton: Login account\n  GuestButton: Login guest", client.Screen("form LoginForm"));
             Assert.DoesNotMatch("Client auth: device \\w+, version [\\d.]+(\n|$)", auth.Text);
         }
     }
@@ -45,35 +45,35 @@ public class SignInTests
             string login = Regex.Match(client.WaitFor("Auth ~ Login id = \\d+"), "Login id = (\\d+)").Groups[1].Value;
             lobby.WaitFor("Client is approved");
             client.WaitFor("\\[->\\] LobbyInfo: , \\d+");
-            Screen(client, "form CreatePersonForm\n  Text: Create person title\n  HugeButton: Create person create");
+            client.Screen("form CreatePersonForm\n  Text: Create person title\n  HugeButton: Create person create");
 
             // Harmless mistakes: the error shows and no RenamePersonRequest goes out (the lobby
             // answers every one with RenamePersonAnswer).
             client.Send("type InputField myadmin");
             client.Send("click HugeButton");
-            Screen(client, "form TopForm\n  Text: Nickname forbidden words");
+            client.Screen("form TopForm\n  Text: Nickname forbidden words");
             client.Send("type InputField ab");
             client.Send("click HugeButton");
-            Screen(client, "form TopForm\n  Text: Nickname too short");
+            client.Screen("form TopForm\n  Text: Nickname too short");
             Thread.Sleep(500);
             Assert.DoesNotContain("RenamePersonAnswer", client.Text);
 
             client.Rename("Gunner");
             // A new person goes on to the game search form with its name, its gold and its diamonds
             // (the auth stand-in's 25 and what the lobby adds), as the last OnMoneyChange says.
-            Screen(client, "NameText: Gunner");
-            Screen(client, () => Money(client) + "(.|\n)*NameText: Gunner");
+            client.Screen("NameText: Gunner");
+            client.Screen(() => Money(client) + "(.|\n)*NameText: Gunner");
             Assert.True(int.Parse(Regex.Match(Money(client), "\\d+$").Value) >= 25);
             Assert.Single(Regex.Matches(client.Text, "RenamePersonAnswer"));
-            Quit(client);
+            client.Quit();
 
             // Second start with the same files: the same device and login, the lobby with the name.
             client = programs.StartGuest();
             Assert.Equal(login, Regex.Match(client.WaitFor("Auth ~ Login id = \\d+"), "Login id = (\\d+)").Groups[1].Value);
             Assert.Equal(2, Regex.Matches(auth.Text, "Client auth: device " + device + ", version [\\d.]+$", RegexOptions.Multiline).Count);
             client.WaitFor("\\[->\\] LobbyInfo: Gunner, \\d+");
-            Screen(client, () => "form LobbyMenuForm(.|\n)*  NameText: Gunner(.|\n)*" + Money(client));
-            Quit(client);
+            client.Screen(() => "form LobbyMenuForm(.|\n)*  NameText: Gunner(.|\n)*" + Money(client));
+            client.Quit();
             Assert.DoesNotContain("Exception", lobby.Text);
         }
     }
@@ -91,11 +91,11 @@ public class SignInTests
             client.Send("click RightArrow");
             client.WaitFor("Vibrate ~ Play 1");
             WaitUntil(() => CountIn(client.Text, "SelectPersonReceived: 0") > answers);
-            Quit(client);
+            client.Quit();
 
             client = programs.StartGuest();
             client.WaitFor("\\[->\\] LobbyInfo: Gunner, " + (hero % 6 + 1) + "$");
-            Quit(client);
+            client.Quit();
         }
     }
 
@@ -108,23 +108,23 @@ public class SignInTests
         {
             Programs.Run client = EnterLobbyAgain(programs, "Gunner");
             client.Send("click SetingsButton");
-            Screen(client, "form LobbySettingsForm");
+            client.Screen("form LobbySettingsForm");
             client.Send("click SoundButton");
-            Screen(client, "form LobbySettingsSoundForm(.|\n)*  VibrateButton/Toggle: on");
+            client.Screen("form LobbySettingsSoundForm(.|\n)*  VibrateButton/Toggle: on");
             client.Send("click Toggle");
-            Screen(client, "  VibrateButton/Toggle: off");
+            client.Screen("  VibrateButton/Toggle: off");
             client.Send("key Escape");
-            Screen(client, "form LobbySettingsForm");
-            Quit(client);
+            client.Screen("form LobbySettingsForm");
+            client.Quit();
 
             client = programs.StartGuest();
             client.WaitFor("\\[->\\] SettingsGet: \\{.*\"vibrate\":false");
-            Screen(client, "form LobbyMenuForm");
+            client.Screen("form LobbyMenuForm");
             client.Send("click SetingsButton");
-            Screen(client, "form LobbySettingsForm");
+            client.Screen("form LobbySettingsForm");
             client.Send("click SoundButton");
-            Screen(client, "form LobbySettingsSoundForm(.|\n)*  VibrateButton/Toggle: off");
-            Quit(client);
+            client.Screen("form LobbySettingsSoundForm(.|\n)*  VibrateButton/Toggle: off");
+            client.Quit();
         }
     }
 
@@ -136,17 +136,17 @@ public class SignInTests
         {
             Programs.Run client = EnterLobbyAgain(programs, "Gunner");
             client.Send("click SetingsButton");
-            Screen(client, "form LobbySettingsForm");
+            client.Screen("form LobbySettingsForm");
             client.Send("click NameButton");
-            Screen(client, "Text: Settings change name title");
+            client.Screen("Text: Settings change name title");
             client.Rename("Sniper7");
-            Screen(client, "form LobbySettingsForm(.|\n)*  NameText: Sniper7");
-            Quit(client);
+            client.Screen("form LobbySettingsForm(.|\n)*  NameText: Sniper7");
+            client.Quit();
 
             client = programs.StartGuest();
             client.WaitFor("\\[->\\] LobbyInfo: Sniper7, ");
-            Screen(client, "form LobbyMenuForm(.|\n)*  NameText: Sniper7");
-            Quit(client);
+            client.Screen("form LobbyMenuForm(.|\n)*  NameText: Sniper7");
+            client.Quit();
         }
     }
 
@@ -156,12 +156,12 @@ public class SignInTests
         programs.MakeUpdate();
         programs.StartAuthAndLobby(out Programs.Run auth);
         Programs.Run client = programs.StartGuest();
-        Screen(client, "form CreatePersonForm");
+        client.Screen("form CreatePersonForm");
         client.Rename(name);
-        Screen(client, "form StartGameForm");
-        Quit(client);
+        client.Screen("form StartGameForm");
+        client.Quit();
         client = programs.StartGuest();
-        Screen(client, "form LobbyMenuForm(.|\n)*  NameText: " + name);
+        client.Screen("form LobbyMenuForm(.|\n)*  NameText: " + name);
         return client;
     }
 
@@ -183,34 +183,34 @@ public class SignInTests
 
             Programs.Run client = programs.StartGuest();
             string login = Regex.Match(client.WaitFor("Auth ~ Login id = \\d+"), "Login id = (\\d+)").Groups[1].Value;
-            Screen(client, "form CreatePersonForm");
+            client.Screen("form CreatePersonForm");
             client.Rename("Gunner");
-            Screen(client, "form StartGameForm\n  NameText: Gunner");
-            Quit(client);
+            client.Screen("form StartGameForm\n  NameText: Gunner");
+            client.Quit();
 
             // The next start, while the lobby still has the login: the vibration goes off.
             client = programs.StartGuest();
-            Screen(client, "form LobbyMenuForm(.|\n)*  NameText: Gunner");
+            client.Screen("form LobbyMenuForm(.|\n)*  NameText: Gunner");
             client.Send("click SetingsButton");
-            Screen(client, "form LobbySettingsForm");
+            client.Screen("form LobbySettingsForm");
             client.Send("click SoundButton");
-            Screen(client, "  VibrateButton/Toggle: on");
+            client.Screen("  VibrateButton/Toggle: on");
             client.Send("click Toggle");
-            Screen(client, "  VibrateButton/Toggle: off");
+            client.Screen("  VibrateButton/Toggle: off");
             client.Send("key Escape");
-            Screen(client, "form LobbySettingsForm");
+            client.Screen("form LobbySettingsForm");
             string money = Money(client);
             int unloads = CountIn(lobby.Text, "Unload login " + login + "(\n|$)");
-            Quit(client);
+            client.Quit();
 
             // The lobby saves and drops the idle login; the start after that loads it.
             WaitUntil(() => CountIn(lobby.Text, "Unload login " + login + "(\n|$)") > unloads);
             client = programs.StartGuest();
             client.WaitFor("\\[->\\] SettingsGet: \\{.*\"vibrate\":false");
             client.WaitFor("\\[->\\] LobbyInfo: Gunner, ");
-            Screen(client, "form LobbyMenuForm(.|\n)*  NameText: Gunner(.|\n)*" + money);
+            client.Screen("form LobbyMenuForm(.|\n)*  NameText: Gunner(.|\n)*" + money);
             Assert.Equal(money, Money(client));
-            Quit(client);
+            client.Quit();
             Assert.DoesNotContain("Exception", lobby.Text);
             Assert.DoesNotContain("can't be read", lobby.Text);
         }
@@ -262,18 +262,18 @@ public class SignInTests
         {
             Programs.Run client = EnterLobbyAgain(programs, "Linguist");
             client.Send("click SetingsButton");
-            Screen(client, "form LobbySettingsForm");
+            client.Screen("form LobbySettingsForm");
             client.Send("click LanguageButton");
-            Screen(client, "form LobbySettingsLanguageForm\n  LanguageButtonFrame\\(Clone\\): German\n  LanguageButtonFrame\\(Clone\\): English\n  Text: Settings language title");
+            client.Screen("form LobbySettingsLanguageForm\n  LanguageButtonFrame\\(Clone\\): German\n  LanguageButtonFrame\\(Clone\\): English\n  Text: Settings language title");
             client.Send("click LanguageButtonFrame(Clone)#0");
             client.WaitFor("Localization ReInit: code = 1031");
-            Screen(client, "  Text: Einstellungen Sprache – Titel\n(.|\n)*  RankText: Rang 1");
-            Quit(client);
+            client.Screen("  Text: Einstellungen Sprache – Titel\n(.|\n)*  RankText: Rang 1");
+            client.Quit();
 
             client = programs.StartGuest();
             client.WaitFor("\\[->\\] SettingsGet: \\{.*\"currentLanguage\":1031");
-            Screen(client, "form LobbyMenuForm(.|\n)*  RankText: Rang 1");
-            Quit(client);
+            client.Screen("form LobbyMenuForm(.|\n)*  RankText: Rang 1");
+            client.Quit();
         }
     }
 
@@ -290,12 +290,12 @@ public class SignInTests
             programs.MakeUpdate();
             Programs.Run client = programs.StartPlayer("client");
             client.WaitFor("Client version check failed: ServiceNotAvailable");
-            Screen(client, "\\(no open form\\)\nloading LoadingCanvas\n  LoadingImage: shown\n  Connect: red");
+            client.Screen("\\(no open form\\)\nloading LoadingCanvas\n  LoadingImage: shown\n  Connect: red");
             WaitUntil(() => CountIn(client.Text, "Client version check failed: ServiceNotAvailable") >= 2);
             MatchCollection tries = Regex.Matches(client.Text, "^(\\S+ \\S+) .*Auth ~ Connect to .*check version only = True", RegexOptions.Multiline);
             TimeSpan delay = DateTime.Parse(tries[1].Groups[1].Value, CultureInfo.InvariantCulture) - DateTime.Parse(tries[0].Groups[1].Value, CultureInfo.InvariantCulture);
             Assert.InRange(delay.TotalSeconds, 2.9, 4.5);
-            Quit(client);
+            client.Quit();
 
             string data = Path.Combine(programs.Root, "newer-lobby");
             string resources = Path.Combine(programs.PlayerDir, "Assets", "Resources");
@@ -324,7 +324,7 @@ public class SignInTests
             int asked = CountIn(client.Text, "Auth ~ Connect to ");
             Thread.Sleep(4000);
             Assert.Equal(asked, CountIn(client.Text, "Auth ~ Connect to "));
-            Screen(client, "\\(no open form\\)\nloading LoadingCanvas\n  LoadingImage: shown");
+            client.Screen("\\(no open form\\)\nloading LoadingCanvas\n  LoadingImage: shown");
         }
     }
 
@@ -348,43 +348,5 @@ public class SignInTests
             Assert.True(watch.Elapsed < Programs.Timeout, "timed out");
             Thread.Sleep(100);
         }
-    }
-
-    // The client's `screen` (printed up to the help line that an unknown command adds after it),
-    // asked again until it matches the pattern.
-    private static string Screen(Programs.Run client, string pattern)
-    {
-        return Screen(client, () => pattern);
-    }
-
-    private static string Screen(Programs.Run client, Func<string> pattern)
-    {
-        Stopwatch watch = Stopwatch.StartNew();
-        string screen;
-        do
-        {
-            int before = CountIn(client.Text, "\ncommands: ");
-            client.Send("screen");
-            client.Send("?");
-            WaitUntil(() => CountIn(client.Text, "\ncommands: ") > before);
-            string text = client.Text;
-            int end = text.LastIndexOf("\ncommands: ");
-            int start = text.LastIndexOf("\ncommands: ", Math.Max(0, end - 1));
-            screen = text.Substring(start < 0 ? 0 : start, end - (start < 0 ? 0 : start));
-            screen = string.Join("\n", screen.Split('\n').Where(l => l.StartsWith("form ") || l.StartsWith("loading ") || l.StartsWith("  ") || l == "(no open form)"));
-            if (Regex.IsMatch(screen, pattern()))
-            {
-                return screen;
-            }
-            Thread.Sleep(300);
-        }
-        while (watch.Elapsed < TimeSpan.FromSeconds(20));
-        throw new Exception("the screen did not show /" + pattern() + "/:\n" + screen);
-    }
-
-    private static void Quit(Programs.Run client)
-    {
-        client.Send("quit");
-        Assert.True(client.Process.WaitForExit(30000), "the client did not quit:\n" + client.Text);
     }
 }

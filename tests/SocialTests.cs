@@ -152,15 +152,15 @@ public class SocialTests
                 client.Send("click FriendButton/Body");
                 client.WaitFor("\\[->\\] DorrenixFriendsListResponse");
             }
-            Screen(clients[0], s => s.Contains("form ShareWithFriendsForm\n") && s.Contains("DorrenixNameText: Bravo\n"));
-            Screen(clients[1], s => s.Contains("form ShareWithFriendsForm\n") && s.Contains("DorrenixNameText: Alpha\n"));
+            clients[0].Screen(s => s.Contains("form ShareWithFriendsForm\n") && s.Contains("DorrenixNameText: Bravo\n"));
+            clients[1].Screen(s => s.Contains("form ShareWithFriendsForm\n") && s.Contains("DorrenixNameText: Alpha\n"));
 
             clients[0].Send("click ShareWithFriendsForm/DeleteButton");
-            Screen(clients[0], s => s.Contains("form ShareWithFriendsForm\n") && !s.Contains("DorrenixNameText"));
+            clients[0].Screen(s => s.Contains("form ShareWithFriendsForm\n") && !s.Contains("DorrenixNameText"));
             clients[1].Send("click BackButton");
-            Screen(clients[1], s => s.Contains("form SelectGameModeForm\n"));
+            clients[1].Screen(s => s.Contains("form SelectGameModeForm\n"));
             clients[1].Send("click FriendButton/Body");
-            Screen(clients[1], s => s.Contains("form ShareWithFriendsForm\n") && !s.Contains("DorrenixNameText")
+            clients[1].Screen(s => s.Contains("form ShareWithFriendsForm\n") && !s.Contains("DorrenixNameText")
                 && Regex.Matches(clients[1].Text, "DorrenixFriendsListResponse").Count == 2);
         }
     }
@@ -178,18 +178,18 @@ public class SocialTests
             ToModes(bravo);
             ToModes(alpha);
             alpha.Send("click DeathmatchButton");
-            Screen(alpha, s => s.Contains("form LobbyGroupSearchForm\n") && s.Contains("DorrenixNameText: Bravo\n"));
+            alpha.Screen(s => s.Contains("form LobbyGroupSearchForm\n") && s.Contains("DorrenixNameText: Bravo\n"));
             alpha.Send("click InviteButton");
             bravo.WaitFor("\\[->\\] FriendGroupInviteRecieve");
-            Screen(bravo, s => s.Contains("  NameText: Alpha\n  NameTextLocation: \n"));
+            bravo.Screen(s => s.Contains("  NameText: Alpha\n  NameTextLocation: \n"));
             bravo.Send("click InvitePanel/RecieveButton");
             bravo.WaitFor("\\[->\\] FriendGroupInviteAcceptSuccess");
-            Screen(bravo, s => s.Contains("form LobbyGroupSearchForm\n") && s.Contains("\n  NameText: Alpha\n  ReadyText:"));
-            Screen(alpha, s => s.Contains("\n  NameText: Bravo\n  ReadyText:"));
+            bravo.Screen(s => s.Contains("form LobbyGroupSearchForm\n") && s.Contains("\n  NameText: Alpha\n  ReadyText:"));
+            alpha.Screen(s => s.Contains("\n  NameText: Bravo\n  ReadyText:"));
 
             bravo.Send("click LeaveButton");
-            Screen(alpha, s => s.Contains("form LobbyGroupSearchForm\n") && !s.Contains("\n  NameText: Bravo\n"));
-            Screen(bravo, s => s.Contains("form LobbyGroupSearchForm\n") && !s.Contains("\n  NameText: Alpha\n"));
+            alpha.Screen(s => s.Contains("form LobbyGroupSearchForm\n") && !s.Contains("\n  NameText: Bravo\n"));
+            bravo.Screen(s => s.Contains("form LobbyGroupSearchForm\n") && !s.Contains("\n  NameText: Alpha\n"));
         }
     }
 
@@ -212,13 +212,13 @@ public class SocialTests
             Assert.True(client.Process.WaitForExit(30000), "the client did not quit:\n" + client.Text);
 
             client = programs.StartGuest();
-            Screen(client, s => s.Contains("form LobbyMenuForm\n"));
+            client.Screen(s => s.Contains("form LobbyMenuForm\n"));
             client.Send("click FriendsButton/Body");
-            Screen(client, s => s.Contains("  InviteFriendsButton: "));
+            client.Screen(s => s.Contains("  InviteFriendsButton: "));
             client.Send("click InviteFriendsButton");
             client.WaitFor("\\[->\\] SocialFriendReferersResponse: 0, 0");
             client.Send("click SocialFilterFrame(Clone)#1/Body");
-            Screen(client, s => s.Contains("  AcceptedValue: 0\n  SergantValue: 0\n") && s.Contains("  InviteButton: "));
+            client.Screen(s => s.Contains("  AcceptedValue: 0\n  SergantValue: 0\n") && s.Contains("  InviteButton: "));
             client.Send("click InviteButton");
             client.WaitFor("\\[<-\\] LoginParamsRequest: 1, facebook");
             client.WaitFor("\\[->\\] LoginParamsResponse: i=1\\.\\d+\\.facebook, facebook");
@@ -250,11 +250,11 @@ public class SocialTests
         foreach (Programs.Run client in clients)
         {
             client.WaitFor("\\[->\\] UpdatePersonData");
-            Screen(client, s => s.Contains("form DailyQuestForm"));
+            client.Screen(s => s.Contains("form DailyQuestForm"));
             client.Send("click ContinueButton");
             client.WaitFor("\\[->\\] PersonName: ViewID \\d+, " + names[1 - Array.IndexOf(clients, client)] + ", ");
             client.Send("click InfoPanel");
-            Screen(client, s => s.Contains("form LocationRatingForm\n") && s.Contains("  Panel: " + names[1 - Array.IndexOf(clients, client)] + "\n"));
+            client.Screen(s => s.Contains("form LocationRatingForm\n") && s.Contains("  Panel: " + names[1 - Array.IndexOf(clients, client)] + "\n"));
         }
         clients[0].Send("click InviteButton");
         clients[1].WaitFor("\\[->\\] LocationFriendInviteReceive");
@@ -270,9 +270,9 @@ public class SocialTests
             }
             client.Send("click ClickHandler");
             client.Send("click Pause");
-            Screen(client, s => s.Contains("form PauseForm\n"));
+            client.Screen(s => s.Contains("form PauseForm\n"));
             client.Send("click MenuButton");
-            Screen(client, s => s.Contains("  CancelButton: Menu text\n"));
+            client.Screen(s => s.Contains("  CancelButton: Menu text\n"));
             client.Send("click CancelButton");
             client.WaitFor("\\[<-\\] GetLobbyInfo: False");
         }
@@ -282,42 +282,11 @@ public class SocialTests
     // From the lobby the battle left: past the reminder, if it shows, to the game modes.
     private static void ToModes(Programs.Run client)
     {
-        string screen = Screen(client, s => s.Contains("form DontForgetForm\n") || s.Contains("form SelectGameModeForm\n"));
+        string screen = client.Screen(s => s.Contains("form DontForgetForm\n") || s.Contains("form SelectGameModeForm\n"));
         if (screen.Contains("form DontForgetForm\n"))
         {
             client.Send("click NextButton");
-            Screen(client, s => s.Contains("form SelectGameModeForm\n"));
+            client.Screen(s => s.Contains("form SelectGameModeForm\n"));
         }
-    }
-
-    // The client's `screen` (printed up to the help line that an unknown command adds after it),
-    // asked again until it shows what the test waits for.
-    private static string Screen(Programs.Run client, Func<string, bool> shows)
-    {
-        Stopwatch watch = Stopwatch.StartNew();
-        string screen;
-        do
-        {
-            int before = Regex.Matches(client.Text, "\ncommands: ").Count;
-            client.Send("screen");
-            client.Send("?");
-            while (Regex.Matches(client.Text, "\ncommands: ").Count <= before)
-            {
-                Assert.True(watch.Elapsed < Programs.Timeout, "timed out");
-                Thread.Sleep(100);
-            }
-            string text = client.Text;
-            int end = text.LastIndexOf("\ncommands: ");
-            int start = Math.Max(0, text.LastIndexOf("\ncommands: ", Math.Max(0, end - 1)));
-            screen = string.Join("\n", text.Substring(start, end - start).Split('\n')
-                .Where(l => l.StartsWith("form ") || l.StartsWith("  ") || l == "(no open form)")) + "\n";
-            if (shows(screen))
-            {
-                return screen;
-            }
-            Thread.Sleep(300);
-        }
-        while (watch.Elapsed < TimeSpan.FromSeconds(30));
-        throw new Exception(client.Name + "'s screen did not show what was waited for:\n" + screen);
     }
 }

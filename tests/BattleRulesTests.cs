@@ -214,6 +214,10 @@ public class BattleRulesTests : IDisposable
     [Fact]
     public void ATakenBoosterGivesItsBonusForItsTime()
     {
+        // Spawned at once (other tests parse remote configs into these shared settings).
+        RemoteXmlConfig.EnabledBooster = true;
+        RemoteXmlConfig.BoosterSpawnTime = 0;
+        RemoteXmlConfig.BoosterLiveTime = 0;
         Vector3 point = new Vector3(5f, 0f, 5f);
         database.boosterPoints.Add(point);
         ServerPersonBehaviour taker = Person(PersonType.Machinegunner, point);

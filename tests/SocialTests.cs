@@ -90,28 +90,6 @@ public class SocialTests
         }
     }
 
-    // A gift goes one way a day: the sender's side reads Sended and the friend's Recieve until the
-    // friend takes it (both Recieved); neither can send the other another that day.
-    [Fact]
-    public void AGiftIsSentAndTakenOnceADay()
-    {
-        LobbyLogin alpha = new LobbyLogin(false) { loginId = 1 };
-        LobbyLogin bravo = new LobbyLogin(false) { loginId = 2 };
-        Assert.Equal(new[] { 2 }, alpha.GetLoginIdsForGifts(new[] { 1, 2 }));
-        alpha.SendGift(bravo);
-        Assert.Equal(GiftStatus.Sended, alpha.GetFriendGiftStatuses(new[] { 2 }).Items[0].Status);
-        Assert.Equal(GiftStatus.Recieve, bravo.GetFriendGiftStatuses(new[] { 1 }).Items[0].Status);
-        Assert.Empty(alpha.GetLoginIdsForGifts(new[] { 2 }));
-        bravo.SendGift(alpha);
-        Assert.Equal(GiftStatus.Recieve, bravo.GetFriendGiftStatuses(new[] { 1 }).Items[0].Status);
-        alpha.ReceiveGift(bravo);
-        Assert.Equal(GiftStatus.Sended, alpha.GetFriendGiftStatuses(new[] { 2 }).Items[0].Status);
-        bravo.ReceiveGift(alpha);
-        Assert.Equal(GiftStatus.Recieved, alpha.GetFriendGiftStatuses(new[] { 2 }).Items[0].Status);
-        Assert.Equal(GiftStatus.Recieved, bravo.GetFriendGiftStatuses(new[] { 1 }).Items[0].Status);
-        Assert.Empty(bravo.GetLoginIdsForGifts(new[] { 1 }));
-    }
-
     // A party (GroupManager): an invite taken joins the inviter's group, up to three (two in a
     // duel); a member of the group is not invited again, and one who leaves is out of it.
     [Fact]
@@ -288,5 +266,34 @@ public class SocialTests
             client.Send("click NextButton");
             client.Screen(s => s.Contains("form SelectGameModeForm\n"));
         }
+    }
+}
+
+// The gift rules run through LobbyLogin's shared game data, which other tests set: they run in the
+// collection that runs alone, with none.
+[Collection("BattleRules")]
+public class GiftRulesTests
+{
+    // A gift goes one way a day: the sender's side reads Sended and the friend's Recieve until the
+    // friend takes it (both Recieved); neither can send the other another that day.
+    [Fact]
+    public void AGiftIsSentAndTakenOnceADay()
+    {
+        LobbyLogin.serverDataCollection = null;
+        LobbyLogin alpha = new LobbyLogin(false) { loginId = 1 };
+        LobbyLogin bravo = new LobbyLogin(false) { loginId = 2 };
+        Assert.Equal(new[] { 2 }, alpha.GetLoginIdsForGifts(new[] { 1, 2 }));
+        alpha.SendGift(bravo);
+        Assert.Equal(GiftStatus.Sended, alpha.GetFriendGiftStatuses(new[] { 2 }).Items[0].Status);
+        Assert.Equal(GiftStatus.Recieve, bravo.GetFriendGiftStatuses(new[] { 1 }).Items[0].Status);
+        Assert.Empty(alpha.GetLoginIdsForGifts(new[] { 2 }));
+        bravo.SendGift(alpha);
+        Assert.Equal(GiftStatus.Recieve, bravo.GetFriendGiftStatuses(new[] { 1 }).Items[0].Status);
+        alpha.ReceiveGift(bravo);
+        Assert.Equal(GiftStatus.Sended, alpha.GetFriendGiftStatuses(new[] { 2 }).Items[0].Status);
+        bravo.ReceiveGift(alpha);
+        Assert.Equal(GiftStatus.Recieved, alpha.GetFriendGiftStatuses(new[] { 2 }).Items[0].Status);
+        Assert.Equal(GiftStatus.Recieved, bravo.GetFriendGiftStatuses(new[] { 1 }).Items[0].Status);
+        Assert.Empty(bravo.GetLoginIdsForGifts(new[] { 1 }));
     }
 }

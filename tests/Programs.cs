@@ -43,7 +43,11 @@ public sealed class Programs : IDisposable
         }
     }
 
-    // The free port that stands for a port of the shipped config (the same in every file).
+    private static readonly Random PortPicker = new Random();
+
+    // The free port that stands for a port of the shipped config (the same in every file). It is
+    // taken below the system's range for outgoing connections and for the instances' ports (the
+    // uZone stand-in asks the system), so none of those can take it before its program listens.
     public int Port(int shipped)
     {
         lock (ports)
@@ -52,15 +56,27 @@ public sealed class Programs : IDisposable
             {
                 do
                 {
-                    TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-                    probe.Start();
-                    port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                    probe.Stop();
+                    lock (PortPicker) port = PortPicker.Next(20000, 32000);
                 }
-                while (ports.ContainsValue(port));
+                while (ports.ContainsValue(port) || !Free(port));
                 ports[shipped] = port;
             }
             return port;
+        }
+    }
+
+    private static bool Free(int port)
+    {
+        try
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, port);
+            probe.Start();
+            probe.Stop();
+            return true;
+        }
+        catch (SocketException)
+        {
+            return false;
         }
     }
 

@@ -19,10 +19,7 @@ public class BattleTests
         {
             // The test's remote config: a Deathmatch of three and 20 s, so the group starts when
             // both bots have joined the client and the match ends soon.
-            string data = programs.CopyData();
-            string remote = Path.Combine(data, "remoteconfig.xml");
-            File.WriteAllText(remote, Regex.Replace(File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>",
-                "<Type GameType=\"deathmatch\" TimeSec=\"20\" EndPointTimeSec=\"10\" Members=\"3\"/>"));
+            string data = programs.CopyData("TimeSec=\"20\" EndPointTimeSec=\"10\" Members=\"3\"");
 
             programs.MakeUpdate();
             Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth, data);

@@ -116,9 +116,7 @@ public class CombatTests
     // Two new guests, Warrior and Target, matched into a Deathmatch of two, each on its LocationForm.
     private static void Match(Programs programs, out Programs.Run warrior, out Programs.Run target, out Programs.Run lobby)
     {
-        string data = programs.CopyData();
-        string file = Path.Combine(data, "remoteconfig.xml");
-        File.WriteAllText(file, Regex.Replace(File.ReadAllText(file), "<Type GameType=\"deathmatch\"[^>]*/>", "<Type GameType=\"deathmatch\" TimeSec=\"300\" Members=\"2\"/>"));
+        string data = programs.CopyData("TimeSec=\"300\" Members=\"2\"");
         programs.MakeUpdate();
         lobby = programs.StartAuthAndLobby(out _, data);
         warrior = programs.StartPlayerAs("warrior", "client");

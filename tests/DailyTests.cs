@@ -137,10 +137,7 @@ public class DailyTests
         using (Programs programs = new Programs())
         {
             // The test's copy of the auth stand-in's data: a Deathmatch of three and 20 s.
-            string data = programs.CopyData();
-            string remote = Path.Combine(data, "remoteconfig.xml");
-            File.WriteAllText(remote, Regex.Replace(File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>",
-                "<Type GameType=\"deathmatch\" TimeSec=\"20\" EndPointTimeSec=\"10\" Members=\"3\"/>"));
+            string data = programs.CopyData("TimeSec=\"20\" EndPointTimeSec=\"10\" Members=\"3\"");
             programs.MakeUpdate();
             programs.StartAuthAndLobby(out _, data);
 

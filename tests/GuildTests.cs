@@ -69,10 +69,7 @@ public class GuildTests
         {
             string lobbyXml = Path.Combine(programs.ServerAssets, "cfg", "lobby.xml");
             File.WriteAllText(lobbyXml, File.ReadAllText(lobbyXml).Replace("<allowCheat>false</allowCheat>", "<allowCheat>true</allowCheat>"));
-            string data = programs.CopyData();
-            string remote = Path.Combine(data, "remoteconfig.xml");
-            File.WriteAllText(remote, Regex.Replace(File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>",
-                "<Type GameType=\"deathmatch\" TimeSec=\"120\" Members=\"2\"/>"));
+            string data = programs.CopyData("TimeSec=\"120\" Members=\"2\"");
             programs.MakeUpdate();
             Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth, data);
             string[] names = { "Alpha", "Bravo" };

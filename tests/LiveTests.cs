@@ -179,10 +179,7 @@ public class LiveTests
         using (Programs programs = new Programs())
         {
             // A Deathmatch of two that lasts longer than the test: both bots are in the instance.
-            string data = programs.CopyData();
-            string remote = Path.Combine(data, "remoteconfig.xml");
-            File.WriteAllText(remote, Regex.Replace(File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>",
-                "<Type GameType=\"deathmatch\" TimeSec=\"300\" Members=\"2\"/>"));
+            string data = programs.CopyData("TimeSec=\"300\" Members=\"2\"");
 
             Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth, data);
             Programs.Run[] bots = new Programs.Run[2];

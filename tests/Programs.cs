@@ -150,6 +150,15 @@ public sealed class Programs : IDisposable
         return Start(name, Path.Combine(PlayerDir, "Player.dll"), env, new[] { program }.Concat(args).ToArray());
     }
 
+    // The same, with the remote config's Deathmatch given these attributes, e.g. TimeSec="20" Members="3".
+    public string CopyData(string deathmatch)
+    {
+        string data = CopyData();
+        string remote = Path.Combine(data, "remoteconfig.xml");
+        File.WriteAllText(remote, Regex.Replace(File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>", "<Type GameType=\"deathmatch\" " + deathmatch + "/>"));
+        return data;
+    }
+
     // The client's Android update at main.xml's update_res_android url, made as README says.
     public void MakeUpdate()
     {

@@ -209,10 +209,7 @@ public class SocialTests
     // pause menu for the lobby.
     private static Programs.Run[] FriendsFromBattle(Programs programs)
     {
-        string data = programs.CopyData();
-        string remote = Path.Combine(data, "remoteconfig.xml");
-        File.WriteAllText(remote, Regex.Replace(File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>",
-            "<Type GameType=\"deathmatch\" TimeSec=\"120\" Members=\"2\"/>"));
+        string data = programs.CopyData("TimeSec=\"120\" Members=\"2\"");
         programs.MakeUpdate();
         programs.StartAuthAndLobby(out Programs.Run auth, data);
         string[] names = { "Alpha", "Bravo" };

@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
-// A player's hands in battle (issue 11 jobs 1-5) through the programs: two new guests, Warrior
+// A player's hands in battle (issue 11 jobs 1-5 and 9) through the programs: two new guests, Warrior
 // and Target, are matched into a Deathmatch of two; Warrior holds its sticks and taps its pads
 // (player/Program.cs: touch, untouch, click) and both screens show the heroes as their avatars
 // (place, heading, animator values). The clips, root motion and animation events that end a jump,
@@ -108,15 +108,59 @@ public class CombatTests
         }
     }
 
+    // Job 9: the start bonus of the test's remote config gives 50 gold and one energy potion. Once it
+    // is drunk, the pad's buy button shows the price; a tap buys the potion through the instance and
+    // the lobby (ByItemOnInstance) and the count goes up. Drunk again (tapped until the instance's
+    // cooldown, the elixir's Duration and Cooldown of 20 s, is over), the tap without gold opens the
+    // confirm form with a gold pack; back in the lobby the gold is 0.
+    [Fact]
+    public void AnEmptyPotionPadBuysThePotionAndWithoutGoldOffersAGoldPack()
+    {
+        using (Programs programs = new Programs())
+        {
+            Match(programs, out Programs.Run warrior, out _, out Programs.Run lobby, "<StartBonus GoldCount=\"50\" EmeraldCount=\"10\"><Ammo Rank=\"0\" Count=\"100\"/>"
+                + "<Bird Rank=\"0\" Count=\"3\"/><Item ItemId=\"131\" Count=\"3\"/><Item ItemId=\"139\" Count=\"1\"/></StartBonus>");
+            warrior.Send("click EnergyBottlePad");
+            warrior.Screen("Text: 3\n  Text: 3\n  Text: 0\n  Text: \n  Text: \n  Text: \n  Text: 50\n");
+            warrior.Send("click EnergyBottlePadEmerald");
+            lobby.WaitFor("ByItemOnInstanceAnswer loginId = \\d+ itemId = 139 count = 1 .* error = 0");
+            warrior.WaitFor("\\[->\\] BuyItemAnswer: 0, 139");
+            warrior.Screen("Text: 3\n  Text: 3\n  Text: 1\n");
+            lobby.WaitFor("destroy elixires");
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!Regex.IsMatch(warrior.Screen("form LocationForm\n"), "Text: 3\n  Text: 3\n  Text: 0\n"))
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "the potion's cooldown did not end");
+                warrior.Send("click EnergyBottlePad");
+                Thread.Sleep(500);
+            }
+            warrior.Send("click EnergyBottlePadEmerald");
+            warrior.WaitFor("\\[->\\] BuyItemAnswer: 101, 139");
+            warrior.WaitFor("\\[->\\] ShopItemsAnswer: PersonId = \\d+, FilterId = 6");
+            warrior.Screen("form PaymentConfirmForm\n(.|\n)*Title: Mbox notenough gold top\n(.|\n)*  Text: 1000\n");
+            warrior.Send("click CurrencyShopItemFrame/CancelButton");
+            warrior.Send("click Pause");
+            warrior.Send("click MenuButton");
+            warrior.Send("click CancelButton");
+            warrior.WaitFor("\\[->\\] OnMoneyChange: 0, 10");
+        }
+    }
+
     private static float Heading(string screen, string who)
     {
         return float.Parse(Regex.Match(screen, who + ": at \\S+ \\S+ \\S+ heading (\\d+)").Groups[1].Value, CultureInfo.InvariantCulture);
     }
 
-    // Two new guests, Warrior and Target, matched into a Deathmatch of two, each on its LocationForm.
-    private static void Match(Programs programs, out Programs.Run warrior, out Programs.Run target, out Programs.Run lobby)
+    // Two new guests, Warrior and Target, matched into a Deathmatch of two, each on its LocationForm;
+    // the remote config's copy may get more elements (e.g. a StartBonus).
+    private static void Match(Programs programs, out Programs.Run warrior, out Programs.Run target, out Programs.Run lobby, string remote = null)
     {
         string data = programs.CopyData("TimeSec=\"300\" Members=\"2\"");
+        if (remote != null)
+        {
+            string file = Path.Combine(data, "remoteconfig.xml");
+            File.WriteAllText(file, Regex.Replace(File.ReadAllText(file), "<RemoteXmlConfig [^>]*>", "$0" + remote));
+        }
         programs.MakeUpdate();
         lobby = programs.StartAuthAndLobby(out _, data);
         warrior = programs.StartPlayerAs("warrior", "client");

@@ -15,7 +15,8 @@ public class ShopTests
 {
     // Job 1: the shop button opens LobbyShopForm; the filters (ShopFilterAnswer) fill the tabs and
     // a tab's items (ShopItemsAnswer) fill the grid with the names and prices of cfg/shooter and
-    // shop.xml; the accessories switch shows the Head filter.
+    // shop.xml; the weapons tab's upgrade shows its damage row (this level's bar New, the next
+    // level's Old, WeaponParameters of cfg/shooter); the accessories switch shows the Head filter.
     [Fact]
     public void TheShopShowsTheFiltersAndTheItemsWithTheirPrices()
     {
@@ -26,6 +27,7 @@ public class ShopTests
             client.WaitFor("\\[->\\] ShopFilterAnswer: WeaponUpgrades, Ammo, SecondAmmo, Elixir, Equip, ItemPack, GoldPack, DiamondPack, Premium, MiniGame, Sale, Head$");
             client.Screen("form LobbyShopForm(.|\n)*  Text: WeaponUpgrades\n  Text: Ammo\n  Text: SecondAmmo\n  Text: Elixir\n  Text: Equip\n  Text: ItemPack\n  Text: GoldPack\n  Text: DiamondPack\n  Text: Premium\n  Text: Sale\n");
             client.Screen("  FilterButtonFrame\\(Clone\\)/Body: on\n(  FilterButtonFrame\\(Clone\\)/Body: off\n){9}");
+            client.Screen("  Title: [\\w ]+ upgrade\n(.|\n)*  uInfo1: Shop weapon damage\n(.|\n)*  uInfo1/Old: fill 0.50\n  uInfo1/New: fill 0.40\n");
 
             client.Send("click FilterButtonFrame(Clone)#3/Body");
             client.WaitFor("\\[->\\] ShopItemsAnswer: PersonId = \\d, FilterId = 3, Count = 2");

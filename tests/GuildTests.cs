@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using Assets.Scripts.CommonServerData.Entries;
 using UnityEngine;
 using Xunit;
@@ -200,6 +201,100 @@ public class GuildTests
         }
     }
 
+    // Issue 10 job 1 in GuildMode (job 8 to its end): two guilds of three (the members ask to join
+    // through the masters list), each master's guild party with its two members ready, Wolves
+    // challenge Ravens on the guild war form and Ravens accept: the lobby makes the GuildMode
+    // group, the instance lets all six in (EnterGameResult) and, after the test's short match,
+    // the lobby reports the war to the auth stand-in ("ASWR").
+    [Fact]
+    public void TwoGuildPartiesStartAGuildModeMatchByAChallenge()
+    {
+        using (Programs programs = new Programs())
+        {
+            string data = programs.CopyData();
+            string remote = Path.Combine(data, "remoteconfig.xml");
+            // A short match; the six new players, each searched into a Deathmatch at its naming,
+            // do not fill one.
+            File.WriteAllText(remote, Regex.Replace(File.ReadAllText(remote), "(<Type GameType=\"guildmode\") TimeSec=\"\\d+\"", "$1 TimeSec=\"20\"")
+                .Replace("<Type GameType=\"deathmatch\" TimeSec=\"300\" Members=\"6\"", "<Type GameType=\"deathmatch\" TimeSec=\"300\" Members=\"10\""));
+            StartCheatLobby(programs, out Programs.Run auth, data);
+            string[] nicks = { "Alpha", "Bravo", "Alpha2", "Alpha3", "Bravo2", "Bravo3" };
+            Programs.Run[] c = new Programs.Run[nicks.Length];
+            // The masters (with gold) one after the other: the GroupInfo of a Deathmatch that
+            // another player joins reopens the waiting form of a master who has just left it.
+            c[0] = Player(programs, "alpha", "Alpha", true);
+            c[1] = Player(programs, "bravo", "Bravo", true);
+            Parallel.For(2, nicks.Length, i => c[i] = Player(programs, nicks[i].ToLower(), nicks[i], false));
+            Parallel.Invoke(() => CreateGuild(c[0], "Wolves", "WLV"), () => CreateGuild(c[1], "Ravens", "RVN"));
+
+            Parallel.Invoke(() => Party(c[0], "WLV", c[2], c[3]), () => Party(c[1], "RVN", c[4], c[5]));
+            c[0].Screen("form LobbyGuildWarForm\n(.|\n)*  NameText: Ravens\n");
+            Until(() => c[1].Text.Contains("GameType = GuildMode"), () =>
+            {
+                c[0].Send("click InviteButton");
+                c[1].Send("click RecieveButton/Body");
+            });
+            foreach (Programs.Run client in c)
+            {
+                client.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = GuildMode");
+                client.WaitFor("\\[->\\] EnterGameResult: 0, ");
+            }
+            auth.WaitFor("lobby -> ASWR ");
+        }
+    }
+
+    // The members ask the master to join (GuildMasterInviteRequest on the masters list), one after
+    // the other, and the master accepts each; then the master opens the guild party, invites both
+    // (FriendGroupInvite, accepted on the member's invite panel) and all three are ready.
+    private static void Party(Programs.Run master, string abbreviation, params Programs.Run[] members)
+    {
+        foreach (Programs.Run member in members)
+        {
+            member.Send("click GuildButton/Body");
+            member.WaitFor("\\[->\\] FriendGuildInfoResponse");
+            member.Send("click GuildOptionsButton");
+            member.Send("click GuildRanksButton");
+            string rows = member.Screen("DorrenixNameText: .*\\[WLV\\](.|\n)*DorrenixNameText: .*\\[RVN\\]|DorrenixNameText: .*\\[RVN\\](.|\n)*DorrenixNameText: .*\\[WLV\\]");
+            int index = Regex.Match(rows, "DorrenixNameText: .*\\[(WLV|RVN)\\]").Value.Contains(abbreviation) ? 0 : 1;
+            member.Send("click InviteButton#" + index);
+            master.Screen("(?i)DorrenixNameText: " + member.Name + "\n");
+            master.Send("click RecieveButton/Body");
+            member.WaitFor("\\[->\\] GuildUpdateInfoRecieved");
+        }
+        master.Send("click GuildOptionsButton");
+        master.Send("click GuildWarsButton");
+        master.WaitFor("\\[->\\] CheckGuildModeButtonAnswer");
+        for (int i = 0; i < members.Length; i++)
+        {
+            Until(() => members.Any(m => m.Text.Contains("FriendGroupInviteRecieve") && !m.Text.Contains("FriendGroupInviteAcceptSuccess")), () => master.Send("click InviteButton"));
+            Programs.Run invited = members.First(m => m.Text.Contains("FriendGroupInviteRecieve") && !m.Text.Contains("FriendGroupInviteAcceptSuccess"));
+            invited.Send("click InvitePanel/RecieveButton");
+            invited.WaitFor("\\[->\\] FriendGroupInviteAcceptSuccess");
+        }
+        Until(() => master.Text.Contains("[->] GuildWarTeamInfo"), () =>
+        {
+            foreach (Programs.Run client in members.Append(master))
+            {
+                client.Send("click PlayButton");
+            }
+        });
+    }
+
+    // The clicks again every 2 s until done.
+    private static void Until(Func<bool> done, Action clicks)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        while (!done())
+        {
+            Assert.True(watch.Elapsed < Programs.Timeout, "timed out");
+            clicks();
+            for (int i = 0; i < 20 && !done(); i++)
+            {
+                Thread.Sleep(100);
+            }
+        }
+    }
+
     // Job 9: two bots play a short Deathmatch, the lobby reports their results ("UR"); a player
     // opens the ratings, whose lists the auth stand-in answers on rating.php by period and
     // measure, the best first, and goes on to the guild ratings.
@@ -300,12 +395,12 @@ public class GuildTests
 
     // Auth stand-in (verbose, so the relayed commands show) and a lobby with allowCheat on in the
     // test's own copy: a player gets gold through the GM name "gold".
-    private static Programs.Run StartCheatLobby(Programs programs, out Programs.Run auth)
+    private static Programs.Run StartCheatLobby(Programs programs, out Programs.Run auth, string data = null)
     {
         string lobbyXml = Path.Combine(programs.ServerAssets, "cfg", "lobby.xml");
         File.WriteAllText(lobbyXml, File.ReadAllText(lobbyXml).Replace("<allowCheat>false</allowCheat>", "<allowCheat>true</allowCheat>"));
         programs.MakeUpdate();
-        return programs.StartAuthAndLobby(out auth, null, "--verbose");
+        return programs.StartAuthAndLobby(out auth, data, "--verbose");
     }
 
     // A new guest names its person (and types the GM name "gold"), then starts again and is
@@ -324,6 +419,7 @@ public class GuildTests
         client.Rename(nick);
         if (gold)
         {
+            client.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Deathmatch");
             client.Send("click BackButton");
             client.WaitFor("\\[<-\\] OnUnsubscribeGroup");
             Screen(client, "HugeButton: Create person create");

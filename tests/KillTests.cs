@@ -88,8 +88,6 @@ public class KillTests
     {
         using (Programs programs = new Programs())
         {
-            string lobbyXml = Path.Combine(programs.ServerAssets, "cfg", "lobby.xml");
-            File.WriteAllText(lobbyXml, Regex.Replace(File.ReadAllText(lobbyXml), "<groupCreationTime>\\d+<", "<groupCreationTime>5000<"));
             Match(programs, "survival", 600, out Programs.Run killer, out Programs.Run victim, out _);
             int seconds = 60;
             WaitUntil(() => (seconds = Timer(killer.Screen("form LocationForm\n(.|\n)*  Text: \\d\\d:\\d\\d\n"))) < 57);
@@ -103,6 +101,23 @@ public class KillTests
             }
             victim.WaitFor("\\[->\\] NotifyPersonAboutDeath: OrdinaryDeath, ");
             victim.WaitFor("\\[->\\] LobbyInfo: Victim, ");
+        }
+    }
+
+    // Issue 10 job 7 in a Tournament (one life in the test's tournament): the death tells the
+    // victim that no life is left, the instance resurrects it no more (CanResurrect), and the
+    // victim's RespawnForm takes it back to the lobby at the end of its countdown.
+    [Fact]
+    public void ADeathOnTheLastTournamentLifeSendsTheVictimToTheLobby()
+    {
+        using (Programs programs = new Programs())
+        {
+            Match(programs, "tournament", 300, out Programs.Run killer, out Programs.Run victim, out _);
+            Kill(killer);
+            victim.WaitFor("\\[->\\] NotifyPersonAboutDeath: OrdinaryDeath, \\d+, Killer, 1, 1110, 0\\b");
+            victim.Screen("form RespawnForm\n");
+            victim.WaitFor("\\[->\\] LobbyInfo: Victim, ");
+            Assert.DoesNotContain("NotifyPersonAboutResurrect", victim.Text);
         }
     }
 
@@ -143,13 +158,20 @@ public class KillTests
         return int.Parse(m.Groups[1].Value) * 60 + int.Parse(m.Groups[2].Value);
     }
 
-    // Two new guests in the mode of the test's data (the mode's time, two members): Killer, a
-    // machine gunner (the hero arrows on the name form), and Victim, each on its LocationForm. A
-    // mode other than Deathmatch is chosen from the game mode menu after the first name form's
-    // Deathmatch queue is left.
+    // Two new guests in the mode of the test's data (the mode's time, two members, one tournament
+    // life; a group of another mode than Deathmatch starts 5 s after it was made): Killer, a machine gunner (the hero arrows on the name form), and Victim, each on its
+    // LocationForm. A mode other than Deathmatch is chosen from the game mode menu after the first
+    // name form's Deathmatch queue is left.
     private static void Match(Programs programs, string mode, int seconds, out Programs.Run killer, out Programs.Run victim, out Programs.Run lobby)
     {
         string data = programs.CopyData();
+        if (mode != "deathmatch")
+        {
+            string lobbyXml = Path.Combine(programs.ServerAssets, "cfg", "lobby.xml");
+            File.WriteAllText(lobbyXml, Regex.Replace(File.ReadAllText(lobbyXml), "<groupCreationTime>\\d+<", "<groupCreationTime>5000<"));
+        }
+        string tournament = Path.Combine(data, "tournament.xml");
+        File.WriteAllText(tournament, File.ReadAllText(tournament).Replace("LiveCount=\"3\"", "LiveCount=\"1\""));
         string file = Path.Combine(data, "remoteconfig.xml");
         File.WriteAllText(file, Regex.Replace(File.ReadAllText(file), "<Type GameType=\"" + mode + "\" TimeSec=\"\\d+\" Members=\"\\d+\"", "<Type GameType=\"" + mode + "\" TimeSec=\"" + seconds + "\" Members=\"2\""));
         programs.MakeUpdate();
@@ -174,7 +196,7 @@ public class KillTests
         {
             string name = client == killer ? "Killer" : "Victim";
             client.Rename(name);
-            if (mode == "survival")
+            if (mode != "deathmatch")
             {
                 client.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Deathmatch");
                 client.Send("click BackButton");
@@ -183,18 +205,19 @@ public class KillTests
                 client.Send("type InputField " + name);
                 client.Send("click HugeButton");
                 client.Screen("form SelectGameModeForm\n");
-                client.Send("click SurvivalButton");
-                client.Screen("form LobbySurvivalForm\n");
+                client.Send(mode == "survival" ? "click SurvivalButton" : "click TournamentButton");
+                client.Screen(mode == "survival" ? "form LobbySurvivalForm\n" : "form MessageBoxForm\n");
             }
         }
-        if (mode == "survival")
+        if (mode != "deathmatch")
         {
-            // Both join the queue at once: the lobby starts the group groupCreationTime after it
-            // was made.
-            killer.Send("click PlayButton");
-            victim.Send("click PlayButton");
-            killer.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Survival");
-            victim.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Survival");
+            // Both join the queue at once (the tournament's message box buys the ticket): the
+            // lobby starts the group groupCreationTime after it was made.
+            string type = mode == "survival" ? "Survival" : "Tournament";
+            killer.Send(mode == "survival" ? "click PlayButton" : "click OkButton");
+            victim.Send(mode == "survival" ? "click PlayButton" : "click OkButton");
+            killer.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = " + type);
+            victim.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = " + type);
         }
         foreach (Programs.Run client in new[] { killer, victim })
         {

@@ -163,14 +163,9 @@ public class CombatTests
         }
         programs.MakeUpdate();
         lobby = programs.StartAuthAndLobby(out _, data);
-        warrior = programs.StartPlayerAs("warrior", "client");
-        target = programs.StartPlayerAs("target", "client");
-        foreach (Programs.Run client in new[] { warrior, target })
-        {
-            client.WaitFor("Login ~ ShowLoginForm");
-            client.Send("click GuestButton");
-            client.WaitFor("\\[->\\] LobbyInfo: , \\d+");
-        }
+        Programs.Run[] clients = programs.StartGuests("warrior", "target");
+        warrior = clients[0];
+        target = clients[1];
         warrior.Rename("Warrior");
         target.Rename("Target");
         foreach (Programs.Run client in new[] { warrior, target })

@@ -32,26 +32,26 @@ public class GuildTests
             bravo.WaitFor("\\[->\\] FriendGuildInfoResponse");
             bravo.Send("click GuildOptionsButton");
             bravo.Send("click GuildRanksButton");
-            Screen(bravo, "DorrenixNameText: .*\\[WLV\\].* Alpha");
+            bravo.Screen("DorrenixNameText: .*\\[WLV\\].* Alpha");
             bravo.Send("click InviteButton");
             alpha.WaitFor("\\[->\\] OnGuildInviteRequestRecieve");
 
             // The request shows on the master's list at its next refresh.
-            Screen(alpha, "DorrenixNameText: Bravo");
+            alpha.Screen("DorrenixNameText: Bravo");
             alpha.Send("click RecieveButton/Body");
             bravo.WaitFor("\\[->\\] GuildUpdateInfoRecieved");
-            Screen(alpha, "MembersValue: 2");
-            Screen(bravo, "NameValue: Wolves");
+            alpha.Screen("MembersValue: 2");
+            bravo.Screen("NameValue: Wolves");
 
             // The member's row on the master's list has the delete button.
-            Screen(alpha, "DorrenixNameText: .*\\[WLV\\].* Bravo");
+            alpha.Screen("DorrenixNameText: .*\\[WLV\\].* Bravo");
             alpha.Send("click DeleteButton");
             bravo.WaitFor("\\[->\\] LeaveGuildRecieved");
-            Screen(alpha, "MembersValue: 1");
+            alpha.Screen("MembersValue: 1");
 
             alpha.Send("click GuildOptionsButton");
             alpha.Send("click DissolveButton");
-            Screen(alpha, "OkButton: Guild dissolve ok text");
+            alpha.Screen("OkButton: Guild dissolve ok text");
             alpha.Send("click OkButton");
             alpha.WaitFor("\\[->\\] LeaveGuildRecieved");
             auth.WaitFor("RT\\|DG\\|\\d+");
@@ -60,7 +60,7 @@ public class GuildTests
     }
 
     // Job 6, the friend invite: Alpha (gold from the GM name "gold") and Bravo become friends in a
-    // Deathmatch of two (the steps of SocialTests' FriendsFromBattle); back in the lobby Alpha
+    // Deathmatch of two (SocialTests.BefriendInBattle); back in the lobby Alpha
     // makes a guild and invites Bravo from the guild form's friend row (FriendGuildInvite), Bravo
     // accepts on its guild form (FriendGuildInviteRecieve): both forms show the two members.
     [Fact]
@@ -74,87 +74,57 @@ public class GuildTests
             programs.MakeUpdate();
             Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth, data);
             string[] names = { "Alpha", "Bravo" };
-            Programs.Run[] clients = names.Select(n => programs.StartPlayerAs(n, "client")).ToArray();
+            Programs.Run[] clients = programs.StartGuests(names);
             Programs.Run alpha = clients[0], bravo = clients[1];
-            foreach (Programs.Run client in clients)
-            {
-                client.WaitFor("Login ~ ShowLoginForm");
-                client.Send("click GuestButton");
-                client.WaitFor("\\[->\\] LobbyInfo: , \\d+");
-            }
             alpha.Rename("Alpha");
             alpha.Send("click BackButton");
             alpha.WaitFor("\\[<-\\] OnUnsubscribeGroup");
-            Screen(alpha, "HugeButton: Create person create");
+            alpha.Screen("HugeButton: Create person create");
             alpha.Send("type InputField gold");
             alpha.Send("click HugeButton");
             alpha.WaitFor("\\[->\\] OnMoneyChange: 101000");
-            Screen(alpha, "form SelectGameModeForm");
+            alpha.Screen("form SelectGameModeForm");
             alpha.Send("click DeathmatchButton");
-            Screen(alpha, "form LobbyGroupSearchForm");
+            alpha.Screen("form LobbyGroupSearchForm");
             alpha.Send("click PlayButton");
-            Screen(alpha, "form LobbyStartGameShopForm");
+            alpha.Screen("form LobbyStartGameShopForm");
             alpha.Send("click PlayButton");
             alpha.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Deathmatch");
             bravo.Rename("Bravo");
 
+            SocialTests.BefriendInBattle(clients, names);
             foreach (Programs.Run client in clients)
             {
-                client.WaitFor("\\[->\\] UpdatePersonData");
-                Screen(client, "form DailyQuestForm");
-                client.Send("click ContinueButton");
-                client.WaitFor("\\[->\\] PersonName: ViewID \\d+, " + names[1 - Array.IndexOf(clients, client)] + ", ");
-                client.Send("click InfoPanel");
-                Screen(client, "  Panel: " + names[1 - Array.IndexOf(clients, client)] + "$");
-            }
-            alpha.Send("click InviteButton");
-            bravo.WaitFor("\\[->\\] LocationFriendInviteReceive");
-            bravo.Send("click RecieveButton/Body");
-            foreach (Programs.Run client in clients)
-            {
-                Stopwatch watch = Stopwatch.StartNew();
-                while (Regex.Matches(client.Text, "\\[->\\] LocationFriendStatusChange").Count < 2)
-                {
-                    Assert.True(watch.Elapsed < Programs.Timeout, client.Name + ": no second LocationFriendStatusChange");
-                    Thread.Sleep(200);
-                }
-                client.Send("click ClickHandler");
-                client.Send("click Pause");
-                Screen(client, "form PauseForm");
-                client.Send("click MenuButton");
-                Screen(client, "  CancelButton: Menu text");
-                client.Send("click CancelButton");
-                client.WaitFor("\\[<-\\] GetLobbyInfo: False");
                 client.WaitFor("\\[->\\] DorrenixFriendsListRecieved");
             }
 
             // Back in the lobby (past the reminder, if it shows) to the menu's guild button.
             foreach (Programs.Run client in clients)
             {
-                Screen(client, "form (DontForgetForm|SelectGameModeForm)");
+                client.Screen("form (DontForgetForm|SelectGameModeForm)");
                 if (client.Text.LastIndexOf("form DontForgetForm") > client.Text.LastIndexOf("form SelectGameModeForm"))
                 {
                     client.Send("click NextButton");
-                    Screen(client, "form SelectGameModeForm");
+                    client.Screen("form SelectGameModeForm");
                 }
                 client.Send("click BackButton");
-                Screen(client, "form LobbyMenuForm");
+                client.Screen("form LobbyMenuForm");
             }
             CreateGuild(alpha, "Wolves", "WLV");
-            Screen(alpha, "DorrenixNameText: Bravo$");
+            alpha.Screen("DorrenixNameText: Bravo\n");
             alpha.Send("click InviteButton");
             bravo.WaitFor("\\[->\\] OnGuildInviteRecieve");
             alpha.WaitFor("\\[->\\] GuildUpdateInfoRecieved");
 
             bravo.Send("click GuildButton/Body");
-            Screen(bravo, "DorrenixNameText: .*\\[WLV\\].* Alpha");
+            bravo.Screen("DorrenixNameText: .*\\[WLV\\].* Alpha");
             bravo.Send("click RecieveButton/Body");
             bravo.WaitFor("\\[->\\] GuildInviteAccepted");
             foreach (Programs.Run client in clients)
             {
-                Screen(client, "MembersValue: 2");
-                Screen(client, "  NameText: .*\\[WLV\\].* Bravo");
-                Screen(client, "NameValue: Wolves");
+                client.Screen("MembersValue: 2");
+                client.Screen("  NameText: .*\\[WLV\\].* Bravo");
+                client.Screen("NameValue: Wolves");
             }
             Assert.DoesNotContain("Exception", lobby.Text);
         }
@@ -172,11 +142,11 @@ public class GuildTests
 
             alpha.Send("click GuildOptionsButton");
             alpha.Send("click GuldTreasureButton");
-            Screen(alpha, "CurrencyValue: 1000");
+            alpha.Screen("CurrencyValue: 1000");
             alpha.Send("click BuyButton");
             alpha.WaitFor("\\[->\\] BuyItemAnswer: 0, 321");
             alpha.WaitFor("\\[->\\] OnMoneyChange: 95900");
-            Screen(alpha, "CurrencyValue: 1100");
+            alpha.Screen("CurrencyValue: 1100");
         }
     }
 
@@ -196,8 +166,8 @@ public class GuildTests
             alpha.Send("click GuildOptionsButton");
             alpha.Send("click GuildWarsButton");
             alpha.WaitFor("\\[->\\] CheckGuildModeButtonAnswer");
-            Screen(alpha, "Text: Guildmembers online");
-            Screen(alpha, "NameText: .*\\[WLV\\].* Alpha");
+            alpha.Screen("Text: Guildmembers online");
+            alpha.Screen("NameText: .*\\[WLV\\].* Alpha");
         }
     }
 
@@ -325,16 +295,16 @@ public class GuildTests
 
             client.Send("click RatingButton/Body");
             auth.WaitFor("rating.php action=GetRating&loginId=\\d+&ratingId=0&fieldId=1&name=Charlie");
-            Screen(client, "Name: Bot#\\d+");
-            Screen(client, "Place: 2");
+            client.Screen("Name: Bot#\\d+");
+            client.Screen("Place: 2");
             client.Send("click WeekButton");
             client.Send("click KillsButton");
             auth.WaitFor("rating.php action=GetRating&loginId=\\d+&ratingId=1&fieldId=2");
-            Screen(client, "LobbyRatingForm/KillsButton: on");
+            client.Screen("LobbyRatingForm/KillsButton: on");
 
             client.Send("click LobbyRatingForm/RatingButton");
             auth.WaitFor("rating.php action=GetGuildRating&");
-            Screen(client, "form LobbyGuildRatingForm");
+            client.Screen("form LobbyGuildRatingForm");
         }
     }
 
@@ -422,7 +392,7 @@ public class GuildTests
             client.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Deathmatch");
             client.Send("click BackButton");
             client.WaitFor("\\[<-\\] OnUnsubscribeGroup");
-            Screen(client, "HugeButton: Create person create");
+            client.Screen("HugeButton: Create person create");
             client.Send("type InputField gold");
             client.Send("click HugeButton");
             client.WaitFor("\\[->\\] OnMoneyChange: 101000");
@@ -447,27 +417,8 @@ public class GuildTests
         client.WaitFor("\\[->\\] CreateGuildInfoAnswer");
         client.Send("type GuildNamePanel/InputField " + name);
         client.Send("type GuildAbbreviationPanel/InputField " + abbreviation);
-        Screen(client, "HugeButton: Create guild 5000");
+        client.Screen("HugeButton: Create guild 5000");
         client.Send("click HugeButton");
         client.WaitFor("\\[->\\] GuildInfoResponse: \\d+, " + name + ", " + abbreviation);
-    }
-
-    // The client's `screen`, asked again until one of its new lines matches.
-    private static void Screen(Programs.Run client, string pattern)
-    {
-        Regex regex = new Regex(pattern);
-        Stopwatch watch = Stopwatch.StartNew();
-        while (true)
-        {
-            int mark = client.Text.Split('\n').Length;
-            client.Send("screen");
-            Thread.Sleep(400);
-            if (client.Text.Split('\n').Skip(mark - 1).Any(regex.IsMatch))
-            {
-                return;
-            }
-            Assert.True(watch.Elapsed < Programs.Timeout, client.Name + ": no screen line matching /" + pattern + "/; last lines:\n"
-                + string.Join("\n", client.Text.Split('\n').TakeLast(40)));
-        }
     }
 }

@@ -159,9 +159,10 @@ public class KillTests
     }
 
     // Two new guests in the mode of the test's data (the mode's time, two members, one tournament
-    // life; a group of another mode than Deathmatch starts 5 s after it was made): Killer, a machine gunner (the hero arrows on the name form), and Victim, each on its
-    // LocationForm. A mode other than Deathmatch is chosen from the game mode menu after the first
-    // name form's Deathmatch queue is left.
+    // life; a group of another mode than Deathmatch starts 5 s after it was made): Killer, a
+    // machine gunner (the hero arrows on the name form), and Victim, each on its LocationForm. A
+    // mode other than Deathmatch is chosen from the game mode menu after the first name form's
+    // Deathmatch queue is left.
     private static void Match(Programs programs, string mode, int seconds, out Programs.Run killer, out Programs.Run victim, out Programs.Run lobby)
     {
         string data = programs.CopyData();
@@ -176,14 +177,9 @@ public class KillTests
         File.WriteAllText(file, Regex.Replace(File.ReadAllText(file), "<Type GameType=\"" + mode + "\" TimeSec=\"\\d+\" Members=\"\\d+\"", "<Type GameType=\"" + mode + "\" TimeSec=\"" + seconds + "\" Members=\"2\""));
         programs.MakeUpdate();
         lobby = programs.StartAuthAndLobby(out _, data);
-        killer = programs.StartPlayerAs("killer", "client");
-        victim = programs.StartPlayerAs("victim", "client");
-        foreach (Programs.Run client in new[] { killer, victim })
-        {
-            client.WaitFor("Login ~ ShowLoginForm");
-            client.Send("click GuestButton");
-            client.WaitFor("\\[->\\] LobbyInfo: , \\d+");
-        }
+        Programs.Run[] clients = programs.StartGuests("killer", "victim");
+        killer = clients[0];
+        victim = clients[1];
         for (int i = 0; !Regex.IsMatch(killer.Screen("ProfessionText: "), "ProfessionText: Profession: Machinegunner\n"); i++)
         {
             Assert.True(i < 6, "no machine gunner on the hero arrows");

@@ -128,6 +128,19 @@ public sealed class Programs : IDisposable
         return client;
     }
 
+    // New guests, a client each, started together and each signed in up to its lobby data.
+    public Run[] StartGuests(params string[] names)
+    {
+        Run[] clients = names.Select(n => StartPlayerAs(n, "client")).ToArray();
+        foreach (Run client in clients)
+        {
+            client.WaitFor("Login ~ ShowLoginForm");
+            client.Send("click GuestButton");
+            client.WaitFor("\\[->\\] LobbyInfo: , \\d+");
+        }
+        return clients;
+    }
+
     public Run StartPlayer(string program, params string[] args)
     {
         return StartPlayerAs(program, program, args);

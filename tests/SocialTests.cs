@@ -204,24 +204,28 @@ public class SocialTests
     }
 
     // Two new guests, Alpha and Bravo, meet in a Deathmatch of two (the test's remote config) and
-    // become friends on the battle's rating form: Alpha invites (LocationFriendInvite), Bravo takes
-    // it (LocationFriendRecieve, the instance tells the lobby MakeFriends); both leave through the
-    // pause menu for the lobby.
+    // become friends in it (BefriendInBattle).
     private static Programs.Run[] FriendsFromBattle(Programs programs)
     {
         string data = programs.CopyData("TimeSec=\"120\" Members=\"2\"");
         programs.MakeUpdate();
         programs.StartAuthAndLobby(out Programs.Run auth, data);
         string[] names = { "Alpha", "Bravo" };
-        Programs.Run[] clients = names.Select(n => programs.StartPlayerAs(n, "client")).ToArray();
+        Programs.Run[] clients = programs.StartGuests(names);
         for (int i = 0; i < 2; i++)
         {
-            clients[i].WaitFor("Login ~ ShowLoginForm");
-            clients[i].Send("click GuestButton");
-            clients[i].WaitFor("\\[->\\] LobbyInfo: , \\d+");
             clients[i].Send("type InputField " + names[i]);
             clients[i].Send("click HugeButton");
         }
+        BefriendInBattle(clients, names);
+        return clients;
+    }
+
+    // The two clients, matched into a battle of two, become friends on the battle's rating form:
+    // the first invites (LocationFriendInvite), the second takes it (LocationFriendRecieve, the
+    // instance tells the lobby MakeFriends); both leave through the pause menu for the lobby.
+    internal static void BefriendInBattle(Programs.Run[] clients, string[] names)
+    {
         foreach (Programs.Run client in clients)
         {
             client.WaitFor("\\[->\\] UpdatePersonData");
@@ -251,7 +255,6 @@ public class SocialTests
             client.Send("click CancelButton");
             client.WaitFor("\\[<-\\] GetLobbyInfo: False");
         }
-        return clients;
     }
 
     // From the lobby the battle left: past the reminder, if it shows, to the game modes.

@@ -64,23 +64,9 @@ public class DailyTests
         }
     }
 
-    private static void Quit(Programs.Run client)
-    {
-        client.Send("quit");
-        Assert.True(client.Process.WaitForExit(30000), "the client did not quit");
-    }
-
     private static int LastGold(Programs.Run client)
     {
         return int.Parse(Regex.Matches(client.Text, "\\[->\\] OnMoneyChange: (\\d+),").Last().Groups[1].Value);
-    }
-
-    // A new login names its person and leaves (the lobby is entered with a name from then on).
-    private static void CreatePerson(Programs.Run client, string name)
-    {
-        client.Send("type InputField " + name);
-        client.Send("click HugeButton");
-        WaitCount(client, "RenamePersonAnswer: 0", 1);
     }
 
     private static void WaitCount(Programs.Run client, string pattern, int count)
@@ -103,12 +89,12 @@ public class DailyTests
             // The day the login is made gives no daily reward (the first-day flag).
             Programs.Run client = Enter(programs);
             Assert.DoesNotContain("form LobbyDailyRewardForm", Screen(client, "^form CreatePersonForm"));
-            CreatePerson(client, "Daily1");
+            client.Rename("Daily1");
             int gold = LastGold(client);
             // Back to the name form, where the GM name makes the last bonus a day old.
             Screen(client, "^form ", "click BackButton", "type InputField bonusdate", "click HugeButton");
             WaitCount(client, "RenamePersonAnswer: 0", 2);
-            Quit(client);
+            client.Quit();
 
             // The next entry grants day 1 (100 gold) and shows the calendar.
             client = Enter(programs);
@@ -120,14 +106,14 @@ public class DailyTests
             // Continue closes it.
             screen = Screen(client, "^form LobbyMenuForm", "click ContinueButton");
             Assert.DoesNotContain("form LobbyDailyRewardForm", screen);
-            Quit(client);
+            client.Quit();
 
             // A second entry the same day grants nothing.
             client = Enter(programs);
             screen = Screen(client, "^form LobbyMenuForm");
             Assert.DoesNotContain("form LobbyDailyRewardForm", screen);
             Assert.Equal(gold + 100, LastGold(client));
-            Quit(client);
+            client.Quit();
         }
     }
 
@@ -143,7 +129,7 @@ public class DailyTests
 
             // A new person is queued for a Deathmatch at once; two bots fill it.
             Programs.Run client = Enter(programs);
-            CreatePerson(client, "NewP");
+            client.Rename("NewP");
             client.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Deathmatch");
             programs.StartPlayerAs("bot1", "bot");
             programs.StartPlayerAs("bot2", "bot");
@@ -162,7 +148,7 @@ public class DailyTests
             Thread.Sleep(1000);
             Assert.Equal(gold + 300, LastGold(client));
             Assert.DoesNotContain("form DontForgetForm", Screen(client, "^form "));
-            Quit(client);
+            client.Quit();
         }
     }
 
@@ -173,8 +159,8 @@ public class DailyTests
         {
             StartServers(programs);
             Programs.Run client = Enter(programs);
-            CreatePerson(client, "Quest1");
-            Quit(client);
+            client.Rename("Quest1");
+            client.Quit();
 
             client = Enter(programs);
             string screen = Screen(client, "Description: Finish first", "click PlayButton", "click DailyQuestButton/Body");
@@ -185,7 +171,7 @@ public class DailyTests
             Assert.Matches("Title: Daily quest hard\\n  Description: Win 2 team matches\\n  progressText: Daily quest uncomplete\\n  rewardText: 300", screen);
             Assert.Matches("Title: Daily quest impossible\\n  Description: Finish first in Deathmatch", screen);
             Assert.Matches("Timer: 2[34] : ", screen);
-            Quit(client);
+            client.Quit();
         }
     }
 
@@ -197,8 +183,8 @@ public class DailyTests
             StartServers(programs);
             Programs.Run client = Enter(programs);
             client.WaitFor("\\[->\\] RankListResponse");
-            CreatePerson(client, "Rank1");
-            Quit(client);
+            client.Rename("Rank1");
+            client.Quit();
 
             client = Enter(programs);
             string screen = Screen(client, "^form LobbyRankForm", "click RankButton/Body");
@@ -206,7 +192,7 @@ public class DailyTests
             Assert.Matches("Title: Rank 11\\n  RankBodyText: Rank 11, stars: 2\\n", screen);
             Assert.Equal(29, Regex.Matches(screen, "RankBodyText: ").Count);
             Assert.DoesNotContain("!_", screen);
-            Quit(client);
+            client.Quit();
         }
     }
 
@@ -217,8 +203,8 @@ public class DailyTests
         {
             StartServers(programs);
             Programs.Run client = Enter(programs);
-            CreatePerson(client, "Free1");
-            Quit(client);
+            client.Rename("Free1");
+            client.Quit();
 
             client = Enter(programs);
             int gold = LastGold(client);
@@ -237,7 +223,7 @@ public class DailyTests
             client.WaitFor("Fyber ~ OnSPBrandEngageResponseReceived: offersAvailable = False");
             Assert.Contains("FreeAwardForm/AdvertisementButton: on", screen);
             Assert.Equal(gold, LastGold(client));
-            Quit(client);
+            client.Quit();
         }
     }
 
@@ -254,7 +240,7 @@ public class DailyTests
         programs.StartAuthAndLobby(out _, data);
 
         Programs.Run client = Enter(programs);
-        CreatePerson(client, name);
+        client.Rename(name);
         client.WaitFor("\\[->\\] UpdatePersonData");
         Screen(client, "^form DailyQuestForm");
         Screen(client, "^form LocationForm", "click ContinueButton");
@@ -275,13 +261,13 @@ public class DailyTests
             // Deathmatch" is done on the instance, which tells the client and the lobby (QuestSync).
             Programs.Run client = PlayAlone(programs, "Quest3", 10, r => r, c => { });
             client.WaitFor("\\[->\\] DailyQuestNotificationReceived");
-            Quit(client);
+            client.Quit();
 
             client = Enter(programs);
             string screen = Screen(client, "Description: Finish first", "click PlayButton", "click DailyQuestButton/Body");
             Assert.Matches("Description: Finish first in Deathmatch\\n  progressText: Daily quest complete\\n", screen);
             Assert.Matches("Description: Kill 5 enemies in Deathmatch\\n  progressText: Daily quest uncomplete\\n", screen);
-            Quit(client);
+            client.Quit();
         }
     }
 
@@ -295,7 +281,7 @@ public class DailyTests
             Programs.Run client = PlayAlone(programs, "Ach4", 10, r => r, c => { });
             int start = int.Parse(Regex.Match(client.Text, "\\[->\\] OnMoneyChange: (\\d+),").Groups[1].Value);
             Assert.Equal(start + 200, LastGold(client));
-            Quit(client);
+            client.Quit();
 
             // The achievements form lists shooter.xml's six; one of them is done (no mask left).
             client = Enter(programs);
@@ -304,7 +290,7 @@ public class DailyTests
             Assert.Equal(6, Regex.Matches(screen, "\\n  RewardText: ").Count);
             Assert.Contains("Title: FirstVictory\n  BodyText: FirstVictory.\n", screen);
             Assert.Single(Regex.Matches(screen, "AchievementFrame\\(Clone\\)/GreenMask: fill 0\\.00"));
-            Quit(client);
+            client.Quit();
         }
     }
 
@@ -317,8 +303,8 @@ public class DailyTests
             programs.MakeUpdate();
             programs.StartAuthAndLobby(out Programs.Run auth, data, "--verbose");
             Programs.Run client = Enter(programs);
-            CreatePerson(client, "Tour8");
-            Quit(client);
+            client.Rename("Tour8");
+            client.Quit();
 
             // tournament.xml (pushed by the auth stand-in when it changes) now starts in 20 s.
             client = Enter(programs);
@@ -351,7 +337,7 @@ public class DailyTests
             File.WriteAllText(tournament, Regex.Replace(File.ReadAllText(tournament), "End=\"[^\"]*\"", "End=\"" + DateTime.Now.AddSeconds(2).ToString("yyyy-dd-MM HH:mm:ss") + "\""));
             auth.WaitFor("Tournament state 3");
             auth.WaitFor("lobby -> TRTR .*RT\\|TR");
-            Quit(client);
+            client.Quit();
         }
     }
 
@@ -362,8 +348,8 @@ public class DailyTests
         {
             StartServers(programs);
             Programs.Run client = Enter(programs);
-            CreatePerson(client, "Surv9");
-            Quit(client);
+            client.Rename("Surv9");
+            client.Quit();
 
             client = Enter(programs);
             string screen = Screen(client, "personQueueCounter: ", "click PlayButton", "click SurvivalButton");
@@ -377,7 +363,7 @@ public class DailyTests
             screen = Screen(client, "personQueueCounter: 1", "click LobbySurvivalForm/MyPerson/Panel/PlayButton");
             client.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Survival");
             Assert.Contains("form StartGameForm\n  Text: Survival", screen);
-            Quit(client);
+            client.Quit();
         }
     }
 
@@ -395,7 +381,7 @@ public class DailyTests
             client.WaitFor("\\[<-\\] AppRated");
             client.WaitFor("rate app page opened");
             Assert.DoesNotContain("form RateAppForm", Screen(client, "^form DontForgetForm"));
-            Quit(client);
+            client.Quit();
         }
     }
 
@@ -420,7 +406,7 @@ public class DailyTests
             string settings = Regex.Matches(client.Text, "\\[->\\] SettingsGet: .*").Last().Value;
             Assert.Contains("\"isFirstGameSession\":false", settings);
             Assert.Contains("\"tutorialStage\":2", settings);
-            Quit(client);
+            client.Quit();
         }
     }
 

@@ -73,9 +73,7 @@ public class LiveTests
             Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth, data);
             Programs.Run client = programs.StartGuest();
             client.WaitFor("\\[->\\] LobbyInfo: , \\d+");
-            client.Send("type InputField Trader");
-            client.Send("click HugeButton");
-            client.WaitFor("\\[->\\] RenamePersonAnswer: 0");
+            client.Rename("Trader");
             client.Send("click ShopButton/Body");
             client.WaitFor("\\[->\\] ShopFilterAnswer: ");
             client.Send("click FilterButtonFrame(Clone)#3/Body");

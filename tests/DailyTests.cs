@@ -280,6 +280,7 @@ public class DailyTests
             // first place's 100 gold; the instance syncs it to the lobby (AchievementSync).
             Programs.Run client = PlayAlone(programs, "Ach4", 10, r => r, c => { });
             int start = int.Parse(Regex.Match(client.Text, "\\[->\\] OnMoneyChange: (\\d+),").Groups[1].Value);
+            client.WaitFor("\\[->\\] OnMoneyChange: " + (start + 200) + ",");
             Assert.Equal(start + 200, LastGold(client));
             client.Quit();
 

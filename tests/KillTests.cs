@@ -159,22 +159,19 @@ public class KillTests
     }
 
     // Two new guests in the mode of the test's data (the mode's time, two members, one tournament
-    // life; a group of another mode than Deathmatch starts 5 s after it was made): Killer, a
+    // life, open to a join up to its end; a group starts 5 s after it was made): Killer, a
     // machine gunner (the hero arrows on the name form), and Victim, each on its LocationForm. A
     // mode other than Deathmatch is chosen from the game mode menu after the first name form's
     // Deathmatch queue is left.
     private static void Match(Programs programs, string mode, int seconds, out Programs.Run killer, out Programs.Run victim, out Programs.Run lobby)
     {
         string data = programs.CopyData();
-        if (mode != "deathmatch")
-        {
-            string lobbyXml = Path.Combine(programs.ServerAssets, "cfg", "lobby.xml");
-            File.WriteAllText(lobbyXml, Regex.Replace(File.ReadAllText(lobbyXml), "<groupCreationTime>\\d+<", "<groupCreationTime>5000<"));
-        }
+        string lobbyXml = Path.Combine(programs.ServerAssets, "cfg", "lobby.xml");
+        File.WriteAllText(lobbyXml, Regex.Replace(File.ReadAllText(lobbyXml), "<groupCreationTime>\\d+<", "<groupCreationTime>5000<"));
         string tournament = Path.Combine(data, "tournament.xml");
         File.WriteAllText(tournament, File.ReadAllText(tournament).Replace("LiveCount=\"3\"", "LiveCount=\"1\""));
         string file = Path.Combine(data, "remoteconfig.xml");
-        File.WriteAllText(file, Regex.Replace(File.ReadAllText(file), "<Type GameType=\"" + mode + "\" TimeSec=\"\\d+\" Members=\"\\d+\"", "<Type GameType=\"" + mode + "\" TimeSec=\"" + seconds + "\" Members=\"2\""));
+        File.WriteAllText(file, Regex.Replace(File.ReadAllText(file), "<Type GameType=\"" + mode + "\" TimeSec=\"\\d+\" Members=\"\\d+\"", "<Type GameType=\"" + mode + "\" TimeSec=\"" + seconds + "\" EndPointTimeSec=\"0\" Members=\"2\"").Replace("EndPointNoobTimeSec=\"180\"", "EndPointNoobTimeSec=\"0\""));
         programs.MakeUpdate();
         lobby = programs.StartAuthAndLobby(out _, data);
         Programs.Run[] clients = programs.StartGuests("killer", "victim");
@@ -188,12 +185,13 @@ public class KillTests
             gunner.Send("click RightArrow");
             WaitUntil(() => Regex.Matches(gunner.Text, "SelectPersonReceived: 0").Count > answers);
         }
-        foreach (Programs.Run client in new[] { killer, victim })
+        Programs.Run[] order = { victim, killer };
+        if (mode != "deathmatch")
         {
-            string name = client == killer ? "Killer" : "Victim";
-            client.Rename(name);
-            if (mode != "deathmatch")
+            foreach (Programs.Run client in order)
             {
+                string name = client == killer ? "Killer" : "Victim";
+                client.Rename(name);
                 client.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Deathmatch");
                 client.Send("click BackButton");
                 client.WaitFor("\\[<-\\] OnUnsubscribeGroup");
@@ -205,18 +203,21 @@ public class KillTests
                 client.Screen(mode == "survival" ? "form LobbySurvivalForm\n" : "form MessageBoxForm\n");
             }
         }
-        if (mode != "deathmatch")
+        // The victim's group starts alone, groupCreationTime after it was made, and the killer
+        // joins the running match (AddPersonToGame): the instance then places the killer away from
+        // the victim (GetRndRespawnPoint passes over a point with a person near it). Two players
+        // who enter at once may be given the same point, where half the shots pass the victim by.
+        foreach (Programs.Run client in order)
         {
-            // Both join the queue at once (the tournament's message box buys the ticket): the
-            // lobby starts the group groupCreationTime after it was made.
-            string type = mode == "survival" ? "Survival" : "Tournament";
-            killer.Send(mode == "survival" ? "click PlayButton" : "click OkButton");
-            victim.Send(mode == "survival" ? "click PlayButton" : "click OkButton");
-            killer.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = " + type);
-            victim.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = " + type);
-        }
-        foreach (Programs.Run client in new[] { killer, victim })
-        {
+            if (mode == "deathmatch")
+            {
+                client.Rename(client == killer ? "Killer" : "Victim");
+            }
+            else
+            {
+                // The tournament's message box buys the ticket.
+                client.Send(mode == "survival" ? "click PlayButton" : "click OkButton");
+            }
             client.WaitFor("\\[->\\] UpdatePersonData");
             if (mode != "survival")
             {

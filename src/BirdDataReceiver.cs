@@ -168,14 +168,14 @@ internal class BirdDataReceiver : INetworkDataReceiver
                         var placement = desc.placement;
 
                         var parentTransform = Utils3D.FindTransformByName(networkView.transform, parent);
-                        // Only Static birds parent to a bone; any other placement, or a missing
+                        // Only Local birds parent to a bone; any other placement, or a missing
                         // bone, falls back to the base attach.
                         if (parentTransform != null && placement == PlacementType.Local)
                         {
                             transform.parent = parentTransform.transform;
 
                             transform.localPosition = Vector3.zero;
-                            // Static birds are tipped 90 degrees about X relative to the bone.
+                            // Local birds are tipped 90 degrees about X relative to the bone.
                             transform.localRotation = Quaternion.Euler(new Vector3(90, 0, 0));
                         }
                         else

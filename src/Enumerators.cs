@@ -249,9 +249,8 @@ internal enum FxBehaviour
 /// <summary>
 /// Combinable bits: Shop | Accessory is 3. Weapon and Attachments are the same two shop kinds
 /// (LobbyShopForm.SetShopType). Discount, Premium and Gold are not bits but shop filter ids, the
-/// Id of a filter in the shop data (FormManager.OpenShopFilter): Discount is the first tab (0, as
-/// ShopCategoryId.Sale), Premium 5 (as ShopCategoryId.VIP), Gold 6 (as CurrencyShopType.Gold).
-/// An empty filter therefore prints as "Discount".
+/// Id of a filter in the shop data (FormManager.OpenShopFilter): Discount is the sale filter 10,
+/// Premium 8, Gold 6 (as CurrencyShopType.Gold).
 /// </summary>
 [System.Flags]
 internal enum FilterType 

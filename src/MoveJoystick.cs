@@ -229,8 +229,11 @@ class MoveJoystick : IJoystick {
 
     protected override Vector2 ComputePosition(float x, float y)
     {
+        Vector2 position;
         // The input is clamped to the zone, so each axis stays within -0.5..0.5. In a 400 px wide
         // zone, 100 px right of centre gives 0.25.
-        return base.ComputePosition(x, y);
+        position.x = ((x - touchZone.center.x) / touchZone.width);
+        position.y = ((y - touchZone.center.y) / touchZone.height);
+        return position;
     }
 }

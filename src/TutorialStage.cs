@@ -1,6 +1,6 @@
 /// <summary>
-/// Tutorial stages reported to analytics as "eventStage" in the "Tutorial" group; they follow
-/// the TutorialStep numbers (1 to 9).
+/// Tutorial stages reported to analytics as "eventStage" in the "Tutorial" group; Location (10)
+/// comes after the TutorialStep numbers (1 to 9).
 /// </summary>
 public enum TutorialStage
 {

@@ -68,21 +68,11 @@ public class GuildTests
     {
         using (Programs programs = new Programs())
         {
-            string lobbyXml = Path.Combine(programs.ServerAssets, "cfg", "lobby.xml");
-            File.WriteAllText(lobbyXml, File.ReadAllText(lobbyXml).Replace("<allowCheat>false</allowCheat>", "<allowCheat>true</allowCheat>"));
             string data = programs.CopyData("TimeSec=\"120\" Members=\"2\"");
-            programs.MakeUpdate();
-            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth, data);
+            Programs.Run lobby = StartCheatLobby(programs, out Programs.Run auth, data);
             string[] names = { "Alpha", "Bravo" };
-            Programs.Run[] clients = programs.StartGuests(names);
-            Programs.Run alpha = clients[0], bravo = clients[1];
-            alpha.Rename("Alpha");
-            alpha.Send("click BackButton");
-            alpha.WaitFor("\\[<-\\] OnUnsubscribeGroup");
-            alpha.Screen("HugeButton: Create person create");
-            alpha.Send("type InputField gold");
-            alpha.Send("click HugeButton");
-            alpha.WaitFor("\\[->\\] OnMoneyChange: 101000");
+            Programs.Run alpha = Player(programs, "alpha", "Alpha", true);
+            alpha.Send("click PlayButton");
             alpha.Screen("form SelectGameModeForm");
             alpha.Send("click DeathmatchButton");
             alpha.Screen("form LobbyGroupSearchForm");
@@ -90,7 +80,9 @@ public class GuildTests
             alpha.Screen("form LobbyStartGameShopForm");
             alpha.Send("click PlayButton");
             alpha.WaitFor("\\[->\\] GroupInfo: GameId = \\d+, GameType = Deathmatch");
+            Programs.Run bravo = programs.StartGuests("bravo")[0];
             bravo.Rename("Bravo");
+            Programs.Run[] clients = { alpha, bravo };
 
             SocialTests.BefriendInBattle(clients, names);
             foreach (Programs.Run client in clients)
@@ -150,29 +142,11 @@ public class GuildTests
         }
     }
 
-    // Job 8, its first part: while the guild wars run (the schedule of the shipped remote
-    // config), the master's guild wars button is checked by the lobby (CheckGuildModeButton: the
-    // chest can pay the stake) and opens the guild party, where the members online are listed. A
-    // war group needs three ready members of each guild (GroupManager.FriendGroup.AllPersonsReady).
-    [Fact]
-    public void GuildWarsButtonOpensTheGuildPartyWhenTheChestCanPayTheStake()
-    {
-        using (Programs programs = new Programs())
-        {
-            StartCheatLobby(programs, out Programs.Run auth);
-            Programs.Run alpha = Player(programs, "alpha", "Alpha", true);
-            CreateGuild(alpha, "Wolves", "WLV");
-
-            alpha.Send("click GuildOptionsButton");
-            alpha.Send("click GuildWarsButton");
-            alpha.WaitFor("\\[->\\] CheckGuildModeButtonAnswer");
-            alpha.Screen("Text: Guildmembers online");
-            alpha.Screen("NameText: .*\\[WLV\\].* Alpha");
-        }
-    }
-
-    // Issue 10 job 1 in GuildMode (job 8 to its end): two guilds of three (the members ask to join
-    // through the masters list), each master's guild party with its two members ready, Wolves
+    // Issue 10 job 1 in GuildMode, and job 8: two guilds of three (the members ask to join
+    // through the masters list); while the guild wars run (the shipped remote config's
+    // schedule), each master's guild wars button is checked by the lobby (CheckGuildModeButton:
+    // the chest can pay the stake) and opens the guild party, which lists the members online. With
+    // its two members ready (a war group needs three of each guild, AllPersonsReady), Wolves
     // challenge Ravens on the guild war form and Ravens accept: the lobby makes the GuildMode
     // group, the instance lets all six in (EnterGameResult) and, after the test's short match,
     // the lobby reports the war to the auth stand-in ("ASWR").
@@ -234,6 +208,7 @@ public class GuildTests
         master.Send("click GuildOptionsButton");
         master.Send("click GuildWarsButton");
         master.WaitFor("\\[->\\] CheckGuildModeButtonAnswer");
+        master.Screen("Text: Guildmembers online(.|\n)*NameText: .*\\[" + abbreviation + "\\].* (?i)" + master.Name + "\n");
         for (int i = 0; i < members.Length; i++)
         {
             Until(() => members.Any(m => m.Text.Contains("FriendGroupInviteRecieve") && !m.Text.Contains("FriendGroupInviteAcceptSuccess")), () => master.Send("click InviteButton"));
@@ -365,7 +340,7 @@ public class GuildTests
 
     // Auth stand-in (verbose, so the relayed commands show) and a lobby with allowCheat on in the
     // test's own copy: a player gets gold through the GM name "gold".
-    private static Programs.Run StartCheatLobby(Programs programs, out Programs.Run auth, string data = null)
+    internal static Programs.Run StartCheatLobby(Programs programs, out Programs.Run auth, string data = null)
     {
         string lobbyXml = Path.Combine(programs.ServerAssets, "cfg", "lobby.xml");
         File.WriteAllText(lobbyXml, File.ReadAllText(lobbyXml).Replace("<allowCheat>false</allowCheat>", "<allowCheat>true</allowCheat>"));
@@ -375,7 +350,7 @@ public class GuildTests
 
     // A new guest names its person (and types the GM name "gold"), then starts again and is
     // signed in to the lobby's menu.
-    private static Programs.Run Player(Programs programs, string name, string nick, bool gold)
+    internal static Programs.Run Player(Programs programs, string name, string nick, bool gold)
     {
         return Player(programs, programs.StartPlayerAs(name, "client"), nick, gold);
     }
@@ -411,10 +386,21 @@ public class GuildTests
 
     private static void CreateGuild(Programs.Run client, string name, string abbreviation)
     {
+        OpenNewGuild(client);
+        NameNewGuild(client, name, abbreviation);
+    }
+
+    // The guild button and, on the guild form, the new guild's form with its price.
+    internal static void OpenNewGuild(Programs.Run client)
+    {
         client.Send("click GuildButton/Body");
         client.WaitFor("\\[->\\] FriendGuildInfoResponse");
         client.Send("click NewGuildButton");
         client.WaitFor("\\[->\\] CreateGuildInfoAnswer");
+    }
+
+    internal static void NameNewGuild(Programs.Run client, string name, string abbreviation)
+    {
         client.Send("type GuildNamePanel/InputField " + name);
         client.Send("type GuildAbbreviationPanel/InputField " + abbreviation);
         client.Screen("HugeButton: Create guild 5000");

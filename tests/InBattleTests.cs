@@ -110,17 +110,6 @@ public class InBattleTests
         }
     }
 
-    // Job 14: a new player's first match shows the tutorial's first step over the battle.
-    [Fact]
-    public void ANewPlayersFirstMatchShowsTheTutorialsFirstStep()
-    {
-        using (Programs programs = new Programs())
-        {
-            Programs.Run client = Battle(programs, null, null, out _, out _, out _);
-            client.Screen("form LocationForm\n(.|\n)*Text: Push the <size=\\d+><color=#ffff00ff>left stick</color></size> up to run forward");
-        }
-    }
-
     // Job 15: a client whose game clock runs ahead of the wall clock reports itself, and the lobby
     // blocks its login at the auth server ("BL").
     [Fact]

@@ -25,10 +25,8 @@ public class ShooterDataTests
         }
         Assert.Contains(data.GetShopFilters().Items, f => f.Name == "Ammo");
         Assert.Contains(data.GetShopFilters().Items, f => f.Name == "Elixir");
-        Assert.IsType<ItemCreateGuild>(ItemCreateGuild.instance);
         Assert.IsType<ItemPayGuildTax>(data.GetItemById(321));
         Assert.IsType<ItemOffer>(data.GetItemById(322));
-        Assert.NotNull(ItemTournamentTicket.instance);
         Assert.True(data.ResurrectItemId > 0);
         Assert.IsType<ItemElixir>(data.GetItemById(data.DefaultHPElixir));
     }

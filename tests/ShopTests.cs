@@ -22,7 +22,7 @@ public class ShopTests
     {
         using (Programs programs = new Programs())
         {
-            Programs.Run client = EnterLobby(programs);
+            Programs.Run client = SignInTests.EnterLobbyAgain(programs, "Shopper");
             OpenShop(client);
             client.WaitFor("\\[->\\] ShopFilterAnswer: WeaponUpgrades, Ammo, SecondAmmo, Elixir, Equip, ItemPack, GoldPack, DiamondPack, Premium, MiniGame, Sale, Head$");
             client.Screen("form LobbyShopForm(.|\n)*  Text: WeaponUpgrades\n  Text: Ammo\n  Text: SecondAmmo\n  Text: Elixir\n  Text: Equip\n  Text: ItemPack\n  Text: GoldPack\n  Text: DiamondPack\n  Text: Premium\n  Text: Sale\n");
@@ -48,7 +48,7 @@ public class ShopTests
     {
         using (Programs programs = new Programs())
         {
-            Programs.Run client = EnterLobby(programs);
+            Programs.Run client = SignInTests.EnterLobbyAgain(programs, "Shopper");
             client.Screen("form TopForm\n  Text: 1000\n  Text: 10\n");
             OpenShop(client);
             client.Send("click FilterButtonFrame(Clone)#3/Body");
@@ -87,7 +87,7 @@ public class ShopTests
         using (Programs programs = new Programs())
         {
             Programs.Run auth;
-            Programs.Run client = EnterLobby(programs, out auth);
+            Programs.Run client = SignInTests.EnterLobbyAgain(programs, "Shopper", out auth);
             OpenShop(client);
             client.Send("click FilterButtonFrame(Clone)#5/Body");
             client.Screen("  Title: Starter pack\n  Description: Starter pack.\n  PriceRegularText: 10\n");
@@ -117,7 +117,7 @@ public class ShopTests
     {
         using (Programs programs = new Programs())
         {
-            Programs.Run client = EnterLobby(programs);
+            Programs.Run client = SignInTests.EnterLobbyAgain(programs, "Shopper");
             OpenShop(client);
             client.Send("click FilterButtonFrame(Clone)#4/Body");
             client.Screen("  Title: Flak jacket\n  Description: Flak jacket.\n  PriceRegularText: 200\n");
@@ -202,7 +202,7 @@ public class ShopTests
     {
         using (Programs programs = new Programs())
         {
-            Programs.Run client = EnterLobby(programs);
+            Programs.Run client = SignInTests.EnterLobbyAgain(programs, "Shopper");
             client.Send("click PlayButton");
             client.Send("click DeathmatchButton");
             client.Screen("form LobbyGroupSearchForm");
@@ -233,10 +233,7 @@ public class ShopTests
     {
         using (Programs programs = new Programs())
         {
-            string data = programs.CopyData();
-            string remote = System.IO.Path.Combine(data, "remoteconfig.xml");
-            System.IO.File.WriteAllText(remote, Regex.Replace(System.IO.File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>",
-                "<Type GameType=\"deathmatch\" TimeSec=\"20\" EndPointTimeSec=\"10\" Members=\"3\"/>"));
+            string data = programs.CopyData("TimeSec=\"20\" EndPointTimeSec=\"10\" Members=\"3\"");
             programs.MakeUpdate();
             programs.StartAuthAndLobby(out Programs.Run auth, data);
             Programs.Run client = programs.StartGuest();
@@ -271,7 +268,7 @@ public class ShopTests
         using (Programs programs = new Programs())
         {
             Programs.Run auth;
-            Programs.Run client = EnterLobby(programs, out auth);
+            Programs.Run client = SignInTests.EnterLobbyAgain(programs, "Shopper", out auth);
             client.Send("click VagonImage");
             client.WaitFor("\\[->\\] SpecialOfferResponse");
             client.Screen("form SpecialOfferForm\n  Timer: 00:23:59:\\d\\d\n");
@@ -325,7 +322,7 @@ public class ShopTests
         using (Programs programs = new Programs())
         {
             Programs.Run auth;
-            Programs.Run client = EnterLobby(programs, out auth, "--start-diamonds", "30");
+            Programs.Run client = SignInTests.EnterLobbyAgain(programs, "Shopper", out auth, "--start-diamonds", "30");
             client.Screen("form TopForm\n  Text: 1000\n  Text: 40\n  Timer: \n");
             client.Send("click PremiumButton/Body");
             client.WaitFor("\\[->\\] ShopItemsAnswer: PersonId = \\d, FilterId = 8, Count = 1");
@@ -358,25 +355,5 @@ public class ShopTests
     {
         client.Send("click ShopButton/Body");
         client.Screen("form LobbyShopForm(.|\n)*  FilterButtonFrame\\(Clone\\)/Body: on\n");
-    }
-
-    // A new guest with a person ("Shopper"), started again so that it opens in LobbyMenuForm.
-    private static Programs.Run EnterLobby(Programs programs)
-    {
-        Programs.Run auth;
-        return EnterLobby(programs, out auth);
-    }
-
-    private static Programs.Run EnterLobby(Programs programs, out Programs.Run auth, params string[] authArgs)
-    {
-        programs.MakeUpdate();
-        programs.StartAuthAndLobby(out auth, null, authArgs);
-        Programs.Run client = programs.StartGuest();
-        client.Screen("form CreatePersonForm");
-        client.Rename("Shopper");
-        client.Quit();
-        client = programs.StartGuest();
-        client.Screen("form LobbyMenuForm(.|\n)*  NameText: Shopper");
-        return client;
     }
 }

@@ -151,10 +151,15 @@ public class SignInTests
     }
 
     // A new guest with a person of this name, started again so that it opens in LobbyMenuForm.
-    private static Programs.Run EnterLobbyAgain(Programs programs, string name)
+    internal static Programs.Run EnterLobbyAgain(Programs programs, string name)
+    {
+        return EnterLobbyAgain(programs, name, out _);
+    }
+
+    internal static Programs.Run EnterLobbyAgain(Programs programs, string name, out Programs.Run auth, params string[] authArgs)
     {
         programs.MakeUpdate();
-        programs.StartAuthAndLobby(out Programs.Run auth);
+        programs.StartAuthAndLobby(out auth, null, authArgs);
         Programs.Run client = programs.StartGuest();
         client.Screen("form CreatePersonForm");
         client.Rename(name);

@@ -48,44 +48,14 @@ public class SocialTests
     {
         using (Programs programs = new Programs())
         {
-            string lobbyXml = Path.Combine(programs.ServerAssets, "cfg", "lobby.xml");
-            File.WriteAllText(lobbyXml, File.ReadAllText(lobbyXml).Replace("<allowCheat>false</allowCheat>", "<allowCheat>true</allowCheat>"));
-            programs.MakeUpdate();
-            Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth);
-
-            Programs.Run client = programs.StartGuest();
-            client.WaitFor("\\[->\\] GetSignsResponse");
-            Thread.Sleep(500);
-            client.Rename("Alpha");
-            client.Send("click BackButton");
-            client.WaitFor("\\[<-\\] OnUnsubscribeGroup");
-            Thread.Sleep(500);
-            client.Send("type InputField gold");
-            client.Send("click HugeButton");
-            client.WaitFor("\\[->\\] OnMoneyChange: 101000");
-            client.Send("quit");
-            Assert.True(client.Process.WaitForExit(30000), "the client did not quit:\n" + client.Text);
-
-            client = programs.StartGuest();
-            client.WaitFor("\\[->\\] LobbyInfo: Alpha");
-            client.WaitFor("\\[->\\] GetSignsResponse");
-            Thread.Sleep(500);
-            client.Send("click GuildButton/Body");
-            client.WaitFor("\\[->\\] FriendGuildInfoResponse");
-            client.Send("click NewGuildButton");
-            client.WaitFor("\\[->\\] CreateGuildInfoAnswer");
+            GuildTests.StartCheatLobby(programs, out Programs.Run auth);
+            Programs.Run client = GuildTests.Player(programs, "alpha", "Alpha", true);
+            GuildTests.OpenNewGuild(client);
             client.Send("type GuildNamePanel/InputField A");
-            client.Send("screen");
-            client.WaitFor("Text: Guildname too short");
-            client.Send("type GuildNamePanel/InputField Wolves");
-            client.Send("type GuildAbbreviationPanel/InputField WLV");
-            client.Send("screen");
-            client.WaitFor("HugeButton: Create guild 5000");
-            Thread.Sleep(500);
-            client.Send("click HugeButton");
+            client.Screen("Text: Guildname too short");
+            GuildTests.NameNewGuild(client, "Wolves", "WLV");
             client.WaitFor("\\[->\\] BuyItemAnswer: 0, 320");
             client.WaitFor("\\[->\\] OnMoneyChange: 96000");
-            client.WaitFor("\\[->\\] GuildInfoResponse: \\d+, Wolves, WLV");
             client.Send("quit");
         }
     }

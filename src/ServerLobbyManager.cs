@@ -3358,6 +3358,7 @@ class ServerLobbyManager : MonoBehaviour
         }
         
         KickLoginFromInstance(login);
+        login.ticket = Guid.NewGuid().ToString();
         Network.CloseConnection(login.player, true);
     }
     

@@ -1007,7 +1007,7 @@ internal class ServerRpcListener : MonoBehaviour
 	[RPC]
 	private void LoginKick(int loginId, NetworkP2PMessageInfo info)
 	{
-		OnBlockLogin(loginId, LoginBlockReason.SpeedHack, 10);
+		_blockedLogins.Add(loginId);
 
 		ServerPersonBehaviour person = instanceGameManager.GetInstancePersonByLoginId(loginId);
 		if (person != null)

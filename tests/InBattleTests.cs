@@ -123,6 +123,22 @@ public class InBattleTests
         }
     }
 
+    // Issue 19 part 3: the operator's kick takes the player out of its match; the instance and the
+    // lobby refuse the tickets it had, and the loading screen shows the lobby's refusal.
+    [Fact]
+    public void AKickedPlayerIsNotLetBackOnItsTickets()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run client = Battle(programs, null, null, out Programs.Run lobby, out _, out Programs.Run auth);
+            string login = Regex.Match(client.WaitFor("Auth ~ Login id = \\d+"), "Login id = (\\d+)").Groups[1].Value;
+            auth.Send("kick " + login);
+            lobby.WaitFor("Client connection attempt was denied. login - blocked");
+            client.WaitFor("Failed to connect: LoginSessionExpired");
+            client.Screen("  ErrorMessage: error_game_session_expired\n");
+        }
+    }
+
     // A new guest named Warrior, matched into a Deathmatch with one bot, on its LocationForm.
     private static Programs.Run Battle(Programs programs, string remote, Dictionary<string, string> clientEnv, out Programs.Run lobby, out Programs.Run bot, out Programs.Run auth)
     {

@@ -172,6 +172,11 @@ class LoginCollections
             {
                 login = Json.ReadObject<LobbyLogin>(value);
                 login.loginId = loginId;
+                login.GuildId = GuildCollection.Instance.GetGuildIdByLoginId(loginId);
+                if (login.Guild != null)
+                {
+                    login.personAbbreviation = login.Guild.Abbreviation;
+                }
                 login.lastAccess = Time.time;
                 login.lastSave = Time.time;
                 logins[loginId] = login;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -56,6 +57,35 @@ public class GuildTests
             alpha.WaitFor("\\[->\\] LeaveGuildRecieved");
             auth.WaitFor("RT\\|DG\\|\\d+");
             Assert.DoesNotContain("Exception", lobby.Text);
+        }
+    }
+
+    // Issue 19 part 4: the lobby's buckets outlast it. A master makes its guild and quits; once
+    // GuildCollection's timer (the lobby's clock 40 times faster) has run twice more, which saves
+    // the changed guilds and asks the guild ratings, the lobby is ended and started again: it loads
+    // the guild back, and the master signs in with its name, gold and guild.
+    [Fact]
+    public void AGuildAndItsMasterAreBackAfterALobbyRestart()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run lobby = StartCheatLobby(programs, out Programs.Run auth, null, new Dictionary<string, string> { ["UNITY_TIME_SCALE"] = "40" });
+            Programs.Run master = Player(programs, "client", "Keeper", true);
+            CreateGuild(master, "Keepers", "KPR");
+            master.Quit();
+            int requests = Regex.Matches(auth.Text, "RT\\|GR").Count;
+            Until(() => Regex.Matches(auth.Text, "RT\\|GR").Count >= requests + 2, () => { });
+
+            lobby.Process.Kill(true);
+            lobby.Process.WaitForExit();
+            lobby = programs.StartLobby();
+            lobby.WaitFor("LoadGuilds: Count = 1");
+            master = programs.StartGuest();
+            master.WaitFor("\\[->\\] OnMoneyChange: 96000");
+            master.WaitFor("\\[->\\] LobbyInfo: Keeper");
+            master.WaitFor("\\[->\\] GetSignsResponse");
+            master.Send("click GuildButton/Body");
+            master.WaitFor("\\[->\\] GuildInfoResponse: \\d+, Keepers, KPR");
         }
     }
 
@@ -339,13 +369,16 @@ public class GuildTests
     }
 
     // Auth stand-in (verbose, so the relayed commands show) and a lobby with allowCheat on in the
-    // test's own copy: a player gets gold through the GM name "gold".
-    internal static Programs.Run StartCheatLobby(Programs programs, out Programs.Run auth, string data = null)
+    // test's own copy: a player gets gold through the GM name "gold". lobbyEnv: more environment
+    // for the lobby, e.g. UNITY_TIME_SCALE.
+    internal static Programs.Run StartCheatLobby(Programs programs, out Programs.Run auth, string data = null, Dictionary<string, string> lobbyEnv = null)
     {
         string lobbyXml = Path.Combine(programs.ServerAssets, "cfg", "lobby.xml");
         File.WriteAllText(lobbyXml, File.ReadAllText(lobbyXml).Replace("<allowCheat>false</allowCheat>", "<allowCheat>true</allowCheat>"));
         programs.MakeUpdate();
-        return programs.StartAuthAndLobby(out auth, data, "--verbose");
+        auth = programs.StartAuth(data, "--verbose");
+        auth.WaitFor("Listening for auth");
+        return programs.StartLobby(lobbyEnv);
     }
 
     // A new guest names its person (and types the GM name "gold"), then starts again and is

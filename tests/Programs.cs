@@ -106,7 +106,14 @@ public sealed class Programs : IDisposable
     {
         auth = StartAuth(data, extra);
         auth.WaitFor("Listening for auth");
-        Run lobby = StartPlayer("lobby");
+        return StartLobby();
+    }
+
+    // A lobby (again after a restart, with the same run/lobby), waited for until it is registered;
+    // env as StartPlayerWith's.
+    public Run StartLobby(Dictionary<string, string> env = null)
+    {
+        Run lobby = StartPlayerWith("lobby", "lobby", env);
         lobby.WaitFor("Lobby is registered on dispatcher");
         return lobby;
     }

@@ -1,7 +1,9 @@
-// Stand-in for the uGameDB Riak client (uGameDB): buckets kept in this process's memory, answers delivered from the frame loop.
+// Stand-in for the uGameDB Riak client (uGameDB): buckets kept in this process's memory and in a file under its persistent data path, answers delivered from the frame loop.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
+using System.Text.Json;
 
 namespace uGameDB
 {
@@ -141,16 +143,39 @@ namespace uGameDB
 		}
 	}
 
-	/// <summary>The process's buckets: name → key → (value, encoding).</summary>
+	/// <summary>
+	/// The process's buckets: name → key → (value as text, encoding), read from buckets.json under
+	/// the persistent data path at the first request and written back after the frame's Set and
+	/// Remove requests, so a restarted lobby finds what it stored.
+	/// </summary>
 	internal static class Store
 	{
 		internal sealed class Item
 		{
-			public object value;
+			public string value;
 			public Encoding encoding;
 		}
 
-		internal static readonly Dictionary<string, Dictionary<string, Item>> buckets = new Dictionary<string, Dictionary<string, Item>>();
+		private static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true };
+
+		private static string FilePath
+		{
+			get { return Path.Combine(UnityEngine.Application.persistentDataPath, "buckets.json"); }
+		}
+
+		internal static readonly Dictionary<string, Dictionary<string, Item>> buckets = File.Exists(FilePath)
+			? JsonSerializer.Deserialize<Dictionary<string, Dictionary<string, Item>>>(File.ReadAllText(FilePath), Options)
+			: new Dictionary<string, Dictionary<string, Item>>();
+
+		internal static bool changed;
+
+		internal static void Save()
+		{
+			string tmp = FilePath + ".tmp";
+			File.WriteAllText(tmp, JsonSerializer.Serialize(buckets, Options));
+			File.Move(tmp, FilePath, true);
+			changed = false;
+		}
 
 		internal static Dictionary<string, Item> Get(string bucket)
 		{
@@ -234,7 +259,8 @@ namespace uGameDB
 					request.SetError(RequestErrorCode.InvalidArguments, "empty key");
 					return false;
 				}
-				Store.Get(name)[key] = new Store.Item { value = value, encoding = encoding };
+				Store.Get(name)[key] = new Store.Item { value = Store.Convert<string>(value), encoding = encoding };
+				Store.changed = true;
 				return true;
 			}, onSuccess, onError);
 			return request;
@@ -268,6 +294,7 @@ namespace uGameDB
 					return false;
 				}
 				Store.Get(name).Remove(key);
+				Store.changed = true;
 				return true;
 			}, onSuccess, onError);
 			return request;

@@ -1,11 +1,12 @@
-// Stand-in for the uGameDB Riak client (uGameDB): the connection component; it runs the queued requests in its Update.
+// Stand-in for the uGameDB Riak client (uGameDB): the connection component; it runs the queued requests in its Update and then writes the buckets' file.
 using System;
 using System.Collections.Generic;
 
 namespace uGameDB
 {
 	/// <summary>
-	/// The Riak nodes are recorded but not contacted: the buckets live in this process's memory.
+	/// The Riak nodes are recorded but not contacted: the buckets live in this process's memory and
+	/// its file (Store).
 	/// Requests are answered on the main thread from Update of an enabled connection; a request
 	/// made while no connection component is alive is answered at once on onError (NotConnected).
 	/// </summary>
@@ -74,6 +75,10 @@ namespace uGameDB
 			for (int i = 0; i < count; i++)
 			{
 				_pending.Dequeue()();
+			}
+			if (Store.changed)
+			{
+				Store.Save();
 			}
 		}
 	}

@@ -3295,6 +3295,8 @@ class ServerLobbyManager : MonoBehaviour
                     levelswitchSystem.OnGuildRatingReceived += GuildCollection.Instance.OnGuildRatingsReceived;
                     
                     levelswitchSystem.LoginKick += OnLoginKick;
+                    
+                    levelswitchSystem.OnResultTournamentReceived += OnResultTournament;
                 }
             }
         }
@@ -3343,6 +3345,26 @@ class ServerLobbyManager : MonoBehaviour
             networkP2P.RPC("RatingPosition", peer, loginId, personType, position, guild_position);
         }
     }
+    
+    /// <summary>
+    /// The tournament's results: the logins in the order of their places, first place first. Each
+    /// gets its place's prizes for the person it plays, loaded when it is not in memory.
+    /// </summary>
+    private void OnResultTournament(List<int> loginIds)
+    {
+        for (int i = 0; i < loginIds.Count; i++)
+        {
+            int position = i + 1;
+            loginCollections.GetOrLoadLoginById(loginIds[i], (x) =>
+            {
+                if (x != null)
+                {
+                    TournamentInfo.AddReward(serverDataCollection, x, x.personType, position);
+                }
+            });
+        }
+    }
+
 #endregion
     
 #region P2P Logic

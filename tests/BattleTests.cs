@@ -198,7 +198,7 @@ public class BattleTests
     // mode a match of that many players and the given seconds, and the tournament's data may be
     // changed (text, replacement). A new person is searched into a Deathmatch at once; leaving
     // that queue and naming it again goes back to the menu.
-    private static Programs.Run[] Players(Programs programs, string mode, int seconds, int count, out Programs.Run lobby, out Programs.Run auth, params string[] tournament)
+    internal static Programs.Run[] Players(Programs programs, string mode, int seconds, int count, out Programs.Run lobby, out Programs.Run auth, params string[] tournament)
     {
         string data = programs.CopyData();
         string remote = Path.Combine(data, "remoteconfig.xml");
@@ -235,7 +235,7 @@ public class BattleTests
 
     // The mode's button on the menu, then the group search's and the shop's Play (the tournament
     // asks to buy its ticket instead), up to the lobby's group.
-    private static void Join(Programs.Run client, string button, string type)
+    internal static void Join(Programs.Run client, string button, string type)
     {
         client.Send("click " + button);
         if (type == "Tournament")

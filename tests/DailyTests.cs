@@ -342,6 +342,41 @@ public class DailyTests
         }
     }
 
+    // Issue 9 job 8: Alpha plays a tournament match (15 s), so the auth stand-in has it first in
+    // the tournament's rating, and leaves the game; the tournament ends more than the lobby's
+    // online window (10 s) later, and the results' first place is paid tournament.xml's prizes
+    // (1000 gold, 5 emeralds) at Alpha's next entry.
+    [Fact]
+    public void TheTournamentsFirstPlaceGetsItsPrizesAtItsNextEntry()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run client = BattleTests.Players(programs, "tournament", 15, 1, out _, out Programs.Run auth)[0];
+            BattleTests.Join(client, "TournamentButton", "Tournament");
+            client.WaitFor("\\[->\\] UpdatePersonData");
+            client.Screen("form DailyQuestForm");
+            client.Send("click ContinueButton");
+            client.WaitFor("\\[->\\] SendStatistic: 0, ");
+            client.Screen("form LocationRatingTutorialForm\n");
+            int changes = Regex.Matches(client.Text, "OnMoneyChange: ").Count;
+            client.Send("click OkButton");
+            client.WaitFor("\\[<-\\] GetLobbyInfo: False");
+            WaitCount(client, "OnMoneyChange: ", changes + 1);
+            int gold = LastGold(client);
+            client.Quit();
+
+            string tournament = Path.Combine(programs.Root, "data", "tournament.xml");
+            File.WriteAllText(tournament, Regex.Replace(File.ReadAllText(tournament), "End=\"[^\"]*\"", "End=\"" + DateTime.Now.AddSeconds(12).ToString("yyyy-dd-MM HH:mm:ss") + "\""));
+            auth.WaitFor("Tournament state 3");
+            client = programs.StartPlayerAs("alpha", "client");
+            client.WaitFor("Login ~ ShowLoginForm");
+            client.Send("click GuestButton");
+            client.WaitFor("\\[->\\] OnMoneyChange: " + (gold + 1000) + ", ");
+            auth.WaitFor("Account \\d+: reason 4, summ 5, ");
+            client.Quit();
+        }
+    }
+
     [Fact]
     public void TheSurvivalFormShowsTheBestTimeAndGoldAndPlayQueuesThePerson()
     {

@@ -3297,6 +3297,7 @@ class ServerLobbyManager : MonoBehaviour
                     levelswitchSystem.LoginKick += OnLoginKick;
                     
                     levelswitchSystem.OnResultTournamentReceived += OnResultTournament;
+                    levelswitchSystem.OnRaitingAchievementReceived += OnRaitingAchievement;
                 }
             }
         }
@@ -3364,7 +3365,61 @@ class ServerLobbyManager : MonoBehaviour
             });
         }
     }
-
+    
+    /// <summary>
+    /// A day's (reached) or a week's rating closed: nums are its persons in the order of their
+    /// places, a login id and a person type each, and numsold its guilds' ids in that order. Place
+    /// 1 is the first rating achievement, up to 10 the second and up to 100 the third (the tiers
+    /// the rating tutorial shows); a guild's members get the first guild achievement for place 1
+    /// and the second up to place 10.
+    /// </summary>
+    private void OnRaitingAchievement(List<int> nums, List<int> numsold, bool reached)
+    {
+        for (int i = 0; i + 1 < nums.Count && i < 200; i += 2)
+        {
+            int personType = nums[i + 1];
+            int typeAch = i == 0 ? 1 : (i < 20 ? 2 : 3);
+            loginCollections.GetOrLoadLoginById(nums[i], (x) =>
+            {
+                AchievementManager.OnInRaiting(x, personType, typeAch, reached);
+                NotifyRaitingAchievement(x);
+            });
+        }
+        for (int i = 0; i < numsold.Count && i < 10; i++)
+        {
+            Guild guild = GuildCollection.Instance.GetGuildById(numsold[i]);
+            if (guild == null)
+            {
+                continue;
+            }
+            int typeAch = i == 0 ? 1 : 2;
+            foreach (int loginId in guild.loginGuilds.Keys)
+            {
+                loginCollections.GetOrLoadLoginById(loginId, (x) =>
+                {
+                    AchievementManager.OnInGuildRaiting(x, typeAch, reached);
+                    NotifyRaitingAchievement(x);
+                });
+            }
+        }
+    }
+    
+    /// <summary>
+    /// The login is saved with its new achievement, which a login in the lobby hears of at once
+    /// and any other at its next entry (GetLobbyInfo).
+    /// </summary>
+    private void NotifyRaitingAchievement(LobbyLogin login)
+    {
+        if (login == null)
+        {
+            return;
+        }
+        login.bChange = true;
+        if (login.bOnline && login.gameType == GameType.Lobby)
+        {
+            NotifyAchievements(login);
+        }
+    }
 #endregion
     
 #region P2P Logic

@@ -230,14 +230,14 @@ public class DailyTests
     // A Deathmatch of one, `seconds` long, in the test's copy of the auth stand-in's data (the
     // remote config further changed by `change`): a new person is queued for it at once, plays it
     // alone (`during` on the battle screen) and so finishes first; returns back in the lobby.
-    private static Programs.Run PlayAlone(Programs programs, string name, int seconds, Func<string, string> change, Action<Programs.Run> during)
+    private static Programs.Run PlayAlone(Programs programs, string name, int seconds, Func<string, string> change, Action<Programs.Run> during, out Programs.Run auth)
     {
         string data = programs.CopyData();
         string remote = Path.Combine(data, "remoteconfig.xml");
         File.WriteAllText(remote, change(Regex.Replace(File.ReadAllText(remote), "<Type GameType=\"deathmatch\"[^>]*/>",
             "<Type GameType=\"deathmatch\" TimeSec=\"" + seconds + "\" EndPointTimeSec=\"10\" Members=\"1\"/>")));
         programs.MakeUpdate();
-        programs.StartAuthAndLobby(out _, data);
+        programs.StartAuthAndLobby(out auth, data, "--verbose");
 
         Programs.Run client = Enter(programs);
         client.Rename(name);
@@ -259,7 +259,7 @@ public class DailyTests
         {
             // Alone in the Deathmatch, the person finishes first: quest.xml's "Finish first in
             // Deathmatch" is done on the instance, which tells the client and the lobby (QuestSync).
-            Programs.Run client = PlayAlone(programs, "Quest3", 10, r => r, c => { });
+            Programs.Run client = PlayAlone(programs, "Quest3", 10, r => r, c => { }, out _);
             client.WaitFor("\\[->\\] DailyQuestNotificationReceived");
             client.Quit();
 
@@ -278,19 +278,40 @@ public class DailyTests
         {
             // The winner of the match gets shooter.xml's FirstVictory (100 gold) on top of the
             // first place's 100 gold; the instance syncs it to the lobby (AchievementSync).
-            Programs.Run client = PlayAlone(programs, "Ach4", 10, r => r, c => { });
+            Programs.Run client = PlayAlone(programs, "Ach4", 10, r => r, c => { }, out _);
             int start = int.Parse(Regex.Match(client.Text, "\\[->\\] OnMoneyChange: (\\d+),").Groups[1].Value);
             client.WaitFor("\\[->\\] OnMoneyChange: " + (start + 200) + ",");
             Assert.Equal(start + 200, LastGold(client));
             client.Quit();
 
-            // The achievements form lists shooter.xml's six; one of them is done (no mask left).
+            // The achievements form lists shooter.xml's thirteen; one of them is done (no mask left).
             client = Enter(programs);
             string screen = Screen(client, "AchievementFrame\\(Clone\\)/GreenMask: fill", "click AchievementsButton/Body");
             Assert.Contains("form LobbyAchievementsForm", screen);
-            Assert.Equal(6, Regex.Matches(screen, "\\n  RewardText: ").Count);
+            Assert.Equal(13, Regex.Matches(screen, "\\n  RewardText: ").Count);
             Assert.Contains("Title: FirstVictory\n  BodyText: FirstVictory.\n", screen);
             Assert.Single(Regex.Matches(screen, "AchievementFrame\\(Clone\\)/GreenMask: fill 0\\.00"));
+            client.Quit();
+        }
+    }
+
+    // Issue 9 job 4: the person that played today's match alone is first in the day's rating;
+    // once the client pings the lobby again (the login ping "LP" of game type Lobby, 4), the
+    // operator closes the day's rating at the auth stand-in ("RA"), and the lobby gives the
+    // person Raiting1 (300 gold in shooter.xml) and tells the client in the lobby of it.
+    [Fact]
+    public void TheFirstOfTheDaysRatingGetsItsAchievementWhenTheDaysRatingCloses()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run client = PlayAlone(programs, "Top5", 10, r => r, c => { }, out Programs.Run auth);
+            client.WaitFor("\\[->\\] UpdateRating: 1, ");
+            int start = int.Parse(Regex.Match(client.Text, "\\[->\\] OnMoneyChange: (\\d+),").Groups[1].Value);
+            client.WaitFor("\\[->\\] OnMoneyChange: " + (start + 200) + ",");
+            WaitCount(auth, "lobby -> ASLP \\d+\\|4\\b", Regex.Matches(auth.Text, "lobby -> ASLP \\d+\\|4\\b").Count + 1);
+            auth.Send("close day");
+            client.WaitFor("\\[->\\] UpdateAchievementLobby: 4, ");
+            client.WaitFor("\\[->\\] OnMoneyChange: " + (start + 500) + ",");
             client.Quit();
         }
     }
@@ -410,7 +431,7 @@ public class DailyTests
         {
             // The remote config's DisplayPraisedNum: asked after the first match.
             Programs.Run client = PlayAlone(programs, "Rate10", 10,
-                r => r.Replace("<RemoteXmlConfig ", "<RemoteXmlConfig DisplayPraisedNum=\"1\" "), c => { });
+                r => r.Replace("<RemoteXmlConfig ", "<RemoteXmlConfig DisplayPraisedNum=\"1\" "), c => { }, out _);
             client.WaitFor("\\[->\\] RateApp$");
             Screen(client, "^form RateAppForm");
             client.Send("click ButtonYes");
@@ -436,7 +457,7 @@ public class DailyTests
                 Screen(c, "left stick.*up to run forward");
                 c.Send("touch JoystickLeft 0 100");
                 Screen(c, "hero \\w+: .* Run True X 0.00 Y 1.00");
-            });
+            }, out _);
             Assert.Equal("[->] SettingsGet: ", Regex.Match(client.Text, "\\[->\\] SettingsGet: .*").Value);
             WaitCount(client, "\\[->\\] SettingsGet: ", 2);
             string settings = Regex.Matches(client.Text, "\\[->\\] SettingsGet: .*").Last().Value;

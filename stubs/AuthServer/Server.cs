@@ -137,7 +137,8 @@ namespace AuthServer
 
         /// <summary>
         /// Operator lines on standard input: "kick LOGIN" sends the lobby "LK"; "block LOGIN MINUTES"
-        /// refuses the login's auth requests until then and kicks it.
+        /// refuses the login's auth requests until then and kicks it; "close day|week" closes
+        /// today's or this week's rating ("RA").
         /// </summary>
         private void ReadOperator()
         {
@@ -145,11 +146,19 @@ namespace AuthServer
             while ((line = Console.ReadLine()) != null)
             {
                 string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 2 && words[0] == "close" && (words[1] == "day" || words[1] == "week"))
+                {
+                    lock (Sync)
+                    {
+                        CloseRating(words[1] == "day");
+                    }
+                    continue;
+                }
                 int loginId, minutes = 0;
                 if (words.Length < 2 || (words[0] != "kick" && words[0] != "block") || !int.TryParse(words[1], out loginId)
                     || (words[0] == "block" && (words.Length < 3 || !int.TryParse(words[2], out minutes))))
                 {
-                    ILogger.Instance.Send("Operator commands: kick <loginId> | block <loginId> <minutes>", ErrorLevel.warning);
+                    ILogger.Instance.Send("Operator commands: kick <loginId> | block <loginId> <minutes> | close day|week", ErrorLevel.warning);
                     continue;
                 }
                 lock (Sync)
@@ -172,6 +181,32 @@ namespace AuthServer
                     ILogger.Instance.Send("Sent kick of login " + loginId);
                 }
             }
+        }
+
+        /// <summary>
+        /// "RA": the day's (true) or week's rating closes as it stands: its best persons by score (a
+        /// login id and a person type each) and its best guilds, in the order of their places.
+        /// </summary>
+        private void CloseRating(bool day)
+        {
+            if (lobby == null || !lobby.Authorised)
+            {
+                ILogger.Instance.Send("No lobby to close the rating for", ErrorLevel.warning);
+                return;
+            }
+            string period = day ? Store.DayPeriod(DateTime.Now) : Store.WeekPeriod(DateTime.Now);
+            List<PersonEntry> persons = store.PersonRanking(period, 0, p => p.Score).Take(100).ToList();
+            List<GuildEntry> guilds = store.GuildRanking(period, g => g.Score).Take(10).ToList();
+            var parameters = new List<object> { day, persons.Count * 2 };
+            foreach (PersonEntry person in persons)
+            {
+                parameters.Add(person.LoginId);
+                parameters.Add(person.PersonType);
+            }
+            parameters.Add(guilds.Count);
+            parameters.AddRange(guilds.Select(g => (object)g.GuildId));
+            lobby.Send(Wire.Command("AS", "RA", parameters.ToArray()));
+            ILogger.Instance.Send("Closed rating " + period + ": " + persons.Count + " persons, " + guilds.Count + " guilds");
         }
 
         private TcpListener Listen(int port, string what, Action<TcpClient> handler)

@@ -451,18 +451,25 @@ public class DailyTests
             // step; the left stick pushed up passes it (the next hint's text waits for the
             // panel's fade animation, the engine's part), and the step is saved (SettingsSave
             // through the instance) with the first session over; they come back with the lobby's
-            // settings.
-            Programs.Run client = PlayAlone(programs, "Tut11", 10, r => r, c =>
+            // settings. The stick held back and a jump pass the next two steps; at the fourth, Aim,
+            // a pause and resume show its hint over the look pad.
+            Programs.Run client = PlayAlone(programs, "Tut11", 20, r => r, c =>
             {
                 Screen(c, "left stick.*up to run forward");
                 c.Send("touch JoystickLeft 0 100");
                 Screen(c, "hero \\w+: .* Run True X 0.00 Y 1.00");
+                c.Send("touch JoystickLeft 0 -100");
+                Screen(c, "hero \\w+: .* Y -1.00");
+                c.Send("touch JoystickJump");
+                c.Send("untouch JoystickJump");
+                Screen(c, "hero \\w+: .* Jump");
+                Screen(c, "right side of the screen.*to look around", "click Pause", "click ResumeButton");
             }, out _);
             Assert.Equal("[->] SettingsGet: ", Regex.Match(client.Text, "\\[->\\] SettingsGet: .*").Value);
             WaitCount(client, "\\[->\\] SettingsGet: ", 2);
             string settings = Regex.Matches(client.Text, "\\[->\\] SettingsGet: .*").Last().Value;
             Assert.Contains("\"isFirstGameSession\":false", settings);
-            Assert.Contains("\"tutorialStage\":2", settings);
+            Assert.Contains("\"tutorialStage\":4", settings);
             client.Quit();
         }
     }

@@ -120,7 +120,6 @@ internal static class Program
         }
 
         Ensure("NetworkPrototype");
-        Ensure("NetworkInstances");
         Ensure("Root");
         Ensure("SharedData", typeof(SharedGameData));
         if (program == "instance")

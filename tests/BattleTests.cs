@@ -179,19 +179,62 @@ public class BattleTests
             client.Screen("form DailyQuestForm");
             client.Send("click ContinueButton");
             client.Screen("form LocationForm\n");
-            client.Send("click Pause");
-            client.Screen("form PauseForm\n");
-            client.Send("click MenuButton");
-            client.Screen("form MessageBoxForm\n");
-            client.Send("click CancelButton");
-            client.WaitFor("uLink_OnDisconnectedFromServer");
-            client.WaitFor("\\[->\\] LobbyInfo: Alpha, ");
-            client.Screen("form DontForgetForm\n");
-            client.Send("click NextButton");
-            client.Screen("form SelectGameModeForm\n");
+            Leave(client, "Alpha");
             client.Send("click TournamentButton");
             client.Screen("form MessageBoxForm\n  Text: Tournament title\n  Text: Tournament error life\n");
         }
+    }
+
+    // Job 3 and 5 after a battle is left: Alpha and Bravo leave their Duel and are matched into a
+    // new one; the heroes of the left battle went with its map, so each lists the other once.
+    [Fact]
+    public void PlayersWhoLeftADuelSeeOnlyThePlayersOfTheirNextMatch()
+    {
+        using (Programs programs = new Programs())
+        {
+            Programs.Run[] clients = Players(programs, "duelmode", 300, 2, out _, out _);
+            string[] names = { "Alpha", "Bravo" };
+            for (int match = 1; match <= 2; match++)
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    Join(clients[i], "DuelButton", "DuelMode");
+                }
+                for (int i = 0; i < 2; i++)
+                {
+                    // The other's hero of this match is named on the instance connection.
+                    Stopwatch watch = Stopwatch.StartNew();
+                    while (CountIn(clients[i].Text, "\\[->\\] PersonName: ViewID \\d+, " + names[1 - i] + ", ") < match)
+                    {
+                        Assert.True(watch.Elapsed < Programs.Timeout, names[i] + " did not meet " + names[1 - i] + " in match " + match);
+                        Thread.Sleep(200);
+                    }
+                    clients[i].Screen("form DailyQuestForm");
+                    clients[i].Send("click ContinueButton");
+                    string screen = clients[i].Screen("form LocationForm\n(.|\n)*contender " + names[1 - i] + ": ");
+                    Assert.Equal(1, CountIn(screen, "contender " + names[1 - i] + ": "));
+                }
+                for (int i = 0; match == 1 && i < 2; i++)
+                {
+                    Leave(clients[i], names[i]);
+                }
+            }
+        }
+    }
+
+    // Pause, Menu and the message box's Cancel leave the battle for the lobby, up to the mode menu.
+    private static void Leave(Programs.Run client, string name)
+    {
+        client.Send("click Pause");
+        client.Screen("form PauseForm\n");
+        client.Send("click MenuButton");
+        client.Screen("form MessageBoxForm\n");
+        client.Send("click CancelButton");
+        client.WaitFor("uLink_OnDisconnectedFromServer");
+        client.WaitFor("\\[->\\] LobbyInfo: " + name + ", ");
+        client.Screen("form DontForgetForm\n");
+        client.Send("click NextButton");
+        client.Screen("form SelectGameModeForm\n");
     }
 
     // New guests (Alpha, and Bravo for two) on the mode menu; the test's remote config makes the

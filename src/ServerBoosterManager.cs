@@ -140,7 +140,8 @@ class ServerBoosterManager : IGameManager
         if (instanceGameManager.state != InstanceGameManager.GameState.Started)
             return;
 
-        // The first started Update only builds the point list; spawning starts on the next frame.
+        // The first started Update only builds the point list, unless a hero's NotifySpawnBoosters
+        // built it before; spawning starts on the first Update that finds it built.
         if (boosterPoints == null)
         {
             InitBoosterPoints();
@@ -221,6 +222,7 @@ class ServerBoosterManager : IGameManager
     /// </summary>
     public void NotifySpawnBoosters(uLink.NetworkView view)
     {
+        InitBoosterPoints();
         foreach (BoosterPointInfo bpi in boosterPoints)
         {
             if (bpi.boosterBehaviour != null)

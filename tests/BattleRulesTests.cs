@@ -208,9 +208,10 @@ public class BattleRulesTests : IDisposable
         Assert.Equal(8000, victim.Health);
     }
 
-    // Boosters: the instance spawns one at the level's point; a person standing there takes it
-    // (the booster goes), gets its bonus (BadDamageBooster: his hits deal 4x) for its Duration
-    // (10 s), and then hits as before.
+    // Boosters: the instance spawns one at the level's point (laid out by the Init of the taker,
+    // made in the frame the match started); a person standing there takes it (the booster goes),
+    // gets its bonus (BadDamageBooster: his hits deal 4x) for its Duration (10 s), and then hits
+    // as before.
     [Fact]
     public void ATakenBoosterGivesItsBonusForItsTime()
     {
@@ -240,7 +241,8 @@ public class BattleRulesTests : IDisposable
         Assert.Equal(5000, victim.Health);
     }
 
-    // A login of the match enters the instance, and its person is made as the instance makes it.
+    // A login of the match enters the instance, and its person is made as the instance makes it;
+    // the first in the frame its entry starts the match, before the booster manager's Update.
     private ServerPersonBehaviour Person(PersonType type, Vector3 at, Action<LobbyLogin> login = null, Action<LobbyPerson> armed = null)
     {
         int id = nextId++;
@@ -249,11 +251,6 @@ public class BattleRulesTests : IDisposable
         game.group.AddPerson(lobbyLogin, -1);
         uLink.NetworkPlayer player = new uLink.NetworkPlayer(id);
         game.OnLoginEnterGame(id, player);
-        if (made.Count == 1)
-        {
-            // The first started Update lays out the booster points that Init hands on.
-            game.serverBoosterManager.Update();
-        }
         GameObject go = Make("Person" + id);
         go.transform.position = at;
         go.AddComponent<uLink.NetworkView>().SetViewID(new uLink.NetworkViewID(id), player);

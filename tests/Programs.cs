@@ -44,10 +44,12 @@ public sealed class Programs : IDisposable
     }
 
     private static readonly Random PortPicker = new Random();
+    private static readonly HashSet<int> Picked = new HashSet<int>();
 
     // The free port that stands for a port of the shipped config (the same in every file). It is
     // taken below the system's range for outgoing connections and for the instances' ports (the
-    // uZone stand-in asks the system), so none of those can take it before its program listens.
+    // uZone stand-in asks the system), so none of those can take it before its program listens,
+    // and once in the test run, so another test's programs (which may not listen yet) can't either.
     public int Port(int shipped)
     {
         lock (ports)
@@ -56,9 +58,13 @@ public sealed class Programs : IDisposable
             {
                 do
                 {
-                    lock (PortPicker) port = PortPicker.Next(20000, 32000);
+                    lock (PortPicker)
+                    {
+                        do port = PortPicker.Next(20000, 32000);
+                        while (!Picked.Add(port));
+                    }
                 }
-                while (ports.ContainsValue(port) || !Free(port));
+                while (!Free(port));
                 ports[shipped] = port;
             }
             return port;

@@ -203,12 +203,7 @@ public class BattleTests
                 for (int i = 0; i < 2; i++)
                 {
                     // The other's hero of this match is named on the instance connection.
-                    Stopwatch watch = Stopwatch.StartNew();
-                    while (CountIn(clients[i].Text, "\\[->\\] PersonName: ViewID \\d+, " + names[1 - i] + ", ") < match)
-                    {
-                        Assert.True(watch.Elapsed < Programs.Timeout, names[i] + " did not meet " + names[1 - i] + " in match " + match);
-                        Thread.Sleep(200);
-                    }
+                    DailyTests.WaitCount(clients[i], "\\[->\\] PersonName: ViewID \\d+, " + names[1 - i] + ", ", match);
                     clients[i].Screen("form DailyQuestForm");
                     clients[i].Send("click ContinueButton");
                     string screen = clients[i].Screen("form LocationForm\n(.|\n)*contender " + names[1 - i] + ": ");

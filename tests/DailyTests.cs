@@ -69,7 +69,7 @@ public class DailyTests
         return int.Parse(Regex.Matches(client.Text, "\\[->\\] OnMoneyChange: (\\d+),").Last().Groups[1].Value);
     }
 
-    private static void WaitCount(Programs.Run client, string pattern, int count)
+    internal static void WaitCount(Programs.Run client, string pattern, int count)
     {
         Stopwatch watch = Stopwatch.StartNew();
         while (Regex.Matches(client.Text, pattern).Count < count)

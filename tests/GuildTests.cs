@@ -73,8 +73,7 @@ public class GuildTests
             Programs.Run master = Player(programs, "client", "Keeper", true);
             CreateGuild(master, "Keepers", "KPR");
             master.Quit();
-            int requests = Regex.Matches(auth.Text, "RT\\|GR").Count;
-            Until(() => Regex.Matches(auth.Text, "RT\\|GR").Count >= requests + 2, () => { });
+            DailyTests.WaitCount(auth, "RT\\|GR", Regex.Matches(auth.Text, "RT\\|GR").Count + 2);
 
             lobby.Process.Kill(true);
             lobby.Process.WaitForExit();

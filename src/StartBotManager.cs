@@ -89,6 +89,7 @@ class StartBotManager : MonoBehaviour
 		Application.targetFrameRate = 30;
 		cfg = new AppConfig();
 		cfg.EnableUlink = true;
+		AppConfig.Set(cfg);
 
 		pathBuilder = new PathBuilder(cfg);
 		BuildVersionReader buildVersionReader = new BuildVersionReader(pathBuilder);
@@ -156,6 +157,8 @@ class StartBotManager : MonoBehaviour
 		BotLobbyManager botLobbyManager = new BotLobbyManager(resourceManager, entityManager, pathBuilder, clientTransportManager, 
 		                                                      networkManager, logger, cfg, botAiManager, playerPersistentData, botStatistic, onlyLobby);
 		managers.Add(botLobbyManager);
+
+		VibrationManager.SetInstance(new VibrationManager());
 	}
 
 	/// <summary>

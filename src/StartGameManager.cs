@@ -230,8 +230,13 @@ class StartGameManager : MonoBehaviour
         var nicknameVerificator = new NicknameVerificator(localizationManager, resourceManager, pathBuilder);
 
 	
-		// The null arguments are left unset. achievementNotifier is still null at this point,
-		// because it is assigned further down in this method.
+		// A constructor never returns null, so this check always passes.
+		achievementNotifier = new AndroidAchievementNotifier( logger, pushManager, cfg);
+		if (achievementNotifier != null)
+		{
+			managers.Add(achievementNotifier);
+		}
+		// The null arguments are left unset.
 		var networkManager = new NetworkManager(logger, entityManager, resourceManager, pathBuilder, 
 			cfg, fxManager, null, 
 			ammoManager, null, null,
@@ -275,13 +280,6 @@ class StartGameManager : MonoBehaviour
 		IFyberIntegration.SetInstance(fyber);
 		managers.Add(fyber);
 
-		
-		// A constructor never returns null, so this check always passes.
-		achievementNotifier = new AndroidAchievementNotifier( logger, pushManager, cfg);
-		if (achievementNotifier != null)
-		{
-			managers.Add(achievementNotifier);
-		}
 		
 		formManager = new FormManager( resourceManager, userInputManager, pathBuilder, logger, cfg,
 			entityManager, networkManager, ammoManager, fxManager, 

@@ -311,6 +311,7 @@ public class DailyTests
             WaitCount(auth, "lobby -> ASLP \\d+\\|4\\b", Regex.Matches(auth.Text, "lobby -> ASLP \\d+\\|4\\b").Count + 1);
             auth.Send("close day");
             client.WaitFor("\\[->\\] UpdateAchievementLobby: 4, ");
+            client.WaitFor("Achieve ~ Send: id = 4, title = Raiting1,");
             client.WaitFor("\\[->\\] OnMoneyChange: " + (start + 500) + ",");
             client.Quit();
         }

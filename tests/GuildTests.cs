@@ -60,10 +60,11 @@ public class GuildTests
         }
     }
 
-    // Issue 19 part 4: the lobby's buckets outlast it. A master makes its guild and quits; once
+    // Issue 19 part 4: the lobby's buckets outlast it. A master makes its guild; once
     // GuildCollection's timer (the lobby's clock 40 times faster) has run twice more, which saves
-    // the changed guilds and asks the guild ratings, the lobby is ended and started again: it loads
-    // the guild back, and the master signs in with its name, gold and guild.
+    // the changed guilds and asks the guild ratings, the master pays 100 gold into the chest and the
+    // lobby is stopped at once (Ctrl-C: its own save of every login, issue 23 part 1) and started
+    // again: it loads the guild back, and the master signs in with its name, gold and guild.
     [Fact]
     public void AGuildAndItsMasterAreBackAfterALobbyRestart()
     {
@@ -72,15 +73,19 @@ public class GuildTests
             Programs.Run lobby = StartCheatLobby(programs, out Programs.Run auth, null, new Dictionary<string, string> { ["UNITY_TIME_SCALE"] = "40" });
             Programs.Run master = Player(programs, "client", "Keeper", true);
             CreateGuild(master, "Keepers", "KPR");
-            master.Quit();
             DailyTests.WaitCount(auth, "RT\\|GR", Regex.Matches(auth.Text, "RT\\|GR").Count + 2);
+            master.Send("click GuildOptionsButton");
+            master.Send("click GuldTreasureButton");
+            master.Send("click BuyButton");
+            master.WaitFor("\\[->\\] OnMoneyChange: 95900");
 
-            lobby.Process.Kill(true);
-            lobby.Process.WaitForExit();
+            Process.Start("kill", "-INT " + lobby.Process.Id).WaitForExit();
+            Assert.True(lobby.Process.WaitForExit(30000), "the lobby did not stop at Ctrl-C:\n" + lobby.Text);
+            master.Quit();
             lobby = programs.StartLobby();
             lobby.WaitFor("LoadGuilds: Count = 1");
             master = programs.StartGuest();
-            master.WaitFor("\\[->\\] OnMoneyChange: 96000");
+            master.WaitFor("\\[->\\] OnMoneyChange: 95900");
             master.WaitFor("\\[->\\] LobbyInfo: Keeper");
             master.WaitFor("\\[->\\] GetSignsResponse");
             master.Send("click GuildButton/Body");

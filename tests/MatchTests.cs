@@ -56,6 +56,12 @@ public class MatchTests
             lobby.WaitFor("Notify lobby about stop");
             lobby.WaitFor("OnInstanceStoppedInstance");
             Assert.DoesNotContain("Exception", lobby.Text);
+            // The battle code the bots run reaches the client's managers (issue 23 part 3:
+            // VibrationManager at an explosion nearby and at a death).
+            foreach (Programs.Run bot in bots)
+            {
+                Assert.DoesNotMatch("RPC \\w+ failed|DeathBehaviour is null", bot.Text);
+            }
         }
     }
 

@@ -146,7 +146,7 @@ namespace uGameDB
 	/// <summary>
 	/// The process's buckets: name → key → (value as text, encoding), read from buckets.json under
 	/// the persistent data path at the first request and written back after the frame's Set and
-	/// Remove requests, so a restarted lobby finds what it stored.
+	/// Remove requests and at the process's end, so a restarted lobby finds what it stored.
 	/// </summary>
 	internal static class Store
 	{
@@ -168,6 +168,18 @@ namespace uGameDB
 			: new Dictionary<string, Dictionary<string, Item>>();
 
 		internal static bool changed;
+
+		// Writes made after the last frame (the lobby's saves at OnApplicationQuit) reach the file when the process ends.
+		static Store()
+		{
+			AppDomain.CurrentDomain.ProcessExit += (s, e) =>
+			{
+				if (changed)
+				{
+					Save();
+				}
+			};
+		}
 
 		internal static void Save()
 		{

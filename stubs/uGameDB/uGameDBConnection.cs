@@ -1,4 +1,4 @@
-// Stand-in for the uGameDB Riak client (uGameDB): the connection component; it runs the queued requests in its Update and then writes the buckets' file.
+// Stand-in for the uGameDB Riak client (uGameDB): the connection component; a request is run when it is made, answered in a next Update, which then writes the buckets' file.
 using System;
 using System.Collections.Generic;
 
@@ -7,7 +7,7 @@ namespace uGameDB
 	/// <summary>
 	/// The Riak nodes are recorded but not contacted: the buckets live in this process's memory and
 	/// its file (Store).
-	/// Requests are answered on the main thread from Update of an enabled connection; a request
+	/// Requests are run when made and answered on the main thread from Update of an enabled connection; a request
 	/// made while no connection component is alive is answered at once on onError (NotConnected).
 	/// </summary>
 	public class uGameDBConnection : UnityEngine.MonoBehaviour
@@ -43,9 +43,9 @@ namespace uGameDB
 				}
 				return;
 			}
+			bool ok = run();
 			_pending.Enqueue(() =>
 			{
-				bool ok = run();
 				request.isDone = true;
 				OnResponseCallback<T> callback = ok ? onSuccess : onError;
 				if (callback != null)

@@ -183,8 +183,7 @@ public class SignInTests
             programs.MakeUpdate();
             Programs.Run auth = programs.StartAuth();
             auth.WaitFor("Listening for auth");
-            Programs.Run lobby = programs.StartPlayerWith("lobby", "lobby", new Dictionary<string, string> { ["UNITY_TIME_SCALE"] = "40" });
-            lobby.WaitFor("Lobby is registered on dispatcher");
+            Programs.Run lobby = programs.StartLobby(new Dictionary<string, string> { ["UNITY_TIME_SCALE"] = "40" });
 
             Programs.Run client = programs.StartGuest();
             string login = Regex.Match(client.WaitFor("Auth ~ Login id = \\d+"), "Login id = (\\d+)").Groups[1].Value;
@@ -317,8 +316,7 @@ public class SignInTests
 
             Programs.Run auth = programs.StartAuth();
             auth.WaitFor("Listening for auth");
-            Programs.Run lobby = programs.StartPlayerWith("lobby", "lobby", new Dictionary<string, string> { ["UNITY_DATA_PATH"] = data });
-            lobby.WaitFor("Lobby is registered on dispatcher");
+            Programs.Run lobby = programs.StartLobby(new Dictionary<string, string> { ["UNITY_DATA_PATH"] = data });
             auth.WaitFor("Lobby node: .*, version " + Regex.Escape(newer) + ",");
             client = programs.StartPlayer("client");
             client.WaitFor("Client version check failed: OldVersion");

@@ -12,8 +12,8 @@ class BotLevelManager : LevelManager
 		:base (resourceManager, entityManager, null, transportManager, networkManager, pathBuilder, logger, config, null, null, false, null, playerData, null, null, null)
 	{
 		this.botStatistic = botStatistic;
-		// The time to connect to the instance is measured from connectInstanceStatTime, which is
-		// not set here, so it starts at 0.
+		// The time to connect to the instance is measured from connectInstanceStatTime, which
+		// OnEnterGameReceived sets in the frame the bot starts its connect.
 		transportManager.OnConnectedSil += OnConnectedToSil;
 	}
 
@@ -36,6 +36,7 @@ class BotLevelManager : LevelManager
 	{
 		base.OnEnterGameReceived(errorCode, ip, port, ticket, levelName);
 		this.levelName = levelName;
+		connectInstanceStatTime = Time.time;
 
 		// The level loads only after the server stage reports as preloaded, which Update checks
 		// while preloading.

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using Assets.Scripts.CommonServerData;
 using Assets.Scripts.CommonServerData.Entries;
 using Assets.Scripts.InstanceServer;
@@ -61,6 +62,16 @@ public class MatchTests
             foreach (Programs.Run bot in bots)
             {
                 Assert.DoesNotMatch("RPC \\w+ failed|DeathBehaviour is null", bot.Text);
+            }
+            // Each bot saves its results file and quits. The instance connect is timed from its
+            // start (issue 26), so it is shorter than the bot's clock at the connect, which is past
+            // the sign-in, the lobby connect and the lobby info before it.
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.True(bots[i].Process.WaitForExit(30000), "the bot did not quit:\n" + bots[i].Text);
+                XElement frame = XDocument.Load(Path.Combine(programs.Root, "bot" + (i + 1) + ".xml")).Root.Element("frame");
+                Assert.InRange((int)frame.Attribute("instConnectTime"), 1,
+                    (int)frame.Attribute("authRespTime") + (int)frame.Attribute("lobbyConnectTime") + (int)frame.Attribute("liRespTime") - 1);
             }
         }
     }

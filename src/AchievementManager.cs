@@ -98,8 +98,7 @@ internal static class AchievementManager
     private static List<Assets.Scripts.CommonServerData.Entries.Achievement> KillPersonFromAnotherGuildAchList =
         new List<Assets.Scripts.CommonServerData.Entries.Achievement>();
     /// <summary>
-    /// Per-match count of kills on players of another guild. Reset does not clear it, so it
-    /// persists across matches until the process restarts.
+    /// Per-match count of kills on players of another guild. Reset clears it between matches.
     /// </summary>
     private static Dictionary<int, int> killCounterFromAnotherGuild = new Dictionary<int, int>();
 
@@ -295,8 +294,7 @@ internal static class AchievementManager
     }
 
     /// <summary>
-    /// Clears per-match counters only. Definitions, maxPersons and killCounterFromAnotherGuild are
-    /// kept.
+    /// Clears per-match counters only. Definitions and maxPersons are kept.
     /// </summary>
     public static void Reset()
     {
@@ -307,6 +305,7 @@ internal static class AchievementManager
         birdKillcounts.Clear();
         lastKillTime.Clear();
         MultiKill_LastKilltimes.Clear();
+        killCounterFromAnotherGuild.Clear();
     }
 
     /// <summary>

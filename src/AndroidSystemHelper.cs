@@ -38,7 +38,7 @@ class AndroidSystemHelper : ISystemHelper
         }
         else
         {
-            cfg.LngCode = "de";
+            cfg.LngCode = langStr;
         }
         ILogger.Instance.Send("Lng code = " + cfg.LngCode);
         ILogger.Instance.Send("SystemHelper ~ Language code = " + langStr);
@@ -50,7 +50,10 @@ class AndroidSystemHelper : ISystemHelper
         catch (ArgumentException e)
         {
             ILogger.Instance.Send("SystemHelper ~ " + e.Message);
-            ci = CultureInfo.GetCultureInfo(GetLanguageCode(cfg.LngCode));
+            if (langStr != cfg.LngCode)
+            {
+                ci = CultureInfo.GetCultureInfo(GetLanguageCode(cfg.LngCode));
+            }
         }
         if (ci != null)
         {

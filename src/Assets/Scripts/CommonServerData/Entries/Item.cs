@@ -194,8 +194,8 @@ namespace Assets.Scripts.CommonServerData.Entries
         /// <summary>
         /// Makes bonuses cumulative across weapon upgrades. Level i gets everything at level i-1
         /// added on top of its own. For example, level 0 at 5 and level 1 at 2 makes level 1 equal
-        /// 7. Levels 1 to MAX_WEAPON_UPGRADE must already exist in Bonuses, or the lookup of the
-        /// previous level throws. Running this twice adds the bonuses again.
+        /// 7. Levels 1 to MAX_WEAPON_UPGRADE that are missing from Bonuses are created empty.
+        /// Running this twice adds the bonuses again.
         /// </summary>
         internal void RecalcBonuses()
         {
@@ -204,8 +204,12 @@ namespace Assets.Scripts.CommonServerData.Entries
 
             if (itemType == ItemType.Weapon)
                 for (int i = 1; i <= ServerDataCollections.MAX_WEAPON_UPGRADE; ++i)
+                {
+                    if (!Bonuses.ContainsKey(i))
+                        Bonuses[i] = new Dictionary<int, int>();
                     foreach (KeyValuePair<int, int> keyPair in Bonuses[i - 1])
                         AddBonus(i, (Stats)keyPair.Key, keyPair.Value);
+                }
         }
 
         internal int GetBonusValue(Stats stat, int upLevel = 0)

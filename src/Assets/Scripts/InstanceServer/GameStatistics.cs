@@ -567,6 +567,7 @@ namespace Assets.Scripts.InstanceServer {
             if (logger != null)
                 logger.Send("GameStatistics.Clear()");
             statistics.Clear();
+            hiddenPoints.Clear();
             // Clearing bUpdated lets the next match compute results again.
             bUpdated = false;
         }

@@ -21,14 +21,17 @@ class ObjectPoolSB
     {
         int threadID = System.Threading.Thread.CurrentThread.ManagedThreadId;
         ObjectPoolSBRingBuffer bq = null;
-        if ( !m_poolOfQueues.ContainsKey( threadID ) )
+        lock ( m_poolOfQueues )
         {
-            bq = new ObjectPoolSBRingBuffer();
-            m_poolOfQueues.Add( threadID, bq );
-        }
-        else
-        {
-            bq = m_poolOfQueues[ threadID ];
+            if ( !m_poolOfQueues.ContainsKey( threadID ) )
+            {
+                bq = new ObjectPoolSBRingBuffer();
+                m_poolOfQueues.Add( threadID, bq );
+            }
+            else
+            {
+                bq = m_poolOfQueues[ threadID ];
+            }
         }
         return bq;
     }

@@ -220,10 +220,9 @@ internal partial class BotLobbyManager : IGameManager
             allowedTypes.Add(key);
         }
 
-        // Random.Next upper bound is exclusive and the lower bound is 1, so the first key is never
-        // picked; with two keys the result is always index 1. With fewer than two keys the call or
-        // the indexer throws.
-        var index = new System.Random().Next(1, allowedTypes.Count);
+        // Random.Next upper bound is exclusive and the lower bound is 0, so any key can be
+        // picked. With no keys the indexer throws.
+        var index = new System.Random().Next(0, allowedTypes.Count);
         loginInfo.SelectedPersonType = (int)allowedTypes[index];
         this.networkManager.Lobby.OnSelectPerson += new LobbyRpcListener.SelectPersonHandler(this.Lobby_OnSelectPerson);
         // Setting SelectedPerson sends the selection; Lobby_OnSelectPerson continues the flow once

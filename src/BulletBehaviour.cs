@@ -128,10 +128,10 @@ internal class BulletBehaviour : IBehaviour
 	{
 		int layerMask = 1 << LayerMask.NameToLayer("Contender");
 		RaycastHit hitInfo;
-		// The line ends at 1000 times the direction, not at start plus that offset. It only looks
+		// The line ends at start plus 1000 times the direction. It only looks
 		// for Contender colliders. When nothing is hit, maxDist stays 0 and speed and scale keep
 		// their full base values.
-		if (Physics.Linecast(startPosition, 1000f * owner.Direction, out hitInfo, layerMask))
+		if (Physics.Linecast(startPosition, startPosition + 1000f * owner.Direction, out hitInfo, layerMask))
 		{
 			possibleTarget = hitInfo.transform;
 			Vector3 vector = possibleTarget.position - startPosition;

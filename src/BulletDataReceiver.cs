@@ -130,7 +130,7 @@ internal class BulletDataReceiver : INetworkDataReceiver
         if (type == AmmoType.Fireball)
         {
             // Fireball width grows 15% per 100 upgrade points, e.g. upgrade 20 gives 1.03.
-            scaleX = 1.0f + 15.0f * ammoUpgrade / 100.0f;
+            scaleX = 1.0f + 0.15f * ammoUpgrade / 100.0f;
 
             // The first mesh renderer, including inactive children, is tinted; accessing material
             // makes a per-object instance.

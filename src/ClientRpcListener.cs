@@ -1238,12 +1238,20 @@ class ClientRpcListener : uLink.MonoBehaviour
     {
         LogCommand("PersonName", viewId, name, teamId);
         var view = uLink.NetworkView.Find(viewId);
-        // Here the view and its PersonDataReceiver are used without null checks, so the view must
-        // already exist when this arrives.
+        // The name is applied only when the view and its PersonDataReceiver already exist.
+        if (view == null)
+        {
+            return;
+        }
         var receiver = view.GetComponent<PersonDataReceiver>();
+        if (receiver == null)
+        {
+            return;
+        }
         receiver.NickName = name;
+        Entity hero = entityManager != null ? entityManager.Hero : null;
         // Если это не я 
-        if (entityManager.Hero.View.viewID != viewId)
+        if (hero == null || hero.View == null || hero.View.viewID != viewId)
         {
             receiver.TeamID   = teamId;
             receiver.LoginId = loginId;

@@ -258,7 +258,7 @@ internal class ClientTransportManager : MonoBehaviour
             if (_localizationManager.Ready && !_localizationWasInited)
             {
                 _localizationWasInited = true;
-                foreach (string key in _errorMessages.Keys)
+                foreach (string key in new List<string>(_errorMessages.Keys))
                 {
                     _errorMessages[key] = _localizationManager.Translate(key);
                 }

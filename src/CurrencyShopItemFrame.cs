@@ -116,7 +116,7 @@ class CurrencyShopItemFrame : GuiFrame
                 {
                     // Two seconds are added to the countdown, so a 60 second discount shows and
                     // runs for 62 seconds.
-                    StartTimer(value.TimerSec + 2);
+                    StartTimer(value.TimerSec > 0 ? value.TimerSec + 2 : 0);
                 }
                 
                 // Title, texts and panels are filled only when a localization manager exists;

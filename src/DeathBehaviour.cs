@@ -227,6 +227,7 @@ internal class DeathBehaviour : IBehaviour
                 if (deathDuration - deathElapsed <= 1f)
                 {
                     DestroyDeathEffect(fxList);
+                    HidePerson();
                 }
             }
             else

@@ -21,6 +21,7 @@ internal class DownloadRequest : uLink.MonoBehaviour
 		Idle,
 		Loading,
 		Completed,
+		Failed,
 	}
 	
 	protected int oldProgress = 0;
@@ -45,7 +46,7 @@ internal class DownloadRequest : uLink.MonoBehaviour
 		if (logger != null)
 			logger.Send ("Create request: " + url);
 		request = WebRequest.Create (url);
-		IAsyncResult r = request.BeginGetResponse (new AsyncCallback (WebRequestReady), null);
+		IAsyncResult r = request.BeginGetResponse (new AsyncCallback (OnResponse), null);
 		if (onProgress != null){
 			onProgress (0);
 		}
@@ -58,6 +59,11 @@ internal class DownloadRequest : uLink.MonoBehaviour
 				OnSuccess (this, new DownloadEventArgs (data));
 			}
 			Release ();
+		} else if (state == State.Failed) {
+			if (OnFailure != null) {
+				OnFailure (this, EventArgs.Empty);
+			}
+			Release ();
 		} else if (state == State.Loading) {
 			if (currSize != oldProgress) {
 				oldProgress = currSize;
@@ -67,23 +73,43 @@ internal class DownloadRequest : uLink.MonoBehaviour
 		}
 	}
 
+	private void OnResponse (IAsyncResult result) {
+		try {
+			WebRequestReady (result);
+		} catch (Exception e) {
+			if (logger != null)
+				logger.Send ("Download failed: " + url + " " + e.Message);
+			state = State.Failed;
+		}
+	}
+
 	protected virtual void WebRequestReady (IAsyncResult result) {
 		WebResponse resp = request.EndGetResponse (result);
 		var stream = resp.GetResponseStream ();
-		data = new byte[resp.ContentLength];
+		MemoryStream buffer = resp.ContentLength < 0 ? new MemoryStream () : null;
+		data = new byte[resp.ContentLength < 0 ? 0 : resp.ContentLength];
 		totalSize = (int)resp.ContentLength;
 		if (logger != null)
 			logger.Send ("WebRequestReady. Length = " + totalSize);
 		long progress = 0;
-		while (progress < resp.ContentLength) {
+		while (buffer != null || progress < resp.ContentLength) {
 			long l = System.Math.Min (resp.ContentLength - progress, chunk.Length);
 			int size = stream.Read (chunk, 0, (int)chunk.Length);
 			if (size > 0) {
-				Array.Copy (chunk, 0, data, progress, size);
+				if (buffer != null)
+					buffer.Write (chunk, 0, size);
+				else
+					Array.Copy (chunk, 0, data, progress, size);
 				progress += size;
 				currSize = (int)progress;
+			} else if (buffer != null) {
+				break;
+			} else {
+				throw new IOException ("Connection closed before download completed");
 			}
 		}
+		if (buffer != null)
+			data = buffer.ToArray ();
 	
 		stream.Close ();
 		state = State.Completed;

@@ -174,9 +174,9 @@ internal class EntityRpgData
         switch(upgrade)
         {
             case 0: return UnityEngine.Color.yellow;
-            case 1: return new UnityEngine.Color(233f, 181f, 43f) / 255f;
-            case 2: return new UnityEngine.Color(171f, 60f, 0f) / 255f;
-            case 3: return new UnityEngine.Color(164f, 36f, 0f) / 255f;
+            case 1: return new UnityEngine.Color(233f / 255f, 181f / 255f, 43f / 255f);
+            case 2: return new UnityEngine.Color(171f / 255f, 60f / 255f, 0f / 255f);
+            case 3: return new UnityEngine.Color(164f / 255f, 36f / 255f, 0f / 255f);
             case 4: return UnityEngine.Color.red;
             default: return UnityEngine.Color.white;
         }

@@ -54,7 +54,7 @@ class FacebookSocialNetwork : ISocialNetwork
   {
     Hashtable decoded = JSON.JsonDecode(result.Text) as Hashtable;
     // friends
-    if (decoded.ContainsKey("friends"))
+    if (decoded != null && decoded.ContainsKey("friends"))
     {
       Hashtable friends = decoded["friends"] as Hashtable;
       // data
@@ -129,8 +129,14 @@ class FacebookSocialNetwork : ISocialNetwork
 
   private void OnLoginCallback(FBResult result)
   {
-    Hashtable decoded = JSON.JsonDecode(result.Text) as Hashtable;
-    // There is no failure path here. The success callback gets "<id>@facebook.com".
+    Hashtable decoded = result.Text != null ? JSON.JsonDecode(result.Text) as Hashtable : null;
+    // Without an id the failure callback runs. Otherwise the success callback gets "<id>@facebook.com".
+    if (decoded == null || decoded["id"] == null)
+    {
+      if (onLoginFailure != null)
+        onLoginFailure(this, new SocialEventArgs());
+      return;
+    }
     string fbLogin = decoded["id"].ToString() + "@facebook.com";
 
     if (onLoginSuccess != null)
@@ -154,7 +160,7 @@ class FacebookSocialNetwork : ISocialNetwork
   {
     Hashtable decoded = JSON.JsonDecode(json) as Hashtable;
     // friends
-    if (decoded.ContainsKey("friends"))
+    if (decoded != null && decoded.ContainsKey("friends"))
     {
       Hashtable friends = decoded["friends"] as Hashtable;
       // data

@@ -67,6 +67,7 @@ internal class FinalPlaceQuest : IQuest
 
         this.owner = spb.GetLobbyLoginByNetworkPlayer(spb.GetComponent<uLink.NetworkView>().owner);
         this.spb = spb;
+        this.dieCount = 0;
 
         InstanceEvents.OnGameStop += this.OnGameStop;
         InstanceEvents.OnKillTarget += this.OnKillTarget;

@@ -207,6 +207,7 @@ class FlameAttackBehaviour : AttackBehaviour {
                 isPlayed = !inputManager.CanAttack;
                 capacity = entity.RpgData.CurrentCapacity;
                 startTime = Time.time;
+                cooldown = 0.0f;
                 StartFlame();
             }
         }

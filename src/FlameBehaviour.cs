@@ -209,6 +209,11 @@ internal class FlameBehaviour : BulletBehaviour
 	public virtual void OnExit(GameObject obj)
 	{
 		OnHit(obj, true, HitType.Exit);
+		VictimInfo victim = GetVictim(obj);
+		if (victim != null)
+		{
+			victims.Remove(victim);
+		}
 	}
 
 	protected virtual void OnHit(GameObject obj, bool forceSend, HitType hitType)

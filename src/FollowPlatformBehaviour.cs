@@ -32,10 +32,12 @@ class FollowPlatformBehaviour : IBehaviour {
                 if (logger != null) {
                     logger.Send("Attach " + owner.name + " to platform");
                 }
-                this.platform = platform;
                 // The previous parent is only remembered on attach; moving straight between
                 // platforms keeps the first saved parent.
-                original = owner.transform.parent;
+                if (this.platform == null) {
+                    original = owner.transform.parent;
+                }
+                this.platform = platform;
                 owner.transform.parent = this.platform;
             }
         } else if (platform != null) {

@@ -39,12 +39,12 @@ class FormStack
 	{
 		int num = this.count;
 
-		if (index > num)
+		if (index >= num)
 		{
-			index = num;
+			index = num - 1;
 		}
 
-		while (index < num)
+		while (index + 1 < num)
 		{
 			this.items[num] = this.items[num - 1];
 			num--;

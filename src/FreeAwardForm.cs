@@ -481,7 +481,7 @@ class FreeAwardForm : GuiForm
 
         currentFilterId = id;
 
-        if (filters != null && filters.Count > 0 && currentFilterId < filters.Count && filters[currentFilterId].Data != null)
+        if (filters != null && filters.Count > 0 && currentFilterId >= 0 && currentFilterId < filters.Count && filters[currentFilterId].Data != null)
         {
             if (networkManager != null)
             {
@@ -523,7 +523,7 @@ class FreeAwardForm : GuiForm
             
             if (networkManager != null && networkManager.Lobby != null)
             {
-                if (filters != null && filters.Count > 0 && currentFilterId < filters.Count && filters[currentFilterId].Data != null)
+                if (filters != null && filters.Count > 0 && currentFilterId >= 0 && currentFilterId < filters.Count && filters[currentFilterId].Data != null)
                 {
                     // Reward id sent to the server for a like. The server's numbering must match
                     // it.
@@ -565,7 +565,7 @@ class FreeAwardForm : GuiForm
             
             if (networkManager != null && networkManager.Lobby != null)
             {
-                if (filters != null && filters.Count > 0 && currentFilterId < filters.Count && filters[currentFilterId].Data != null)
+                if (filters != null && filters.Count > 0 && currentFilterId >= 0 && currentFilterId < filters.Count && filters[currentFilterId].Data != null)
                 {
                     // Reward id sent to the server for a group join.
                     const int SOCIAL_GROUP_REWARD_ID = 3;
@@ -606,7 +606,7 @@ class FreeAwardForm : GuiForm
 
             if (networkManager != null && networkManager.Lobby != null)
             {
-                if (filters != null && filters.Count > 0 && currentFilterId < filters.Count && filters[currentFilterId].Data != null)
+                if (filters != null && filters.Count > 0 && currentFilterId >= 0 && currentFilterId < filters.Count && filters[currentFilterId].Data != null)
                 {
                     // Reward id sent to the server for free emeralds.
                     const int FREE_EMERALDS_ID = 4;
@@ -727,7 +727,7 @@ class FreeAwardForm : GuiForm
         }
         // Toggle visibility is rebuilt only when a filter with data is current. Otherwise the old
         // toggle states stay.
-        if (filters != null && filters.Count > 0 && currentFilterId < filters.Count && filters[currentFilterId].Data != null)
+        if (filters != null && filters.Count > 0 && currentFilterId >= 0 && currentFilterId < filters.Count && filters[currentFilterId].Data != null)
         {
             SetMenuButtons(filters[currentFilterId].Data.FreeButtons);
         }
@@ -767,7 +767,7 @@ class FreeAwardForm : GuiForm
             }
             else
             {
-                if (javaScript != null && filters != null && filters.Count > 0 && currentFilterId < filters.Count
+                if (javaScript != null && filters != null && filters.Count > 0 && currentFilterId >= 0 && currentFilterId < filters.Count
                 && filters[currentFilterId].Data != null && filters[currentFilterId].Data.FreeButtons != null
                 && filters[currentFilterId].Data.FreeButtons.ContainsKey((int)FreeButtonType.Like))
                 {
@@ -791,7 +791,7 @@ class FreeAwardForm : GuiForm
             }
             else
             {
-                if (javaScript != null && filters != null && filters.Count > 0 && currentFilterId < filters.Count
+                if (javaScript != null && filters != null && filters.Count > 0 && currentFilterId >= 0 && currentFilterId < filters.Count
                 && filters[currentFilterId].Data != null && filters[currentFilterId].Data.FreeButtons != null 
                 && filters[currentFilterId].Data.FreeButtons.ContainsKey((int)FreeButtonType.GameGroup))
                 {
@@ -1023,7 +1023,7 @@ class FreeAwardForm : GuiForm
         base.Show();
         // OnFreeAwardsAnswer drops answers while IsOpen is false, so this request is sent after
         // base.Show.
-        if (filters.Count > 0 && currentFilterId < filters.Count && filters[currentFilterId].Data != null)
+        if (filters.Count > 0 && currentFilterId >= 0 && currentFilterId < filters.Count && filters[currentFilterId].Data != null)
         {
             if (networkManager != null)
             {

@@ -351,9 +351,7 @@ class AppConfig : IAppConfig
         XmlNode pingWarningNode = settingsNode["ping_warning"];
         if ((pingWarningNode != null) && (pingWarningNode.Attributes["value"] != null))
         {
-            // Parsed with the current culture, so a decimal comma or point depends on the device
-            // locale.
-            pingWarningThreshold = Convert.ToSingle(pingWarningNode.Attributes["value"].Value);
+            pingWarningThreshold = Convert.ToSingle(pingWarningNode.Attributes["value"].Value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         XmlNode analyticsNode = settingsNode["tracking"];

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 class CameraShakeDesc
@@ -100,15 +101,15 @@ class FxConfig
         
         if (childNode.Attributes["shakeAmplitude"] != null)
         {
-            res.ShakeAmplitude = Convert.ToSingle(childNode.Attributes["shakeAmplitude"].Value);
+            res.ShakeAmplitude = Convert.ToSingle(childNode.Attributes["shakeAmplitude"].Value, CultureInfo.InvariantCulture);
         }
         if (childNode.Attributes["decreasePersentage"] != null)
         {
-            res.DecreasePersentage = Convert.ToSingle(childNode.Attributes["decreasePersentage"].Value);
+            res.DecreasePersentage = Convert.ToSingle(childNode.Attributes["decreasePersentage"].Value, CultureInfo.InvariantCulture);
         }
         if (childNode.Attributes["shakeSpeed"] != null)
         {
-            res.ShakeSpeed = Convert.ToSingle(childNode.Attributes["shakeSpeed"].Value);
+            res.ShakeSpeed = Convert.ToSingle(childNode.Attributes["shakeSpeed"].Value, CultureInfo.InvariantCulture);
         }
         if (childNode.Attributes["numberOfShakes"] != null)
         {
@@ -116,7 +117,7 @@ class FxConfig
         }
         if (childNode.Attributes["shakeRadius"] != null)
         {
-            res.ShakeRadius = Convert.ToSingle(childNode.Attributes["shakeRadius"].Value);
+            res.ShakeRadius = Convert.ToSingle(childNode.Attributes["shakeRadius"].Value, CultureInfo.InvariantCulture);
         }
         if (childNode.Attributes["onStartTrigger"] != null)
         {
@@ -124,7 +125,7 @@ class FxConfig
         }
         if (childNode.Attributes["startTriggerDelay"] != null)
         {
-            res.StartTriggerDelay = Convert.ToSingle(childNode.Attributes["startTriggerDelay"].Value);
+            res.StartTriggerDelay = Convert.ToSingle(childNode.Attributes["startTriggerDelay"].Value, CultureInfo.InvariantCulture);
         }
         
         return res;
@@ -210,7 +211,7 @@ class FxConfig
 				}
 				if (childNode.Attributes["time"] != null)
 				{
-					desc.Time = Convert.ToSingle(childNode.Attributes["time"].Value);
+					desc.Time = Convert.ToSingle(childNode.Attributes["time"].Value, CultureInfo.InvariantCulture);
 				}
 				if (childNode.Attributes["folder"] != null)
 				{
@@ -241,7 +242,7 @@ class FxConfig
                 }
                 if (childNode.Attributes["destroy_time"] != null)
                 {
-                    desc.DestroyTime = Convert.ToSingle(childNode.Attributes["destroy_time"].Value);
+                    desc.DestroyTime = Convert.ToSingle(childNode.Attributes["destroy_time"].Value, CultureInfo.InvariantCulture);
                 }
                 if (childNode.Attributes["sync_anim"] != null)
                 {
@@ -276,7 +277,7 @@ class FxConfig
 
 				if(childNode.Attributes["max_radius"] != null)
 				{
-					desc.MaxCircleRadius = Convert.ToSingle(childNode.Attributes["max_radius"].Value);
+					desc.MaxCircleRadius = Convert.ToSingle(childNode.Attributes["max_radius"].Value, CultureInfo.InvariantCulture);
 				}
 
                 if (childNode.Attributes["play_random_sound"] != null)

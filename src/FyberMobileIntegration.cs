@@ -77,11 +77,14 @@ class FyberMobileIntegration : IFyberIntegration
       SponsorPayPlugin plugin = SponsorPayPluginMonoBehaviour.PluginInstance;
       plugin.StartBrandEngage();
     }
+    else
+      showOffer = false;
   }
 
   private void OnSPBrandEngageErrorReceived(string message)
   {
     ILogger.Instance.Send("Fyber ~ OnSPBrandEngageResponseReceived: " + message, ErrorLevel.error);
+    showOffer = false;
   }
 
   /// <summary>
@@ -174,5 +177,6 @@ class FyberMobileIntegration : IFyberIntegration
   public void OnSPInterstitialStatusErrorReceived(string errorMessage)
   {
     ILogger.Instance.Send("Fyber ~ OnSPInterstitialStatusErrorReceived: " + errorMessage, ErrorLevel.error);
+    showOffer = false;
   }
 }

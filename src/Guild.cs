@@ -104,12 +104,13 @@ class Guild
     }
 
     /// <summary>
-    /// Null returns the stake, true returns it doubled, false returns nothing. goldInRate is not
-    /// reduced here, and a loaded guild folds goldInRate back into the chest, so the stake can be
-    /// credited twice. Example: stake 50, win gives chest +100.
+    /// Null returns the stake, true returns it doubled, false returns nothing. The stake is taken
+    /// out of goldInRate in every case. Example: stake 50, win gives chest +100.
     /// </summary>
     public void StopWar(bool? win)
     {
+        goldInRate -= RemoteXmlConfig.GuildWarRate;
+        bChange = true;
         if (!win.HasValue)
         {
             goldInChest += RemoteXmlConfig.GuildWarRate;

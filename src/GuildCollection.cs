@@ -127,7 +127,11 @@ internal class GuildCollection : ActivatedByTimer
         {
             // Loading is asynchronous, so the guild indexes fill in after this method has
             // returned.
-            GuildInfoBucket.GetKeys(gkr => LoadGuilds(gkr.GetKeyEnumerable()), x => { });
+            GuildInfoBucket.GetKeys(gkr => LoadGuilds(gkr.GetKeyEnumerable()), x =>
+                {
+                    if (logger != null)
+                        logger.Send("LoadGuilds: listing guild keys failed", ErrorLevel.exception);
+                });
         }
         catch (System.Exception ex)
         {
@@ -187,7 +191,11 @@ internal class GuildCollection : ActivatedByTimer
                         {
                             ReplaceGuildSelfInvites(l, guild.GuildId);
                         }
-                    }, x => { });
+                    }, x =>
+                    {
+                        if (logger != null)
+                            logger.Send("LoadGuilds: loading guild " + key + " failed", ErrorLevel.exception);
+                    });
             }
             catch (System.Exception ex)
             {
@@ -391,10 +399,11 @@ internal class GuildCollection : ActivatedByTimer
         int oldGuildId;
         if (loginId_guildsSelfInvites.TryGetValue(lg.loginId, out oldGuildId))
         {
-            // Assumes the old guild still exists; a join request left pointing to a deleted guild
-            // makes g null.
+            // A join request left pointing to a deleted guild makes g null; there is nothing to
+            // remove then.
             Guild g = GetGuildById(oldGuildId);
-            g.selfInvites.Remove(lg.loginId);
+            if (g != null)
+                g.selfInvites.Remove(lg.loginId);
         }
         loginId_guildsSelfInvites[lg.loginId] = guildId;
         Guild g1 = GetGuildById(guildId);
@@ -411,8 +420,11 @@ internal class GuildCollection : ActivatedByTimer
         if (loginId_guildsSelfInvites.TryGetValue(loginId, out guildId))
         {
             Guild g = GetGuildById(guildId);
-            g.selfInvites.Remove(loginId);
-            g.bChange = true;
+            if (g != null)
+            {
+                g.selfInvites.Remove(loginId);
+                g.bChange = true;
+            }
         }
         loginId_guildsSelfInvites.Remove(loginId);
     }

@@ -125,12 +125,19 @@ internal class GuildRatingFrame : GuiFrame
         {
             Data = data;
             // Trophies are turned off for places 11 and beyond or for non-weekly ratings;
-            // otherwise their enabled state is left as it was. Both must exist, since they are
-            // used without a null check.
+            // otherwise place 1 gets the first-place trophy and places 2..10 the second one. Both
+            // must exist, since they are used without a null check.
             if (data.Place >= 11 || measure != RatingMeasureType.Week)
             {
                 firstPlaceGoblet.enabled = false;
                 secondPlaceGoblet.enabled = false;
+            }
+            else
+            {
+                firstPlaceGoblet.gameObject.SetActive(true);
+                secondPlaceGoblet.gameObject.SetActive(true);
+                firstPlaceGoblet.enabled = data.Place == 1;
+                secondPlaceGoblet.enabled = data.Place > 1;
             }
 
             if (guildRankImage != null)

@@ -302,7 +302,8 @@ class PlayerGuildRatingInfo
     }
 
     /// <summary>
-    /// Writes eleven values per row: name and ten ints, with position after score.
+    /// Writes twelve values per row: name and eleven ints, with position after score and a
+    /// default person type after position.
     /// </summary>
     public static void Serialize(BitStream stream, object value, params object[] codecOptions)
     {
@@ -314,6 +315,7 @@ class PlayerGuildRatingInfo
         stream.Write<int>(info.efficiency);
         stream.Write<int>(info.score);
         stream.Write<int>(info.position);
+        stream.Write<int>((int)default(PersonType));
         stream.Write<int>(info.wins);
         stream.Write<int>(info.looses);
         stream.Write<int>(info.draw);
@@ -385,7 +387,7 @@ class PlayerGuildRatingList
     }
     public static void RegisterBitStreamCodecs()
     {
-        BitStreamCodec.Add<PlayerRatingList>(new BitStreamCodec.Deserializer(PlayerGuildRatingList.DeSerialize), new BitStreamCodec.Serializer(PlayerGuildRatingList.Serialize));
+        BitStreamCodec.Add<PlayerGuildRatingList>(new BitStreamCodec.Deserializer(PlayerGuildRatingList.DeSerialize), new BitStreamCodec.Serializer(PlayerGuildRatingList.Serialize));
     }
 
     /// <summary>

@@ -362,7 +362,7 @@ namespace Jalvivio.Utils.Sockets
 
             string val = ByteArray.GetString(ByteParams, Indexes[index] + 1, Indexes[index + 1] - Indexes[index] - 1);
 
-            return Convert.ToDateTime(val);
+            return Convert.ToDateTime(val, CultureInfo.InvariantCulture);
         }
 
         public override double AsDouble(int index)

@@ -27,10 +27,10 @@ internal class KillFirstInBattleQuest : IQuest
     {
     }
     /// <summary>
-    /// Shared by all instances: the first kill from any quest's handler marks the battle as having
+    /// Per instance: the first kill this quest's handler sees marks the battle as having
     /// had its first kill.
     /// </summary>
-    static bool existKill = false;
+    bool existKill = false;
     internal override IQuest Clone()
     {
         return new KillFirstInBattleQuest()
@@ -58,6 +58,7 @@ internal class KillFirstInBattleQuest : IQuest
         NetworkView netView = spb.GetComponent<NetworkView>();
         this.owner = spb.GetLobbyLoginByNetworkPlayer(netView.owner);
         this.spb = spb;
+        existKill = false;
         InstanceEvents.OnKillTarget += OnKillTarget;
     }
 

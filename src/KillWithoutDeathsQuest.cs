@@ -55,9 +55,9 @@ internal class KillWithoutDeathsQuest : IQuest
             return;
         }
 
-        // Null means only bird kills count, False means only non-bird kills count; any other value
+        // True means only bird kills count, False means only non-bird kills count; any other value
         // counts both.
-        if ( (UseBird == BoolOrNull.Null && !useBird) || (UseBird == BoolOrNull.False && useBird) )
+        if ( (UseBird == BoolOrNull.True && !useBird) || (UseBird == BoolOrNull.False && useBird) )
             return;
             
         if ((this.owner == killer) && (killer != target))

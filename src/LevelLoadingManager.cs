@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Assets.Scripts.CommonServerData.Entries;
 using System.Xml;
+using System.Globalization;
 
 //Load map, person, animation
 
@@ -151,6 +152,9 @@ class LevelLoadingManager
 			{
 				logger.Send("Preloading ~ Resource " + path + " still isn't ready", ErrorLevel.error);
 			}
+			IResource preloaded = resourceManager.GetSceneAssetBundle(path, LevelName);
+			preloaded.OnReady += new EventHandler(OnMapReady);
+			preloaded.OnError += new EventHandler(OnMapError);
 		}
 		
 		// Every requested path is recorded so Dispose can unload it, including paths that were
@@ -196,6 +200,9 @@ class LevelLoadingManager
 					{
 						logger.Send("Preloading ~ Resource " + pathController + " still isn't ready", ErrorLevel.error);
 					}
+					IResource controller = resourceManager.GetAssetBundle(pathController);
+					controller.OnReady += new EventHandler(OnControllerReady);
+					controller.OnError += new EventHandler(OnControllerError);
 				}
 			}
 		}
@@ -252,19 +259,19 @@ class LevelLoadingManager
 
                 if (node.Attributes["xoffset"] != null)
                 {
-                    // Convert.ToSingle uses the current culture, so a comma-decimal locale can
-                    // misread "0.5".
-                    xOffset = Convert.ToSingle(node.Attributes["xoffset"].Value);
+                    // Values are parsed with the invariant culture, so "0.5" reads the same in
+                    // every locale.
+                    xOffset = Convert.ToSingle(node.Attributes["xoffset"].Value, CultureInfo.InvariantCulture);
                 }
 
                 if (node.Attributes["yoffset"] != null)
                 {
-                    yOffset = Convert.ToSingle(node.Attributes["yoffset"].Value);
+                    yOffset = Convert.ToSingle(node.Attributes["yoffset"].Value, CultureInfo.InvariantCulture);
                 }
 
                 if (node.Attributes["zoffset"] != null)
                 {
-                    zOffset = Convert.ToSingle(node.Attributes["zoffset"].Value);
+                    zOffset = Convert.ToSingle(node.Attributes["zoffset"].Value, CultureInfo.InvariantCulture);
                 }
 				
 				// Unknown node names fall back to Machinegunner and overwrite its values.
@@ -310,12 +317,12 @@ class LevelLoadingManager
 				
                 if (node.Attributes["xoffset"] != null)
                 {
-                    xOffset = Convert.ToSingle(node.Attributes["xoffset"].Value);
+                    xOffset = Convert.ToSingle(node.Attributes["xoffset"].Value, CultureInfo.InvariantCulture);
                 }
 
                 if (node.Attributes["yoffset"] != null)
                 {
-                    yOffset = Convert.ToSingle(node.Attributes["yoffset"].Value);
+                    yOffset = Convert.ToSingle(node.Attributes["yoffset"].Value, CultureInfo.InvariantCulture);
                 }
 
 				
@@ -362,7 +369,7 @@ class LevelLoadingManager
 				
 				if (node.Attributes["speed"] != null)
 				{
-					xOffset = Convert.ToSingle(node.Attributes["speed"].Value);
+					xOffset = Convert.ToSingle(node.Attributes["speed"].Value, CultureInfo.InvariantCulture);
 				}
 				
 				PersonType type = PersonType.Machinegunner;
@@ -757,11 +764,11 @@ class LevelLoadingManager
             if ((childNode.Attributes["x"] != null) && (childNode.Attributes["y"] != null)
                 && (childNode.Attributes["z"] != null))
             {
-                float x = Convert.ToSingle(childNode.Attributes["x"].Value);
-                float y = Convert.ToSingle(childNode.Attributes["y"].Value);
-                float z = Convert.ToSingle(childNode.Attributes["z"].Value);
+                float x = Convert.ToSingle(childNode.Attributes["x"].Value, CultureInfo.InvariantCulture);
+                float y = Convert.ToSingle(childNode.Attributes["y"].Value, CultureInfo.InvariantCulture);
+                float z = Convert.ToSingle(childNode.Attributes["z"].Value, CultureInfo.InvariantCulture);
                 float angle = (childNode.Attributes["angle"] != null) ?
-                    Convert.ToSingle(childNode.Attributes["angle"].Value) : 0;
+                    Convert.ToSingle(childNode.Attributes["angle"].Value, CultureInfo.InvariantCulture) : 0;
 
 				// -1 means no team. A value that fails to parse leaves TryParse setting team to 0,
 				// not -1.
@@ -801,9 +808,9 @@ class LevelLoadingManager
             if ((childNode.Attributes["x"] != null) && (childNode.Attributes["y"] != null)
                 && (childNode.Attributes["z"] != null))
             {
-                float x = Convert.ToSingle(childNode.Attributes["x"].Value);
-                float y = Convert.ToSingle(childNode.Attributes["y"].Value);
-                float z = Convert.ToSingle(childNode.Attributes["z"].Value);
+                float x = Convert.ToSingle(childNode.Attributes["x"].Value, CultureInfo.InvariantCulture);
+                float y = Convert.ToSingle(childNode.Attributes["y"].Value, CultureInfo.InvariantCulture);
+                float z = Convert.ToSingle(childNode.Attributes["z"].Value, CultureInfo.InvariantCulture);
 				
                 if (database != null)
                 {

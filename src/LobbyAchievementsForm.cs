@@ -184,6 +184,7 @@ internal class LobbyAchievementsForm : PersonGuiForm
 			// appended to the previous call's.
 			elements.Clear();
 			InitScrollItems(elements, Panel);
+			UpdatePanelSize();
 		}
 	}
 

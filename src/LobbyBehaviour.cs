@@ -67,7 +67,7 @@ class LobbyBehaviour : IBehaviour
     {
         // ResetTrigger clears a trigger that is still pending, so an idle animation cannot start
         // after this behaviour ends.
-        Animator animator = GetOwner().Animator;
+        Animator animator = GetOwner() != null ? GetOwner().Animator : null;
 
         if (animator != null)
         {

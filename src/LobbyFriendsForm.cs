@@ -338,6 +338,8 @@ internal class LobbyFriendsForm : ShareWithFriendsForm
 	{
 		ISocialNetwork social = SocialNetworkManager.Instance.GetSocial();
 		social.OnFriendListReceived -= OnFriendsRequest;
+		networkManager.Lobby.OnFriendBonus -= OnFriendBonusResponse;
+		networkManager.Lobby.OnFriendsGiftStatus -= OnFriendsGiftResponse;
 		base.Dispose();
 	}
 }

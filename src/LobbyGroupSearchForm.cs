@@ -232,7 +232,7 @@ internal class LobbyGroupSearchForm : GuiForm
 				if (fgi.Items[i].LoginId == this.friendsList[j].LoginId)
 				{
 					bool available = false;
-					if (this.formManager.GameType == GameType.GuildMode && fgi.DorrenixItems[i].GameType != GameType.GuildMode)
+					if (this.formManager.GameType == GameType.GuildMode && fgi.Items[i].GameType != GameType.GuildMode)
 					{
 						available = true;
 					}

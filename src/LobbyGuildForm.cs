@@ -1019,6 +1019,11 @@ class LobbyGuildForm : GuiForm
                 masterFrames[i].Disable();
             }
 
+            if (GuildOptionsButton != null)
+            {
+                GuildOptionsButton.gameObject.SetActive(true);
+            }
+
             int itemCount = 0;
 
             for (int i = 0; i < friends.Count; i++)
@@ -1333,7 +1338,7 @@ class LobbyGuildForm : GuiForm
 
     /// <summary>
     /// A nonzero errorCode is shown as the "not enough gold" message with the gold amount. If the
-    /// form is closed on arrival, the handler stays attached and the wait flag stays set.
+    /// form is closed on arrival, the handler is detached and the wait flag cleared without acting.
     /// </summary>
     private void onCheckGuildModeButton(int errorCode, int gold)
     {
@@ -1341,6 +1346,8 @@ class LobbyGuildForm : GuiForm
         {
             if (!IsOpen)
             {
+                waitCheckButtonAnswer = false;
+                networkManager.Lobby.OnCheckGuildModeButton -= onCheckGuildModeButton;
                 return;
             }
 

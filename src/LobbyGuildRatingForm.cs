@@ -957,9 +957,9 @@ internal class LobbyGuildRatingForm : GuiForm
 
 		if (sec < 0)
 		{
-			// sec is negative here, so DAY_SEC - sec is longer than a day. With 100 seconds
-			// overdue it restarts at 86400 + 100 = 86500.
-			StartTimer(DAY_SEC - sec);
+			// sec is negative here, so DAY_SEC + sec is a day minus the overdue time. With 100
+			// seconds overdue it restarts at 86400 - 100 = 86300.
+			StartTimer(DAY_SEC + sec);
 			return;
 		}
 	}
@@ -1099,9 +1099,9 @@ internal class LobbyGuildRatingForm : GuiForm
 
 		if (sec < 0)
 		{
-			// sec is negative, so WEEK_SEC - sec adds the overdue time. With 50 seconds overdue
-			// the new countdown is 604800 + 50 = 604850.
-			StartWeekTimer(WEEK_SEC - sec);
+			// sec is negative, so WEEK_SEC + sec subtracts the overdue time. With 50 seconds overdue
+			// the new countdown is 604800 - 50 = 604750.
+			StartWeekTimer(WEEK_SEC + sec);
 			return;
 		}
 	}

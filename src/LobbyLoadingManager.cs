@@ -150,5 +150,8 @@ internal class LobbyLoadingManager
 		IResource resource = sender as IResource;
 		resource.OnReady -= OnLobbyReady;
 		resource.OnError -= OnLobbyError;
+
+		if (logger != null)
+			logger.Send("Lobby scene failed to load: " + LevelName);
 	}
 }

@@ -106,6 +106,9 @@ internal class LobbyManager : IGameManager
 		
 		manager.OnReady -= OnConfigReady;
 		manager.OnError -= OnConfigError;
+
+		if (Logger != null)
+			Logger.Send("Network configuration failed to load. Lobby cannot be loaded.", ErrorLevel.error);
 	}
 
 	public void ReturnToMenu()

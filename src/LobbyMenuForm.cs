@@ -423,10 +423,10 @@ internal class LobbyMenuForm : PersonGuiForm
 
     public override void Show()
     {
-        // Resumed before the form becomes visible, so the countdown text is correct the moment it
+        // Resumed once the form is open, so a countdown restarted here keeps running while it
         // shows.
-        ResumeTimer();
         base.Show();
+        ResumeTimer();
         
         // Signs are requested from the server only once, on the first Show that finds the flag
         // unset, not on every Show.
@@ -580,6 +580,7 @@ internal class LobbyMenuForm : PersonGuiForm
         {
             RootControl.OnUpdate -= OnTimerUpdate;
             isTimerStarted = false;
+            isTimerPaused = false;
             startInitGameTime = -1f;
             finishInitGameTime = -1f;
 			if(FriendTimer != null)
@@ -614,10 +615,10 @@ internal class LobbyMenuForm : PersonGuiForm
             FriendTimer.text = Utils.getDateTime((int)timerLimit, false, true, true, true, true, true);
         }
         isTimerPaused = false;
-        // A negative limit restarts a 24-hour (86400 s) cycle. Because limit is negative, 86400 -
-        // limit is 87700 s for -1300, longer than a day.
+        // A negative limit restarts a 24-hour (86400 s) cycle. Because limit is negative, 86400 +
+        // limit is 85100 s for -1300, the time left in the new day.
         if (timerLimit < 0)
-            StartTimer(86400f - timerLimit);
+            StartTimer(86400f + timerLimit);
     }
 
     private void OnTimerUpdate(object sender, System.EventArgs args)

@@ -425,9 +425,9 @@ internal class LobbyRatingForm : PersonGuiForm
 			for (int i = 0; i < ratingList.Count; ++i)
 			{
 				bool Highlight = false;
-				// MyPlayerInfo is dereferenced without a check. If the current character is
-				// missing from the player list, this throws.
-				if (MyPlayerInfo.position == i + 1)
+				// MyPlayerInfo is null when the current character is missing from the player
+				// list, and then no row is highlighted.
+				if (MyPlayerInfo != null && MyPlayerInfo.position == i + 1)
 				{
 					Highlight = true;
 				}
@@ -446,7 +446,7 @@ internal class LobbyRatingForm : PersonGuiForm
 
 			// The character's place is outside the listed rows, so an extra highlighted row
 			// carrying the real position is appended after the list.
-			if (FramePlayer == null)
+			if (FramePlayer == null && MyPlayerInfo != null)
 			{
 				for (int i = 0; i < playerRatingList.Count; ++i)
 				{
@@ -467,16 +467,18 @@ internal class LobbyRatingForm : PersonGuiForm
 			// their objects as pinned copies for when the real row is scrolled out of view.
 			frt = new RatingFrame(formManager, localizationManager);
 			scrlCtrl.top = frt.SetItemFrame(topPanel);
-			frt.SetData(MyPlayerInfo.position, MyPlayerInfo.name, MyPlayerInfo.score, MyPlayerInfo.rank, true, period, measure);
+			if (MyPlayerInfo != null)
+				frt.SetData(MyPlayerInfo.position, MyPlayerInfo.name, MyPlayerInfo.score, MyPlayerInfo.rank, true, period, measure);
 			frt.Disable();
 
 			frb = new RatingFrame(formManager, localizationManager);
 			scrlCtrl.bottom = frb.SetItemFrame(botPanel);
-			frb.SetData(MyPlayerInfo.position, MyPlayerInfo.name, MyPlayerInfo.score, MyPlayerInfo.rank, true, period, measure);
+			if (MyPlayerInfo != null)
+				frb.SetData(MyPlayerInfo.position, MyPlayerInfo.name, MyPlayerInfo.score, MyPlayerInfo.rank, true, period, measure);
 			frb.Disable();
 
 			scrlCtrl.PlayerFrame = FramePlayer;
-			MyPersonPlace = MyPlayerInfo.position;
+			MyPersonPlace = MyPlayerInfo != null ? MyPlayerInfo.position : -1;
 		}
 
 		ShowFrames();
@@ -511,7 +513,7 @@ internal class LobbyRatingForm : PersonGuiForm
 				bool Highlight = false;
 				// The highlight is matched by list index, so the appended out-of-list row, whose
 				// index is past the list, is never highlighted here.
-				if (MyPlayerInfo.position == i + 1)
+				if (MyPlayerInfo != null && MyPlayerInfo.position == i + 1)
 				{
 					Highlight = true;
 					FramePlayer = frame;
@@ -521,26 +523,26 @@ internal class LobbyRatingForm : PersonGuiForm
 				frame.Enable();
 			}
 		}
-		if (frt != null)
+		if (frt != null && MyPlayerInfo != null)
 		{
 			frt.SetData(MyPlayerInfo.position, MyPlayerInfo.name, MyPlayerInfo.score, MyPlayerInfo.rank, true, period, measure);
 			frt.Disable();
 		}
-		if (frb != null)
+		if (frb != null && MyPlayerInfo != null)
 		{
 			frb.SetData(MyPlayerInfo.position, MyPlayerInfo.name, MyPlayerInfo.score, MyPlayerInfo.rank, true, period, measure);
 			frb.Disable();
 		}
 
 		scrlCtrl.PlayerFrame = FramePlayer;
-		MyPersonPlace = MyPlayerInfo.position;
+		MyPersonPlace = MyPlayerInfo != null ? MyPlayerInfo.position : -1;
 		if (scrlCtrl != null)
 		{
 			scrlCtrl.Animate();
 		}
 		// No visible row holds the character, so the scroll controller is given the numeric place
 		// instead.
-		if (FramePlayer == null)
+		if (FramePlayer == null && MyPlayerInfo != null)
 		{
 			scrlCtrl.Place = MyPlayerInfo.position;
 		}
@@ -796,14 +798,14 @@ internal class LobbyRatingForm : PersonGuiForm
 		}
 		isTimerPaused = false;
 
-		// The day rolled over while hidden. A negative time makes DAY_SEC - time longer than a
-		// day. Example: time -100 gives 86500.
+		// The day rolled over while hidden. A negative time is taken off the next day. Example:
+		// time -100 gives 86300.
 		if (time < 0)
 		{
 			// StartTimer stops nothing here because PauseTimer left isTimerStarted true, so
 			// StartTimer calls StopTimer, which removes the handler just added before adding it
 			// again.
-			StartTimer(DAY_SEC - time);
+			StartTimer(DAY_SEC + time);
 		}
 	}
 
@@ -909,7 +911,7 @@ internal class LobbyRatingForm : PersonGuiForm
 
 		if (time < 0)
 		{
-			StartWeekTimer(WEEK_SEC - time);
+			StartWeekTimer(WEEK_SEC + time);
 		}
 	}
 

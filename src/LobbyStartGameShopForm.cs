@@ -352,10 +352,9 @@ internal class LobbyStartGameShopForm : GuiForm
 						filterButtonFrame = filterFrames[num2];
 						filterButtonFrame.SetData(filters[num].Id);
 						filterButtonFrame.ValueChange -= FilterChanged;
-						// This compares the raw list index, not filters[num].Id, with the selected
-						// id. UpdateFilterToggles, called from Show and UpdateFullInfo, sets the
-						// toggles again by Id.
-						if (num == currentFilterId)
+						// This compares filters[num].Id with the selected id. UpdateFilterToggles,
+						// called from Show and UpdateFullInfo, sets the toggles again by Id.
+						if (filters[num].Id == currentFilterId)
 						{
 							filterButtonFrame.Toggle.isOn = true;
 						}
@@ -372,7 +371,7 @@ internal class LobbyStartGameShopForm : GuiForm
 						filterButtonFrame.SetItemFrame(FilterPanel.Transform);
 						filterButtonFrame.SetData(filters[num].Id);
 						filterButtonFrame.ToggleGroup = ToggleGroup;
-						if (num == currentFilterId)
+						if (filters[num].Id == currentFilterId)
 						{
 							filterButtonFrame.Toggle.isOn = true;
 						}
@@ -1209,10 +1208,8 @@ internal class LobbyStartGameShopForm : GuiForm
 					if (fgi.Items[j].LoginId == friendsList[k].LoginId)
 					{
 						bool groupAvailable2 = false;
-						// Indexes DorrenixItems with the Items loop index j, so this reads a different
-						// list than the one being walked; it only stays in range while DorrenixItems
-						// has at least as many entries as Items.
-						if (formManager.GameType == GameType.GuildMode && fgi.DorrenixItems[j].GameType != GameType.GuildMode)
+						// Reads the game type of the Items entry being walked.
+						if (formManager.GameType == GameType.GuildMode && fgi.Items[j].GameType != GameType.GuildMode)
 						{
 							groupAvailable2 = true;
 						}

@@ -79,6 +79,10 @@ internal class LocalizationManager : IGameManager {
 		_currentLanguageCode = code;
 		_mts = new MessageTemplatesStorage();
 		Ready = false;
+		if (resource != null) {
+			resource.OnReady -= onLoadXMLLocalizationComplete;
+			resource.OnError -= onLoadXMLLocalizationError;
+		}
 		resource = resourceManager.GetStreamXml(url);
 		resource.OnReady += onLoadXMLLocalizationComplete;
 		resource.OnError += onLoadXMLLocalizationError;
@@ -174,11 +178,11 @@ internal class LocalizationManager : IGameManager {
 		var r = xml.LastChild;
 		foreach (XmlNode node in r.ChildNodes) {
 			var listOfStringHash = new List<string> ();
-			if (node.Attributes["name"] != null) {
+			if (node.Attributes != null && node.Attributes["name"] != null) {
 				listOfStringHash.Add(node.Attributes["name"].InnerText);
 			}
 			var text = string.Empty;
-			if (node.FirstChild.NodeType == XmlNodeType.Text) {
+			if (node.FirstChild != null && node.FirstChild.NodeType == XmlNodeType.Text) {
 				text = node.InnerText;
 				text = text.Replace ("\\n", "\n");
 			}

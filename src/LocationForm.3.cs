@@ -542,7 +542,7 @@ internal partial class LocationForm : GuiForm
         // chain, so the step is set up immediately instead.
         if(tutorialInfoAnimator != null)
         {
-            tutorialInfoAnimator.SetTrigger("FadeIn");
+            tutorialInfoAnimator.SetTrigger("FadeOut");
             if(RootControl != null)
             {
                 RootControl.OnUpdate += FadeOutUpdate;

@@ -41,7 +41,7 @@ internal partial class LocationForm : GuiForm
 				{
 					healthAnimator.SetTrigger("damage");
 				}
-				else
+				else if (healthAnimator != null)
 				{
 					healthAnimator.ResetTrigger("damage");
 					healthAnimator.SetTrigger("Normal");

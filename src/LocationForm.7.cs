@@ -411,7 +411,9 @@ internal partial class LocationForm : GuiForm
     {
         if (networkManager != null && networkManager.SharedData != null)
         {
-            var heroReceiver = entityManager.Hero.GetComponent<PersonDataReceiver>();
+            var heroReceiver = (entityManager != null && entityManager.Hero != null)
+                ? entityManager.Hero.GetComponent<PersonDataReceiver>()
+                : null;
             var contenders = networkManager.SharedData.GetContenders();
 
             for (int i = 0; i < usedIndicators.Count; i++)

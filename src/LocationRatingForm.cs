@@ -444,9 +444,9 @@ internal class LocationRatingForm : GuiForm
                 // Существующий элемент
                 if (i < frames.Count)
                 {
-                    // Reused frames get TeamId == 1 here, while new frames get IsMyTeam.
+                    // Reused frames get IsMyTeam, the same as new frames.
                     frames[i].SetData(i + 1 - teamTop, statArray[i].Rank, statArray[i].Name, statArray[i].KillCount, statArray[i].DeathCount, statArray[i].Score,
-                                      (statArray[i].Id == playerData.LoginId), (statArray[i].TeamId == 1), statArray[i].PersonType, statArray[i].Id, gs.FriendGameBonus, statArray[i].SurvivalModeGold);
+                                      (statArray[i].Id == playerData.LoginId), statArray[i].IsMyTeam, statArray[i].PersonType, statArray[i].Id, gs.FriendGameBonus, statArray[i].SurvivalModeGold);
                     frames[i].SetTeamColor(statArray[i].TeamId);
 
                     if (timer <= 0)

@@ -64,7 +64,7 @@ class Map {
     }
 
     public void Update() {
-        foreach (Action action in everyFrameActions) {
+        foreach (Action action in everyFrameActions.ToArray()) {
             action();
         }
         // Walking backwards lets entries be removed in the loop, and timed actions added by a

@@ -79,7 +79,7 @@ internal class MessageTemplatesStorage
         {
             // New templates are built in a separate dictionary and swapped in under the lock, so
             // readers see either the old set or the full new one, never a half-filled set.
-            _templates = _tempTemplates;
+            _templates = _tempTemplates ?? new Dictionary<string, object>();
             // After the swap, the next addTemplate starts a fresh staging dictionary instead of
             // writing into the live one.
             _tempTemplates = null;

@@ -37,19 +37,22 @@ class MineBirdBehaviour : IBehaviour
 		if (desc != null) {
 			// Caps the effect height at the attacker's height, then lifts it 0.05 so the 1-unit
 			// downward ray starts just above the surface.
-			var h = Mathf.Min(Utils3D.GetHeight(position), attacker.Position.y);
+			var h = attacker != null ? Mathf.Min(Utils3D.GetHeight(position), attacker.Position.y) : Utils3D.GetHeight(position);
 			position = new Vector3(position.x, h + 0.05f, position.z);
 			RaycastHit hit;
 			if (Physics.Raycast(new Ray(position, Vector3.down), out hit, 1f, LayerUtils.GroundMask())) {
-				fx = fxManager.Create(new FxDescInstance() { 
+				var inst = new FxDescInstance() { 
                     Name = desc.Name,
 					Time = -1f, 
 					Position = position, 
 					Normal = hit.normal,
 					Behaviour = FxBehaviour.FireTarget,
-					BirdDamageArea = attacker.RpgData.BirdDamageArea,
                     FxId = desc.Id
-				});
+				};
+				if (attacker != null) {
+					inst.BirdDamageArea = attacker.RpgData.BirdDamageArea;
+				}
+				fx = fxManager.Create(inst);
 			}
 		}
 	}
@@ -189,7 +192,7 @@ class MineBirdBehaviour : IBehaviour
 		{
 			// Starts the ray 0.5 above the ground height so the effect follows a moving platform
 			// surface.
-			var h = Mathf.Min(Utils3D.GetHeight(owner.Position, 1f), attacker.Position.y);
+			var h = attacker != null ? Mathf.Min(Utils3D.GetHeight(owner.Position, 1f), attacker.Position.y) : Utils3D.GetHeight(owner.Position, 1f);
 			var position = new Vector3(owner.Position.x, h + 0.5f, owner.Position.z);
 			RaycastHit hit;
 			if (Physics.Raycast(new Ray(position, Vector3.down), out hit, 1f, LayerUtils.GroundMask())) {

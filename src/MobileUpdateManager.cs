@@ -174,6 +174,8 @@ internal class MobileUpdateManager : IGameManager
 	{
 		if (Logger != null)
 			Logger.Send ("Couldn't load dorrenix-update.xml", ErrorLevel.error);
+		if (OnError != null)
+			OnError (this, EventArgs.Empty);
 	}
 		
 	private BundleInfo ParseBundleInfo (XmlNode elem)
@@ -250,6 +252,8 @@ internal class MobileUpdateManager : IGameManager
 	{
 		if (Logger != null)
 			Logger.Send ("Bundle error", ErrorLevel.error);
+		if (OnError != null)
+			OnError (this, EventArgs.Empty);
 	}
 	
 	private string ReadTextFile (string filename)
@@ -305,6 +309,8 @@ internal class MobileUpdateManager : IGameManager
 	{
 		if (Logger != null)
 			Logger.Send ("Bundle XML error", ErrorLevel.error);
+		if (OnError != null)
+			OnError (this, EventArgs.Empty);
 	}
 
 	private enum State

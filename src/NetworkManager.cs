@@ -441,6 +441,7 @@ internal class NetworkManager : INetworkManager
                 IResource resource = resourceManager.GetAssetBundle(assetName);
                 resource.OnReady += OnPackReady;
                 resource.OnError += OnPackError;
+                resource.CustomData = pList[i];
                 resource.Load();
             }
         }
@@ -532,6 +533,20 @@ internal class NetworkManager : INetworkManager
 
         pack.OnReady -= OnPackReady;
         pack.OnError -= OnPackError;
+        if (Logger != null)
+        {
+            Logger.Send("Pack " + pack.Url + " cannot be loaded", ErrorLevel.error);
+        }
+        PackInfo info = pack.CustomData as PackInfo;
+        List<PrefabDesc> list = null;
+        if (info != null && prefabs.TryGetValue(loadStage, out list))
+        {
+            for (int i = 0; i < list.Count; i++)
+            {
+                if (list[i].pack == info.name && !unregistered.Contains(list[i].name))
+                    unregistered.Add(list[i].name);
+            }
+        }
     }
     private void OnConfigError(object sender, EventArgs e)
     {
@@ -1254,7 +1269,7 @@ internal class NetworkManager : INetworkManager
                 OnSendPing(PingId, lastPingTime);
             }
         }
-        else if (entityManager.Hero == null && Lobby != null)
+        else if ((entityManager == null || entityManager.Hero == null) && Lobby != null)
         {
             lastPingTime = Time.time;
             PingId++;

@@ -52,7 +52,7 @@ internal class ObjectTrigger : Scenario
                 LobbyLogin ll = spb.GetLobbyLoginByNetworkPlayer(spb.View.owner);
                 LobbyPerson lp = ll.Person;
                 // The condition is checked against the entering player's lobby data.
-                if (condition.Check(serverMap, lp))
+                if (condition == null || condition.Check(serverMap, lp))
                 {
                     script.Run(serverMap, spb);
                 }

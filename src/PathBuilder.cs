@@ -242,6 +242,7 @@ class PathBuilder : IPathBuilder
             case 4103:
             case 5127: 
             case 3097:
+            case 3079:
                 lngCode = 1031;
                 break;
             case 2057:
@@ -260,6 +261,8 @@ class PathBuilder : IPathBuilder
                 lngCode = 1033;
                 break;
             case 2058:
+            case 3082:
+            case 15370:
             case 4106:
             case 5130:
             case 6154:

@@ -58,8 +58,8 @@ internal class GraphiteDataAgregator : ActivatedByTimer
             instancesPsi.WarnFramesCount += psi.WarnFramesCount;
             instancesPsi.ErrorFramesCount += psi.ErrorFramesCount;
             instancesPsi.AvgPing += psi.AvgPing;
-            // Zero means "unset" for min/max, so a zero reported by one instance is replaced by
-            // the next instance's value. For example, min pings 0 then 40 give 40.
+            // Zero means "unset" for min/max ping, so a zero reported by one instance is replaced
+            // by the next instance's value. For example, min pings 0 then 40 give 40.
             if (instancesPsi.MinPing > psi.MinPing || instancesPsi.MinPing == 0)
                 instancesPsi.MinPing = psi.MinPing;
             if (instancesPsi.MaxPing < psi.MaxPing || instancesPsi.MaxPing == 0)
@@ -67,7 +67,7 @@ internal class GraphiteDataAgregator : ActivatedByTimer
             instancesPsi.AvgMsgLoss += psi.AvgMsgLoss;
             if (instancesPsi.MaxMsgLoss < psi.MaxMsgLoss)
                 instancesPsi.MaxMsgLoss = psi.MaxMsgLoss;
-            if (instancesPsi.MinMsgLoss > psi.MinMsgLoss || instancesPsi.MinMsgLoss == 0)
+            if (instanceCount == 1 || instancesPsi.MinMsgLoss > psi.MinMsgLoss)
                 instancesPsi.MinMsgLoss = psi.MinMsgLoss;
             instancesPsi.MsgSentPerSec += psi.MsgSentPerSec;
             instancesPsi.MsgRecievePerSec += psi.MsgRecievePerSec;

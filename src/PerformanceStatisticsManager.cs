@@ -46,6 +46,7 @@ internal class PerformanceStatisticsManager : IGameManager
             NetworkPlayer[] connections = Network.connections;
             long msgSentCount = 0;
             long msgRecieveCount = 0;
+            bool msgLossSampled = false;
             for (int i = 0; i < connections.Length; i++)
             {
                 NetworkPlayer connection = connections[i];
@@ -64,8 +65,9 @@ internal class PerformanceStatisticsManager : IGameManager
                 // resent of 200 sent gives 0.025.
                 var avgMsgLoss = stat.messagesSent > 0 ? (float)stat.messagesResent / (float)stat.messagesSent : 0f;
                 _psi.AvgMsgLoss += avgMsgLoss;
-                if (_psi.MinMsgLoss > avgMsgLoss || _psi.MinMsgLoss == 0)
+                if (!msgLossSampled || _psi.MinMsgLoss > avgMsgLoss)
                     _psi.MinMsgLoss = avgMsgLoss;
+                msgLossSampled = true;
                 if (_psi.MaxMsgLoss < avgMsgLoss || _psi.MaxMsgLoss == 0)
                     _psi.MaxMsgLoss = avgMsgLoss;
                 // messagesSent and messagesReceived are running totals. The per-window rate is the

@@ -252,11 +252,11 @@ class PersonsConfig
 			if (node.Attributes["shell_fx"] != null)
 				desc.shellFx = Convert.ToInt32(node.Attributes["shell_fx"].Value);
 			if (node.Attributes["scaleX"] != null)
-				desc.scale.x = Convert.ToSingle(node.Attributes["scaleX"].Value);
+				desc.scale.x = Convert.ToSingle(node.Attributes["scaleX"].Value, System.Globalization.CultureInfo.InvariantCulture);
 			if (node.Attributes["scaleY"] != null)
-				desc.scale.y = Convert.ToSingle(node.Attributes["scaleY"].Value);
+				desc.scale.y = Convert.ToSingle(node.Attributes["scaleY"].Value, System.Globalization.CultureInfo.InvariantCulture);
 			if (node.Attributes["scaleZ"] != null)
-				desc.scale.z = Convert.ToSingle(node.Attributes["scaleZ"].Value);
+				desc.scale.z = Convert.ToSingle(node.Attributes["scaleZ"].Value, System.Globalization.CultureInfo.InvariantCulture);
 			// An unknown type string leaves the enum's default value in place, with no error.
 			if (node.Attributes["type"] != null)
 			{
@@ -286,7 +286,7 @@ class PersonsConfig
 				}
 			}
 			if (node.Attributes["time"] != null)
-				desc.timeToLive = Convert.ToSingle(node.Attributes["time"].Value);
+				desc.timeToLive = Convert.ToSingle(node.Attributes["time"].Value, System.Globalization.CultureInfo.InvariantCulture);
 			if (node.Attributes["fx_ref"] != null)
 				desc.fxRef = Convert.ToInt32(node.Attributes["fx_ref"].Value);
 			if (node.Attributes["has_upgrade"] != null)
@@ -373,7 +373,7 @@ class PersonsConfig
 			if (node.Attributes["parent"] != null)
 				parent = node.Attributes["parent"].Value;
 			if (node.Attributes["time"] != null)
-				timeToLive = Convert.ToSingle(node.Attributes["time"].Value);
+				timeToLive = Convert.ToSingle(node.Attributes["time"].Value, System.Globalization.CultureInfo.InvariantCulture);
 			if (node.Attributes["placement"] != null)
 			{
 				switch (node.Attributes["placement"].Value)
@@ -600,7 +600,7 @@ class PersonsConfig
 				foreach (System.Xml.XmlNode child in node)
 				{
 
-					if (child.Attributes["name"] != null && child.Attributes["value"] != null)
+					if (child.Attributes != null && child.Attributes["name"] != null && child.Attributes["value"] != null)
 					{
 						var info = new PartUpgradeInfo();
 						info.name = child.Attributes["name"].Value;

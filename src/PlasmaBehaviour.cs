@@ -48,10 +48,10 @@ class PlasmaBehaviour : FlameBehaviour
 				if (vic.obj != obj)
 				{
 					var newTarget = obj.GetComponent<PersonDataReceiver>();
-					if (!newTarget.IsDead)
+					if (newTarget != null && !newTarget.IsDead)
 					{
-						var oldTarget = vic.obj.GetComponent<PersonDataReceiver>();
-						var diff1 = (oldTarget.Hip.position - wp.FirePoint.position).magnitude;
+						var oldTarget = vic.obj != null ? vic.obj.GetComponent<PersonDataReceiver>() : null;
+						var diff1 = oldTarget != null ? (oldTarget.Hip.position - wp.FirePoint.position).magnitude : float.MaxValue;
 						var diff2 = (newTarget.Hip.position - wp.FirePoint.position).magnitude;
 
 						if (diff2 < diff1)

@@ -115,6 +115,7 @@ class PlasmaBirdBehaviour : IBehaviour
 		{
             if (targetLook == null)
             {
+                OnFinish();
                 return false;
             }
 			

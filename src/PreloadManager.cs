@@ -202,7 +202,8 @@ internal class PreloadManager
         // Relies on the resource Url equalling the path given to LoadMap; an entry cleared
         // meanwhile gives null here.
         PreloadDesc desc = FindDesc(rd.Url);
-        desc.isReady = true;
+        if (desc != null)
+            desc.isReady = true;
         if (logger != null)
             logger.Send("Preloading ~ Level is preloaded successfully", ErrorLevel.trace);
 
@@ -253,7 +254,8 @@ internal class PreloadManager
 		rd.OnError -= OnControllerErrorInternal;
 
 		PreloadDesc desc = FindDesc(rd.Url);
-		desc.isReady = true;
+		if (desc != null)
+			desc.isReady = true;
 
 		if (OnAnimReady != null) 
 		{
@@ -271,7 +273,8 @@ internal class PreloadManager
 		rd.OnError -= OnControllerErrorInternal;
 
 		PreloadDesc desc = FindDesc(rd.Url);
-		desc.isReady = true;
+		if (desc != null)
+			desc.isReady = true;
 
 		if (OnAnimError != null) 
 		{
@@ -305,7 +308,8 @@ internal class PreloadManager
         rd.OnError -= OnGuiItemErrorInternal;
 
         PreloadDesc desc = FindDesc(rd.Url);
-        desc.isReady = true;
+        if (desc != null)
+            desc.isReady = true;
 
         if (OnGuiReady != null)
         {
@@ -319,7 +323,8 @@ internal class PreloadManager
         rd.OnError -= OnGuiItemErrorInternal;
 
         PreloadDesc desc = FindDesc(rd.Url);
-        desc.isReady = true;
+        if (desc != null)
+            desc.isReady = true;
 
         if (OnGuiError != null)
         {

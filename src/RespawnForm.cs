@@ -726,6 +726,7 @@ class RespawnForm : GuiForm
 
         // The clock restarts from now against the fixed finish time. A negative remainder, from
         // being shown after the deadline, is shown as 0.
+        RootControl.OnUpdate -= new EventHandler(OnTimerUpdate);
         RootControl.OnUpdate += new EventHandler(OnTimerUpdate);
         startInitGameTime = Time.time;
         float timerTime = finishInitGameTime - startInitGameTime;

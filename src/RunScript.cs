@@ -126,6 +126,8 @@ class CurrentStateForGameObject : ItemCondition
             if(g.name == name)
                 go = g;
         }
+        if(go == null)
+            return false;
         var aniMapObj = go.GetComponent<AnimatedMapObjectBehaviour>();
         return aniMapObj.CurrentState() == stateName;
     }

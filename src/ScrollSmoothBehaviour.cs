@@ -29,7 +29,7 @@ class ScrollSmoothBehaviour : MonoBehaviour
   void Update()
   {
     var wheel = Input.GetAxis("Mouse ScrollWheel");
-    if (wheel != 0)
+    if (wheel != 0 && IsPointerOver())
     {
       lastDirection = wheel;
     }
@@ -40,5 +40,17 @@ class ScrollSmoothBehaviour : MonoBehaviour
       scroll.velocity += new Vector2(0, -speed * lastDirection);
       lastDirection = 0;
     }
+  }
+
+  private bool IsPointerOver()
+  {
+    var rect = transform as RectTransform;
+    if (rect == null)
+    {
+      return false;
+    }
+    var canvas = GetComponentInParent<Canvas>();
+    var cam = canvas != null && canvas.renderMode != RenderMode.ScreenSpaceOverlay ? canvas.worldCamera : null;
+    return RectTransformUtility.RectangleContainsScreenPoint(rect, Input.mousePosition, cam);
   }
 }

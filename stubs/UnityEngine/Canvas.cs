@@ -58,5 +58,11 @@ namespace UnityEngine
 			Vector3 p = cam.WorldToScreenPoint(worldPoint);
 			return new Vector2(p.x, p.y);
 		}
+
+		// Whether a screen point falls inside the rectangle as drawn: its rect around its position on the screen (the UI is not rotated or scaled here).
+		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+		{
+			return rect.rect.Contains(screenPoint - WorldToScreenPoint(cam, rect.position));
+		}
 	}
 }

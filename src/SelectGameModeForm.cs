@@ -1426,6 +1426,8 @@ internal class SelectGameModeForm : PersonGuiForm
     {
         if (!IsOpen)
         {
+            waitCheckButtonAnswer = false;
+            networkManager.Lobby.OnCheckGuildModeButton -= onCheckGuildModeButton;
             return;
         }
 

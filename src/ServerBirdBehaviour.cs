@@ -178,7 +178,10 @@ internal class ServerBirdBehaviour : uLink.MonoBehaviour
             }
             else
             {
-                logger.Send("bird attack " + damageNum + ", explosion count = " + explosionCount + " damageNum = " + damageNum + " CurrentSeries = " + CurrentSeries);
+                if (logger != null)
+                {
+                    logger.Send("bird attack " + damageNum + ", explosion count = " + explosionCount + " damageNum = " + damageNum + " CurrentSeries = " + CurrentSeries);
+                }
                 spb.OnBirdHit(ammoType, itemBird, transform.position, attacker, damageNum,
                     (damageNum == 0 && CurrentSeries == 1));
             }

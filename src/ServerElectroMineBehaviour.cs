@@ -39,13 +39,16 @@ class ServerElectroMineBehaviour : ServerBirdBehaviour
 
             if (sender != null)
             {
-                // Both RPCs use sender without a fresh null check; the second assumes it is set.
+                // Both RPCs check sender for null before use.
                 sender.RPC("DestroyBird", attacker.owner, instanceId);
             }
 
             int birdId = ServerFxManager.GetNextId();
 
-            sender.RPC("PlayFx", attacker.owner, fxId, birdId, transform.position, itemBird.Rank, NetworkViewID.unassigned);
+            if (sender != null)
+            {
+                sender.RPC("PlayFx", attacker.owner, fxId, birdId, transform.position, itemBird.Rank, NetworkViewID.unassigned);
+            }
 
             DestroyBird();
         }
@@ -138,7 +141,10 @@ class ServerElectroMineBehaviour : ServerBirdBehaviour
         if (!secondbirdCanWork) return;
         if (Time.time > secondBirdRemoveTime)
         {
-           logger.Send("second sniper bird destroy");
+            if (logger != null)
+            {
+                logger.Send("second sniper bird destroy");
+            }
             DestroyBird();
             return;
         }

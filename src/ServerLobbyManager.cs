@@ -1132,6 +1132,10 @@ class ServerLobbyManager : MonoBehaviour
         {
             GuildWarsManager.GuildWarGroup ownGroup = guildWarsManager.GetGroupByLoginId(login.loginId);
             GuildWarsManager.GuildWarGroup targetGroup = guildWarsManager.GetGroupById(groupId);
+            if (ownGroup == null || targetGroup == null)
+            {
+                return;
+            }
             
             Guild ownGuild = GuildCollection.Instance.GetGuildById(ownGroup.GuildId);
             if (ownGuild == null || !ownGuild.CanDoRate())
@@ -1527,7 +1531,7 @@ class ServerLobbyManager : MonoBehaviour
         {
             int guildId = GuildCollection.Instance.GetGuildIdByLoginId(loginId);
             Guild guild = GuildCollection.Instance.GetGuildById(guildId);
-            if (!guild.CanInvitable)
+            if (guild == null || !guild.CanInvitable)
             {
                 return;
             }
@@ -3714,7 +3718,7 @@ class ServerLobbyManager : MonoBehaviour
             return;
         int ggid = GuildCollection.Instance.GetGuildIdByLoginId(loginId);
         var guild = GuildCollection.Instance.GetGuildById(ggid);
-        if (!guild.CanInvitable)
+        if (guild == null || !guild.CanInvitable)
             return;
         GuildCollection.Instance.ReplaceGuildSelfInvites(new LoginGuild(login), ggid);
         

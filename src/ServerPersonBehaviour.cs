@@ -90,10 +90,10 @@ internal class ServerPersonBehaviour : INetworkPersonBehaviour
 	private List<int> attacker_loginIds = new List<int>();
 
 	/// <summary>
-	/// Set when the object is created, so survivalTime counts from spawn on the location, not from
+	/// Set when the behaviour starts, so survivalTime counts from spawn on the location, not from
 	/// the last respawn.
 	/// </summary>
-	private float StartLocationTime = Time.time;
+	private float StartLocationTime;
 
 	private int totalBulletsSend;
 
@@ -183,6 +183,7 @@ internal class ServerPersonBehaviour : INetworkPersonBehaviour
 	{
 		view = GetComponent<NetworkView>();
 		animator = GetComponent<Animator>();
+		StartLocationTime = Time.time;
 	}
 
 	public NetworkView View => view;

@@ -31,10 +31,13 @@ internal class SetBoolForGameObject : ItemScript
             }
         }
 
-        Animator an = gameObject.GetComponent<Animator>();
-        an.SetBool(this.param, this.value);
+        if (gameObject != null)
+        {
+            Animator an = gameObject.GetComponent<Animator>();
+            an.SetBool(this.param, this.value);
+        }
 
-        // The chain continues only after the animator parameter is set.
+        // The chain continues after the animator parameter is set, or when no matching object is found.
         rsi.RunNext();
     }
 }

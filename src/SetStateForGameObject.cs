@@ -27,7 +27,7 @@ internal class SetStateForGameObject : ItemScript
             }
         }
 
-        AnimatedMapObjectBehaviour an = gameObject.GetComponent<AnimatedMapObjectBehaviour>();
+        AnimatedMapObjectBehaviour an = gameObject != null ? gameObject.GetComponent<AnimatedMapObjectBehaviour>() : null;
         // An object without the animated behaviour is skipped, and the chain still continues.
         if (an != null)
         {

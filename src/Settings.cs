@@ -1540,7 +1540,7 @@ class Settings
 			
 			if (!string.IsNullOrEmpty(urlParams))
 			{
-				urlParams = "{\"" + urlParams.Remove(urlParams.Length - 4, 3) + "}";
+				urlParams = "{\"" + urlParams.Remove(urlParams.Length - 2) + "}";
 			}
 			
 			return urlParams;
@@ -1565,7 +1565,7 @@ class Settings
 
             if (!string.IsNullOrEmpty(urlParams))
             {
-                urlParams = "{\"" + urlParams.Remove(urlParams.Length - 4, 3) + "}";
+                urlParams = "{\"" + urlParams.Remove(urlParams.Length - 2) + "}";
             }
 
             return urlParams;

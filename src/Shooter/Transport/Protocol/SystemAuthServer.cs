@@ -126,14 +126,14 @@ namespace Shooter.Transport.Protocol
 			// registered more than 120 seconds ago. For example, at Time.time 500 the cutoff is
 			// 380.
 			float now = Time.time - 120f;
-			// Entries are appended in time order. This loop walks from the end and stops at the
+			// Entries are appended in time order. This loop walks from the start and stops at the
 			// first entry newer than the cutoff.
-			for (int i = ReturnedCallbacks.Count - 1; i >= 0; i--)
+			while (ReturnedCallbacks.Count > 0)
 			{
-				SystemAuthServer.TimeAction action = ReturnedCallbacks[i];
+				SystemAuthServer.TimeAction action = ReturnedCallbacks[0];
 				if (action.createTime < now)
 				{
-					ReturnedCallbacks.RemoveAt(i);
+					ReturnedCallbacks.RemoveAt(0);
 				}
 				else
 				{

@@ -122,8 +122,8 @@ internal class ShotBirdBehaviour : IBehaviour {
                     float elapsed = Time.time - attackTime;
 
                     // At APPROACH_SPEED 20 and 60 fps each step is about 0.33 units, larger than
-                    // the arrival radius, so the bird can overshoot and turn back before it stops.
-                    owner.Position += APPROACH_SPEED * Time.deltaTime * direction;
+                    // the arrival radius, so the last step stops on the target instead of passing it.
+                    owner.Position = Vector3.MoveTowards(owner.Position, target.position, APPROACH_SPEED * Time.deltaTime);
 					owner.Rotation = Quaternion.Slerp (owner.Rotation, Quaternion.LookRotation (direction), Time.deltaTime * ROTATE_SPEED);
                 } 
                 else if (!isAttackEnded)

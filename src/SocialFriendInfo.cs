@@ -86,7 +86,7 @@ internal class SocialFriendInfo
 
     public Hashtable FriendJson
     {
-        get { return friend; }
+        get { return (friend == null && isDorrenix) ? DorrenixFriendJson : friend; }
         set
         {
             friend = value;

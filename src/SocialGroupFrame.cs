@@ -291,9 +291,9 @@ internal class SocialGroupFrame : GuiFrame
                 if (RatingPanel != null)
                 {
                     // The rating is shown only for Dorrenix entries. Its text is still rebuilt every
-                    // time, so it is ready if the panel becomes visible.
+                    // time a localization manager is present, so it is ready if the panel becomes visible.
                     RatingPanel.gameObject.SetActive(data.IsDorrenix);
-                    if (RatingValue != null)
+                    if (RatingValue != null && localizationManager != null)
                     {
                         RatingValue.text
                             = string.Format("{0} {1}", localizationManager.Translate("lobby_rating_value"), data.LoginRating.ToString());

@@ -212,14 +212,16 @@ class FacebookSocialNetwork : ISocialNetwork
   }
 
   /// <summary>
-  /// Returns null when the server reports result "error", else a list, possibly empty. Only friends
-  /// found in fbFriendData get the Facebook name, photo and IsUser flag.
+  /// Returns null without a JSON object or when the server reports result "error", else a list,
+  /// possibly empty. Only friends found in fbFriendData get the Facebook name, photo and IsUser flag.
   /// </summary>
   protected override List<SocialFriendInfo> ParseFriends(string json)
   {
     List<SocialFriendInfo> friends = new List<SocialFriendInfo>();
     object decoded = JSON.JsonDecode(json);
     Hashtable hashtable = decoded as Hashtable;
+    if (hashtable == null)
+      return null;
     if (hashtable.ContainsKey("result"))
     {
       object result = (object)hashtable["result"];

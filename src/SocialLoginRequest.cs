@@ -42,10 +42,13 @@ internal class SocialLoginRequest : MonoBehaviour
             {
                 OnSocialLoginsReceived(www.text);
             }
-
-            Destroy(gameObject);
+        }
+        else if (OnSocialLoginsReceived != null)
+        {
+            OnSocialLoginsReceived(null);
         }
 
+        Destroy(gameObject);
         www.Dispose();
     }
 

@@ -39,14 +39,17 @@ internal class StandaloneSocialRequest : uLink.MonoBehaviour
             {
                 OnSocialResponse(www.text);
             }
-
-            Destroy(gameObject);
         }
         else
         {
             Sos.Debug("ERROR = " + www.error);
+            if (OnSocialResponse != null)
+            {
+                OnSocialResponse(null);
+            }
         }
 
+        Destroy(gameObject);
         www.Dispose();
     }
 }

@@ -28,22 +28,21 @@ internal class StreamDownloadRequest : DownloadRequest
         WebResponse response = request.EndGetResponse(result);
         Stream stream = response.GetResponseStream();
         // ContentLength is long; the cast truncates sizes above int range, and -1 means unknown
-        // length, which ends the loop at once.
+        // length, which is read until the stream ends.
         totalSize = (int) response.ContentLength;
         
         if (logger != null)
             logger.Send("WebRequestReady. Length = " + totalSize);
 
 
-        // OpenOrCreate does not truncate, so an older longer file keeps its trailing bytes past
-        // the new data.
-        FileStream fs = new FileStream(filename, FileMode.OpenOrCreate, FileAccess.Write);
+        // Create truncates any older file, so no trailing bytes remain past the new data.
+        FileStream fs = new FileStream(filename, FileMode.Create, FileAccess.Write);
         writer = new BinaryWriter(fs);
 
         long bytesLeft = 0, bytesToRead = 0;
 
         // stream by chunks
-        while (bytesLeft < response.ContentLength)
+        while (response.ContentLength < 0 || bytesLeft < response.ContentLength)
         {
             bytesToRead = Math.Min(response.ContentLength - bytesLeft, chunk.Length);
             // Reads a full chunk regardless of bytesToRead; a read of 0 ends the loop early and

@@ -459,6 +459,17 @@ class TcpConnection : Connection
             // attempts are counted and the counter resets after 500.
             if (receiveCount <= 0)
             {
+                // Zero bytes with no error and free buffer space means the server closed the connection.
+                if (receiveCount == 0 && socketErr == SocketError.Success && maxReceiveBufferSize > 0)
+                {
+                    bool wasSetup = connectionWasSetup;
+                    connectionWasSetup = false;
+                    Close();
+                    if (wasSetup && service != null && service.serverDisconnect != null)
+                        service.serverDisconnect(this);
+                    return;
+                }
+
                 DateTime now = DateTime.Now;
                 if(uselessAttemptCount >= 1)
                 {// Record maximum interval between attempts

@@ -76,7 +76,7 @@ class TeamFrame : GuiFrame
             {
                 IsEmpty = false;
                 nameText.text = value.login.FullPersonName;
-                if (localizationManager != null)
+                if (localizationManager != null && rankText != null)
                 {
                     rankText.text = localizationManager.MessageTemplatesStorage.getRankTitle((uint)value.login.Person.Rank);
                 }

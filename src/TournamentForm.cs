@@ -143,6 +143,7 @@ class TournamentForm : MessageBoxForm
 			{
 				formManager.ShowIndicator(false);
 				isIndicatorShown = false;
+				this.PromotionImage.color = Color.white;
 				SetPromotionText();
 			}
 		}

@@ -472,10 +472,13 @@ class TutorialForm : GuiForm
         // MoveToNextTutorial.
         if (tutorialStep >= tutorialPanelList.Count - 1)
         {
+            tutorialStep = tutorialPanelList.Count - 1;
             nextSliderPointIndex = tutorialStep;
             leftArrow.gameObject.SetActive(tutorialStep > 0);
             rightArrow.gameObject.SetActive(false);
             PlayButton.gameObject.SetActive(true);
+
+            EnableSlideShow(false);
         }
         else if (tutorialStep <= 0)
         {
@@ -499,13 +502,13 @@ class TutorialForm : GuiForm
     }
 
     /// <summary>
-    /// The new slide is turned on before the old one is turned off; if both indexes are equal the
-    /// slide ends up hidden.
+    /// The old slide is turned off before the new one is turned on, so the slide stays visible
+    /// when both indexes are equal.
     /// </summary>
     private void ShowTutorialStep(int tutorialStep, int prevTutorialStep)
     {
-        this.tutorialPanelList[tutorialStep].gameObject.SetActive(true);
         this.tutorialPanelList[prevTutorialStep].gameObject.SetActive(false);
+        this.tutorialPanelList[tutorialStep].gameObject.SetActive(true);
     }
 
     public bool IsTutorialActive()

@@ -90,7 +90,7 @@ class UdpConnection : Connection
 	{
 		Socket handler = (Socket)ar.AsyncState;
 
-        int count = handler.EndReceive(ar);
+        int count = handler.EndReceiveFrom(ar, ref from);
 			
         UdpReceiveBufferParser._buffer = this._buffer;
 		UdpReceiveBufferParser.connection = this;

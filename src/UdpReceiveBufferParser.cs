@@ -14,12 +14,14 @@ class UdpReceiveBufferParser
 
     public static void parseBuffer(ref int fullLength, ILogger logger, ISocketService service)
     {
+        var start = 0;
         for (var i = 0; i < fullLength; i++)
         {
             if (!isCommandEnd(_buffer, i))
                 continue;
 
-            var commandLine = System.Text.Encoding.UTF8.GetString(_buffer, 0, i);
+            var commandLine = System.Text.Encoding.UTF8.GetString(_buffer, start, i - start);
+            start = i + 1;
 
             if (!string.IsNullOrEmpty(commandLine))
             {

@@ -60,7 +60,10 @@ class UrlImageLoader : MonoBehaviour
     public void Destroy()
     {
         if (sprite != null)
+        {
+            UnityEngine.Object.Destroy(sprite.texture);
             UnityEngine.Object.Destroy(sprite);
+        }
     }
 
     IEnumerator RealLoadImage()
@@ -69,13 +72,17 @@ class UrlImageLoader : MonoBehaviour
         yield return imageURLWWW;
 
         // On a failed download the previous sprite and the clear color stay as they are.
-        if (imageURLWWW.texture != null)
+        Texture2D texture = imageURLWWW.texture;
+        if (texture != null)
         {
             //Destroy old
             if (sprite != null)
+            {
+                UnityEngine.Object.Destroy(sprite.texture);
                 UnityEngine.Object.Destroy(sprite);
+            }
 
-            sprite = Sprite.Create(imageURLWWW.texture, new Rect(0, 0, (float)imageURLWWW.texture.width, (float)imageURLWWW.texture.height), new Vector2());
+            sprite = Sprite.Create(texture, new Rect(0, 0, (float)texture.width, (float)texture.height), new Vector2());
             if (image != null)
             {
                 image.sprite = sprite;

@@ -33,7 +33,7 @@ class VersionLoader : MonoBehaviour
 
         yield return download;
 
-        // Only a transport error raises OnError; a missing bundle or text asset still raises
+        // A transport error or a failed import raises OnError; a missing bundle or text asset still raises
         // OnReady with the table left as it was.
         if (!string.IsNullOrEmpty(download.error))
         {
@@ -44,18 +44,35 @@ class VersionLoader : MonoBehaviour
         }
         else
         {
+            bool imported = true;
             AssetBundle ab = download.assetBundle;
             if (ab != null)
             {
                 TextAsset textAsset = ab.mainAsset as TextAsset;
                 if (textAsset != null)
                 {
-                    VersionBase.ImportFromText(textAsset.text);
-                    if (logger != null)
+                    try
+                    {
+                        VersionBase.ImportFromText(textAsset.text);
+                    }
+                    catch (Exception e)
+                    {
+                        imported = false;
+                        if (logger != null)
+                            logger.Send("versions - " + e.Message);
+                    }
+                    if (imported && logger != null)
                         logger.Send("versions - ok");
                 }
             }            
-            if (OnReady != null)
+            if (!imported)
+            {
+                if (OnError != null)
+                {
+                    OnError(this, System.EventArgs.Empty);
+                }
+            }
+            else if (OnReady != null)
             {
                 OnReady(this, System.EventArgs.Empty);
             }

@@ -83,7 +83,7 @@ internal class VibrationManager
     {
         if (!playExplosion || GetState() == VibrationState.finished)
         {
-            if (!playLowHealth)
+            if (!playLowHealth || GetState() == VibrationState.finished)
             {
                 Stop(false);
                 if (Play(id))
@@ -99,7 +99,7 @@ internal class VibrationManager
     {
         if (!playHealing || GetState() == VibrationState.finished)
         {
-            if (!playLowHealth && !playExplosion)
+            if ((!playLowHealth && !playExplosion) || GetState() == VibrationState.finished)
             {
                 Stop(false);
                 if (Play(id))

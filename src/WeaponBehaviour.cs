@@ -463,7 +463,7 @@ class WeaponBehaviour : IBehaviour
 				
 				var ray = cameraObj.camera.ScreenPointToRay (inGameCrosshair);
 				// Cast a 'line' into the scene to determine whether it has hit anything or not.
-				if (Physics.Linecast (ray.origin, RAYCAST_DISTANCE * ray.direction, out hitInfo, mask))
+				if (Physics.Linecast (ray.origin, ray.origin + RAYCAST_DISTANCE * ray.direction, out hitInfo, mask))
 				{
 					// In case there has been a hit, calculate its distance from the weapon.
 					offset = hitInfo.point - FirePoint.position;

@@ -52,9 +52,19 @@ internal class WebAppConfig : AppConfig
 
             if (port > 0 && !String.IsNullOrEmpty(host))
             {
-                // Parse accepts only a literal IP address. A hostname throws FormatException, and
-                // the result is never null.
-                IPAddress ipAddress = IPAddress.Parse(host);
+                // A host that is not a literal IP address is resolved by name. If that fails, no
+                // endpoint is added.
+                IPAddress ipAddress;
+                if (!IPAddress.TryParse(host, out ipAddress))
+                {
+                    try
+                    {
+                        IPAddress[] addresses = Dns.GetHostAddresses(host);
+                        if (addresses != null && addresses.Length > 0)
+                            ipAddress = addresses[0];
+                    }
+                    catch (Exception) { }
+                }
                 if (ipAddress != null)
                 {
                     this.authServerEndPoints.Add(new IPEndPoint(ipAddress, port));

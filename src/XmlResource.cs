@@ -38,8 +38,16 @@ internal class XmlResource : PrefabResource
             {
                 using (var sr = new StreamReader(xmlStream, Encoding.UTF8))
                 {
-                    // Malformed XML throws here, and neither ready nor error is fired.
-                    xml.Load(sr);
+                    // Malformed XML throws here and is reported as an error.
+                    try
+                    {
+                        xml.Load(sr);
+                    }
+                    catch (XmlException)
+                    {
+                        FireOnError();
+                        return;
+                    }
                 }
             }
             base.FireOnReady();

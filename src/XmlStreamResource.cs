@@ -25,13 +25,22 @@ internal class XmlStreamResource : AssetBundleResource
     protected override void OnComplete(object sender, EventArgs e)
     {
         AssetBundleLoader loader = sender as AssetBundleLoader;
-        // Empty text counts as failure; a parse exception from LoadXml leaves the loader
-        // unreleased and fires nothing.
+        // Empty text counts as failure; so does a parse exception from LoadXml.
         if (loader != null && loader.WWW != null && !string.IsNullOrEmpty(loader.WWW.text))
         {
             xml = new XmlDocument();
             xml.XmlResolver = null;
-            xml.LoadXml(loader.WWW.text);
+            try
+            {
+                xml.LoadXml(loader.WWW.text);
+            }
+            catch (XmlException)
+            {
+                ReleaseLoaderObject(loader);
+                SetState(ResourceState.ErrorLoad);
+                base.FireOnError();
+                return;
+            }
             ReleaseLoaderObject(loader);
             SetState(ResourceState.Ready);
             base.FireOnReady();

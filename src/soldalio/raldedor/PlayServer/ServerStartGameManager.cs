@@ -171,7 +171,7 @@ internal class ServerStartGameManager : StartGameManager
         if (resource != null)
         {
             // Both handlers are detached so that either outcome fires only once. OnConfigError
-            // does the same and nothing else, so a failed config load leaves the server without
+            // does the same, then logs the failure and quits, since the server cannot run without
             // managers.
             resource.OnReady -= OnConfigReadyTemp;
             resource.OnError -= OnConfigError;
@@ -256,6 +256,12 @@ internal class ServerStartGameManager : StartGameManager
             resource.OnReady -= OnConfigReadyTemp;
             resource.OnError -= OnConfigError;
         }
+        Debug.LogError("Instance config failed to load, quitting...");
+        if (logger != null)
+        {
+            logger.Send("Instance config failed to load, quitting...");
+        }
+        StartCoroutine(AsynchronousQuit());
     }
 
     public static bool checkTicket(string userTicket)

@@ -221,6 +221,8 @@ public class DailyTests
             client.WaitFor("Fyber ~ OnMBEResultReceived: ERROR");
             client.WaitFor("Fyber ~ DisplayVideoOffer = True");
             client.WaitFor("Fyber ~ OnSPBrandEngageResponseReceived: offersAvailable = False");
+            // No offer opens the video's gate again too, so a second try asks once more.
+            Assert.Contains("Fyber ~ DisplayVideoOffer = True", Screen(client, "Fyber ~ DisplayVideoOffer", "click WatchButton"));
             Assert.Contains("FreeAwardForm/AdvertisementButton: on", screen);
             Assert.Equal(gold, LastGold(client));
             client.Quit();

@@ -40,9 +40,14 @@ public class ProgramsTests
     {
         using (Programs programs = new Programs())
         {
-            programs.MakeUpdate();
             Programs.Run lobby = programs.StartAuthAndLobby(out Programs.Run auth);
 
+            // Before the update is made its xml is missing: the client says so and still quits.
+            Programs.Run early = programs.StartPlayerAs("early", "client");
+            early.WaitFor("Couldn't update game data");
+            early.Quit();
+
+            programs.MakeUpdate();
             Programs.Run client = programs.StartPlayer("client");
             auth.WaitFor("Client auth: device \\w+, version [\\d.]+, version check only");
             client.WaitFor("Auth ~ Version ok");

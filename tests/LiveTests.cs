@@ -148,12 +148,15 @@ public class LiveTests
             GraphiteDataAgregator graphite = new GraphiteDataAgregator(logger, new OnlineStatisticManager(logger, 1f, null),
                 new PerformanceStatisticsManager(logger), new NodeManager.InstanceCollection(), "shooter", "127.0.0.1", port);
             graphite.SetPerformanceStatisticInfo(new PerformanceStatisticInfo { FPS = 30 }, "ticket");
+            // A second instance with some loss: the first one's loss of 0 stays the minimum.
+            graphite.SetPerformanceStatisticInfo(new PerformanceStatisticInfo { FPS = 30, MinMsgLoss = 0.02f }, "ticket2");
             graphite.OnTimer();
 
             IPEndPoint from = null;
             string sent = Encoding.UTF8.GetString(listener.Receive(ref from));
             Assert.Contains("shooter.Instances.fps:30|c", sent);
             Assert.Contains("shooter.Lobby.instances_count:0|c", sent);
+            Assert.Contains("shooter.Instances.min_msg_loss:0|c", sent);
         }
     }
 

@@ -7,7 +7,7 @@ using System.IO.Compression;
 using System.Text;
 using Jalvivio.Utils.Sockets;
 
-// The linked Enumerators.cs and BaseSignFrame.2.cs name UnityEngine in a using; nothing from it is used.
+// The linked Enumerators.cs and ObjectPoolSB.cs name UnityEngine in a using; nothing from it is used.
 namespace UnityEngine { }
 
 namespace AuthServer

@@ -8,7 +8,7 @@ using Assets.Scripts.InstanceServer;
 using UnityEngine;
 using Xunit;
 
-// The rules a battle rests on (issue 11): damage, afterburn, cheat checks, cooldowns and booster
+// The rules a battle rests on: damage, afterburn, cheat checks, cooldowns and booster
 // bonuses, through the instance's own classes built as its start code builds them
 // (ServerStartGameManager.CreateManagers, PersonDataReceiver.CreateBehaviour/OnInstantiate).
 // Frames run on the engine stand-in's loop, so these tests run alone.

@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
-// Entering the battle (issue 10 job 3) through the programs: a client and two bots are matched
+// Entering the battle through the programs: a client and two bots are matched
 // into one Deathmatch, the client loads zone01 and its battle GUI, connects to the instance and
 // its LocationForm shows the time, the hero's name and the two bots as contenders; at the end of
 // the match the results show and the client returns to the lobby with its reward.

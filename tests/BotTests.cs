@@ -6,7 +6,7 @@ using System.Threading;
 using System.Xml.Linq;
 using Xunit;
 
-// The bot runner (issue 12) as its users start it: `Player bot -resultfile F -onlylobby -saveinterval N`
+// The bot runner as its users start it: `Player bot -resultfile F -onlylobby -saveinterval N`
 // against the auth stand-in and the lobby, on free loopback ports.
 public class BotTests
 {

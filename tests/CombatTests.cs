@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
-// A player's hands in battle (issue 11 jobs 1-5 and 9) through the programs: two new guests, Warrior
+// A player's hands in battle through the programs: two new guests, Warrior
 // and Target, are matched into a Deathmatch of two; Warrior holds its sticks and taps its pads
 // (player/Program.cs: touch, untouch, click) and both screens show the heroes as their avatars
 // (place, heading, animator values). The clips, root motion and animation events that end a jump,

@@ -9,7 +9,7 @@ using System.Xml;
 using Assets.Scripts.CommonServerData;
 using Xunit;
 
-// The lobby-side jobs of issue 9 (daily login reward, daily quests, ranks, free awards and the
+// The lobby-side jobs (daily login reward, daily quests, ranks, free awards and the
 // ads stand-in behind them) from the client as a player plays them, and the rules they rest on.
 public class DailyTests
 {
@@ -297,7 +297,7 @@ public class DailyTests
         }
     }
 
-    // Issue 9 job 4: the person that played today's match alone is first in the day's rating;
+    // The person that played today's match alone is first in the day's rating;
     // once the client pings the lobby again (the login ping "LP" of game type Lobby, 4), the
     // operator closes the day's rating at the auth stand-in ("RA"), and the lobby gives the
     // person Raiting1 (300 gold in shooter.xml) and tells the client in the lobby of it.
@@ -366,7 +366,7 @@ public class DailyTests
         }
     }
 
-    // Issue 9 job 8: Alpha plays a tournament match (15 s), so the auth stand-in has it first in
+    // Alpha plays a tournament match (15 s), so the auth stand-in has it first in
     // the tournament's rating, and leaves the game; the tournament ends more than the lobby's
     // online window (10 s) later, and the results' first place is paid tournament.xml's prizes
     // (1000 gold, 5 emeralds) at Alpha's next entry.

@@ -11,7 +11,7 @@ using Assets.Scripts.CommonServerData.Entries;
 using UnityEngine;
 using Xunit;
 
-// Issue 8 jobs 6-9: running a guild, its treasury, guild wars and ratings, through the programs
+// Running a guild, its treasury, guild wars and ratings, through the programs
 // and through the rules they rest on.
 public class GuildTests
 {
@@ -60,10 +60,10 @@ public class GuildTests
         }
     }
 
-    // Issue 19 part 4: the lobby's buckets outlast it. A master makes its guild; once
+    // The lobby's buckets outlast it. A master makes its guild; once
     // GuildCollection's timer (the lobby's clock 40 times faster) has run twice more, which saves
     // the changed guilds and asks the guild ratings, the master pays 100 gold into the chest and the
-    // lobby is stopped at once (Ctrl-C: its own save of every login, issue 23 part 1) and started
+    // lobby is stopped at once (Ctrl-C: its own save of every login) and started
     // again: it loads the guild back, and the master signs in with its name, gold and guild.
     [Fact]
     public void AGuildAndItsMasterAreBackAfterALobbyRestart()
@@ -176,7 +176,7 @@ public class GuildTests
         }
     }
 
-    // Issue 10 job 1 in GuildMode, and job 8: two guilds of three (the members ask to join
+    // In GuildMode, two guilds of three (the members ask to join
     // through the masters list); while the guild wars run (the shipped remote config's
     // schedule), each master's guild wars button is checked by the lobby (CheckGuildModeButton:
     // the chest can pay the stake) and opens the guild party, which lists the members online. With

@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
-// What a player does in battle (issue 11 jobs 6-15) through the programs: a new guest is matched
+// What a player does in battle through the programs: a new guest is matched
 // into a Deathmatch with one bot, plays on its LocationForm and the instance (its log is the
 // lobby's, which starts it) answers.
 public class InBattleTests
@@ -123,7 +123,7 @@ public class InBattleTests
         }
     }
 
-    // Issue 19 part 3: the operator's kick takes the player out of its match; the instance and the
+    // The operator's kick takes the player out of its match; the instance and the
     // lobby refuse the tickets it had, and the loading screen shows the lobby's refusal.
     [Fact]
     public void AKickedPlayerIsNotLetBackOnItsTickets()

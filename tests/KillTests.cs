@@ -7,13 +7,12 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
-// A client kills another through the programs (issue 11 jobs 8 and 12, issue 7 job 10, issue 10
-// job 7): two new guests, Killer (a machine gunner, picked with the hero arrows) and Victim, are
+// A client kills another through the programs: two new guests, Killer (a machine gunner, picked with the hero arrows) and Victim, are
 // matched; Killer turns to Victim with the look pad, from the positions and headings `screen`
 // prints, and holds the right stick until the instance reports the kill.
 public class KillTests
 {
-    // Issue 11 job 8, the killer's side: the kill reaches the killer (OnKillEnemy, KillNotification,
+    // The killer's side: the kill reaches the killer (OnKillEnemy, KillNotification,
     // ChangeMedal with the medal count, the kill text on LocationForm) and the victim's RespawnForm
     // names the killer.
     [Fact]
@@ -32,7 +31,7 @@ public class KillTests
         }
     }
 
-    // Issue 11 job 12: the first kill completes the FirstBlood achievement (OnAchievementComplete:
+    // The first kill completes the FirstBlood achievement (OnAchievementComplete:
     // the achievement panel with its title) and counts for the daily kill quest (its panel with
     // the progress) on the killer's LocationForm.
     [Fact]
@@ -48,7 +47,7 @@ public class KillTests
         }
     }
 
-    // Issue 7 job 10: a kill earns a medal (a kill in a band of the match time,
+    // A kill earns a medal (a kill in a band of the match time,
     // StandertGameTypeManager.OnKillTarget); after the match (25 s in the test's data) the reward
     // form leads to MinigameForm: a slot draws its prize (MinigameGetInfo -> MinigameResponse), the
     // next try is bought for diamonds (332) and drawn, and leaving sends MinigameFinished.
@@ -80,7 +79,7 @@ public class KillTests
         }
     }
 
-    // Issue 10 job 7 in Survival: a kill sets the killer's survival timer back to a full minute
+    // In Survival, a kill sets the killer's survival timer back to a full minute
     // (SurvivalManager.OnKillTarget sends SurvivalGameTimer again) and the victim, who has no
     // resurrection in Survival, is back in the lobby.
     [Fact]
@@ -104,7 +103,7 @@ public class KillTests
         }
     }
 
-    // Issue 10 job 7 in a Tournament (one life in the test's tournament): the death tells the
+    // In a Tournament (one life in the test's tournament): the death tells the
     // victim that no life is left, the instance resurrects it no more (CanResurrect), and the
     // victim's RespawnForm takes it back to the lobby at the end of its countdown.
     [Fact]

@@ -10,7 +10,7 @@ using Assets.Scripts.InstanceServer;
 using UnityEngine;
 using Xunit;
 
-// A match (issue 10) through the programs: two bots search a Deathmatch, the lobby starts an
+// A match through the programs: two bots search a Deathmatch, the lobby starts an
 // instance through the uZone stand-in, both enter it, and at the end the lobby hands out the
 // rewards; and the rules the match rests on, through the project's own classes.
 public class MatchTests
@@ -57,14 +57,14 @@ public class MatchTests
             lobby.WaitFor("Notify lobby about stop");
             lobby.WaitFor("OnInstanceStoppedInstance");
             Assert.DoesNotContain("Exception", lobby.Text);
-            // The battle code the bots run reaches the client's managers (issue 23 part 3:
-            // VibrationManager at an explosion nearby and at a death).
+            // The battle code the bots run reaches the client's managers
+            // (VibrationManager at an explosion nearby and at a death).
             foreach (Programs.Run bot in bots)
             {
                 Assert.DoesNotMatch("RPC \\w+ failed|DeathBehaviour is null", bot.Text);
             }
             // Each bot saves its results file and quits. The instance connect is timed from its
-            // start (issue 26), so it is shorter than the bot's clock at the connect, which is past
+            // start, so it is shorter than the bot's clock at the connect, which is past
             // the sign-in, the lobby connect and the lobby info before it.
             for (int i = 0; i < 2; i++)
             {
@@ -246,7 +246,7 @@ public class MatchTests
     }
 
     // The instance lets in only a player with its ticket and a login of its group, once the game
-    // is running (job 3's approval).
+    // is running.
     [Fact]
     public void TheInstanceDeniesAWrongTicketAnUnknownLoginAndAConnectionBeforeItRuns()
     {

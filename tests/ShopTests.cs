@@ -8,7 +8,7 @@ using Assets.Scripts.CommonServerData;
 using Assets.Scripts.CommonServerData.Entries;
 using Xunit;
 
-// The shop, the currencies and the offers (issue 7) through the programs, as a player types them
+// The shop, the currencies and the offers through the programs, as a player types them
 // into the client, and the server rules they rest on through the project's own classes. A new
 // login has the start bonus of cfg/shooter (1000 gold, 10 diamonds that the auth stand-in holds).
 public class ShopTests

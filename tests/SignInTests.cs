@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
-// Sign-in, entering the lobby, the person and the settings (issue 6) through the programs, as a
+// Sign-in, entering the lobby, the person and the settings through the programs, as a
 // player types them into the client.
 public class SignInTests
 {

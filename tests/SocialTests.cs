@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
-// Issue 8: friends, gifts, parties and guilds, through the programs and through the rules they rest on.
+// Friends, gifts, parties and guilds, through the programs and through the rules they rest on.
 public class SocialTests
 {
     [Fact]
@@ -86,7 +86,7 @@ public class SocialTests
         Assert.False(groups.CanAddRequest(logins[0], logins[1], GameType.DuelMode));
     }
 
-    // Issue 8 job 1 with issue 11 job 12's friend part: friends made in battle are listed on the
+    // Friends made in battle are listed on the
     // share form's game network tab (DorrenixFriendsListRequest); a delete takes them off both lists.
     [Fact]
     public void FriendsMadeInBattleAreListedAndOneDeletesTheOther()
@@ -113,7 +113,7 @@ public class SocialTests
         }
     }
 
-    // Issue 8 job 4: Alpha invites its friend Bravo from the party form (FriendGroupInvite), Bravo
+    // Alpha invites its friend Bravo from the party form (FriendGroupInvite), Bravo
     // takes it on the top form's invite panel (FriendGroupInviteAccept): both party forms show the
     // two; Bravo leaves (LeaveFriendGroup) and Alpha's shows Alpha alone.
     [Fact]
@@ -141,7 +141,7 @@ public class SocialTests
         }
     }
 
-    // Issue 8 job 3: the share form shows the referrer counts (SocialFriendReferersRequest, "FR" to
+    // The share form shows the referrer counts (SocialFriendReferersRequest, "FR" to
     // the auth stand-in) on the Facebook tab, whose invite asks the login's referral parameter
     // (LoginParamsRequest, "LS") before it goes to the social network (a guest's logs it only).
     [Fact]

@@ -147,7 +147,7 @@ internal partial class BotLobbyManager : IGameManager
             if (this.networkManager != null)
             {
                 LobbyRpcListener lobby = this.networkManager.Lobby;
-                if ((UnityEngine.Object)lobby != (UnityEngine.Object)null)
+                if (lobby != null)
                 {
                     lobby.OnLobbyInfo += new LobbyRpcListener.LobbyInfoHandler(OnLobbyInfoRecieved);
                     lobby.GetLobbyInfo();
@@ -168,14 +168,14 @@ internal partial class BotLobbyManager : IGameManager
         if (this.networkManager != null)
         {
             LobbyRpcListener lobby = this.networkManager.Lobby;
-            if ((UnityEngine.Object)lobby != (UnityEngine.Object)null)
+            if (lobby != null)
                 lobby.OnLobbyInfo -= new LobbyRpcListener.LobbyInfoHandler(this.OnLobbyInfoRecieved);
         }
         this.requestedLobbyInfo = false;
         this.botStatistic.LobbyInfoResponceTime = Time.time - this.prevrequestLobbyInfoTime;
         // The same handler is removed a second time here; removing an absent delegate is a no-op,
         // so this does no harm.
-        if (this.networkManager != null && (UnityEngine.Object)this.networkManager.Lobby != (UnityEngine.Object)null)
+        if (this.networkManager != null && this.networkManager.Lobby != null)
         {
             this.networkManager.Lobby.OnLobbyInfo -= new LobbyRpcListener.LobbyInfoHandler(this.OnLobbyInfoRecieved);
             this.networkManager.Lobby.OnEnterGame += new LobbyRpcListener.EnterGameResultHandler(this.Lobby_OnEnterGame);

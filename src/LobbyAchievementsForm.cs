@@ -66,7 +66,7 @@ internal class LobbyAchievementsForm : PersonGuiForm
 		base.Init(sceneRoot);
 		// When the prefab has no root, no controls are looked up and every control field stays
 		// null.
-		if ((UnityEngine.Object)Root == (UnityEngine.Object)null || (UnityEngine.Object)RootControl == (UnityEngine.Object)null)
+		if (Root == null || RootControl == null)
 		{
 			return;
 		}
@@ -76,25 +76,25 @@ internal class LobbyAchievementsForm : PersonGuiForm
 	public void InitControls()
 	{
 		GuiControl guiControl = RootControl.Find("Left");
-		if ((UnityEngine.Object)guiControl != (UnityEngine.Object)null)
+		if (guiControl != null)
 		{
 			Panel = guiControl.Find("Panel");
 			GuiControl guiControl2 = guiControl.Find("ScrollView");
-			if ((UnityEngine.Object)guiControl2 != (UnityEngine.Object)null)
+			if (guiControl2 != null)
 			{
 				scroller = guiControl2.GetComponent<ScrollRect>();
 			}
 		}
 		GuiControl guiControl3 = RootControl.Find("PersonFrame");
-		if ((UnityEngine.Object)guiControl3 != (UnityEngine.Object)null)
+		if (guiControl3 != null)
 		{
 			personFrame = new PersonFrame(guiControl3, entityManager, localizationManager, playerData, formManager, RootControl.Find("VagonPanel"));
 		}
 		GuiControl guiControl4 = RootControl.Find("LeftArrow");
-		if ((UnityEngine.Object)guiControl4 != (UnityEngine.Object)null)
+		if (guiControl4 != null)
 		{
 			leftArrow = guiControl4.GetComponent<Button>();
-			if ((UnityEngine.Object)leftArrow != (UnityEngine.Object)null)
+			if (leftArrow != null)
 			{
 				// Achievements belong to a character, so the frames must be refilled right after
 				// the selection moves.
@@ -106,10 +106,10 @@ internal class LobbyAchievementsForm : PersonGuiForm
 			}
 		}
 		GuiControl guiControl5 = RootControl.Find("RightArrow");
-		if ((UnityEngine.Object)guiControl5 != (UnityEngine.Object)null)
+		if (guiControl5 != null)
 		{
 			rightArrow = guiControl5.GetComponent<Button>();
-			if ((UnityEngine.Object)rightArrow != (UnityEngine.Object)null)
+			if (rightArrow != null)
 			{
 				rightArrow.onClick.AddListener(delegate
 				{
@@ -140,7 +140,7 @@ internal class LobbyAchievementsForm : PersonGuiForm
 	/// </summary>
 	public void AddFrames()
 	{
-		if (!((UnityEngine.Object)Panel == (UnityEngine.Object)null) && playerData != null)
+		if (!(Panel == null) && playerData != null)
 		{
 			AchievementCollection achievements = playerData.GetPerson().Achievements;
 			int num = 0;
@@ -194,7 +194,7 @@ internal class LobbyAchievementsForm : PersonGuiForm
 	/// </summary>
 	public void UpdatePanelSize()
 	{
-		if (!((UnityEngine.Object)Panel == (UnityEngine.Object)null) && !((UnityEngine.Object)Grid == (UnityEngine.Object)null))
+		if (!(Panel == null) && !(Grid == null))
 		{
 			int childCount = Panel.Transform.childCount;
 			float num = Grid.padding.top + Grid.padding.bottom;
@@ -206,7 +206,7 @@ internal class LobbyAchievementsForm : PersonGuiForm
 	private void CreateDailyMedalFrame()
 	{
 		GuiControl guiControl = RootControl.Find("MedalFrameHolder");
-		if ((UnityEngine.Object)guiControl != (UnityEngine.Object)null)
+		if (guiControl != null)
 		{
 			dailyMedalFrame = new DailyQuestMedalFrame(formManager, localizationManager, config);
 			dailyMedalFrame.SetItemFrame(guiControl.transform);

@@ -62,7 +62,7 @@ internal class LobbyCurrencyShopForm : GuiForm
 	public override void Init(GameObject sceneRoot)
 	{
 		base.Init(sceneRoot);
-		if ((UnityEngine.Object)Root != (UnityEngine.Object)null && (UnityEngine.Object)RootControl != (UnityEngine.Object)null)
+		if (Root != null && RootControl != null)
 		{
 			InitControls();
 		}
@@ -118,7 +118,7 @@ internal class LobbyCurrencyShopForm : GuiForm
 			// The items are sorted in a copy, so the caller's list keeps its order.
 			ShopItem[] array = itemsPresorted.ToArray();
 			Array.Sort(array, shopItemPlaceComparer);
-			if ((UnityEngine.Object)Panel != (UnityEngine.Object)null && formManager != null)
+			if (Panel != null && formManager != null)
 			{
 				int num = 0;
 				for (num = 0; num < array.Length; num++)

@@ -65,7 +65,7 @@ internal class LobbyDailyRewardForm : GuiForm
 	public override void Init(GameObject sceneRoot)
 	{
 		base.Init(sceneRoot);
-		if (!((UnityEngine.Object)Root == (UnityEngine.Object)null) && !((UnityEngine.Object)RootControl == (UnityEngine.Object)null))
+		if (!(Root == null) && !(RootControl == null))
 		{
 			if (localizationManager != null)
 			{
@@ -78,19 +78,19 @@ internal class LobbyDailyRewardForm : GuiForm
 	public void InitControls()
 	{
 		GuiControl guiControl = RootControl.Find("Left");
-		if ((UnityEngine.Object)guiControl != (UnityEngine.Object)null)
+		if (guiControl != null)
 		{
 			Panel = guiControl.Find("Panel");
 		}
 		GuiControl guiControl2 = RootControl.Find("Right");
-		if ((UnityEngine.Object)guiControl2 != (UnityEngine.Object)null)
+		if (guiControl2 != null)
 		{
 			FriendRoot = guiControl2.Find("FriendRoot");
 			GuiControl guiControl3 = guiControl2.Find("ContinueButton");
-			if ((UnityEngine.Object)guiControl3 != (UnityEngine.Object)null)
+			if (guiControl3 != null)
 			{
 				ContinueButton = guiControl3.GetComponent<Button>();
-				if ((UnityEngine.Object)ContinueButton != (UnityEngine.Object)null)
+				if (ContinueButton != null)
 				{
 					ContinueButton.onClick.AddListener(delegate
 					{
@@ -100,10 +100,10 @@ internal class LobbyDailyRewardForm : GuiForm
 				birdParent = guiControl3.Find("BirdContainer");
 			}
 			GuiControl guiControl4 = guiControl2.Find("InviteButton");
-			if ((UnityEngine.Object)guiControl4 != (UnityEngine.Object)null)
+			if (guiControl4 != null)
 			{
 				InviteButton = guiControl4.GetComponent<Button>();
-				if ((UnityEngine.Object)InviteButton != (UnityEngine.Object)null)
+				if (InviteButton != null)
 				{
 					InviteButton.onClick.AddListener(delegate
 					{
@@ -111,13 +111,13 @@ internal class LobbyDailyRewardForm : GuiForm
 					});
 				}
 				GuiControl guiControl5 = guiControl4.Find("Text");
-				if ((UnityEngine.Object)guiControl5 != (UnityEngine.Object)null)
+				if (guiControl5 != null)
 				{
 					inviteFriendText = guiControl5.GetComponent<Text>();
 				}
 			}
 		}
-		if ((UnityEngine.Object)Panel != (UnityEngine.Object)null)
+		if (Panel != null)
 		{
 			Grid = Panel.GetComponent<GridLayoutGroup>();
 		}
@@ -137,7 +137,7 @@ internal class LobbyDailyRewardForm : GuiForm
 	/// </summary>
 	public void AddFrames(DailyBonuses bonusInfo)
 	{
-		if (!((UnityEngine.Object)Panel == (UnityEngine.Object)null))
+		if (!(Panel == null))
 		{
 			int num = 0;
 			for (num = 0; num < bonusInfo.bonuses.Count; num++)
@@ -177,7 +177,7 @@ internal class LobbyDailyRewardForm : GuiForm
 	/// </summary>
 	public void SetFriendFrame()
 	{
-		if ((UnityEngine.Object)FriendRoot != (UnityEngine.Object)null)
+		if (FriendRoot != null)
 		{
 			List<Reward> list = new List<Reward>();
 			if (bonusForFriend > 0)
@@ -200,7 +200,7 @@ internal class LobbyDailyRewardForm : GuiForm
 	/// </summary>
 	public void SetScrollToPosition(int index)
 	{
-		if (!((UnityEngine.Object)Panel == (UnityEngine.Object)null) && !((UnityEngine.Object)Grid == (UnityEngine.Object)null))
+		if (!(Panel == null) && !(Grid == null))
 		{
 			float num = Grid.padding.top + Grid.padding.bottom;
 			num += Grid.cellSize.y * (float)index + Grid.spacing.y * (float)index - 10f;
@@ -211,7 +211,7 @@ internal class LobbyDailyRewardForm : GuiForm
 
 	public void UpdatePanelSize()
 	{
-		if (!((UnityEngine.Object)Panel == (UnityEngine.Object)null) && !((UnityEngine.Object)Grid == (UnityEngine.Object)null))
+		if (!(Panel == null) && !(Grid == null))
 		{
 			int childCount = Panel.Transform.childCount;
 			float num = Grid.padding.top + Grid.padding.bottom;
@@ -234,7 +234,7 @@ internal class LobbyDailyRewardForm : GuiForm
 			formManager.BirdLoad("bird05", 9);
 		}
 		SetFriendFrame();
-		if ((UnityEngine.Object)inviteFriendText != (UnityEngine.Object)null && localizationManager != null)
+		if (inviteFriendText != null && localizationManager != null)
 		{
 			// Rich-text markup enlarges and colours the bonus amount after the translated label.
 			inviteFriendText.text = $"{localizationManager.Translate("lobby_friend_bonus_invite_friends")} <size={80}><color=#ffad00ff>+{formManager.SocialFriendBonusGold}</color></size>";
@@ -262,7 +262,7 @@ internal class LobbyDailyRewardForm : GuiForm
 		{
 			localizationManager.OnLocalizationReady -= OnLocalizationReady;
 		}
-		if ((UnityEngine.Object)ContinueButton != (UnityEngine.Object)null && ContinueButton.onClick != null)
+		if (ContinueButton != null && ContinueButton.onClick != null)
 		{
 			ContinueButton.onClick.RemoveAllListeners();
 		}

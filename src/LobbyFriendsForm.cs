@@ -107,22 +107,22 @@ internal class LobbyFriendsForm : ShareWithFriendsForm
 	public void InitControls()
 	{
 		GuiControl guiControl = RootControl.Find("SendCount");
-		if ((Object)guiControl != (Object)null)
+		if (guiControl != null)
 		{
 			sendCountText = guiControl.GetComponent<Text>();
 		}
 		GuiControl guiControl2 = RootControl.Find("RecieveCount");
-		if ((Object)guiControl2 != (Object)null)
+		if (guiControl2 != null)
 		{
 			recieveCountText = guiControl2.GetComponent<Text>();
 		}
 		GuiControl guiControl3 = RootControl.Find("SendImage");
-		if ((Object)guiControl3 != (Object)null)
+		if (guiControl3 != null)
 		{
 			sendImage = guiControl3.GetComponent<Image>();
 		}
 		GuiControl guiControl4 = RootControl.Find("RecieveImage");
-		if ((Object)guiControl4 != (Object)null)
+		if (guiControl4 != null)
 		{
 			recieveImage = guiControl4.GetComponent<Image>();
 		}

@@ -115,22 +115,22 @@ internal class AchievementCollection
     internal static AchievementCollection DeSerialize(BitStream stream)
     {
         AchievementCollection achievementCollection = new AchievementCollection();
-        int count = (int)stream.Read<int>();
+        int count = stream.Read<int>();
         for (int index1 = 0; index1 < count; ++index1)
         {
-            int achId = (int)stream.Read<int>();
-            int achIconId = (int)stream.Read<int>();
-            int progress = (int)stream.Read<int>();
-            int maxProgress = (int)stream.Read<int>();
-            int execCount = (int)stream.Read<int>();
-            bool complete = (bool)stream.Read<bool>();
+            int achId = stream.Read<int>();
+            int achIconId = stream.Read<int>();
+            int progress = stream.Read<int>();
+            int maxProgress = stream.Read<int>();
+            int execCount = stream.Read<int>();
+            bool complete = stream.Read<bool>();
             string s = stream.Read<string>();
             DateTime result;
             // An unparsable date means no scheduled reset.
-            if (!DateTime.TryParseExact(s, AchievementCollection.DateTimeFormatInfo, (IFormatProvider) null, System.Globalization.DateTimeStyles.None, out result))
+            if (!DateTime.TryParseExact(s, AchievementCollection.DateTimeFormatInfo, null, System.Globalization.DateTimeStyles.None, out result))
                 result = DateTime.MaxValue;
             List<Reward> rewardList = new List<Reward>();
-            int rewardCount = (int)stream.Read<int>();
+            int rewardCount = stream.Read<int>();
             for (int index2 = 0; index2 < rewardCount; ++index2)
                 rewardList.Add(new Reward(stream));
             PersonAchievement personAchievement = new PersonAchievement(achId, achIconId, progress, maxProgress, execCount, complete, result, rewardList);
@@ -142,7 +142,7 @@ internal class AchievementCollection
 
     public void Update()
     {
-        IDictionary<int, PersonAchievement> idictionary = (IDictionary<int, PersonAchievement>)this.personAchievements;
+        IDictionary<int, PersonAchievement> idictionary = this.personAchievements;
         using (IEnumerator<KeyValuePair<int, PersonAchievement>> enumerator = idictionary.GetEnumerator())
         {
             while (enumerator.MoveNext())

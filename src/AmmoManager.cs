@@ -251,7 +251,7 @@ internal class AmmoManager : IAmmoManager
                     AttackerId = attacker.RpgData.Id
                 };
 
-                EntityLoader loader = (EntityLoader)entityManager.CreateEntity(birdRpg, null);
+                EntityLoader loader = entityManager.CreateEntity(birdRpg, null);
                 if (loader != null)
                 {
                     // Bypasses the pool, so this bird is not added to birdsList and DestroyBirds
@@ -428,7 +428,7 @@ internal class AmmoManager : IAmmoManager
             BirdId = attacker.RpgData.BirdId
         };
 
-        EntityLoader loader = (EntityLoader)entityManager.CreateEntity(birdRpg, null);
+        EntityLoader loader = entityManager.CreateEntity(birdRpg, null);
         if (loader != null)
         {
             loader.OnViewChanged += OnTurretViewChanged;

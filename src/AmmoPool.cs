@@ -108,7 +108,7 @@ internal class AmmoPool
             EntityRpgData ammoRpg = new EntityRpgData();
             UpdateAmmoRpg(ammoRpg, ammoInstId, attackerRpg, ammoId, weapon, personType);
             
-            EntityLoader loader = (EntityLoader)entityManager.CreateEntity(ammoRpg, null);
+            EntityLoader loader = entityManager.CreateEntity(ammoRpg, null);
             if (loader != null)
             {
                 loader.OnViewChanged += onCompleted;

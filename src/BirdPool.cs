@@ -81,7 +81,7 @@ internal class BirdPool : AmmoPool
                     EntityRpgData birdRpg = new EntityRpgData();
                     UpdateBirdRpg(birdId, birdRpg, attacker, birdDescId, targetID, position, direction);
                     
-                    EntityLoader loader = (EntityLoader)entityManager.CreateEntity(birdRpg, null);
+                    EntityLoader loader = entityManager.CreateEntity(birdRpg, null);
                     if (loader != null)
                     {                        
                         loader.OnViewChanged += onCompleted;

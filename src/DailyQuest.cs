@@ -62,13 +62,13 @@ internal class DailyQuest
     {
         DailyQuest dailyQuest = new DailyQuest();
         dailyQuest.Type = (QuestType)stream.Read<int>();
-        dailyQuest.QuestId = (int)stream.Read<int>();
-        int rewardCount = (int)stream.Read<int>();
+        dailyQuest.QuestId = stream.Read<int>();
+        int rewardCount = stream.Read<int>();
         for (int index = 0; index < rewardCount; ++index)
             dailyQuest.RewardList.Add(new Reward(stream));
-        dailyQuest.Progress = (int)stream.Read<int>();
-        dailyQuest.Taken = (bool)stream.Read<bool>();
-        int parameterCount = (int)stream.Read<int>();
+        dailyQuest.Progress = stream.Read<int>();
+        dailyQuest.Taken = stream.Read<bool>();
+        int parameterCount = stream.Read<int>();
         for (int index = 0; index < parameterCount; ++index)
         {
             string key = stream.Read<string>();
@@ -76,6 +76,6 @@ internal class DailyQuest
             // Dictionary.Add throws on a repeated key in the stream.
             dailyQuest.parameters.Add(key, value);
         }
-        return (object)dailyQuest;
+        return dailyQuest;
     }
 }

@@ -245,7 +245,7 @@ class DailyQuestForm : GuiForm
         // countdown adds up frame time.
         startInitGameTime += Time.deltaTime;
         int time = (int)(finishInitGameTime - startInitGameTime);
-        TimerSetText(Utils.getDateTime((int)time, false, true, true, true, true, true));
+        TimerSetText(Utils.getDateTime(time, false, true, true, true, true, true));
 
         // Stops once the start time reaches the end. The last text shown is 0 or a small negative
         // number cast to int.

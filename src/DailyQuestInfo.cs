@@ -65,7 +65,7 @@ internal class DailyQuestInfo
                 TimeSpan timeSpan = TimeSpan.FromSeconds((double)a);
                 // Days are only shown when at least one full day remains, e.g. 90061 s gives "1d :
                 // 01 : 01 : 01".
-                TimeLeftString = timeSpan.Days <= 0 ? string.Format("{0:00} : {1:00} : {2:00}", (object)timeSpan.Hours, (object)timeSpan.Minutes, (object)timeSpan.Seconds) : string.Format("{0}d : {1:00} : {2:00} : {3:00}", (object)timeSpan.Days, (object)timeSpan.Hours, (object)timeSpan.Minutes, (object)timeSpan.Seconds);
+                TimeLeftString = timeSpan.Days <= 0 ? string.Format("{0:00} : {1:00} : {2:00}", timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds) : string.Format("{0}d : {1:00} : {2:00} : {3:00}", timeSpan.Days, timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
             }
             else
                 TimeLeftString = string.Empty;

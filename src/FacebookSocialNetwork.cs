@@ -224,7 +224,7 @@ class FacebookSocialNetwork : ISocialNetwork
       return null;
     if (hashtable.ContainsKey("result"))
     {
-      object result = (object)hashtable["result"];
+      object result = hashtable["result"];
       if (result is string && result.ToString() == "error")
       {
         // error
@@ -233,7 +233,7 @@ class FacebookSocialNetwork : ISocialNetwork
     }
     if (hashtable.ContainsKey("loginsInfo"))
     {
-      object loginsInfo = (object)hashtable["loginsInfo"];
+      object loginsInfo = hashtable["loginsInfo"];
       if (loginsInfo is ArrayList)
       {
         foreach (object info in (loginsInfo as ArrayList))
@@ -290,7 +290,7 @@ class FacebookSocialNetwork : ISocialNetwork
     Hashtable hashtable = decoded as Hashtable;
     if (hashtable.ContainsKey("inviteText"))
     {
-      object val = (object)hashtable["inviteText"];
+      object val = hashtable["inviteText"];
       return val.ToString();
     }
     return string.Empty;
@@ -313,17 +313,17 @@ class FacebookSocialNetwork : ISocialNetwork
     PublicDesc data = new PublicDesc();
     if (hashtable.ContainsKey("publicTitle"))
     {
-      object val = (object)hashtable["publicTitle"];
+      object val = hashtable["publicTitle"];
       data.title = val.ToString();
     }
     if (hashtable.ContainsKey("publicText"))
     {
-      object val = (object)hashtable["publicText"];
+      object val = hashtable["publicText"];
       data.message = val.ToString();
     }
     if (hashtable.ContainsKey("publicImage"))
     {
-      object val = (object)hashtable["publicImage"];
+      object val = hashtable["publicImage"];
       string sval = val.ToString();
       // The value from its first '/' on, slash included, fills the slot in the present URL.
       data.imageUrl = string.Format(fbPresentUrl, sval.Substring(sval.IndexOf('/')));

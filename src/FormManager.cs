@@ -1394,7 +1394,7 @@ internal class FormManager : IGameManager
                     mboxForm.SetData(
                         MessageBoxType.Premium,
                         string.Empty,
-                        (string)null,
+                        null,
                         "lobby_attention",
                         "lobby_premium_expired_in",
                         topForm.PremiumSeconds,
@@ -1425,7 +1425,7 @@ internal class FormManager : IGameManager
                     }
                 };
 
-                mboxForm.SetData(MessageBoxType.Premium, string.Empty, (string)null, "lobby_attention", "lobby_premium_expired", false);
+                mboxForm.SetData(MessageBoxType.Premium, string.Empty, null, "lobby_attention", "lobby_premium_expired", false);
                 openedForms.Push(FormType.MessageBox);
                 showForm = FormType.MessageBox;
             }

@@ -90,12 +90,12 @@ internal class GiftCollections
 
     private string GetReceiveBonusString()
     {
-        return XmlUtils.ConvertToString((IList<int>)this.bonusForReceive);
+        return XmlUtils.ConvertToString(this.bonusForReceive);
     }
 
     private string GetLoginGiftStatusString()
     {
-        return XmlUtils.ConvertToString((IDictionary<int, int>)this.loginGiftStatus);
+        return XmlUtils.ConvertToString(this.loginGiftStatus);
     }
 
     public static void JsonSerialize(JsonWriter writer, GiftCollections gc)
@@ -140,7 +140,7 @@ internal class GiftCollections
                     continue;
                 case "BonusDate":
                     string s1 = reader.ReadString();
-                    if (!DateTime.TryParseExact(s1, GiftCollections.DateTimeFormatInfo, (IFormatProvider)null, System.Globalization.DateTimeStyles.None, out giftCollections.bonusDate))
+                    if (!DateTime.TryParseExact(s1, GiftCollections.DateTimeFormatInfo, null, System.Globalization.DateTimeStyles.None, out giftCollections.bonusDate))
                         giftCollections.bonusDate = DateTime.MinValue;
                     continue;
                 case "GiftStatuses":

@@ -581,7 +581,7 @@ internal partial class LocationForm : GuiForm
             // root.
             var offset = new Vector3(0f, 0.3f + t1.position.y - t0.position.y, 0f);
 
-            var pos0 = (Vector3) fcam.camera.WorldToScreenPoint(t0.position + offset);
+            var pos0 = fcam.camera.WorldToScreenPoint(t0.position + offset);
             // Screen position relative to the screen centre, divided by ScreenCoef and truncated
             // to whole units.
             var result = (pos0 - center)/config.ScreenCoef;

@@ -539,7 +539,7 @@ class SimpleFriendDorrenixInfo {
 		stream.Write(arg.Name);
 		// Rating is already an int, so this cast does not change the value; it is read back as
 		// int.
-		stream.Write((int)arg.Rating);
+		stream.Write(arg.Rating);
 	}
 	
 	public static object DeSerialize(BitStream stream, params object[] codecOptions) {

@@ -90,7 +90,7 @@ internal class PersonAchievement
                 case "ResetDate":
                     string s = reader.ReadString();
                     DateTime result;
-                    if (!DateTime.TryParseExact(s, PersonAchievement.DateTimeFormatInfo, (IFormatProvider)null, System.Globalization.DateTimeStyles.None, out result))
+                    if (!DateTime.TryParseExact(s, PersonAchievement.DateTimeFormatInfo, null, System.Globalization.DateTimeStyles.None, out result))
                         result = DateTime.MaxValue;
                     personAchievement.resetDate = result;
                     break;

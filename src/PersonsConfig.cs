@@ -292,8 +292,8 @@ class PersonsConfig
 			if (node.Attributes["has_upgrade"] != null)
 				desc.hasUpgrade = Convert.ToBoolean(node.Attributes["has_upgrade"].Value);
 			// Checked before adding, so a repeated bullet id keeps the earlier definition.
-			if (!this.ammo.ContainsKey((int)desc.id))
-				this.ammo.Add((int)desc.id, desc);
+			if (!this.ammo.ContainsKey(desc.id))
+				this.ammo.Add(desc.id, desc);
 		}
 	}
 

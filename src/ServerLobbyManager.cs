@@ -2438,20 +2438,20 @@ class ServerLobbyManager : MonoBehaviour
                 if (nameL == "newlogin")
                 {
                     login.Reset();
-                    SendRpc("RenamePersonAnswer", info.sender, (int)0);
+                    SendRpc("RenamePersonAnswer", info.sender, 0);
                     return;
                 }
                 else if (nameL == "gold")
                 {
                     login.AddGold(100000, GetCurrencySource.Cheat);
-                    SendRpc("RenamePersonAnswer", info.sender, (int)0);
+                    SendRpc("RenamePersonAnswer", info.sender, 0);
                     OnMoneyChange(login);
                     return;
                 }
                 else if (nameL == "bonusdate")
                 {
                     login.MoveBonusDate();
-                    SendRpc("RenamePersonAnswer", info.sender, (int)0);
+                    SendRpc("RenamePersonAnswer", info.sender, 0);
                     return;
                 }
                 else if (nameL.StartsWith("kill "))
@@ -2473,7 +2473,7 @@ class ServerLobbyManager : MonoBehaviour
                     {
                         login.Person.TotalDeathCount += val;
                     }
-                    SendRpc("RenamePersonAnswer", info.sender, (int)0);
+                    SendRpc("RenamePersonAnswer", info.sender, 0);
                     return;
                 }
                 else if (nameL.StartsWith("xp "))
@@ -2490,7 +2490,7 @@ class ServerLobbyManager : MonoBehaviour
                             gameAnalyticsHelper.SendLevelUpTrack(login);
                         }
                     }
-                    SendRpc("RenamePersonAnswer", info.sender, (int)0);
+                    SendRpc("RenamePersonAnswer", info.sender, 0);
                     return;
                 }
                 else if (nameL.StartsWith("pts "))
@@ -2503,7 +2503,7 @@ class ServerLobbyManager : MonoBehaviour
                         SendRatingInfoToRatingService(login, (int)login.personType, login.personName, false, val, false, false, XPSource.KillPerson, GameType.Deathmatch, login.Person.SkillId, false, false);
                     }
                     
-                    SendRpc("RenamePersonAnswer", info.sender, (int)0);
+                    SendRpc("RenamePersonAnswer", info.sender, 0);
                     return;
                 }
                 else if (nameL.StartsWith("rank "))
@@ -2520,7 +2520,7 @@ class ServerLobbyManager : MonoBehaviour
                         
                         login.ClearForTest(xp);
                     }
-                    SendRpc("RenamePersonAnswer", info.sender, (int)0);
+                    SendRpc("RenamePersonAnswer", info.sender, 0);
                     return;
                 }
                 else if (nameL.StartsWith("bl"))
@@ -2531,26 +2531,26 @@ class ServerLobbyManager : MonoBehaviour
                     {
                         LoginBlock(loginId, LoginBlockReason.AdminBlock, RemoteXmlConfig.AutoBanHours * 60);
                     }
-                    SendRpc("RenamePersonAnswer", info.sender, (int)0);
+                    SendRpc("RenamePersonAnswer", info.sender, 0);
                     return;
                 }
                 else if (nameL == "signs")
                 {
                     login.Person.AddSign(SignedButtonType.Achievement, SignType.Exclamation);
                     login.Person.AddSign(SignedButtonType.Rank, SignType.Exclamation);
-                    SendRpc("RenamePersonAnswer", info.sender, (int)0);
+                    SendRpc("RenamePersonAnswer", info.sender, 0);
                     return;
                 }
                 else if (nameL == "premiumres")
                 {
                     login.PremiumReset();
-                    SendRpc("RenamePersonAnswer", info.sender, (int)0);
+                    SendRpc("RenamePersonAnswer", info.sender, 0);
                     return;
                 }
                 else if (nameL == "premiumadd")
                 {
                     login.PremiumAddDay();
-                    SendRpc("RenamePersonAnswer", info.sender, (int)0);
+                    SendRpc("RenamePersonAnswer", info.sender, 0);
                     return;
                 }
                 else if (nameL.StartsWith("lvl "))
@@ -2560,13 +2560,13 @@ class ServerLobbyManager : MonoBehaviour
                  
                     serverDataCollection.cheatLevel = arg0;
                     
-                    SendRpc("RenamePersonAnswer", info.sender, (int)0);
+                    SendRpc("RenamePersonAnswer", info.sender, 0);
                     return;
                 }
                 else if (nameL == "questreset")
                 {
                     login.quests = LoginQuestCollection.GetNewQuests(serverDataCollection, System.DateTime.Now);
-                    SendRpc("RenamePersonAnswer", info.sender, (int)0);
+                    SendRpc("RenamePersonAnswer", info.sender, 0);
                     return;
                 }
                 

@@ -1730,7 +1730,7 @@ internal class ServerPersonBehaviour : INetworkPersonBehaviour
 
 	public void useBooster(Booster booster)
 	{
-		ServerElixirBehaviour.ElixirOnPersonInfo info = new ServerElixirBehaviour.ElixirOnPersonInfo((ItemElixir)booster, this, logger);
+		ServerElixirBehaviour.ElixirOnPersonInfo info = new ServerElixirBehaviour.ElixirOnPersonInfo(booster, this, logger);
 		CreateElixirComponent(info);
 	}
 

@@ -467,7 +467,7 @@ class SubscribeManager : IGameManager
                 int replacerId;
                 // A null login skips matching, so this always creates a new rank 1 survival
                 // session.
-                SurvivalGroupInfo = SearchGame((LobbyLogin)null, GameType.Survival, levelName, false, out replacerId);
+                SurvivalGroupInfo = SearchGame(null, GameType.Survival, levelName, false, out replacerId);
                 foreach (LobbyLogin login in queue)
                 {
                     UnSubscribe(login, true);

@@ -251,7 +251,7 @@ class TcpConnection : Connection
                 }
                 else
                 {
-                    port = ((IPEndPoint)socketList[i].ipEndPoint).Port;
+                    port = socketList[i].ipEndPoint.Port;
                 }
 
             }

@@ -281,7 +281,7 @@ namespace Assets.Scripts.InstanceServer {
             stream.Write(RemoteXmlConfig.FriendGameBonus);
             GameWinnerReward gwr = serverDataCollections.GetGameWinnerReward();
             best = CheckWinnerRewardCondition(best, gwr, size);
-            stream.Write(best == null ? (int)-1 : best.loginId);
+            stream.Write(best == null ? -1 : best.loginId);
             if (best != null) {
                 stream.Write((int)best.personType);
                 stream.Write(gwr.gold);

@@ -132,8 +132,7 @@ internal class AssetBundleResource : IBaseResource
 	public static byte[] md5Hash (string str)
 	{
 		var md5 = new MD5CryptoServiceProvider ();
-		var hash = md5.ComputeHash (enc.GetBytes (str));
-		return hash;
+		return md5.ComputeHash (enc.GetBytes (str));
 	}
 	
 	public override void Dispose ()

@@ -103,8 +103,7 @@ internal class BagIcons
         int energyPotionCount = stream.Read<int>();
         int equipmentId = stream.Read<int>();
         int equipmentCount = stream.Read<int>();
-        BagIcons icons = new BagIcons(primaryAmmoId, primaryAmmoCount, secondaryAmmoId, secondaryAmmoCount, healthPotionId, healthPotionCount, energyPotionId, energyPotionCount, equipmentId, equipmentCount);
-        return icons;
+        return new BagIcons(primaryAmmoId, primaryAmmoCount, secondaryAmmoId, secondaryAmmoCount, healthPotionId, healthPotionCount, energyPotionId, energyPotionCount, equipmentId, equipmentCount);
     }
 
     /// <summary>
@@ -263,7 +262,6 @@ class LoginsInfoData
 
     public static object DeSerialize(BitStream stream, params object[] codecOptions)
     {
-        LoginsInfoData data = new LoginsInfoData(stream);
-        return data;
+        return new LoginsInfoData(stream);
     }
 }

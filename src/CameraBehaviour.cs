@@ -327,8 +327,7 @@ class CameraBehaviour : IBehaviour
 		Transform cameraTransform = Transform;
 		// The position depends on the camera's current forward and rotation, not on the target
 		// rotation.
-		Vector3 original = hero.CameraLookNode.position - distance * cameraTransform.forward + cameraTransform.rotation * DesiredOffset(hero);
-		return original;
+		return hero.CameraLookNode.position - distance * cameraTransform.forward + cameraTransform.rotation * DesiredOffset(hero);
 	}
 
 	private void RestorePosition(Entity hero, float dTime, float distance)
@@ -504,8 +503,7 @@ class CameraBehaviour : IBehaviour
 		// The offset shrinks with the distance and never falls below 2%; at a distance of 2.5 it
 		// is half size.
 		float coef = Mathf.Max(0.02f, distance / DEFAULT_DISTANCE);
-		Vector3 position = ComputePosition(hero) + cameraOffset + cameraTransform.rotation * DesiredOffset(hero) * coef;
-		return position;
+		return ComputePosition(hero) + cameraOffset + cameraTransform.rotation * DesiredOffset(hero) * coef;
 	}
 	
 	private Vector3 ComputePosition(Entity hero)

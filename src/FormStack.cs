@@ -75,8 +75,7 @@ class FormStack
 	{
 		if (this.count > 0)
 		{
-			FormType result = this.items[this.count - 1];
-			return result;
+			return this.items[this.count - 1];
 		}
 
 		return FormType.Location;
@@ -86,8 +85,7 @@ class FormStack
 	{
 		if (this.count > index)
 		{
-			FormType result = this.items[index];
-			return result;
+			return this.items[index];
 		}
 
 		return FormType.Location;

@@ -52,8 +52,7 @@ class GuiElement
                 corners[i] = screenCoord;
             }
 
-            Rect result = new Rect(xMin, yMin, xMax - xMin, yMax - yMin);
-            return result;
+            return new Rect(xMin, yMin, xMax - xMin, yMax - yMin);
         }
     }
 

@@ -164,8 +164,7 @@ internal abstract class GuiForm
         gobj.AddComponent<GuiControl>();
     }
 
-    var guiControl = obj.GetComponent<GuiControl>();
-    return guiControl;
+    return obj.GetComponent<GuiControl>();
   }
 
   protected void FormOpenButtonClick(FormType type)

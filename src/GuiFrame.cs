@@ -78,8 +78,7 @@ abstract class GuiFrame : GuiElement
         gobj.AddComponent<GuiControl>();
     }
 
-    var guiControl = obj.GetComponent<GuiControl>();
-    return guiControl;
+    return obj.GetComponent<GuiControl>();
   }
 
   public virtual void Enable()

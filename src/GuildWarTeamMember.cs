@@ -51,7 +51,6 @@ class GuildWarTeamMember
 
     public static object DeSerialize(BitStream stream, params object[] codecOptions)
     {
-        GuildWarTeamMember member = new GuildWarTeamMember(stream);
-        return member;
+        return new GuildWarTeamMember(stream);
     }
 }

@@ -273,8 +273,7 @@ class LobbyPerson
 			long currentTime = XmlUtils.GetEpochTimeSec(DateTime.UtcNow);
 			// Seconds left until the free refill; negative once the deadline has passed. -1 means
 			// no timer is running.
-			int dt = (int)(freeBirdTime - currentTime);
-			return dt;
+			return (int)(freeBirdTime - currentTime);
 		}
 	}
 
@@ -287,8 +286,7 @@ class LobbyPerson
 		else
 		{
 			long currentTime = XmlUtils.GetEpochTimeSec(DateTime.UtcNow);
-			int dt = (int)(freeAmmoTime - currentTime);
-			return dt;
+			return (int)(freeAmmoTime - currentTime);
 		}
 	}
 

@@ -585,9 +585,7 @@ internal partial class LocationForm : GuiForm
             // Screen position relative to the screen centre, divided by ScreenCoef and truncated
             // to whole units.
             var result = (pos0 - center)/config.ScreenCoef;
-            var posResult = new Vector3((int) result.x, (int) result.y, 0f);
-
-            return posResult;
+            return new Vector3((int) result.x, (int) result.y, 0f);
         }
         return Vector3.zero;
     }

@@ -266,8 +266,7 @@ class NicknameVerificator
     /// </summary>
     private bool checkForbiddenChars(string nick)
     {
-        bool unmatchedRegex = m_Chars.IsMatch(nick);
-        return unmatchedRegex;
+        return m_Chars.IsMatch(nick);
     }
 
     private bool checkForbiddenWords(string nick)

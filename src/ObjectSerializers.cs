@@ -463,8 +463,7 @@ class FilterInfo
 		bool hidden = stream.Read<bool>();
 		SignType sign = (SignType)stream.Read<int>();
 		FilterType filterType = (FilterType)stream.Read<int>();
-		FilterInfo filterInfo = new FilterInfo(id, name, hidden, sign, filterType);
-		return filterInfo;
+		return new FilterInfo(id, name, hidden, sign, filterType);
 	}
 }
 
@@ -518,8 +517,7 @@ class FriendGiftStatus
 	{
 		int loginId = stream.Read<int>();
 		GiftStatus gs = (GiftStatus)stream.Read<int>();
-		FriendGiftStatus weaponInfo = new FriendGiftStatus(loginId, gs);
-		return weaponInfo;
+		return new FriendGiftStatus(loginId, gs);
 	}
 }
 

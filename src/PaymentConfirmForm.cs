@@ -341,8 +341,7 @@ internal class PaymentConfirmForm : GuiForm
         {
             // Returns a new item built only from the id; the other cached fields are not carried
             // back.
-            ShopItem result = new ShopItem(ItemId);
-            return result;
+            return new ShopItem(ItemId);
         }
         set
         {

@@ -113,8 +113,7 @@ class Profiler: IGameManager
     {
         if (!timers.ContainsKey(name))
             return TimeSpan.Zero;
-        TimeSpan timeSpan = DateTime.Now - timers[name];
-        return timeSpan;
+        return DateTime.Now - timers[name];
     }
 
     public void PrintTime(string name)

@@ -32,7 +32,6 @@
 			int id = stream.Read<int>();
 			int rank = stream.Read<int>();
 			int stars = stream.Read<int>();
-			RankInfo result = new RankInfo(id, rank, stars);
-			return result;
+			return new RankInfo(id, rank, stars);
 		}
     }

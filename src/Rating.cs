@@ -77,8 +77,7 @@ using Assets.Scripts.CommonServerData.Entries;
             int score = stream.Read<int>();
             int position = stream.Read<int>();
             PersonType personType = (PersonType)stream.Read<int>();
-            PlayerRatingInfo info = new PlayerRatingInfo(name, score, position, personType);
-            return info;
+            return new PlayerRatingInfo(name, score, position, personType);
         }
     }
 

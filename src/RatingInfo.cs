@@ -47,7 +47,6 @@ using Jboy;
         {
             string name = stream.Read<string>();
             int score = stream.Read<int>();
-            RatingInfo result = new RatingInfo(name, score);
-            return result;
+            return new RatingInfo(name, score);
         }
     }

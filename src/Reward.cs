@@ -97,8 +97,7 @@ internal class Reward
 
     public static object DeSerialize(BitStream stream, params object[] codecOptions)
     {
-        Reward reward = new Reward(stream);
-        return reward;
+        return new Reward(stream);
     }
 
     internal void JsonSerialize(JsonWriter writer)

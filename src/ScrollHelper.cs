@@ -116,8 +116,7 @@ class ScrollHelper : MonoBehaviour
             corners[i] = p;
         }
 
-        Rect rect = new Rect(minx, miny, maxx - minx, maxy - miny);
-        return rect;
+        return new Rect(minx, miny, maxx - minx, maxy - miny);
     }
 
     protected virtual float FastScrollSpeed

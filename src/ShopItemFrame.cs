@@ -623,8 +623,7 @@ internal class ShopItemFrame: GuiFrame
                 corners[i] = screenCoord;
 
             }
-            Rect result = new Rect(xMin, yMin, xMax - xMin, yMax - yMin);
-            return result;
+            return new Rect(xMin, yMin, xMax - xMin, yMax - yMin);
         }
 	}
 

@@ -219,8 +219,7 @@ class TcpReceiveBufferParser
     private static byte[] unpackBuffer(byte[] buffer, int start, int count)
     {
         var resultStream = GetAsStreamZlib(buffer, start, count);
-        byte[] array = resultStream.ToArray();
-        return array;
+        return resultStream.ToArray();
     }
 
     private static bool isCommandEnd(byte[] data, int i)

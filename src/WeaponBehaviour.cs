@@ -433,9 +433,7 @@ class WeaponBehaviour : IBehaviour
 		Vector2 offset = GetOffset ();
 		// Crosshair in screen pixels, placed at the near clip plane depth. Example: a 1920x1080
 		// screen with offset (0, -80) gives (960, 460, near).
-		var inGameCrosshair = new Vector3 (Screen.width / 2f + offset.x, Screen.height / 2f + offset.y, cameraObj.camera.nearClipPlane);
-		
-		return inGameCrosshair;
+		return new Vector3 (Screen.width / 2f + offset.x, Screen.height / 2f + offset.y, cameraObj.camera.nearClipPlane);
 	}
 	
 	public virtual Vector3 ComputeDirection (ref bool isVisibleHack, ref float distance, AmmoType ammo)

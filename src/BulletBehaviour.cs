@@ -176,11 +176,11 @@ internal class BulletBehaviour : IBehaviour
 	{
 		if (maxDist <= 0f)
 		{
-			return 120f;
+			return ScaleSpeed;
 		}
 		// Same ratio as GetSpeed, applied to the Z stretch rate. This stays 120 per second when
 		// there was no target.
-		return distance / maxDist * 120f;
+		return distance / maxDist * ScaleSpeed;
 	}
 
 	public override bool Update()

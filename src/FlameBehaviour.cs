@@ -284,7 +284,7 @@ internal class FlameBehaviour : BulletBehaviour
 	protected virtual bool AllowOnHit(VictimInfo victim, bool forceSend)
 	{
 		// Allows at most one report per victim every 0.5 seconds, unless forced.
-		return Time.time - victim.time > 0.5f || forceSend;
+		return Time.time - victim.time > DAMAGE_RATE || forceSend;
 	}
 
 	public virtual void OnEnter(GameObject obj)

@@ -615,7 +615,7 @@ internal class LobbyGroupSearchForm : GuiForm
 		{
 			this.updateTime = Time.time;
 		}
-		else if ((Time.time - this.updateTime) >= 5f)
+		else if ((Time.time - this.updateTime) >= UPDATE_FREQ)
 		{
 			this.RefreshFriendsList();
 			this.updateTime = -1f;

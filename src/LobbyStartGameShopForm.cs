@@ -1143,7 +1143,7 @@ internal class LobbyStartGameShopForm : GuiForm
 			{
 				updateTime = Time.time;
 			}
-			else if (Time.time - updateTime >= 5f)
+			else if (Time.time - updateTime >= UPDATE_FREQ)
 			{
 				RefreshFriendsList();
 				updateTime = -1f;

@@ -64,7 +64,7 @@ class ShopItems
 class WeaponInfo
 {
 	/// <summary>
-	/// The fixed inner count of 7 in WeaponInfoCollection.DeSerialize matches this value.
+	/// WeaponInfoCollection.DeSerialize reads this many per person type.
 	/// </summary>
 	public const int MAX_WEAPON_UPGRADE = 7;
 	public Dictionary<string, float> values = new Dictionary<string, float>();
@@ -129,7 +129,7 @@ class WeaponInfoCollection
 		{
 			PersonType key = (PersonType)stream.Read<int>();
 			List<WeaponInfo> list = new List<WeaponInfo>();
-			for (int j = 0; j < 7; j++)
+			for (int j = 0; j < WeaponInfo.MAX_WEAPON_UPGRADE; j++)
 			{
 				WeaponInfo item = (WeaponInfo)WeaponInfo.DeSerialize(stream, codecOptions);
 				list.Add(item);

@@ -1149,11 +1149,11 @@ class RespawnForm : GuiForm
             {
                 if (tutorialDeathCouner == FIRST_DEATH)
                 {
-                    category = 1;
+                    category = FIRST_DEATH;
                 }
                 if (tutorialDeathCouner == THIRD_DEATH)
                 {
-                    category = 3;
+                    category = THIRD_DEATH;
                 }
             }
             networkManager.Client.OnRespawnShopItemsRequest(category);

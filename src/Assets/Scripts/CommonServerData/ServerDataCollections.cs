@@ -2301,7 +2301,7 @@ namespace Assets.Scripts.CommonServerData
                 }
             }
             // The rank 1 override is skipped when the free-ammo swap already ran.
-            if (!replacedByFirstAmmo && tutorialAmmo == 1)
+            if (!replacedByFirstAmmo && tutorialAmmo == TUTORIAL_FIRST_DEATH)
             {
                 ammoId = this.GetAmmoByPersonTypeAndRank(type, 1).ItemId;
                 itemAmmo = (this.GetItemById(ammoId) as ItemAmmo);
@@ -2311,7 +2311,7 @@ namespace Assets.Scripts.CommonServerData
             {
                 birdRank = 0;
             }
-            if (tutorialAmmo == 3)
+            if (tutorialAmmo == TUTORIAL_THIRD_DEATH)
             {
                 // Assumes the class has a bird with a diamond price. Otherwise the lookup throws.
                 birdRank = this.BirdDiamondByPersonType[type].Rank;
@@ -2328,13 +2328,13 @@ namespace Assets.Scripts.CommonServerData
             if (itemAmmo != null)
             {
                 ShopItem ammoShopItem = itemAmmo.GetShopItem(login, this.LimitAmmoComplectForQuestion, now);
-                ammoShopItem.IsTutorial = (tutorialAmmo == 1 || tutorialAmmo == 3);
+                ammoShopItem.IsTutorial = (tutorialAmmo == TUTORIAL_FIRST_DEATH || tutorialAmmo == TUTORIAL_THIRD_DEATH);
                 list.Add(ammoShopItem);
             }
             if (itemBird != null)
             {
                 ShopItem birdShopItem = itemBird.GetShopItem(login, this.LimitBirdComplectForQuestion, now);
-                birdShopItem.IsTutorial = (tutorialAmmo == 1 || tutorialAmmo == 3);
+                birdShopItem.IsTutorial = (tutorialAmmo == TUTORIAL_FIRST_DEATH || tutorialAmmo == TUTORIAL_THIRD_DEATH);
                 list.Add(birdShopItem);
             }
             ItemElixir itemElixir = this.GetItemById(login.selectedHPElixir) as ItemElixir;

@@ -184,12 +184,12 @@ class ServerLobbyManager : MonoBehaviour
         
         
         TcpConnectionManager connectionManager = transportManager.TcpManager;
-        SystemAuthServer levelswitchSystem = connectionManager.GetSystem<SystemAuthServer>();
+        SystemAuthServer systemAuthServer = connectionManager.GetSystem<SystemAuthServer>();
         lobbyUnloadManager = new LobbyUnloadManager(this.logger, 60.0f, loginCollections,
-            subscribeManager, groupManager, levelswitchSystem);
+            subscribeManager, groupManager, systemAuthServer);
         managers.Add(lobbyUnloadManager);
         
-        onlineStatisticManager = new OnlineStatisticManager(this.logger, 1f, levelswitchSystem);
+        onlineStatisticManager = new OnlineStatisticManager(this.logger, 1f, systemAuthServer);
         managers.Add(onlineStatisticManager);
         
         lobbyServerStatManager = new LobbyServerStatistics(this.logger, 300f, this.loginCollections,
@@ -482,10 +482,10 @@ class ServerLobbyManager : MonoBehaviour
             TcpConnectionManager cm = transportManager.TcpManager;
             if (cm != null)
             {
-                SystemAuthServer levelswitchSystem = cm.GetSystem<SystemAuthServer>();
-                if (levelswitchSystem != null)
+                SystemAuthServer systemAuthServer = cm.GetSystem<SystemAuthServer>();
+                if (systemAuthServer != null)
                 {
-                    levelswitchSystem.AddGameRewardInDiamonds(login, count, source);
+                    systemAuthServer.AddGameRewardInDiamonds(login, count, source);
                 }
             }
         }
@@ -521,10 +521,10 @@ class ServerLobbyManager : MonoBehaviour
             secondGuild.StopWar(null);
         }
         
-        SystemAuthServer levelswitchSystem = GetSystemAuthServer();
-        if (levelswitchSystem != null)
+        SystemAuthServer systemAuthServer = GetSystemAuthServer();
+        if (systemAuthServer != null)
         {
-            levelswitchSystem.SendWarResult(guild1, guild2, result);
+            systemAuthServer.SendWarResult(guild1, guild2, result);
         }
     }
     
@@ -640,10 +640,10 @@ class ServerLobbyManager : MonoBehaviour
             TcpConnectionManager cm = transportManager.TcpManager;
             if (cm != null)
             {
-                SystemAuthServer levelswitchSystem = cm.GetSystem<SystemAuthServer>();
-                if (levelswitchSystem != null)
+                SystemAuthServer systemAuthServer = cm.GetSystem<SystemAuthServer>();
+                if (systemAuthServer != null)
                 {
-                    levelswitchSystem.UpdateRatingInfo(login, personType, personName, bKiller, xp, bDead, needAnswer, source, gameType, rank, sameGuild, bFinishGame);
+                    systemAuthServer.UpdateRatingInfo(login, personType, personName, bKiller, xp, bDead, needAnswer, source, gameType, rank, sameGuild, bFinishGame);
                 }
             }
         }
@@ -889,11 +889,11 @@ class ServerLobbyManager : MonoBehaviour
             TcpConnectionManager cm = transportManager.TcpManager;
             if (cm != null)
             {
-                SystemAuthServer levelswitchSystem = cm.GetSystem<SystemAuthServer>();
+                SystemAuthServer systemAuthServer = cm.GetSystem<SystemAuthServer>();
                 
-                if (levelswitchSystem != null)
+                if (systemAuthServer != null)
                 {
-                    levelswitchSystem.RequestLoginParams(login.loginId, refType, externMod);
+                    systemAuthServer.RequestLoginParams(login.loginId, refType, externMod);
                 }
             }
         }
@@ -1614,20 +1614,20 @@ class ServerLobbyManager : MonoBehaviour
         if (GuildCollection.Instance != null)
         {
             GuildCollection.Instance.DeleteGuild(guild);
-            SystemAuthServer levelswitchSystem = GetSystemAuthServer();
-            if (levelswitchSystem != null)
+            SystemAuthServer systemAuthServer = GetSystemAuthServer();
+            if (systemAuthServer != null)
             {
-                levelswitchSystem.SendDissolveGuild(guild.GuildId);
+                systemAuthServer.SendDissolveGuild(guild.GuildId);
             }
         }
     }
     
     private void guildRatingRequest()
     {
-        SystemAuthServer levelswitchSystem = GetSystemAuthServer();
-        if (levelswitchSystem != null)
+        SystemAuthServer systemAuthServer = GetSystemAuthServer();
+        if (systemAuthServer != null)
         {
-            levelswitchSystem.SendGuildRatingsRequest();
+            systemAuthServer.SendGuildRatingsRequest();
         }
     }
     
@@ -3072,11 +3072,11 @@ class ServerLobbyManager : MonoBehaviour
             TcpConnectionManager cm = transportManager.TcpManager;
             if (cm != null)
             {
-                SystemAuthServer levelswitchSystem = cm.GetSystem<SystemAuthServer>();
+                SystemAuthServer systemAuthServer = cm.GetSystem<SystemAuthServer>();
                 
-                if (levelswitchSystem != null)
+                if (systemAuthServer != null)
                 {
-                    levelswitchSystem.SendLoginLanguage(login.loginId, code);
+                    systemAuthServer.SendLoginLanguage(login.loginId, code);
                 }
             }
         }
@@ -3089,13 +3089,13 @@ class ServerLobbyManager : MonoBehaviour
             TcpConnectionManager cm = transportManager.TcpManager;
             if (cm != null)
             {
-                SystemAuthServer levelswitchSystem = cm.GetSystem<SystemAuthServer>();
+                SystemAuthServer systemAuthServer = cm.GetSystem<SystemAuthServer>();
                 
-                if (levelswitchSystem != null)
+                if (systemAuthServer != null)
                 {
                     int skill = login.MaxPersonSkill;
 
-                    levelswitchSystem.SendLoginLevel(login.loginId, skill);
+                    systemAuthServer.SendLoginLevel(login.loginId, skill);
                 }
             }
         }
@@ -3108,10 +3108,10 @@ class ServerLobbyManager : MonoBehaviour
             TcpConnectionManager cm = transportManager.TcpManager;
             if (cm != null)
             {
-                SystemAuthServer levelswitchSystem = cm.GetSystem<SystemAuthServer>();
-                if (levelswitchSystem != null)
+                SystemAuthServer systemAuthServer = cm.GetSystem<SystemAuthServer>();
+                if (systemAuthServer != null)
                 {
-                    levelswitchSystem.SendLoginNew(login.loginId, false);
+                    systemAuthServer.SendLoginNew(login.loginId, false);
                 }
             }
         }
@@ -3283,25 +3283,25 @@ class ServerLobbyManager : MonoBehaviour
             
             if (cm != null)
             {
-                SystemAuthServer levelswitchSystem = cm.GetSystem<SystemAuthServer>();
+                SystemAuthServer systemAuthServer = cm.GetSystem<SystemAuthServer>();
                 
-                if (levelswitchSystem != null)
+                if (systemAuthServer != null)
                 {
-                    levelswitchSystem.OnRatingPositionReceived += OnReceiveRatingPosition;
-                    levelswitchSystem.OnLoginParamsStringReceived += OnLoginParamsStringReceived;
-                    levelswitchSystem.OnMoneyChange += OnMoneyChange;
-                    levelswitchSystem.OnLoginRatingReceived += UpdateLoginRating;
+                    systemAuthServer.OnRatingPositionReceived += OnReceiveRatingPosition;
+                    systemAuthServer.OnLoginParamsStringReceived += OnLoginParamsStringReceived;
+                    systemAuthServer.OnMoneyChange += OnMoneyChange;
+                    systemAuthServer.OnLoginRatingReceived += UpdateLoginRating;
                     
-                    levelswitchSystem.OnFriendReferesInfoReceived += SendFriendReferesInfo;
+                    systemAuthServer.OnFriendReferesInfoReceived += SendFriendReferesInfo;
                     
-                    levelswitchSystem.OnLoginsInfoReceived += SendFriendLoginNameResponse;
+                    systemAuthServer.OnLoginsInfoReceived += SendFriendLoginNameResponse;
                     
-                    levelswitchSystem.OnGuildRatingReceived += GuildCollection.Instance.OnGuildRatingsReceived;
+                    systemAuthServer.OnGuildRatingReceived += GuildCollection.Instance.OnGuildRatingsReceived;
                     
-                    levelswitchSystem.LoginKick += OnLoginKick;
+                    systemAuthServer.LoginKick += OnLoginKick;
                     
-                    levelswitchSystem.OnResultTournamentReceived += OnResultTournament;
-                    levelswitchSystem.OnRaitingAchievementReceived += OnRaitingAchievement;
+                    systemAuthServer.OnResultTournamentReceived += OnResultTournament;
+                    systemAuthServer.OnRaitingAchievementReceived += OnRaitingAchievement;
                 }
             }
         }
@@ -3466,11 +3466,11 @@ class ServerLobbyManager : MonoBehaviour
             TcpConnectionManager cm = transportManager.TcpManager;
             if (cm != null)
             {
-                SystemAuthServer levelswitchSystem = cm.GetSystem<SystemAuthServer>();
+                SystemAuthServer systemAuthServer = cm.GetSystem<SystemAuthServer>();
                 
-                if (levelswitchSystem != null)
+                if (systemAuthServer != null)
                 {
-                    levelswitchSystem.LoginPing(id, gametype);
+                    systemAuthServer.LoginPing(id, gametype);
                 }
             }
         }
@@ -3554,9 +3554,9 @@ class ServerLobbyManager : MonoBehaviour
             
             if (cm != null)
             {
-                SystemAuthServer levelswitchSystem = cm.GetSystem<SystemAuthServer>();
+                SystemAuthServer systemAuthServer = cm.GetSystem<SystemAuthServer>();
                 
-                if (levelswitchSystem != null)
+                if (systemAuthServer != null)
                 {
                     if (logger != null && reason == LoginBlockReason.SpeedHack)
                     {
@@ -3565,7 +3565,7 @@ class ServerLobbyManager : MonoBehaviour
                             ErrorLevel.warning);
                     }
                     
-                    levelswitchSystem.SendLoginBlock(loginId, reason, minutes);
+                    systemAuthServer.SendLoginBlock(loginId, reason, minutes);
                 }
             }
         }
@@ -4049,11 +4049,11 @@ class ServerLobbyManager : MonoBehaviour
             TcpConnectionManager cm = transportManager.TcpManager;
             if (cm != null)
             {
-                SystemAuthServer levelswitchSystem = cm.GetSystem<SystemAuthServer>();
-                if (levelswitchSystem != null)
+                SystemAuthServer systemAuthServer = cm.GetSystem<SystemAuthServer>();
+                if (systemAuthServer != null)
                 {
                     
-                    levelswitchSystem.SendFriendLoginNameRequest(loginId, prefix, loginNames);
+                    systemAuthServer.SendFriendLoginNameRequest(loginId, prefix, loginNames);
                 }
             }
         }
@@ -4066,11 +4066,11 @@ class ServerLobbyManager : MonoBehaviour
             TcpConnectionManager cm = transportManager.TcpManager;
             if (cm != null)
             {
-                SystemAuthServer levelswitchSystem = cm.GetSystem<SystemAuthServer>();
-                if (levelswitchSystem != null)
+                SystemAuthServer systemAuthServer = cm.GetSystem<SystemAuthServer>();
+                if (systemAuthServer != null)
                 {
 
-                    levelswitchSystem.SendFriendLoginNameRequestForNotification(loginId, loginNames);
+                    systemAuthServer.SendFriendLoginNameRequestForNotification(loginId, loginNames);
                 }
             }
         }

@@ -76,11 +76,7 @@ class UrlImageLoader : MonoBehaviour
         if (texture != null)
         {
             //Destroy old
-            if (sprite != null)
-            {
-                UnityEngine.Object.Destroy(sprite.texture);
-                UnityEngine.Object.Destroy(sprite);
-            }
+            Destroy();
 
             sprite = Sprite.Create(texture, new Rect(0, 0, (float)texture.width, (float)texture.height), new Vector2());
             if (image != null)

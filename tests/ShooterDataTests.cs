@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Assets.Scripts.CommonServerData;
 using Assets.Scripts.CommonServerData.Entries;
 using Xunit;
@@ -29,5 +30,14 @@ public class ShooterDataTests
         Assert.IsType<ItemOffer>(data.GetItemById(322));
         Assert.True(data.ResurrectItemId > 0);
         Assert.IsType<ItemElixir>(data.GetItemById(data.DefaultHPElixir));
+    }
+
+    [Fact]
+    public void BonusAttributesAreReadAsTheirStats()
+    {
+        System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+        doc.LoadXml("<ItemBonus ItemId=\"131\" UpgradeLevel=\"0\" Regeneration=\"5\" ReflectionBooster=\"1\"/>");
+        Assert.Equal(new[] { new KeyValuePair<Stats, int>(Stats.RegenerationBooster, 5), new KeyValuePair<Stats, int>(Stats.ReflectionBooster, 1) },
+            EntryHelper.GetBonus(doc.DocumentElement));
     }
 }

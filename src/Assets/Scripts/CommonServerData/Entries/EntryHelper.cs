@@ -10,8 +10,8 @@ class EntryHelper
     #region Переменные
 
     /// <summary>
-    /// Keys are matched case-sensitively with the XML attribute names. Note that "Regeneration"
-    /// maps to ReflectionBooster, not RegenerationBooster.
+    /// Keys are matched case-sensitively with the XML attribute names. "Regeneration" is another
+    /// name of RegenerationBooster.
     /// </summary>
     private static Dictionary<string, Stats> bonuses = new Dictionary<string, Stats> 
 	{
@@ -45,7 +45,7 @@ class EntryHelper
         { "MultiPadBooster",    Stats.MultiPadBooster    }, 
         { "InsanityBooster",    Stats.InsanityBooster    }, 
 
-        { "Regeneration",       Stats.ReflectionBooster  }, 
+        { "Regeneration",       Stats.RegenerationBooster}, 
 
         { "BoosterDuration",    Stats.BoosterDuration    }, 
 

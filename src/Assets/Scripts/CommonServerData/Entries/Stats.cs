@@ -3,7 +3,7 @@ namespace Assets.Scripts.CommonServerData.Entries
     /// <summary>
     /// Bonus stats, read from XML attributes by name (EntryHelper.GetBonus) and kept as int keys
     /// in the item bonus tables. None (0) marks an attribute that is not a stat. Regeneration is
-    /// the value EntryHelper gives the "Regeneration" attribute (ReflectionBooster), so an equip
+    /// the value EntryHelper gives the "Regeneration" attribute (RegenerationBooster), so an equip
     /// with BonusType="Regeneration" is the one ServerPersonBehaviour regenerates.
     /// </summary>
     public enum Stats
@@ -42,6 +42,6 @@ namespace Assets.Scripts.CommonServerData.Entries
         WeaponCooldown,
         ElectroStun,
         MaxHPPercent,
-        Regeneration = ReflectionBooster,
+        Regeneration = RegenerationBooster,
     }
 }

@@ -30,6 +30,8 @@ public class ShooterDataTests
         Assert.IsType<ItemOffer>(data.GetItemById(322));
         Assert.True(data.ResurrectItemId > 0);
         Assert.IsType<ItemElixir>(data.GetItemById(data.DefaultHPElixir));
+        // Survival has one level: a new session after the old one keeps it.
+        Assert.Equal("zone01", data.GetRandomLevel2(GameType.Survival, "zone01"));
     }
 
     [Fact]

@@ -1613,12 +1613,13 @@ namespace Assets.Scripts.CommonServerData
 
         /// <summary>
         /// Picks from a copy so removing the ignored name leaves the stored list untouched. When
-        /// the ignored name is the only level, nothing is left to pick from.
+        /// the ignored name is the only level, it is kept and picked.
         /// </summary>
         public string GetRandomLevel2(GameType gameType, string ignorName)
         {
             List<string> list = new List<string>(this.gameLevels[gameType]);
-            list.Remove(ignorName);
+            if (list.Count > 1)
+                list.Remove(ignorName);
             if (list.Count == 1)
             {
                 return list[0];

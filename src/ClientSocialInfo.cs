@@ -58,7 +58,7 @@ class SocialNetwork
     public string DevName;
     public int Id;
     public Dictionary<FreeButtonType, SocialButton> buttons = new Dictionary<FreeButtonType, SocialButton>();
-    public Dictionary<string,string> networkParameters;
+    public Dictionary<string,string> networkParameters = new Dictionary<string,string>();
 
     public SocialNetwork()
     {
@@ -84,7 +84,7 @@ class SocialNetwork
             
                 // Params are children of the network node, not the button node. They are rebuilt
                 // for every button, so the last pass wins. With no Button child, networkParameters
-                // stays null and Serialize throws.
+                // stays empty.
                 networkParameters = new Dictionary<string,string>();
                 foreach (System.Xml.XmlNode subNode in node)
                 {

@@ -15,12 +15,12 @@ public class DailyTests
 {
     // Auth stand-in and lobby on free ports; the lobby's copy of lobby.xml allows the GM names
     // (RenamePersonRequest "bonusdate" moves the last daily bonus back a day).
-    private static Programs.Run StartServers(Programs programs)
+    private static Programs.Run StartServers(Programs programs, string data = null)
     {
         string lobbyXml = Path.Combine(programs.ServerAssets, "cfg", "lobby.xml");
         File.WriteAllText(lobbyXml, File.ReadAllText(lobbyXml).Replace("<allowCheat>false</allowCheat>", "<allowCheat>true</allowCheat>"));
         programs.MakeUpdate();
-        return programs.StartAuthAndLobby(out _);
+        return programs.StartAuthAndLobby(out _, data);
     }
 
     // One entry of the same device as a guest, up to the lobby's answer.
@@ -201,7 +201,13 @@ public class DailyTests
     {
         using (Programs programs = new Programs())
         {
-            StartServers(programs);
+            // A network of the game mode with no reward button is sent too.
+            string data = programs.CopyData();
+            string prizes = Path.Combine(data, "sicialprizes.xml");
+            File.WriteAllText(prizes, File.ReadAllText(prizes)
+                .Replace("  <GameMod", "  <SocialNetwork Id=\"3\" Name=\"twitter\" Title=\"Twitter\" ExternMode=\"twitter\"/>\n  <GameMod")
+                .Replace("getthegun,facebook", "getthegun,facebook,twitter"));
+            StartServers(programs, data);
             Programs.Run client = Enter(programs);
             client.Rename("Free1");
             client.Quit();

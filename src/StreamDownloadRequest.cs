@@ -45,8 +45,8 @@ internal class StreamDownloadRequest : DownloadRequest
         while (response.ContentLength < 0 || bytesLeft < response.ContentLength)
         {
             bytesToRead = Math.Min(response.ContentLength - bytesLeft, chunk.Length);
-            // Reads a full chunk regardless of bytesToRead; a read of 0 ends the loop early and
-            // still marks the request Completed.
+            // Reads a full chunk regardless of bytesToRead; a read of 0 ends a download of unknown
+            // length, and fails one that has not reached its announced length.
             int read = stream.Read(chunk, 0, chunk.Length);
 
             if (read > 0)
@@ -55,9 +55,13 @@ internal class StreamDownloadRequest : DownloadRequest
                 bytesLeft += read;
                 currSize = (int)bytesLeft;
             }
-            else
+            else if (response.ContentLength < 0)
             {
                 break;
+            }
+            else
+            {
+                throw new IOException("Connection closed before download completed");
             }
         }
 

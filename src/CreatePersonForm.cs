@@ -575,14 +575,17 @@ class CreatePersonForm : PersonGuiForm
     }
 
     /// <summary>
-    /// errorCode isn't checked here. Any answer counts as success, and the field text is stored as
-    /// the new name.
+    /// A zero errorCode stores the field text as the new name; any other leaves the form open with
+    /// the old name, so the player can try again.
     /// </summary>
     void PersonRenameRecieved(Int32 errorCode)
     {
-        // An answer that arrives after the form has closed is ignored, and requested is left set.
+        // An answer that arrives after the form has closed ends the request and is otherwise
+        // ignored.
         if (!IsOpen)
         {
+            requested = false;
+            networkManager.Lobby.OnPersonRename -= PersonRenameRecieved;
             return;
         }
 
@@ -591,6 +594,16 @@ class CreatePersonForm : PersonGuiForm
             requested = false;
 
             networkManager.Lobby.OnPersonRename -= PersonRenameRecieved;
+
+            if (errorCode != 0)
+            {
+                if (formManager != null)
+                {
+                    formManager.PlaySound("wrong_click");
+                }
+
+                return;
+            }
 
             string oldName = playerData.LoginInfo.Name;
 

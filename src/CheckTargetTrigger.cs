@@ -16,8 +16,7 @@ internal class CheckTargetTrigger : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Non-Contender colliders leave CanHit as it is. For a Contender, the last one checked decides
-	/// the value.
+	/// Non-Contender colliders, and Contenders that are dead or teammates, leave CanHit as it is.
 	/// </summary>
 	private void CheckTarget(Collider collision)
 	{
@@ -29,7 +28,6 @@ internal class CheckTargetTrigger : MonoBehaviour
 				CanHit = true;
 				return;
 			}
-			CanHit = false;
 		}
 	}
 

@@ -152,13 +152,13 @@ namespace Jalvivio.Utils.Sockets
         }
 
         /// <summary>
-        /// Returns this command to the pool and then clears it, dropping buffers above their normal
-        /// capacity.
+        /// Clears this command, dropping buffers above their normal capacity, and then returns it
+        /// to the pool.
         /// </summary>
         protected override void FreeObject()
         {
-            ServerCommandPool.Instance.FreeTcpCommand(this);
             ResetParams();
+            ServerCommandPool.Instance.FreeTcpCommand(this);
         }
 
 		public override string ToString()

@@ -67,8 +67,8 @@ class UdpServerCommand : TcpServerCommand
 
     protected override void FreeObject()
     {
-        ServerCommandPool.Instance.FreeUdpCommand(this);
         this.ResetParams();
+        ServerCommandPool.Instance.FreeUdpCommand(this);
     }
 }
 }

@@ -43,7 +43,7 @@ internal class Locale
     public static readonly Regex reGerman = CreateRegex(sGerman, false);
     public static readonly Regex reNotGerman = CreateRegex(sGerman, true);
 
-    public static readonly string sChinese = "一-龥\u20000-\u2A6D6";
+    public static readonly string sChinese = "一-龥\uD840-\uD869\uDC00-\uDFFF";
     public static readonly Regex reChinese = CreateRegex(sChinese, false);
     public static readonly Regex reNotChinese = CreateRegex(sChinese, true);
 

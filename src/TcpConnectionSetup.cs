@@ -214,6 +214,10 @@ class TcpConnectionSetup
 
             for (int i = 0; i < endPoints.Length; i++)
             {
+                lock(this)
+                {
+                    threadsCounter ++;
+                }
                 ThreadPool.QueueUserWorkItem(new WaitCallback(ThreadProcSecurityFetch), i);
             }
         }
@@ -232,11 +236,6 @@ class TcpConnectionSetup
 	/// </summary>
 	public void ThreadProcSecurityFetch(System.Object stateInfo) 
 	{
-		lock(this)
-		{
-			threadsCounter ++;
-		}
-		
 		IPEndPoint endPointForFetch = endPoints [(int)stateInfo];
 
 		bool result = PrefetchSocketPolicy (endPointForFetch.Address.ToString (), endPointForFetch.Port);

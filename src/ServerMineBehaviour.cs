@@ -22,7 +22,10 @@ internal class ServerMineBehaviour : ServerBirdBehaviour
                 this.sender.RPC("DestroyBird", this.attacker.owner, new object[] { this.instanceId });
             }
             int nextId = ServerFxManager.GetNextId();
-            this.sender.RPC("PlayFx", this.attacker.owner, new object[] { this.fxId, nextId, base.transform.position, this.itemBird.Rank, uLink.NetworkViewID.unassigned });
+            if (this.sender != null)
+            {
+                this.sender.RPC("PlayFx", this.attacker.owner, new object[] { this.fxId, nextId, base.transform.position, this.itemBird.Rank, uLink.NetworkViewID.unassigned });
+            }
             base.DestroyBird();
         }
         else if (((Time.time - this.lastExplode) > this.damageTimeout) && this.CheckVictim(this.explodeCount))

@@ -207,7 +207,7 @@ class BaseFxBehaviour
                 // pool, and that is also sent to peers as "existing".
                 realObject = fxPool.Pop(realPrefab, ref hasPrefab, cfg);
 
-                AudioSource[] sounds = realObject.GetComponents<AudioSource>();
+                AudioSource[] sounds = realObject != null && appConfig != null ? realObject.GetComponents<AudioSource>() : new AudioSource[0];
                 for (int i = 0; i < sounds.Length; i++)
                 {
                     sounds[i].volume = appConfig.Settings.SoundValue;

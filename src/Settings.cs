@@ -1233,7 +1233,7 @@ class Settings
 		
 	/// <summary>
 	/// Same as the XML reader, but for decoded JSON. Values of any type other than string are
-	/// ignored, and the request type defaults to Js.
+	/// ignored, except request_type, which may also be a number; it defaults to Js.
 	/// </summary>
 	private SocialFilterInfo ParseSocialInfo(Hashtable social, int id)
 	{
@@ -1278,11 +1278,11 @@ class Settings
             if (social.ContainsKey("request_type"))
             {
                 object v = social["request_type"];
-                // Only a boxed int is accepted here. A number decoded as double, or a numeric
-                // string, leaves the default request type.
-                if (v is int)
+                // The decoder gives a number as double; it and a numeric string are read as int.
+                int requestType;
+                if (v != null && int.TryParse(v.ToString(), out requestType))
                 {
-                    wrt = (WebRequestType)Convert.ToInt32(v.ToString());
+                    wrt = (WebRequestType)requestType;
                 }
             }
 			

@@ -561,6 +561,8 @@ class LevelLoadingManager
         }
         // Cleared so paths are not unloaded twice on the next Dispose.
         resources.Clear();
+        // The next level's platforms are collected again.
+        platformsLvl = null;
     }
 
     private void LoadXMLData()
@@ -859,7 +861,7 @@ class LevelLoadingManager
 	{
 		if (platformsLvl == null)
 		{
-			// Platforms are collected once and cached. Objects added later are not found.
+			// Platforms are collected once a level and cached. Objects added later are not found.
 			platformsLvl = GameObject.FindGameObjectsWithTag(PLATFORM);
 		}
 		GameObject o = FindPlatform(name);

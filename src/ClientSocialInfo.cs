@@ -108,9 +108,8 @@ class SocialNetwork
             List<Reward> rewards = GamePrize.GetRewards(button.Value.prizes, sdc, login, login.Person);
             FreeButtonType id = button.Key;
 
-            // Taken is always sent as false here. Whether the reward was already given is not
-            // checked.
-            RewardGroup rwdGroup = new RewardGroup((int)id, rewards, false, button.Value.UniqId);
+            // Taken tells whether the login already got this button's reward (GivePrize).
+            RewardGroup rwdGroup = new RewardGroup((int)id, rewards, login.HaveUniqBonus(button.Value.UniqId), button.Value.UniqId);
             groups.Add(rwdGroup);
         }
         return groups;
